@@ -1,0 +1,74 @@
+using System;
+using System.Drawing;
+
+namespace EvreNor.ImplantPlanning.PropertyRules
+{
+    /// <summary>
+    /// Administrator for Mandibular Nerves
+    /// </summary>
+    public class NervePropertyAdministrator : PropertyAdministratorBase
+    {
+        private static volatile NervePropertyAdministrator _instance;
+
+        /// <summary>
+        /// Singleton implementation
+        /// </summary>
+        public static IPropertyAdministrator Instance
+        {
+            // The getter is synchronized, so only one instance is created even when several
+            // threads ask for it at once.
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new NervePropertyAdministrator();
+                }
+
+                return _instance;
+            }
+        }
+
+        /// <summary>
+        /// Constructor with preset rules
+        /// </summary>
+        private NervePropertyAdministrator()
+            : base()
+        {
+            // The colliding rule has High priority and beats the side rules, which have Default
+            // priority.
+            _defaultRules.Add(new NerveCollidingRule());
+            _defaultRules.Add(new LeftNerveDefaultRule());
+            _defaultRules.Add(new RightNerveDefaultRule());
+        }
+
+        public override void ApplyRules(ImplantPlanningToothPart administrationItem)
+        {
+            // The starting priority is Default, so the two side rules, which also have Default
+            // priority, can never replace the ambient colour and, with a debugger attached, raise
+            // the equal-priority exception. Only a colliding nerve changes colour here.
+            var toApplyBecauseOfRules = new Tuple<Color, ImplantPlanningConstants.Priorities>(administrationItem.ColorAmbient, ImplantPlanningConstants.Priorities.Default);
+            foreach (IPropertyRule rule in GetRulesToApply(administrationItem))
+            {
+                //Only apply rule, if it applies, of course
+                if (rule.IsApplicable(administrationItem))
+                {
+                    if (rule.GetColor().Item2 > toApplyBecauseOfRules.Item2)
+                    {
+                        //Only apply new rule, if it has a higher priority then the one already applied.
+                        toApplyBecauseOfRules = rule.GetColor();
+                    }
+                    else if (rule.GetColor().Item2 == toApplyBecauseOfRules.Item2 && System.Diagnostics.Debugger.IsAttached)
+                    {
+                        //If the priority is the same, there are to rules for different conditions which have the same priority.
+                        //This should be avoided, even if the result will be the same later when ToothPart.Color gets applied
+                        throw new Exception($"Please make sure you don't have equal priorities for the same property!");
+                    }
+                }
+            }
+
+            // Only the diffuse colour is set; other material colours of the nerve stay unchanged.
+            administrationItem.diffuseColor = toApplyBecauseOfRules.Item1;
+        }
+    }
+}

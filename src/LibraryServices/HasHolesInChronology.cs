@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace EvreNor.LibraryServices
+{
+    /// <summary>
+    /// Inconsistency listing the places between 1 and the highest used place that no step occupies.
+    /// </summary>
+    public class HasHolesInChronology : ProtocolStepsInconsistencyBase<uint>
+    {
+        public HasHolesInChronology(List<uint> itemsOfInterest) : base(itemsOfInterest)
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace EvreNor.Mellavik;
+
+/// <summary>
+/// Class holding a labial control polygon
+/// </summary>
+public class MellavikLabial
+{
+    /// <summary>
+    /// Null if "points" is absent. Otherwise the list keeps the JSON order.
+    /// </summary>
+    [JsonProperty("points")]
+    public List<MellavikPointWithTranslation> Points;
+}

@@ -1,0 +1,11 @@
+namespace EvreNor
+{
+    public enum ModelBuilderNextStepSelection
+    {
+        /// <summary>
+        /// Quick is zero, so an unset selection reads as Quick.
+        /// </summary>
+        Quick = 0,
+        Custom = 1,
+    }
+}

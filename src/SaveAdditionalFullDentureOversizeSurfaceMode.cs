@@ -1,0 +1,12 @@
+namespace EvreNor
+{
+    public enum SaveAdditionalFullDentureOversizeSurfaceMode
+    {
+        /// <summary>
+        /// Zero defers to the default, and the sign selects off or on.
+        /// </summary>
+        Disabled = -1,
+        Default = 0,
+        Enabled = 1,
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI;
+
+/// <summary>
+/// Encapsulates results of loading data from individual scanner files.
+/// </summary>
+public struct ScanDataLoadResult
+{
+    public ScannerProgramVersion ScannerProgramVersion;
+    /// <summary>
+    /// Copies of this struct share these list references, so images added through one copy appear
+    /// in all copies.
+    /// </summary>
+    public IList<ImagePair> UpperJawImages;
+    public IList<ImagePair> LowerJawImages;
+    public IReadOnlyList<double> RadialDistortionCoefficients;
+    public IReadOnlyList<double> TangentialDistortionCoefficients;
+}

@@ -1,0 +1,15 @@
+namespace EvreNor
+{
+    public enum ThimbleCrownDesignMode
+    {
+        // NOTE: When we add more Setting Modes, also add them in ThimbleCrownDesignTemplateService.SearchThimbleCrownDesignConstructionTemplatesAsync as Filter to search for all possible implementations
+        Prohibited = -1,
+        Default = 0,
+        ExpertMode = 1,
+        Wizard = 2,
+        /// <summary>
+        /// WizardRequired is the strictest value, and Prohibited is the only negative one.
+        /// </summary>
+        WizardRequired = 3,
+    }
+}

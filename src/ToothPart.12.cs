@@ -1,0 +1,7 @@
+using DentalBaseDotNet;
+
+namespace EvreNor;
+
+public partial class ToothPart : ViewerObject
+{
+}
