@@ -1,0 +1,9 @@
+// Part G. Missing class of this assembly.
+namespace EvreNor;
+
+public partial class BlacklistedLibraryInformationItem
+{
+    public partial class LibraryTypes
+    {
+    }
+}

@@ -1,0 +1,9 @@
+// Part G. Missing class of this assembly.
+namespace EvreNor.ImplantProperties;
+
+public partial class FileValidationCache
+{
+    public partial class FileValidationCacheEntry
+    {
+    }
+}

@@ -1,0 +1,6 @@
+// Part G. Missing class of this assembly.
+namespace EvreNor.ImplantProperties;
+
+public partial class FileValidationCache
+{
+}

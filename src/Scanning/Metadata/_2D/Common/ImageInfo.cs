@@ -1,0 +1,6 @@
+// Part G. Missing class of this assembly.
+namespace EvreNor.Scanning.Metadata._2D.Common;
+
+public partial class ImageInfo
+{
+}

@@ -1,0 +1,6 @@
+// Part G. Missing class of this assembly.
+namespace EvreNor.SurgicalGuide;
+
+public partial class ProtocolStep
+{
+}

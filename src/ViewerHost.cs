@@ -1,0 +1,6 @@
+// Part G. Missing class of this assembly.
+namespace EvreNor;
+
+public partial class ViewerHost
+{
+}

@@ -1,0 +1,6 @@
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.ICloudStorageUploadRequestFileCollector.
+namespace DentalConfig.CloudStorage;
+
+public partial interface ICloudStorageUploadRequestFileCollector
+{
+}

@@ -1,0 +1,6 @@
+// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Crypto.GenericInfoSignatureBase.
+namespace DentalConfig.Crypto;
+
+public partial class GenericInfoSignatureBase
+{
+}

@@ -1,0 +1,6 @@
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.IColorProvider.
+namespace DentalConfig;
+
+public partial interface IColorProvider
+{
+}

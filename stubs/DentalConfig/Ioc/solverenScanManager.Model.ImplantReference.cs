@@ -1,0 +1,12 @@
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager+Model+ImplantReference.
+namespace DentalConfig.Ioc;
+
+public partial class solverenScanManager
+{
+    public partial class Model
+    {
+        public partial class ImplantReference
+        {
+        }
+    }
+}

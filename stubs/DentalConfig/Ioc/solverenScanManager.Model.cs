@@ -1,0 +1,9 @@
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager+Model.
+namespace DentalConfig.Ioc;
+
+public partial class solverenScanManager
+{
+    public partial class Model
+    {
+    }
+}

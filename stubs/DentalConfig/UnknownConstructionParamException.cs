@@ -1,0 +1,6 @@
+// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.UnknownConstructionParamException.
+namespace DentalConfig;
+
+public partial class UnknownConstructionParamException : Exception
+{
+}

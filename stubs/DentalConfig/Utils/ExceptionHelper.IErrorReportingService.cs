@@ -1,0 +1,9 @@
+// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ExceptionHelper+IErrorReportingService.
+namespace DentalConfig.Utils;
+
+public partial class ExceptionHelper
+{
+    public partial interface IErrorReportingService
+    {
+    }
+}
