@@ -100,9 +100,9 @@ namespace EvreNor
 
         public double RotateAbutmentsToImplantLibraryPostRotationAngleZ = Config.ApplicationSettings.RotateAbutmentsToImplantLibraryPostRotationAngleZ;
 
-        public int RotateRestorationsToLongestAxis = Config.ApplicationSettings.RotateRestorationsToLongestAxis;
+        public int RotateRestorationsToLongestAxis = (int)Config.ApplicationSettings.RotateRestorationsToLongestAxis;
 
-        public int RotateRestorationsToDentalMidline = Config.ApplicationSettings.RotateRestorationsToDentalMidline;
+        public int RotateRestorationsToDentalMidline = (int)Config.ApplicationSettings.RotateRestorationsToDentalMidline;
 
         public bool RotateRestorationsToZAxisUndoScanDataOrientationIfDisabled = Config.ApplicationSettings.RotateRestorationsToZAxisUndoScanDataOrientationIfDisabled;
 

@@ -1,6 +1,47 @@
-// Part G. Missing class of this assembly.
+// Part G. Bar profile whose outline is drawn by a plugin type (implementing BarProfilePluginInterface) named in the profile file.
+using System.Xml.Serialization;
+
 namespace EvreNor;
 
-public partial class BarProfilePlugin
+[Serializable]
+public partial class BarProfilePlugin : BarProfileConfigurable
 {
+    [NonSerialized, XmlIgnore]
+    private BarProfilePluginInterface _plugin;
+
+    protected BarProfilePlugin() { }
+
+    public BarProfilePlugin(string displayName, string pluginTypeName) : base(displayName)
+    {
+        PluginTypeName = pluginTypeName;
+    }
+
+    // Assembly-qualified (or assembly-local) name of the type that draws the outline.
+    [XmlAttribute]
+    public string PluginTypeName { get; set; }
+
+    [XmlIgnore]
+    public BarProfilePluginInterface Plugin
+    {
+        get
+        {
+            if (_plugin == null && !string.IsNullOrWhiteSpace(PluginTypeName))
+            {
+                var type = Type.GetType(PluginTypeName, false)
+                           ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(PluginTypeName, false)).FirstOrDefault(t => t != null);
+                if (type != null && typeof(BarProfilePluginInterface).IsAssignableFrom(type))
+                    _plugin = (BarProfilePluginInterface)Activator.CreateInstance(type);
+            }
+            return _plugin;
+        }
+        set => _plugin = value;
+    }
+
+    public override void UpdatePath()
+    {
+        var plugin = Plugin;
+        if (plugin == null)
+            throw new InvalidOperationException("Bar profile plugin '" + PluginTypeName + "' could not be loaded.");
+        plugin.UpdatePath(this);
+    }
 }

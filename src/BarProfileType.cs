@@ -12,5 +12,6 @@ public enum BarProfileType
     Bolt = 4,
     Rider = 8,
     Attachment = 16,
-    AttachmentToSubtract = 32
+    AttachmentToSubtract = 32,
+    Standard = Bar,
 }

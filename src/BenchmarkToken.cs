@@ -1,6 +1,29 @@
-// Part G. Missing class of this assembly.
+// Part G. Times a scope (using block) and writes its duration to the trace when it ends.
+using System.Diagnostics;
+
 namespace EvreNor;
 
-public partial class BenchmarkToken
+public sealed partial class BenchmarkToken : IDisposable
 {
+    private readonly Stopwatch _stopwatch;
+    private bool _disposed;
+
+    public BenchmarkToken(string name)
+    {
+        Name = name;
+        _stopwatch = Stopwatch.StartNew();
+    }
+
+    public string Name { get; }
+
+    public TimeSpan Elapsed => _stopwatch.Elapsed;
+
+    public void Dispose()
+    {
+        if (_disposed)
+            return;
+        _disposed = true;
+        _stopwatch.Stop();
+        Trace.WriteLine("Benchmark " + Name + ": " + _stopwatch.Elapsed.TotalMilliseconds.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " ms");
+    }
 }

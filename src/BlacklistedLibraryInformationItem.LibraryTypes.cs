@@ -1,9 +1,18 @@
-// Part G. Missing class of this assembly.
+// Part G. Kind of library reported in a BlacklistedLibraryInformationItem.
 namespace EvreNor;
 
 public partial class BlacklistedLibraryInformationItem
 {
-    public partial class LibraryTypes
+    public enum LibraryTypes
     {
+        Abutment,
+        Implant,
+        StockAbutment,
+        ModelAnalog,
+        PostAndCore,
+        Sleeve,
+        Fixation,
+        SurgicalKit,
+        DrillProtocol,
     }
 }

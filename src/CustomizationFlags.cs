@@ -1,6 +1,11 @@
-// Part G. Missing class of this assembly.
+// Part G. Bits of BarProfileXY.CustomizationDisabledFlags (FixLeft 1, FixRight 2, FixTop 4, FixBottom 8).
 namespace EvreNor;
 
-public partial class CustomizationFlags
+public static partial class CustomizationFlags
 {
+    public const int Left = 1;
+    public const int Right = 2;
+    public const int Top = 4;
+    public const int Bottom = 8;
+    public const int AllSides = Left | Right | Top;
 }

@@ -39,5 +39,11 @@ namespace EvreNor
         /// The extrusion should be preferred and override the ChairSide or lab settings.
         /// </summary>
         Enforce = 2,
+        AutomaticOcclusalPlaneAlignmentOnIncisalEdges = 10,
+        AutomaticAxisOcclusalAlignmentInDirectionOfIncisalEdges = 11,
+        AutomaticAxisOcclusalAlignmentInDirectionOfLabialPlane = 12,
+        ProsthesisMeshLocatorOnIncisalEdges = 13,
+        ProsthesisPlatformSupportLocatorOnMedianMarginalRidge = 14,
+        ProsthesisPlatformSupportLocatorOnIncisalEdges = 15,
     }
 }

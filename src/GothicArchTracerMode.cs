@@ -12,5 +12,7 @@ namespace EvreNor
         Default = 0,
         EnabledByDefault = 1,
         Enforced = 2,
+        GothicArchTracerDisabledForceAlways = -3,
+        GothicArchTracerEnabledForceAlways = 3,
     }
 }

@@ -129,10 +129,10 @@ namespace EvreNor
         [IncludeInFileSignatures(5)]
         [IsDesignConstraint]
         [IsNonPhysicalPart]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
-        [IsRegulatoryRequirement(ImplantLibraryType.StockAbutment, "FDA", IsRequiredIfStockAbutmentSupportExists)]
-        [IsRegulatoryRequirement(ImplantLibraryType.StockAbutment, "FDA_AG", IsRequiredIfStockAbutmentSupportExists)]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.StockAbutment, "FDA", IsRequiredIfStockAbutmentSupportExists)]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.StockAbutment, "FDA_AG", IsRequiredIfStockAbutmentSupportExists)]
         public string MinimumThicknessFilename;
 
 
@@ -328,40 +328,40 @@ namespace EvreNor
 
         [IncludeInSignature(typeof(InfoSignatureV2))]
         [IsDesignConstraint]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
         public MinMaxDoubleNullable? HeightAbutmentLimit = null;
 
 
 
         [IncludeInSignature(typeof(InfoSignatureV2))]
         [IsDesignConstraint]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
         public MinMaxDoubleNullable? HeightAbutmentPostLimit = null;
 
 
 
         [IncludeInSignature(typeof(InfoSignatureV2))]
         [IsDesignConstraint]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
         public MinMaxDoubleNullable? GingivalMarginDiameterLimit = null;
 
 
 
         [IncludeInSignature(typeof(InfoSignatureV2))]
         [IsDesignConstraint]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
         public MinMaxDoubleNullable? GingivalMarginHeightLimit = null;
 
 
 
         [IncludeInSignature(typeof(InfoSignatureV2))]
         [IsDesignConstraint]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
-        [IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA")]
+        [LibraryServices.IsRegulatoryRequirement(ImplantLibraryType.CADProsthetic, "FDA_AG")]
         public MinMaxDoubleNullable? AngulationAbutmentLimit = null;
 
 

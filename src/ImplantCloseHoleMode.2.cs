@@ -21,5 +21,6 @@ namespace EvreNor
         ForceCloseHolesMode1WithAdditionalScrewChannelMesh = 11,
         ForceCloseHolesMode2WithAdditionalScrewChannelMesh = 12,
         ForceCloseHolesMode3WithAdditionalScrewChannelMesh = 13,
+        ForceCloseHolesMode2WithoutAdditionalScrewChannelMesh = ForceCloseHolesMode2,
     }
 }

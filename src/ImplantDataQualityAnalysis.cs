@@ -3,6 +3,7 @@ using DentalConfig;
 using DentalConfig.GenericLibrary;
 using DentalConfig.TypeExtensions;
 using EvreNor.ImplantProperties;
+using NotEncryptedIfDummy = DentalConfig.TypeExtensions.NotEncryptedIfDummyAttribute;
 using EvreNor.LibraryPartInfoNS;
 using EvreNor.NerveTubeLibrary;
 using EvreNor.SurgicalGuide;

@@ -15,5 +15,7 @@ namespace EvreNor
         Fixation = 7,
         SurgicalKit = 8,
         DrillProtocol = 9,
+        ImplantAbutments = CADProsthetic,
+        AbutmentInterface = CADProsthetic,
     }
 }

@@ -1,6 +1,17 @@
-// Part G. Missing class of this assembly.
+// Part G. Old and new implant planning data of a jaw's ImplantPlanningDataChanged event.
+using DentalBaseDotNet;
+
 namespace EvreNor;
 
-public partial class ImplantPlanningDataEventArgs
+public partial class ImplantPlanningDataEventArgs : EventArgs
 {
+    public ImplantPlanningDataEventArgs(ImplantPlanningData oldData, ImplantPlanningData newData)
+    {
+        OldData = oldData;
+        NewData = newData;
+    }
+
+    public ImplantPlanningData OldData { get; }
+
+    public ImplantPlanningData NewData { get; }
 }

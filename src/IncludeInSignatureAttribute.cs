@@ -29,6 +29,7 @@ namespace EvreNor
             Default = 0,
             AlwaysUseRootValue_ExceptForV3OrAbove = 1,
             UseRootKeywordFromXMLFile = 2,
+            NormalValue = Default,
         }
 
         public Type SignatureVersion;

@@ -1183,7 +1183,9 @@ namespace EvreNor
                 Additive,
                 AdditiveOmittingCavities,
                 AdditiveInsideCavities,
-                Subtractive
+                Subtractive,
+                Embed,
+                EmbedNegative,
             }
 
             [XmlElement(typeof(MeshFile), ElementName = "MeshFile")]

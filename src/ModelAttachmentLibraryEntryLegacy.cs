@@ -65,7 +65,8 @@ namespace EvreNor {
                 /// of the number carries that distinction.
                 /// </summary>
                 LocalPlaneNormal  = -1,
-                GlobalPlaneNormal = -2
+                GlobalPlaneNormal = -2,
+                None = Ignore,
             }
         }
 

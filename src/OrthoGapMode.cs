@@ -12,5 +12,6 @@ namespace EvreNor
         CloseGap = 1,
         KeepSpace = 2,
         OpenGap = 3,
+        UseSystemConfig = -1,
     }
 }

@@ -3,6 +3,7 @@ using DentalConfig.Services.FileSystem;
 using DentalConfig.Services.UI;
 using DentalConfig.Utils.Benchmarks;
 using EvreNor.LibraryPartInfoNS;
+using EvreNor.LibraryServices;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Concurrent;
 using static DentalConfig.Utils.ExceptionHelper;

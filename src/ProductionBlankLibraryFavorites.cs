@@ -1,4 +1,4 @@
-using EvreNor.ProjectFileXML;
+using ProjectFileXML;
 using DentalConfig.CustomerUserSettings;
 
 namespace EvreNor {

@@ -1,11 +1,14 @@
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.Utils;
+using EvreNor.LibraryServices;
 
 namespace EvreNor;
 
 public partial class ProstheticComponentTypeService : IProstheticComponentTypeService
 {
+    public static IProstheticComponentTypeService DefaultInstance { get; } = new ProstheticComponentTypeService();
+
     /// <summary>
     /// Categorize checks these in listed order, and the first true selector wins.
     /// </summary>

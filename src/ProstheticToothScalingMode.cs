@@ -9,6 +9,7 @@ namespace EvreNor
         /// Optional (2) ranks above Always (1) numerically, so never treat a larger value as
         /// stronger.
         /// </summary>
-        Optional = 2
+        Optional = 2,
+        Undefined = -2,
     }
 }

@@ -106,5 +106,8 @@ namespace EvreNor
         DataLabelingImplant = 74,
         SmilePlanningPontic = 75,
         PreviouslyReconstructedTooth = 76,
+        Invalid = -2,
+        None = -3,
+        Normal = -4,
     }
 }

@@ -1,6 +1,64 @@
-// Part G. Missing class of this assembly.
+// Part G. A list of reconstruction types, plus the named groups of reconstruction types the program works with.
+using R = EvreNor.ReconstructionType;
+
 namespace EvreNor;
 
-public partial class ReconstructionTypeCollection
+[Serializable]
+public partial class ReconstructionTypeCollection : List<ReconstructionType>
 {
+    public ReconstructionTypeCollection() { }
+
+    public ReconstructionTypeCollection(params ReconstructionType[] types) : base(types ?? Array.Empty<ReconstructionType>()) { }
+
+    public ReconstructionTypeCollection(IEnumerable<ReconstructionType> types) : base(types ?? Enumerable.Empty<ReconstructionType>()) { }
+
+    public ReconstructionTypeCollection Join(IEnumerable<ReconstructionType> other)
+    {
+        var result = new ReconstructionTypeCollection(this);
+        if (other != null)
+            foreach (var t in other)
+                if (!result.Contains(t))
+                    result.Add(t);
+        return result;
+    }
+
+    public ReconstructionTypeCollection Join(params ReconstructionType[] other) => Join((IEnumerable<ReconstructionType>)other);
+
+    public ReconstructionTypeCollection Minus(IEnumerable<ReconstructionType> other)
+    {
+        var remove = new HashSet<ReconstructionType>(other ?? Enumerable.Empty<ReconstructionType>());
+        return new ReconstructionTypeCollection(this.Where(t => !remove.Contains(t)));
+    }
+
+    public override string ToString() => string.Join(", ", this);
+
+    private static ReconstructionTypeCollection C(params ReconstructionType[] types) => new ReconstructionTypeCollection(types.Distinct());
+
+    // Each call returns a fresh copy, so callers may change what they get.
+    public static ReconstructionTypeCollection HealthyToothOrPreviouslyReconstructedTooth => C(R.HealthyTooth, R.PreviouslyReconstructedTooth);
+
+    public static ReconstructionTypeCollection TeethWithoutReconstruction => C(R.UnknownDueToParseError, R.Undefined, R.HealthyTooth, R.Antagonist, R.PreviouslyReconstructedTooth,
+        R.BrokenTooth, R.DecayedTooth, R.Preparation, R.ModelHealthy_Legacy, R.ModelStump_Legacy, R.DataLabelingOnlayPreparation, R.DataLabelingOverlayPreparation,
+        R.DataLabelingInlayPreparation, R.DataLabelingVeneerPreparation, R.DataLabelingImplant, R.ImplantPlanningTooth);
+
+    public static ReconstructionTypeCollection TeethMissingOrWithoutReconstruction => TeethWithoutReconstruction.Join(R.MissingTooth, R.ModelMissing_Legacy, R.NestingOnly);
+
+    public static ReconstructionTypeCollection TeethWithReconstructions => new ReconstructionTypeCollection(
+        Enum.GetValues(typeof(ReconstructionType)).Cast<ReconstructionType>().Distinct()
+            .Where(t => t >= 0 && !TeethMissingOrWithoutReconstruction.Contains(t) && !t.ToString().Contains("_INTERNAL_PLACEHOLDER")));
+
+    public static ReconstructionTypeCollection Pontics => C(R.AnatomicPontic, R.ReducedPontic, R.OverpressPontic, R.PreManufacturedPontic, R.PreManufacturedPonticFramework,
+        R.HybridPontic, R.WaxupPontic, R.ProvisionalPontic, R.SmilePlanningPontic);
+
+    public static ReconstructionTypeCollection Waxups => C(R.AnatomicWaxup, R.ReducedWaxup, R.WaxupPontic, R.WaxupSecondary);
+
+    public static ReconstructionTypeCollection Telescopes => C(R.PrimaryTelescope, R.SecondaryTelescope);
+
+    public static ReconstructionTypeCollection Hybrid => C(R.HybridCrown, R.HybridPontic, R.HybridInlay);
+
+    // Types that can be joined to a neighbour by a connector.
+    public static ReconstructionTypeCollection ConnectorPossible => C(R.AnatomicCrown, R.Coping, R.OffsetCoping, R.AnatomicPontic, R.ReducedPontic, R.AnatomicInlay, R.ReducedInlay,
+        R.AnatomicWaxup, R.ReducedWaxup, R.WaxupPontic, R.OverpressCrown, R.OverpressPontic, R.OverpressInlay, R.OffsetInlay, R.PrettauBridge, R.PreManufacturedCrown,
+        R.PreManufacturedPontic, R.PreManufacturedCrownFramework, R.PreManufacturedPonticFramework, R.PreManufacturedBridge, R.HybridCrown, R.HybridPontic, R.HybridInlay,
+        R.TorontoBridge, R.Veneer, R.ProvisionalCrown, R.ProvisionalPontic, R.OffsetSubstructure, R.OverlayCrown, R.MockupTooth);
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using DentalGUIHelper;
 using Newtonsoft.Json;
 using System.Reflection;
 
@@ -418,6 +419,101 @@ namespace EvreNor
             return new IntPtr(0);
         }
 
+        /// <summary>
+        /// Returns true when the wheel was handed to a scene, null when the pointer is over another
+        /// window with no matching visible scene, and false otherwise. The modifier-slider path
+        /// also returns false, so the caller's base handling still runs after a slider was moved.
+        /// </summary>
+        private bool? Scene_MouseWheelHandler(object sender, MouseEventArgs e, bool eMouseCoordsAreInScreenCoordinates)
+        {
+            if (e != null && e.Delta != 0)
+            {
+                if (sender == this && !IsUsingD3DInterop)
+                {
+                    var mouseCoordsInScreenSpace = eMouseCoordsAreInScreenCoordinates ? e.Location : PointToScreen(e.Location);
+                    var mouseCoordsInClientSpace = eMouseCoordsAreInScreenCoordinates ? PointToClient(e.Location) : e.Location;
+                    var windowHandle = WindowFromPoint(new POINT(mouseCoordsInScreenSpace.X, mouseCoordsInScreenSpace.Y));
+                    // WindowFromPoint returns zero when no window is found. Either that or a
+                    // different window under the pointer means this scene is not the wheel target.
+                    if (windowHandle.ToInt64() == 0L || windowHandle != Handle)
+                    {
+                        // redirect
+                        try
+                        {
+                            var sceneOther = LastSceneWithMouse;
+                            // Redirects only to the last scene that had the mouse, and only if it
+                            // owns exactly the window under the pointer.
+                            if (sceneOther != null && this != sceneOther && sceneOther.IsInitialized && sceneOther.Visible && sceneOther.Handle == windowHandle)
+                            {
+                                var mouseCoordsInOtherClientSpace = sceneOther.PointToClient(mouseCoordsInScreenSpace); // see https://msdn.microsoft.com/en-us/library/windows/desktop/ms633547(v=vs.85).aspx
+                                // Client-space bounds are half-open. With a width of 800, x must
+                                // lie between 0 and 799.
+                                if (mouseCoordsInOtherClientSpace.X >= 0 && mouseCoordsInOtherClientSpace.Y >= 0 && mouseCoordsInOtherClientSpace.X < sceneOther.Width && mouseCoordsInOtherClientSpace.Y < sceneOther.Height)
+                                {
+                                    if (!sceneOther.IsForegroundWindowAndWillReceiveMouseEventsDirectly)
+                                    {
+                                        sceneOther.Focus();
+                                        // The sender stays this scene, so in the other scene the
+                                        // redirect branch is skipped (sender is not that scene)
+                                        // and the wheel reaches its modifier-slider and base
+                                        // handling.
+                                        LastSceneWithMouse.ViewerDotNet_MouseWheel(sender, e);
+                                    }
+                                    return true;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // When CustomerID is 0 the exception propagates; otherwise it is
+                            // swallowed and null is returned.
+                            if (CustomerID == 0) throw;
+                        }
+                        return default(bool?); // we failed to find any good candidate
+                    }
+                    else if (IsInitialized && !IsForegroundWindowAndWillReceiveMouseEventsDirectly)
+                    {
+                        Focus();
+                        base.ViewerDotNet_MouseWheel(sender, e);
+                        return true;
+                    }
+
+                }
+                try
+                {
+                    // Each modifier test masks out only the other key. Control+Shift makes both
+                    // true, but any Alt makes both false, so no slider is used then.
+                    bool controlPressed = (System.Windows.Forms.Control.ModifierKeys & ~System.Windows.Forms.Keys.Shift) == System.Windows.Forms.Keys.Control;
+                    bool shiftPressed = (System.Windows.Forms.Control.ModifierKeys & ~System.Windows.Forms.Keys.Control) == System.Windows.Forms.Keys.Shift;
+
+                    if (controlPressed || shiftPressed)
+                    {
+                        IValueSlider cntrlOrShiftSlider = null;
+                        if (controlPressed && shiftPressed)
+                        {
+                            cntrlOrShiftSlider = MouseWheelControlAndShiftSlider;
+                            if (cntrlOrShiftSlider == null)
+                                cntrlOrShiftSlider = MouseWheelControlSlider; // sometimes a focused control takes away the first mouse wheel event from this scene, so if we have focus weirdness, favour the simpler control slider and accept non-functional shift+control slider
+                        }
+                        else if (controlPressed)
+                        {
+                            cntrlOrShiftSlider = MouseWheelControlSlider;
+                        }
+                        else if (shiftPressed)
+                        {
+                            cntrlOrShiftSlider = MouseWheelShiftSlider;
+                        }
+                        if (cntrlOrShiftSlider != null && cntrlOrShiftSlider.IsSliderVisibleForMouseWheelScrolling)
+                            cntrlOrShiftSlider.DoMouseWheelEvent(e.Delta, false);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorReporting.HandleException(ex, true); // crash safe
+                }
+            }
+            return false;
+        }
         public override void ViewerDotNet_MouseWheel(object sender, MouseEventArgs e)
         {
             // A null result counts as handled, so the base wheel handling runs only on an explicit

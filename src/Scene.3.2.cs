@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using DentalConfig;
 using DentalBaseDotNet;
 using static DentalBaseDotNet.Viewer;
-using static DentalConfig.Config;
 
 namespace EvreNor {
     public partial class Scene : Viewer, IScene, IPartialViewerNativeSupplements

@@ -379,7 +379,7 @@ namespace EvreNor
             if (Viewer.CustomerDisableOutputWriting)
                 return RetVal.CUSTOMER_DISABLES_SAVING;
 
-            SaveFileDialog fileOpenDialog = new SaveFileDialog();
+            DentalGUIHelper.SaveFileDialog fileOpenDialog = new DentalGUIHelper.SaveFileDialog();
             foreach (var customPlaceDir in LastKnownCustomPlaceDirs)
                 fileOpenDialog.CustomPlaces.Add(customPlaceDir);
             try

@@ -210,6 +210,8 @@ namespace EvreNor
                     RaisePropertyChanged("SupplierIconFilename");
                 }
             }
+            [XmlIgnore]
+            public bool SupplierIconFilenameSpecified => !string.IsNullOrWhiteSpace(this._supplierIconFilename);
             /// <summary>
             /// Preview and supplier icons share this cache, keyed by absolute path, so a file used
             /// for both is decoded only once.

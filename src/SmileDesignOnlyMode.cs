@@ -8,5 +8,7 @@ namespace EvreNor
         Disabled = -1,
         Default = 0,
         Enabled = 1,
+        Inform = 2,
+        DisableMethod = 3,
     }
 }

@@ -394,31 +394,6 @@ namespace EvreNor
 		}
 
 		/// <summary>
-		/// The token is a struct, so it holds a snapshot of the raw fields, including NaN or zero
-		/// values, and not the computed getters.
-		/// </summary>
-		public struct ToothAxisBackupToken
-		{
-			public Vec3 AxisInsertion;
-			public Vec3 AxisTelescope;
-			public Vec3 AxisHybridCrownBottom;
-			public Vec3 AxisEndoCrownPost;
-			public Vec3 AxisAbutmentTop;
-			public Vec3? EstimatedAxisMesial;
-			public Vec3? EstimatedCenter;
-
-			public bool IsSomethingDifferent(ToothAxisBackupToken b)
-			{
-				return AxisInsertion != b.AxisInsertion
-					|| AxisTelescope != b.AxisTelescope
-					|| AxisHybridCrownBottom != b.AxisHybridCrownBottom
-					|| AxisEndoCrownPost != b.AxisEndoCrownPost
-					|| AxisAbutmentTop != b.AxisAbutmentTop
-					|| EstimatedAxisMesial != b.EstimatedAxisMesial
-					|| EstimatedCenter != b.EstimatedCenter;
-			}
-		}
-		/// <summary>
 		/// can not raise OnToothAxesChanged, while using this, because cancel button should not trigger changes.
 		/// </summary>
 		public Tooth.ToothAxisBackupToken ToothAxisBackupGenerateToken()

@@ -23,5 +23,6 @@ namespace EvreNor
         /// Bit 6 (64) asks for a later rebuild of the group trees and UIs, not an immediate one.
         /// </summary>
         RebuildAllGroupTreesAndUIsSoon = (1L << 6),
+        PartTermsUpdatedEncapsulatedPartsToothNumber = (1L << 7),
     }
 }

@@ -7,6 +7,8 @@ using System.Drawing;
 using System.IO;
 using System.Diagnostics;
 using System.Xml.Serialization;
+using welnodor.Maintenance;
+using DentalConfig.Utils;
 
 namespace EvreNor
 {

@@ -1,6 +1,21 @@
-// Part G. Missing class of this assembly.
+// Part G. WPF host for a viewer control; says whether the viewer renders through Direct3D interop (D3DImage) or a hosted window.
+using System.Windows.Controls;
+
 namespace EvreNor;
 
-public partial class ViewerHost
+public partial class ViewerHost : ContentControl
 {
+    public ViewerHost(bool useD3DInterop)
+    {
+        UseD3DInterop = useD3DInterop;
+        Focusable = true;
+    }
+
+    public bool UseD3DInterop { get; }
+
+    public object Viewer
+    {
+        get => Content;
+        set => Content = value;
+    }
 }

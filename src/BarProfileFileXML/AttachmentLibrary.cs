@@ -16,7 +16,7 @@ using DentalConfig.CommonNative;
 using DentalBaseDotNet;
 using Welnodor.ModelData;
 using BarProfileFileXML;
-using EvreNor.Config;
+using static EvreNor.Config;
 
 
 namespace BarProfileFileXML

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using DentalConfig;
 using DentalConfig.Utils;
-using EvreNor.Config;
+using static EvreNor.Config;
 using DentalGUIHelper;
 using System.Windows;
 using System.Linq;

@@ -17,6 +17,7 @@ using DentalConfig.GenericLibrary;
 using EvreNor.ConfigWrapper;
 using EvreNor.ImplantDataIO;
 using welnodor;
+using EvreNor.SurgicalGuide;
 
 namespace EvreNor.LibraryPartInfoNS
 {

@@ -54,7 +54,7 @@ namespace EvreNor.LibraryServices
         internal IUIMessagingService UIMessagingService { get; set; } = new UIWindowsMessagingService();
 
         internal IProstheticComponentTypeService ProstheticComponentTypeService { get; set; }
-            = EvreNor.LibraryServices.ProstheticComponentTypeService.DefaultInstance;
+            = EvreNor.ProstheticComponentTypeService.DefaultInstance;
 
         internal ITiBaseLibraryPartGenerationService TiBaseLibraryPartGenerationService { get; set; }
             = EvreNor.LibraryServices.TiBaseLibraryPartGenerationService.DefaultInstance;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+using EvreNor.SurgicalGuide;
+
 namespace EvreNor.LibraryServices
 {
     /// <summary>

@@ -5,11 +5,8 @@ namespace EvreNor.LibraryServices;
 
 public interface IPartInfoService
 {
-    /// <summary>
-    /// Readers and writers of this preview part number cache must use this exact key, so renaming
-    /// it splits the cache.
-    /// </summary>
-    public const string PreviewPartNumberCacheKey = "IPartInfoService.PreviewPartNumberCache";
+    // Key of the preview part number cache: "IPartInfoService.PreviewPartNumberCache". Readers and writers
+    // must use this exact key, so renaming it splits the cache. (Not a constant here: on net48 an interface cannot hold one.)
 
     IReadOnlyDictionary<ToothPartType, PartInfo> GetPartInfos(ImplantConfig config);
     IEnumerable<string> GetAllCachedPartNumbersFor(ImplantConfig config, IReadOnlyCollection<ToothPartType> toothPartTypes);

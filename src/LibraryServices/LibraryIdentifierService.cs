@@ -1,6 +1,6 @@
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalConfig.Utils.FileUtils;
+using static DentalConfig.Utils.FileUtils;
 using EnumerableExtensions;
 using System;
 using System.Collections.Generic;

@@ -14,7 +14,7 @@ namespace EvreNor.LibraryServices {
   /// </summary>
   public class TiBaseLibraryPartGenerationService : ITiBaseLibraryPartGenerationService {
     internal IProstheticComponentTypeService ProstheticComponentTypeService { get; set; }
-      = EvreNor.LibraryServices.ProstheticComponentTypeService.DefaultInstance;
+      = EvreNor.ProstheticComponentTypeService.DefaultInstance;
 
     private TiBaseLibraryPartGenerationService() { }
 

@@ -1,7 +1,7 @@
 using DentalBaseDotNet;
 using System.Collections.Generic;
 using System;
-using EvreNor.SmileDesign.ProportionGuideLibrary;
+using static EvreNor.SmileDesign.ProportionGuideLibrary;
 
 namespace ProjectFileXML
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using EvreNor;
 using System.Diagnostics;
-using EvreNor.Config;
+using static EvreNor.Config;
 using welnodor;
 namespace ProjectFileXML
 {

@@ -2,7 +2,7 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.GenericLibrary;
 using DentalConfig.LibraryAccessNS;
-using DentalConfig.Utils.FileUtils;
+using static DentalConfig.Utils.FileUtils;
 using welnodor;
 using welnodor.Config;
 using welnodor.DentalHelperDotNet.ImplantDataLibrary;
@@ -1420,7 +1420,7 @@ namespace EvreNor.SurgicalGuide
         /// Creates an object clone of type <see cref="LibraryEntryWithSignature"/> that has the same public properties set as this one.
         /// </summary>
         /// <returns>The clone.</returns>
-        public override object CloneDeep(TypeExtensions.ReflectionCache rcache = null)
+        public override object CloneDeep(DentalConfig.TypeExtensions.ReflectionCache rcache = null)
         {
             var clon = base.CloneDeep(rcache) as DrillHandle;
 

@@ -11,7 +11,7 @@ using DentalConfig.GenericLibrary;
 using DentalConfig.Ioc;
 using DentalConfig.TypeExtensions;
 using DentalConfig.Utils;
-using DentalConfig.Utils.FileUtils;
+using static DentalConfig.Utils.FileUtils;
 using EvreNor.LibraryPartInfoNS;
 using EvreNor.LibraryServices;
 using EnumerableExtensions;

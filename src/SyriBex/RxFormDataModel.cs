@@ -1,7 +1,6 @@
 using DentalConfig.JsonSerialization;
 using DentalConfig.RxForm;
 using DentalConfig.RxForm.JsonSerialization;
-using DentalConfig.RxForm.JsonSerialization.Model;
 using DentalConfig.Settings;
 using EvreNor.SyriBex.Model;
 using System;

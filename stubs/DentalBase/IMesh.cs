@@ -1,6 +1,6 @@
-// Part C. Stand-in for the maker's DentalBase assembly, type DentalBase.IMesh.
+// Part C. Stand-in for the maker's native DentalBase type DentalBase.IMesh: an opaque native object, only handled through pointers.
 namespace DentalBase;
 
-public partial interface IMesh
+public struct IMesh
 {
 }

@@ -1,6 +1,6 @@
-// Part C. Stand-in for the maker's DentalBase assembly, type DentalBase.MeshCurve.
+// Part C. Stand-in for the maker's native DentalBase type DentalBase.MeshCurve: an opaque native object, only handled through pointers.
 namespace DentalBase;
 
-public partial struct MeshCurve
+public struct MeshCurve
 {
 }

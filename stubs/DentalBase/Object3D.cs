@@ -1,6 +1,6 @@
-// Part C. Stand-in for the maker's DentalBase assembly, type DentalBase.Object3D.
+// Part C. Stand-in for the maker's native DentalBase type DentalBase.Object3D: an opaque native object, only handled through pointers.
 namespace DentalBase;
 
-public partial struct Object3D
+public struct Object3D
 {
 }

@@ -1,6 +1,6 @@
-// Part C. Stand-in for the maker's DentalBase assembly, type DentalBase.Viewer.
+// Part C. Stand-in for the maker's native DentalBase type DentalBase.Viewer: an opaque native object, only handled through pointers.
 namespace DentalBase;
 
-public partial struct Viewer
+public struct Viewer
 {
 }

@@ -1,6 +1,25 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.AsyncOperationWatchDog.
+// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.AsyncOperationWatchDog: cancellation and progress channel of a long operation.
 namespace DentalBaseDotNet;
 
 public partial class AsyncOperationWatchDog
 {
+    private volatile bool _cancel;
+
+    public AsyncOperationWatchDog() { }
+    public AsyncOperationWatchDog(CancellationToken token) { token.Register(Cancel); }
+
+    public bool CancellationPending => _cancel;
+    public void Cancel() => _cancel = true;
+    public void Reset() => _cancel = false;
+
+    public double Progress { get; private set; }
+    public string ProgressText { get; private set; }
+    public event Action<double, string> ProgressChanged;
+    public void ReportProgress(double fraction, string text = null)
+    {
+        Progress = fraction; ProgressText = text;
+        ProgressChanged?.Invoke(fraction, text);
+    }
+    // Throws UserBreakException when cancellation was requested.
+    public void ThrowIfCancellationPending() { if (_cancel) throw new UserBreakException(); }
 }

@@ -1,6 +1,12 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FreeformType.
+// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FreeformType: kinds of interactive free-form manipulation.
 namespace DentalBaseDotNet;
 
 public enum FreeformType
 {
+    NO_FREEFORM = 0, DisableFreeform = NO_FREEFORM,
+    DRAG_FREEFORM, DRAG_AXIS_FREEFORM, DRAG_AXIS_FREEFORM_PASSIVE, DragBounded,
+    TWIST_FREEFORM, TWIST_SINGLE_FINGER_FREEFORM, TWIST_TWO_FINGERS_FREEFORM,
+    SCALE_UNIFORM_FREEFORM, SCALE_NON_UNIFORM_FREEFORM, SMOOTH_FREEFORM, REMORPH_FREEFORM,
+    BRUSH_DRAW_ACTIVE, BRUSH_DRAW_PASSIVE, BRUSH_DRAW_STATIC, BRUSH_DRAW_OPPOSITE, BRUSH_DRAW_OPPOSITE_ACTIVE,
+    Line, Plane,
 }

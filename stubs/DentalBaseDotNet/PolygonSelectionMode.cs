@@ -3,4 +3,6 @@ namespace DentalBaseDotNet;
 
 public enum PolygonSelectionMode
 {
+    None = 0,
+    PositionQuad = 1,
 }

@@ -1,9 +1,10 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderEffectSmileDesignTooth+Calibration.
+// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderEffectSmileDesignTooth+Calibration: colour calibration of the smile design tooth render effect (kept as value).
 namespace DentalBaseDotNet;
 
 public partial class RenderEffectSmileDesignTooth
 {
-    public partial class Calibration
+    [Serializable]
+    public partial struct Calibration
     {
     }
 }

@@ -1,7 +1,7 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+OnAnimationPlayerFrameDelegate.
+// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnAnimationPlayerFrameDelegate.
 namespace DentalBaseDotNet;
 
 public partial class Viewer
 {
-    public delegate void OnAnimationPlayerFrameDelegate();
+    public delegate void OnAnimationPlayerFrameDelegate(Viewer viewer, int frameIndex);
 }

@@ -1,7 +1,7 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+OnSetRotationCenterBySimulatedMouseWheelDelegate.
+// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnSetRotationCenterBySimulatedMouseWheelDelegate.
 namespace DentalBaseDotNet;
 
 public partial class Viewer
 {
-    public delegate void OnSetRotationCenterBySimulatedMouseWheelDelegate();
+    public delegate void OnSetRotationCenterBySimulatedMouseWheelDelegate(Viewer viewer, Vec3 rotationCenter);
 }

@@ -1,7 +1,7 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+OnUpdatedContextMenusDisabledDelegate.
+// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnUpdatedContextMenusDisabledDelegate.
 namespace DentalBaseDotNet;
 
 public partial class Viewer
 {
-    public delegate void OnUpdatedContextMenusDisabledDelegate();
+    public delegate void OnUpdatedContextMenusDisabledDelegate(Viewer viewer, bool contextMenusDisabled);
 }

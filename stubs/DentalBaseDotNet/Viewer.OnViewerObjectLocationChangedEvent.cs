@@ -1,9 +1,7 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+OnViewerObjectLocationChangedEvent.
+// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnViewerObjectLocationChangedEvent (handler shape from src).
 namespace DentalBaseDotNet;
 
 public partial class Viewer
 {
-    public partial class OnViewerObjectLocationChangedEvent
-    {
-    }
+    public delegate void OnViewerObjectLocationChangedEvent(ViewerObject objThatChanged, Vec3 oldLocation);
 }

@@ -1,6 +1,27 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerMouseEventArgs.
+// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerMouseEventArgs: mouse event data plus the object part hit under the cursor.
+using System.Windows.Forms;
+
 namespace DentalBaseDotNet;
 
-public partial class ViewerMouseEventArgs
+public class ViewerMouseEventArgs : MouseEventArgs
 {
+    public ViewerMouseEventArgs(MouseButtons button, int clicks, int x, int y, int delta, ObjectPartInfo objectPartInfo)
+        : base(button, clicks, x, y, delta)
+    {
+        ObjectPartInfo = objectPartInfo;
+    }
+
+    public ViewerMouseEventArgs(MouseButtons button, int clicks, int x, int y, int delta, ObjectPartInfo objectPartInfo, ViewerObject viewerObject)
+        : this(button, clicks, x, y, delta, objectPartInfo)
+    {
+        ViewerObject = viewerObject;
+    }
+
+    public ViewerMouseEventArgs(MouseEventArgs e, ObjectPartInfo objectPartInfo)
+        : this(e?.Button ?? MouseButtons.None, e?.Clicks ?? 0, e?.X ?? 0, e?.Y ?? 0, e?.Delta ?? 0, objectPartInfo) { }
+
+    public ObjectPartInfo ObjectPartInfo { get; set; }
+    public ViewerObject ViewerObject { get; set; }
+    public bool IgnoreFurtherEvents { get; set; }
+    public ulong TimePointInMs { get; set; }
 }

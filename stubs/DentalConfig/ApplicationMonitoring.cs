@@ -1,6 +1,20 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ApplicationMonitoring.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ApplicationMonitoring: tells how long the user has been idle.
 namespace DentalConfig;
 
-public partial class ApplicationMonitoring
+public static partial class ApplicationMonitoring
 {
+    public sealed class IdleMonitor
+    {
+        private long _lastActivityTicks = DateTime.UtcNow.Ticks;
+
+        public DateTime LastUserActivityUtc => new DateTime(Interlocked.Read(ref _lastActivityTicks), DateTimeKind.Utc);
+
+        public TimeSpan IdleTime => DateTime.UtcNow - LastUserActivityUtc;
+
+        public bool IsIdleFor(TimeSpan span) => IdleTime >= span;
+
+        public void ForceUserUnidleNow() => Interlocked.Exchange(ref _lastActivityTicks, DateTime.UtcNow.Ticks);
+    }
+
+    public static IdleMonitor ApplicationIdleMonitor { get; } = new IdleMonitor();
 }

@@ -1,6 +1,7 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.DentalApps.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.DentalApps: the app mode a scene was saved in (src only stores it).
 namespace DentalConfig;
 
-public partial struct DentalApps
+public enum DentalApps
 {
+    None = 0,
 }

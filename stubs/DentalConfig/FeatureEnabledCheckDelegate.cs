@@ -1,6 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.FeatureEnabledCheckDelegate.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.FeatureEnabledCheckDelegate (the licence check the host installs; nothing here answers it).
 namespace DentalConfig;
 
-public partial class FeatureEnabledCheckDelegate
-{
-}
+public delegate bool FeatureEnabledCheckDelegate(string featureName, out DateTime? ExpiringDate);

@@ -1,4 +1,7 @@
-// Part C. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GetContextMenuStripContentEvent.
+// Part C. Stand-in for the maker's DentalConfig assembly, delegate DentalConfig.GetContextMenuStripContentEvent (signature from src handlers and the Viewer stand-in that raises it).
+using System.Windows.Forms;
+using DentalBaseDotNet;
+
 namespace DentalConfig;
 
-public delegate void GetContextMenuStripContentEvent();
+public delegate void GetContextMenuStripContentEvent(Viewer viewer, ToolStripItemCollection targetStrip, List<ViewerObject> vobjList);

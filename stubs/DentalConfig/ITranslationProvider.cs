@@ -3,4 +3,7 @@ namespace DentalConfig;
 
 public partial interface ITranslationProvider
 {
+    string this[string key] { get; }
+    bool TryTranslate(string key, ref string translation);
+    string StringFormat(string keyOrFormat, params object[] args);
 }

@@ -5,5 +5,8 @@ public partial class ModelBuilderEvreNorHelper
 {
     public enum ToProductionCoordinateSystemType
     {
+        InSceneCoordinates,
+        RelativeToBase,
+        RelatveToOriginalScans,
     }
 }

@@ -1,4 +1,7 @@
-// Part C. Stand-in for the maker's DentalConfig assembly, type DentalConfig.OnContextMenuBeforePerformLayoutEvent.
+// Part C. Stand-in for the maker's DentalConfig assembly, delegate DentalConfig.OnContextMenuBeforePerformLayoutEvent (signature from src handlers and the Viewer stand-in that raises it).
+using System.Windows.Forms;
+using DentalBaseDotNet;
+
 namespace DentalConfig;
 
-public delegate void OnContextMenuBeforePerformLayoutEvent();
+public delegate void OnContextMenuBeforePerformLayoutEvent(Viewer viewer, ToolStripItemCollection items);

@@ -1,4 +1,7 @@
-// Part C. Stand-in for the maker's DentalConfig assembly, type DentalConfig.OnCreateContextMenuEvent.
+// Part C. Stand-in for the maker's DentalConfig assembly, delegate DentalConfig.OnCreateContextMenuEvent (signature from src handlers and the Viewer stand-in that raises it).
+using System.Windows.Forms;
+using DentalBaseDotNet;
+
 namespace DentalConfig;
 
-public delegate void OnCreateContextMenuEvent();
+public delegate void OnCreateContextMenuEvent(Viewer viewer, ContextMenuStrip strip, List<ObjectPartInfo> objectsUnderCursor);

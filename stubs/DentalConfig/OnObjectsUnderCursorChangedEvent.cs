@@ -1,4 +1,7 @@
-// Part C. Stand-in for the maker's DentalConfig assembly, type DentalConfig.OnObjectsUnderCursorChangedEvent.
+// Part C. Stand-in for the maker's DentalConfig assembly, delegate DentalConfig.OnObjectsUnderCursorChangedEvent (signature from src handlers and the Viewer stand-in that raises it).
+using System.Windows.Forms;
+using DentalBaseDotNet;
+
 namespace DentalConfig;
 
-public delegate void OnObjectsUnderCursorChangedEvent();
+public delegate void OnObjectsUnderCursorChangedEvent(Viewer viewer, List<ObjectPartInfo> objectsUnderCursor);

@@ -1,4 +1,7 @@
-// Part C. Stand-in for the maker's DentalConfig assembly, type DentalConfig.OnViewerFreeformMovementBeginEventHandler.
+// Part C. Stand-in for the maker's DentalConfig assembly, delegate DentalConfig.OnViewerFreeformMovementBeginEventHandler (signature from src handlers and the Viewer stand-in that raises it).
+using System.Windows.Forms;
+using DentalBaseDotNet;
+
 namespace DentalConfig;
 
-public delegate void OnViewerFreeformMovementBeginEventHandler();
+public delegate void OnViewerFreeformMovementBeginEventHandler(ViewerObject vobj, ref bool cancelFreeform, ViewerObject vobjThatWasOriginallyMovedByMouseIfDifferent);

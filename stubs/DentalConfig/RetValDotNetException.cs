@@ -1,6 +1,19 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.RetValDotNetException.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.RetValDotNetException: a geometry-kernel call returned a failure code.
+using DentalBaseDotNet;
+
 namespace DentalConfig;
 
 public partial class RetValDotNetException : Exception
 {
+    public RetValDotNetException(RetVal retVal) : base("Operation failed: " + retVal)
+    {
+        RetVal = retVal;
+    }
+
+    public RetValDotNetException(RetVal retVal, string message) : base(message)
+    {
+        RetVal = retVal;
+    }
+
+    public RetVal RetVal { get; }
 }

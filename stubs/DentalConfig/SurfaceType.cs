@@ -1,6 +1,13 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.SurfaceType.
+// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.SurfaceType: surface kind stored per vertex of a designed part.
 namespace DentalConfig;
 
 public enum SurfaceType
 {
+    NONE = 0, UNKNOWN,
+    AnatomicCrown, AnatomicInlay, AnatomicPontic, ReducedPontic, Framework, InlaySupport, PrimaryTelescope,
+    ADJUSTED_BASE_BOTTOM, ADJUSTED_BASE_TOP, DENTURE_BASE_POCKETS, PT_PRIMARY_TOP_REFINE_INTAGLIO,
+    CLOSED_ABUTMENT_SCREWHOLE_INNERSURFACE, CLOSED_ABUTMENT_SCREWHOLE_OUTERSURFACE,
+    ADJUSTED_WARNING_GENERIC, ADJUSTED_WARNING_BONDING, ADJUSTED_WARNING_UNDERCUT, ADJUSTED_WARNING_EXPLORATION,
+    ADJUSTED_WARNING_ADDED_MEMBRANE, ADJUSTED_WARNING_ADDED_OCCLUSALSQUARELID, ADJUSTED_WARNING_ADDED_OCCLUSALRECESSFILL,
+    ADJUSTED_WARNING_ADDED_REVERSEVENTING, ADJUSTED_WARNING_ADDED_OCCLUSALSOFTEN,
 }

@@ -3,4 +3,15 @@ namespace DentalConfig;
 
 public partial class UnknownConstructionParamException : Exception
 {
+    public UnknownConstructionParamException()
+    {
+    }
+
+    public UnknownConstructionParamException(string message) : base(message)
+    {
+    }
+
+    public UnknownConstructionParamException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
 }

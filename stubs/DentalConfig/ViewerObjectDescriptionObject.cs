@@ -1,6 +1,16 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerObjectDescriptionObject.
+// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerObjectDescriptionObject: a text label describing another object, placed at its centre.
+using DentalBaseDotNet;
+
 namespace DentalConfig;
 
-public partial class ViewerObjectDescriptionObject
+public partial class ViewerObjectDescriptionObject : TextObject
 {
+    public ViewerObjectDescriptionObject(Viewer viewer, ViewerObject describedObject, string title, string description) : base(viewer, title, 2)
+    {
+        DescribedObject = describedObject; Title = title; Description = description;
+        if (describedObject != null) Location = describedObject.GetCenter();
+    }
+    public ViewerObject DescribedObject { get; }
+    public string Title { get; }
+    public string Description { get; }
 }

@@ -1,6 +1,21 @@
-// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.IValueSlider.
+// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.IValueSlider: a slider control the viewer forwards mouse wheel input to.
+using System.Windows.Input;
+
 namespace DentalGUIHelper;
 
 public partial interface IValueSlider
 {
+    bool IsFocused { get; }
+
+    bool AllowMouseWheelWithoutFocus { get; }
+
+    // null when the control has no inner slider element.
+    bool? IsActualySliderElementFocused { get; }
+
+    // Focuses the inner slider element; null when there is none, otherwise whether it took the focus.
+    bool? FocusActualSliderElement();
+
+    bool Focus();
+
+    void ValueSlider_MouseWheel(object sender, MouseWheelEventArgs e);
 }

@@ -1,6 +1,35 @@
 // Part F. Stand-in for the maker's EnumerableExtensions assembly, type EnumerableExtensions.InterlockedInteger.
 namespace EnumerableExtensions;
 
+// A counter changed atomically; ++ and -- change it in place and give the object for the new value.
 public partial class InterlockedInteger
 {
+    private int _value;
+
+    public InterlockedInteger(int value = 0)
+    {
+        _value = value;
+    }
+
+    public int Value => System.Threading.Volatile.Read(ref _value);
+
+    public int Increment() => System.Threading.Interlocked.Increment(ref _value);
+    public int Decrement() => System.Threading.Interlocked.Decrement(ref _value);
+    public int Exchange(int value) => System.Threading.Interlocked.Exchange(ref _value, value);
+
+    public static InterlockedInteger operator ++(InterlockedInteger counter)
+    {
+        counter.Increment();
+        return counter;
+    }
+
+    public static InterlockedInteger operator --(InterlockedInteger counter)
+    {
+        counter.Decrement();
+        return counter;
+    }
+
+    public static implicit operator int(InterlockedInteger counter) => counter?.Value ?? 0;
+
+    public override string ToString() => Value.ToString();
 }

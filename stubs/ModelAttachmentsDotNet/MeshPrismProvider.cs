@@ -1,6 +1,22 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshPrismProvider.
+// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshPrismProvider: a prism over a 2D outline (shape 0 = the given points, 1 circle, 2 rectangle, 3 triangle).
+using DentalBaseDotNet;
+
 namespace ModelAttachmentsDotNet;
 
-public partial class MeshPrismProvider
+public partial class MeshPrismProvider : MeshProvider
 {
+    public MeshPrismProvider(IParameterProvider parameters, IEnumerable<IAffineTransform> transforms, Vec3[] points, bool mirror, int shape) : base(parameters, transforms)
+    {
+        Points = points ?? new Vec3[0];
+        Mirror = mirror;
+        Shape = shape;
+    }
+
+    public Vec3[] Points { get; }
+    public bool Mirror { get; }
+    public int Shape { get; }
+    public string Length { get; set; }
+    public string BallRadius { get; set; }
+    public string BallColor { get; set; }
+    public string ArrowColor { get; set; }
 }

@@ -7,6 +7,11 @@ public partial class SwitchedMeshProvider
     {
         public enum RelationType
         {
+            Greater,
+            GreaterOrEqual,
+            Less,
+            LessOrEqual,
+            Equal,
         }
     }
 }

@@ -5,5 +5,15 @@ public partial class SwitchedMeshProvider
 {
     public partial class Case
     {
+        public Case(RelationType relation, double value, MeshProvider mesh)
+        {
+            Relation = relation;
+            Value = value;
+            Mesh = mesh;
+        }
+
+        public RelationType Relation { get; }
+        public double Value { get; }
+        public MeshProvider Mesh { get; }
     }
 }

@@ -1,6 +1,14 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.SwitchedMeshProvider.
+// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.SwitchedMeshProvider: picks one of several meshes by comparing a parameter with each case's value.
 namespace ModelAttachmentsDotNet;
 
-public partial class SwitchedMeshProvider
+public partial class SwitchedMeshProvider : MeshProvider
 {
+    public SwitchedMeshProvider(IParameterProvider parameters, IEnumerable<IAffineTransform> transforms, string parameterName, Case[] cases) : base(parameters, transforms)
+    {
+        ParameterName = parameterName;
+        Cases = cases ?? new Case[0];
+    }
+
+    public string ParameterName { get; }
+    public Case[] Cases { get; }
 }

@@ -6,6 +6,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using DentalBaseDotNet;
 
     using Config = DentalConfig.Config;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Applies to every anchor pin at Default priority. The administrator never lets a Default rule

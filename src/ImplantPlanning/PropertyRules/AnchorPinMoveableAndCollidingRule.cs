@@ -4,7 +4,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using System.Drawing;
 
     using Config = DentalConfig.Config;
-    using ImplantPlanningConstants = DentalBaseDotNet.ImplantPlanningConstants;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Checks no type, so it also matches non-pin parts that are movable and colliding. VeryHigh

@@ -10,7 +10,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using DentalConfig;
 
     using Config = DentalConfig.Config;
-    using ImplantPlanningConstants = DentalBaseDotNet.ImplantPlanningConstants;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Singleton that colours anchor pins. The rule with the highest priority among the applicable

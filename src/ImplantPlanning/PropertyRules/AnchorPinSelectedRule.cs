@@ -4,7 +4,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using System.Drawing;
 
     using Config = DentalConfig.Config;
-    using ImplantPlanningConstants = DentalBaseDotNet.ImplantPlanningConstants;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Low priority, the weakest of the pin rules. Any other applicable rule hides the selection

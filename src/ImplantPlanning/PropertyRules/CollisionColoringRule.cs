@@ -4,7 +4,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using System.Drawing;
 
     using Config = DentalConfig.Config;
-    using ImplantPlanningConstants = DentalBaseDotNet.ImplantPlanningConstants;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Shared by both administrators at High priority. Parts flagged to keep their colour are

@@ -4,7 +4,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using System.Drawing;
 
     using Config = DentalConfig.Config;
-    using ImplantPlanningConstants = DentalBaseDotNet.ImplantPlanningConstants;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Default priority. It ties with the administrator's starting value and so never changes the

@@ -4,7 +4,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using System.Drawing;
 
     using Config = DentalConfig.Config;
-    using ImplantPlanningConstants = DentalBaseDotNet.ImplantPlanningConstants;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Medium priority. A collision colour at High still wins over the freeform colour.

@@ -5,7 +5,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
     using System.Drawing;
     using System.Runtime.CompilerServices;
 
-    using ImplantPlanningConstants = DentalBaseDotNet.ImplantPlanningConstants;
+    using ImplantPlanningConstants = EvreNor.ImplantPlanning.ImplantPlanningConstants;
 
     /// <summary>
     /// Singleton that colours generic collision objects. Only the diffuse colour is set, and the

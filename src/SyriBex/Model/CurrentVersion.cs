@@ -1,6 +1,7 @@
-// Part G. Missing class of this assembly.
+// Part G. Version written into SyriBex (BelriRex) prescription models.
 namespace EvreNor.SyriBex.Model;
 
-public partial class CurrentVersion
+public static partial class CurrentVersion
 {
+    public const string Version = "1.0";
 }

@@ -3,4 +3,5 @@ namespace DentalConfig.CloudStorage;
 
 public partial interface ICloudStorageManager
 {
+    ICloudStorageTransferService ChooseTransferService(string importedOrderId);
 }

@@ -3,4 +3,8 @@ namespace DentalConfig.CloudStorage;
 
 public partial interface ICloudStorageTransferService
 {
+    string ProviderName { get; }
+    bool IsOrderEligibleForUpload(string importedOrderId);
+    string GetDisplayOrderId(string projectPath, string importedOrderId);
+    OpResult RequestUpload(CloudStorageUploadRequest request);
 }

@@ -3,4 +3,5 @@ namespace DentalConfig.CloudStorage;
 
 public partial interface ICloudStorageUploadRequestFileCollector
 {
+    void AddFilesToProject(string projectName, IEnumerable<string> files);
 }

@@ -1,6 +1,59 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.UploadRequestBasedCloudStorageTransferService.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.UploadRequestBasedCloudStorageTransferService:
+// writes each upload request as a JSON file into the local folder it is given (a setting names it); the uploading server is not rebuilt.
+using Newtonsoft.Json;
+
 namespace DentalConfig.CloudStorage;
 
-public partial struct UploadRequestBasedCloudStorageTransferService
+public abstract partial class UploadRequestBasedCloudStorageTransferService : ICloudStorageTransferService
 {
+    public const string RequestFileExtension = ".uploadrequest.json";
+
+    protected UploadRequestBasedCloudStorageTransferService(ICloudStorageUploadRequestFileCollector fileCollector, string providerName, string uploadRequestsPath)
+    {
+        FileCollector = fileCollector;
+        ProviderName = providerName;
+        UploadRequestsPath = uploadRequestsPath;
+    }
+
+    protected ICloudStorageUploadRequestFileCollector FileCollector { get; }
+
+    public string ProviderName { get; }
+
+    public string UploadRequestsPath { get; }
+
+    public virtual bool IsOrderEligibleForUpload(string importedOrderId) => !string.IsNullOrWhiteSpace(importedOrderId);
+
+    public virtual string GetDisplayOrderId(string projectPath, string importedOrderId) => importedOrderId;
+
+    public virtual OpResult RequestUpload(CloudStorageUploadRequest request)
+    {
+        try
+        {
+            if (request == null)
+                throw new ArgumentNullException(nameof(request));
+            if (string.IsNullOrWhiteSpace(UploadRequestsPath))
+                throw new InvalidOperationException("No upload request folder is configured for " + ProviderName);
+            Directory.CreateDirectory(UploadRequestsPath);
+            var content = JsonConvert.SerializeObject(new
+            {
+                Provider = ProviderName,
+                request.RequestUuid,
+                request.ProjectGuid,
+                request.ProjectName,
+                request.ProjectDirectory,
+                CreatedUtc = DateTime.UtcNow,
+            }, Formatting.Indented);
+            var target = Path.Combine(UploadRequestsPath, request.RequestUuid.ToString("D") + RequestFileExtension);
+            var temp = target + ".tmp";
+            File.WriteAllText(temp, content);
+            if (File.Exists(target))
+                File.Delete(target);
+            File.Move(temp, target);
+            return OpResult.FromSuccess();
+        }
+        catch (Exception ex)
+        {
+            return OpResult.FromError(ex);
+        }
+    }
 }

@@ -1,6 +1,8 @@
-// Part H. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CommonNative.ApplicationSettings.
+// Part H. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CommonNative.ApplicationSettings: settings shared with the native parts.
 namespace DentalConfig.CommonNative;
 
-public partial class ApplicationSettings
+public static partial class ApplicationSettings
 {
+    // Whether library entries show their supplier's info window when asked to.
+    public static bool ShowSupplierInfoInfo { get; set; } = true;
 }

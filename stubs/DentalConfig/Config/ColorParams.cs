@@ -1,6 +1,35 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Config.ColorParams.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Config.ColorParams: named colours and colour definitions of the DentalConfig level;
+// names it does not hold are asked of Fallback (the host may point it at its colour provider).
+using System.Collections.Concurrent;
+using System.Drawing;
+
 namespace DentalConfig.Config;
 
 public partial class ColorParams
 {
+    private static readonly ConcurrentDictionary<string, Color> _colors = new(StringComparer.OrdinalIgnoreCase);
+    private static readonly ConcurrentDictionary<string, ColorDefinition> _definitions = new(StringComparer.OrdinalIgnoreCase);
+
+    public static Func<string, Color?> ColorFallback { get; set; }
+    public static Func<string, ColorDefinition> ColorDefinitionFallback { get; set; }
+
+    public static void SetColor(string name, Color color) => _colors[name] = color;
+
+    public static void SetColorDefinition(string name, ColorDefinition definition) => _definitions[name] = definition;
+
+    // Color.Empty (or the given default) when the name is unknown.
+    public static Color GetColor(string name, Color? defaultColor = null)
+    {
+        if (name != null && _colors.TryGetValue(name, out var color))
+            return color;
+        return (name != null ? ColorFallback?.Invoke(name) : null) ?? defaultColor ?? Color.Empty;
+    }
+
+    // Null when the name is unknown.
+    public static ColorDefinition GetColorDefinition(string name)
+    {
+        if (name != null && _definitions.TryGetValue(name, out var definition))
+            return definition;
+        return name != null ? ColorDefinitionFallback?.Invoke(name) : null;
+    }
 }

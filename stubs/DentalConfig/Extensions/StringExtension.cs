@@ -1,6 +1,7 @@
 // Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Extensions.StringExtension.
 namespace DentalConfig.Extensions;
 
-public partial class StringExtension
+public static partial class StringExtension
 {
+    public static bool IsNotNullNorEmpty(this string value) => !string.IsNullOrEmpty(value);
 }

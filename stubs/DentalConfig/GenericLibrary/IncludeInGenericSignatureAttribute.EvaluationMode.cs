@@ -3,7 +3,11 @@ namespace DentalConfig.GenericLibrary;
 
 public partial class IncludeInGenericSignatureAttribute
 {
-    public partial class EvaluationMode
+    // NormalValue hashes the member's value; MembersOnly hashes the members of the value marked for the signature, not its text.
+    public enum EvaluationMode
     {
+        NormalValue = 0,
+        Default = NormalValue,
+        MembersOnly = 1,
     }
 }

@@ -1,6 +1,9 @@
 // Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.LoadableLibraryWithID.
 namespace DentalConfig.GenericLibrary;
 
-public partial class LoadableLibraryWithID
+// A library that is loaded from one file and identified by an ID.
+public abstract partial class LoadableLibraryWithID : ILibraryFileLoadedFromDisk
 {
+    public string ID { get; set; }
+    public LibraryFileLoadedFromDisk LoadedFromFileInfo { get; set; }
 }

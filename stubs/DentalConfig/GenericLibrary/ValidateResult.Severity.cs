@@ -3,7 +3,15 @@ namespace DentalConfig.GenericLibrary;
 
 public partial class ValidateResult
 {
+    // Differently spelled names of one severity share its value.
     public enum Severity
     {
+        Info = 0,
+        Warning = 1,
+        warning = Warning,
+        Error = 2,
+        ERROR = Error,
+        error = Error,
+        Critical = Error,
     }
 }

@@ -1,6 +1,65 @@
 // Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ValidateResult.
 namespace DentalConfig.GenericLibrary;
 
+// Collects the issues that library validators find. Valid while no issue has severity Error.
 public partial class ValidateResult
 {
+    public ValidateResult()
+    {
+        Issues = new List<Issue>();
+    }
+
+    public ValidateResult(IEnumerable<Issue> issues)
+    {
+        Issues = issues == null ? new List<Issue>() : new List<Issue>(issues.Where(i => i != null));
+    }
+
+    public List<Issue> Issues { get; }
+
+    public bool IsValid => !HasErrors;
+    public bool HasErrors => Issues.Any(i => i.Severity == Severity.Error);
+    public bool HasWarnings => Issues.Any(i => i.Severity == Severity.Warning);
+    public IEnumerable<Issue> Errors => Issues.Where(i => i.Severity == Severity.Error);
+    public IEnumerable<Issue> Warnings => Issues.Where(i => i.Severity == Severity.Warning);
+
+    public void Add(Issue issue)
+    {
+        if (issue != null)
+            Issues.Add(issue);
+    }
+
+    public void Add(ValidateResult other)
+    {
+        if (other != null && !ReferenceEquals(other, this))
+            Issues.AddRange(other.Issues);
+    }
+
+    // Issues that are shown at the given verbosity: an issue shows once the level reaches its own verbosity.
+    public IEnumerable<Issue> IssuesUpToVerbosity(VerbosityLevel level) => Issues.Where(i => i.Verbosity <= level);
+
+    public IEnumerable<Issue> IssuesOfSeverity(Severity severity) => Issues.Where(i => i.Severity == severity);
+
+    public IEnumerable<Issue> IssuesOf(object entry) => Issues.Where(i => ReferenceEquals(i.Entry, entry) || Equals(i.Entry, entry));
+
+    public bool Contains(Severity severity) => Issues.Any(i => i.Severity == severity);
+
+    public ValidateResult Filter(VerbosityLevel maxVerbosity, Severity? severity = null)
+        => new ValidateResult(Issues.Where(i => i.Verbosity <= maxVerbosity && (severity == null || i.Severity == severity.Value)));
+
+    public string ToString(VerbosityLevel maxVerbosity) => string.Join(Environment.NewLine, IssuesUpToVerbosity(maxVerbosity).Select(i => i.ToString()));
+
+    public override string ToString() => string.Join(Environment.NewLine, Issues.Select(i => i.ToString()));
+
+    // Merges both sides into a new result; neither operand changes.
+    public static ValidateResult operator +(ValidateResult a, ValidateResult b)
+    {
+        var result = new ValidateResult();
+        if (a != null)
+            result.Issues.AddRange(a.Issues);
+        if (b != null)
+            result.Issues.AddRange(b.Issues);
+        return result;
+    }
+
+    public static implicit operator bool(ValidateResult result) => result == null || result.IsValid;
 }

@@ -1,6 +1,15 @@
-// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.MathExtensions.
+// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.MathExtensions: numeric helpers and extension methods.
 namespace DentalConfig.MathUtils;
 
-public partial class MathExtensions
+public static partial class MathExtensions
 {
+    // Single precision epsilon used for "almost equal" checks on float data.
+    public static double FEpsilon => 1e-6;
+    public static double DEpsilon => 1e-12;
+
+    public static bool IsAlmostZero(this double value, double epsilon) => Math.Abs(value) <= epsilon;
+    public static bool IsAlmostZero(this double value) => IsAlmostZero(value, DEpsilon);
+    public static bool IsAlmostZero(this int value, double epsilon) => Math.Abs(value) <= epsilon;
+    public static bool IsAlmostEqual(this double a, double b, double epsilon) => Math.Abs(a - b) <= epsilon;
+    public static double Lerp(double a, double b, double t) => a + (b - a) * t;
 }

@@ -1,6 +1,6 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.DataExchange.
+// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.DataExchange (data handed over by other programs).
 namespace DentalConfig.Utils;
 
-public partial class DataExchange
+public static partial class DataExchange
 {
 }

@@ -1,9 +1,23 @@
-// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+FaceImage.
+// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+FaceImage: a photo prepared for detection (keeps its own copy of the bitmap).
+using System.Drawing;
+
 namespace ImageFeatureDetectionDotNet.SmileDesign;
 
 public partial class FeatureDetector
 {
-    public partial class FaceImage
+    public partial class FaceImage : IDisposable
     {
+        public FaceImage(Bitmap bitmap)
+        {
+            Bitmap = bitmap == null ? null : new Bitmap(bitmap);
+        }
+
+        public Bitmap Bitmap { get; private set; }
+
+        public void Dispose()
+        {
+            Bitmap?.Dispose();
+            Bitmap = null;
+        }
     }
 }

@@ -1,9 +1,17 @@
-// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+Point.
+// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+Point: a pixel position in a face image.
 namespace ImageFeatureDetectionDotNet.SmileDesign;
 
 public partial class FeatureDetector
 {
     public partial class Point
     {
+        public Point(int x, int y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
+        public int x { get; }
+        public int y { get; }
     }
 }

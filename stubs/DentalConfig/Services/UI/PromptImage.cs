@@ -1,6 +1,11 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.UI.PromptImage.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.UI.PromptImage: the image a prompt or notification shows.
 namespace DentalConfig.Services.UI;
 
-public partial class PromptImage
+public enum PromptImage
 {
+    None,
+    InfoIcon,
+    Warning,
+    WarningIcon,
+    Error,
 }

@@ -26,5 +26,8 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 		public IList<ImagePair> UpperJawImages;
 		public IList<ImagePair> LowerJawImages;
 		public ScanDataMatrices Matrices;
+		public ScannerProgramVersion ScannerProgramVersion;
+		public IReadOnlyList<double> RadialDistortionCoefficients;
+		public IReadOnlyList<double> TangentialDistortionCoefficients;
 	}
 }

@@ -41,23 +41,15 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 
         private int ImageWidth; // In floating point pixels
         private int ImageHeight; // In floating point pixels
-        private Matrix4 CameraToPixel;
-        private Matrix4 PixelToCamera;
         private Vec3 ImageCenter; // In floating point pixels
-        private IList<double> RadialDistortionCoeffiecients;
-        private IList<double> TangentialDistortionCoefficients;
-        private Matrix4 ROIAndRotation;
-        private Matrix4 MeshCoordinatesToJsonCoordinates;
+        private IReadOnlyList<double> RadialDistortionCoeffiecients;
+        private IReadOnlyList<double> TangentialDistortionCoefficients;
 
         public BriviNor2dImageMatcher(IJaw jaw, ScanDataLoadResult data)
         {
             this.jaw = jaw;
-            MeshCoordinatesToJsonCoordinates = data.Matrices.MeshCoordinatesToJsonCoordinates;
-            CameraToPixel = data.Matrices.CameraToPixel;
-            PixelToCamera = CameraToPixel.Inverse();
-            ROIAndRotation = data.Matrices.RegionOfInterestAndRotation;
-            RadialDistortionCoeffiecients = data.Matrices.RadialDistortionCoefficients;
-            TangentialDistortionCoefficients = data.Matrices.TangentialDistortionCoefficients;
+            RadialDistortionCoeffiecients = data.RadialDistortionCoefficients;
+            TangentialDistortionCoefficients = data.TangentialDistortionCoefficients;
             upperJawPairs = data.UpperJawImages ?? new List<ImagePair>();
             lowerJawPairs = data.LowerJawImages ?? new List<ImagePair>();
             // ToDictionary throws on a duplicate key, so the same ImageInfo must never appear in
@@ -169,11 +161,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
             ImagePair bestMatchImagePair = null;
             Vec3 bestMatchPointOnImage = new Vec3();
             Vec3 upDir = -scene.ViewDirection;
-            Matrix4 jawToJsonMatrix = jaw.TiltProjectMatrix;
-            // Converts the view's up direction into the frame that the image rotation vectors live
-            // in, so the dot product below compares like with like.
-            jawToJsonMatrix = jawToJsonMatrix.Inverse() * MeshCoordinatesToJsonCoordinates;
-            Vec3 upDirJawCoords = (jawToJsonMatrix.GetRotationMatrix3() * upDir).GetNormalized(out _);
+            Matrix4 jawToMeshMatrix = jaw.TiltProjectMatrix.Inverse();
 
             // Larger values make distance from the image center count less. Here 600 pixels
             // off-center costs as much as a 90 degree tilt (a dot product drop of 1).
@@ -186,7 +174,10 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                 ImageMetadata image = imagePair.ImageToUseMetadataOf;
                 if (image != null)
                 {
-                    Vec3 pointOnImage = CalculatePointOnImage(jawIntersectPosition, image.GetJawToCam(jawTiltProjectMatrix));
+                    Vec3 pointOnImage = CalculatePointOnImage(jawIntersectPosition, image.GetJawToCam(jawTiltProjectMatrix), image);
+                    // Converts the view's up direction into the frame that the image rotation vectors live
+                    // in, so the dot product below compares like with like.
+                    Vec3 upDirJawCoords = ((jawToMeshMatrix * image.MeshCoordinatesToJsonCoordinates).GetRotationMatrix3() * upDir).GetNormalized(out _);
 
                     double normalsAreAligned = image.RotationVector.Dot(upDirJawCoords);
                     double distanceInPixelsFromCenter = pointOnImage.distanceTo(ImageCenter);
@@ -215,7 +206,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                 // Checked once here because both closures below depend on it. A singular or
                 // non-finite matrix would give NaN angles and placements, so it is reported and no
                 // image is chosen.
-                Matrix4 imageToWorld = ROIAndRotation.Inverse() * CameraToPixel.Inverse() * bestMatchImageMetadata.GetJawToCam(jawTiltProjectMatrix).Inverse();
+                Matrix4 imageToWorld = bestMatchImageMetadata.RegionOfInterestAndRotation.Inverse() * bestMatchImageMetadata.CameraToPixel.Inverse() * bestMatchImageMetadata.GetJawToCam(jawTiltProjectMatrix).Inverse();
                 if (double.IsNaN(imageToWorld.Det3) ||
                     imageToWorld.isNaN_Or_Infinity ||
                     imageToWorld.isZero ||
@@ -287,7 +278,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                     // Moves the picked pixel to the origin so the image is rotated and placed
                     // around the point on the jaw.
                     Matrix4 centerOnPoint = Matrix4.Translation(-(pixelToViewer * pointOnImage));
-                    Matrix4 imageRotation = (ROIAndRotation.Inverse() * CameraToPixel.Inverse() * jawToCam.Inverse()).GetRotationMatrix3();
+                    Matrix4 imageRotation = (bestMatchImageMetadata.RegionOfInterestAndRotation.Inverse() * bestMatchImageMetadata.CameraToPixel.Inverse() * jawToCam.Inverse()).GetRotationMatrix3();
                     Matrix4 moveToIntersection = Matrix4.Translation(jawIntersectPosition);
                     Matrix4 placement = centerOnPoint * imageRotation * moveToIntersection;
 
@@ -394,8 +385,9 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
         /// </summary>
         /// <param name="pointInWorld">The point in the world coordinate system</param>
         /// <param name="worldToCam">The transformation matrix for the image</param>
+        /// <param name="image">The image whose camera and region of interest matrices are used</param>
         /// <returns>The point in pixels</returns>
-        private Vec3 CalculatePointOnImage(Vec3 pointInWorld, Matrix4 worldToCam)
+        private Vec3 CalculatePointOnImage(Vec3 pointInWorld, Matrix4 worldToCam, ImageMetadata image)
         {
             //Transform the point from world space to camera space
             Vec3 pointInWorldOnCam = worldToCam * pointInWorld;
@@ -405,9 +397,9 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
             //Transform the point from undistorted normalized image to distorted normalized image
             Vec3 pointDistorted = ApplyDistortion(pointUndistorted);
             //Transform the point from distorted normalized image to image pixels
-            Vec3 pointInPixels = this.CameraToPixel * pointDistorted;
+            Vec3 pointInPixels = image.CameraToPixel * pointDistorted;
             //Transform the point from image pixels to the region of interest and rotation
-            return this.ROIAndRotation * pointInPixels;
+            return image.RegionOfInterestAndRotation * pointInPixels;
         }
 
         /// <summary>
@@ -455,11 +447,11 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 
             // Pixels are undone in reverse order of CalculatePointOnImage: region of interest and
             // rotation first, then camera intrinsics, then distortion.
-            pointOnImageInPixel = this.ROIAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
-
-            Vec3 pointOnImageNormalized = PixelToCamera * pointOnImageInPixel;
-            Vec3 pointOnImageRemovedDistortion = RemoveDistortion(pointOnImageNormalized);
             ImageMetadata imageSettings = imgToPair[imageInfo].GetImageMetadataForType(imageInfo.ImageType);
+            pointOnImageInPixel = imageSettings.RegionOfInterestAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
+
+            Vec3 pointOnImageNormalized = imageSettings.CameraToPixel.Inverse() * pointOnImageInPixel;
+            Vec3 pointOnImageRemovedDistortion = RemoveDistortion(pointOnImageNormalized);
             // Any image not in an upper pair is treated as lower jaw, and only tooth parts of that
             // same jaw are accepted as hits.
             bool isUpperJaw = upperJawPairs.Contains(imgToPair[imageSettings.Img]);
@@ -502,11 +494,12 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 
         public Ray GetRayForPixel(Vec3 pointOnImageInPixel, ImageInfo imageInfo)
         {
-            pointOnImageInPixel = this.ROIAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
+            ImageMetadata imageSettings = imgToPair[imageInfo].GetImageMetadataForType(imageInfo.ImageType);
+            pointOnImageInPixel = imageSettings.RegionOfInterestAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
 
-            Vec3 pointOnImageNormalized = PixelToCamera * pointOnImageInPixel;
+            Vec3 pointOnImageNormalized = imageSettings.CameraToPixel.Inverse() * pointOnImageInPixel;
             Vec3 pointOnImageRemovedDistortion = RemoveDistortion(pointOnImageNormalized);
-            Matrix4 cameraToJaw = imgToPair[imageInfo].GetImageMetadataForType(imageInfo.ImageType).GetCamToJaw(jaw);
+            Matrix4 cameraToJaw = imageSettings.GetCamToJaw(jaw);
 
             Vec3 rayOrigin = cameraToJaw * new Vec3(0.0, 0.0, 0.0);
             Vec3 rayTarget = cameraToJaw * new Vec3(pointOnImageRemovedDistortion.x, pointOnImageRemovedDistortion.y, 1.0);
@@ -552,7 +545,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
             ImageMetadata imageMetaData = GetMetadateForImage(image);
             if (imageMetaData != null)
             {
-                return CalculatePointOnImage(pointIn3D, imageMetaData.GetJawToCam(jaw));
+                return CalculatePointOnImage(pointIn3D, imageMetaData.GetJawToCam(jaw), imageMetaData);
             }
 
             return Vec3.NaN;

@@ -94,6 +94,11 @@ public class BriviNorFileOpenDialogImageMatcherFactory : IImageMatcherFactory
         return _projectName;
     }
 
+    public void CopyData(IJaw jaw, IImageMatcherFactoryDataCopyTarget target)
+    {
+        ScanDataLoader.CopyProjectFiles(_archivePath, _actualUsedTransformPath, target);
+    }
+
     private bool DoesMetadataExist()
     {
         // A missing archive always means no data; the archive is required.

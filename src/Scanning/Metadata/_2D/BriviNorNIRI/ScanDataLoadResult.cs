@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DentalBaseDotNet;
 
 namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI;
 

@@ -1,6 +1,16 @@
-// Part G. Missing class of this assembly.
+// Part G. The images chosen together for one spot (e.g. the colour and the near-infrared image of one scanner position).
 namespace EvreNor.Scanning.Metadata._2D.Common;
 
 public partial class ChosenImageGroup
 {
+    public ChosenImageGroup(params ChosenImage[] images)
+    {
+        Images = images ?? Array.Empty<ChosenImage>();
+    }
+
+    public IReadOnlyList<ChosenImage> Images { get; }
+
+    public ChosenImage First => Images.Count > 0 ? Images[0] : null;
+
+    public ChosenImage GetImageOfType(ScannerCameraImageType type) => Images.FirstOrDefault(i => i?.Img?.ImageType == type);
 }

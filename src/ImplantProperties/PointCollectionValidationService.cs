@@ -1,6 +1,0 @@
-// Part G. Missing class of this assembly.
-namespace EvreNor.ImplantProperties;
-
-public partial class PointCollectionValidationService
-{
-}

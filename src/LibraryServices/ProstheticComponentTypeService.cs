@@ -1,6 +1,0 @@
-// Part G. Missing class of this assembly.
-namespace EvreNor.LibraryServices;
-
-public partial class ProstheticComponentTypeService
-{
-}

@@ -1,0 +1,36 @@
+// Part G. One chosen scanner image with how it is currently rotated in the 2D view and placed in the 3D scene.
+using System.Windows.Media;
+using DentalBaseDotNet;
+
+namespace EvreNor.Scanning.Metadata._2D.Common;
+
+public partial class ChosenImage
+{
+    public enum Chooser
+    {
+        HoverIn3D,
+        SelectedInList,
+        SelectedIn2D,
+    }
+
+    private readonly Func<RotateTransform> _getCurrentRotation;
+    private readonly Func<ScanDataAdditionalImageIn3D, Matrix4> _getCurrentTransformation;
+
+    public ChosenImage(ImageInfo img, Func<RotateTransform> getCurrentRotation, Func<ScanDataAdditionalImageIn3D, Matrix4> getCurrentTransformation, Chooser chooser)
+    {
+        Img = img;
+        _getCurrentRotation = getCurrentRotation;
+        _getCurrentTransformation = getCurrentTransformation;
+        ChosenBy = chooser;
+    }
+
+    public ImageInfo Img { get; }
+
+    public string ImagePath => Img?.Path;
+
+    public Chooser ChosenBy { get; }
+
+    public RotateTransform GetCurrentRotation() => _getCurrentRotation?.Invoke() ?? new RotateTransform(0);
+
+    public Matrix4 GetMatrixToWorld(ScanDataAdditionalImageIn3D imageIn3D) => _getCurrentTransformation?.Invoke(imageIn3D) ?? Matrix4.Identity;
+}

@@ -1,0 +1,19 @@
+// Part A. One DICOM data element as read from a file (DentalBaseDotNet DICOM reader): tag, VR, standard name, value as text and raw bytes.
+namespace DentalBaseDotNet;
+
+[Serializable]
+public class DicomTag
+{
+    public uint Group { get; }
+    public uint Element { get; }
+    public string VR { get; }
+    public byte[] Raw { get; }
+    public string Value { get; }
+    public string Description => DicomFileReader.NameOf(Group, Element);
+    public DicomTagID ID => new DicomTagID(Group, Element);
+
+    public DicomTag(uint group, uint element, string vr, byte[] raw, string value) { Group = group; Element = element; VR = vr; Raw = raw; Value = value; }
+
+    public double[] Numbers => DicomFileReader.ParseNumbers(Value);
+    public override string ToString() => $"({Group:x4},{Element:x4}) {VR} {Description}: {Value}";
+}

@@ -1,0 +1,7 @@
+// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FlatShadingParameter: shading mode when FlatShadingOnly is set.
+namespace DentalBaseDotNet;
+
+public enum FlatShadingParameter
+{
+    Flat = 0, Smooth = 1,
+}

@@ -1,0 +1,16 @@
+// Part H. Stand-in for the maker's DentalConfig assembly: version information of the native engine (DentalBaseDotNet) as ConfigBase reports it.
+namespace DentalConfig;
+
+public partial class ConfigBase
+{
+    public sealed class EngineInfo
+    {
+        // The engine stand-ins are built for the program build of day 8820 (2024-02-24, days since 2000-01-01); the program checks the two agree.
+        public const int StandInBuildNumberDay = 8820;
+
+        public int BuildNumberDay { get; set; } = StandInBuildNumberDay;
+
+        // 0 is the generic (not customer specific) engine build.
+        public int CustomerID { get; set; }
+    }
+}
