@@ -249,6 +249,7 @@ public partial class ApplicationSettingsProviderCAD : ApplicationSettingsProvide
     public string CryptoMeshSaveExtension { get; set; }
     public bool CustomViewButtonForSmileDesignUseSmileDesignView { get; set; }
     public bool DebugConstructionParamBackups { get; set; }
+    public bool DebugConstructionParamCopyConstructionInformationFromTooth { get; set; }
     public bool DebugEstimateToothBowCurveVisualize { get; set; }
     public bool DebugFeatureCheck { get; set; }
     public bool DebugLoadSceneForceGetOrUpdateOnPreparationFeatureLabelsOnScanData { get; set; }

@@ -532,7 +532,7 @@ namespace EvreNor
         /// </summary>
         public bool ApplyOverrideParam(Parameter param)
         {
-            if (param.Type == ParameterType.Undefined) // throw hard, otherwise it would disappear in the global params
+            if (param.Type == ConstructionParam.UnknownParameter) // throw hard, otherwise it would disappear in the global params
                 throw new Exception("ArticulatorSettings.ApplyOverrideParam error because Param.Type is not defined");
             
 

@@ -66,7 +66,7 @@ namespace EvreNor
                 Length = Length,
                 Thickness = Thickness,
                 StructureID = StructureID,
-                IsValid = IsValid,
+                ErrorState = ErrorState,
                 SleeveMount01 = SleeveMount01,
                 SleeveMount02 = SleeveMount02,
                 CenterSleeveMount01 = CenterSleeveMount01,

@@ -621,6 +621,11 @@ namespace EvreNor
             }
         }
 
+        public bool? IsZygomaticImplant = null;
+
+        [XmlIgnore]
+        public bool IsZygomaticImplantSpecified => IsZygomaticImplant.HasValue;
+
         #endregion Dental Config File Format
 
 

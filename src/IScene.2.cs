@@ -193,8 +193,8 @@ namespace EvreNor
         void PerformLayout(Control affectedControl, string affectedProperty);
         Point PointToClient(Point p);
         Point PointToScreen(Point p);
-        bool PreProcessMessage(ref Message msg);
-        PreProcessControlState PreProcessControlMessage(ref Message msg);
+        bool PreProcessMessage(ref System.Windows.Forms.Message msg);
+        PreProcessControlState PreProcessControlMessage(ref System.Windows.Forms.Message msg);
         void ResetBackColor();
         void ResetCursor();
         void ResetFont();

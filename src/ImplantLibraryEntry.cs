@@ -380,6 +380,7 @@ namespace EvreNor
 		public string InfoSignatureV4 = "";
 		public string InfoSignatureV5 = "";
 		public string InfoSignatureV6 = "";
+		public string InfoSignatureV7 = "";
 
 
 		/// <summary>
@@ -415,6 +416,9 @@ namespace EvreNor
 		/// </summary>
 		[XmlIgnore]
 		public bool InfoSignatureV6Specified { get { return !string.IsNullOrEmpty(InfoSignatureV6); } }
+
+		[XmlIgnore]
+		public bool InfoSignatureV7Specified { get { return !string.IsNullOrEmpty(InfoSignatureV7); } }
 
 
 
@@ -816,7 +820,7 @@ namespace EvreNor
 								result.Add(partInfoName + ": ERROR: is unsigned and can't be signed due to unknown private key! File will be skipped.");
 								continue;
 							}
-							var keyPair = isDefaultKey ? new PartInfoKeyValue(LibraryPartInfo.DefaultPartInfoPrivateKey).RSA : nonDefaultPrivateKeysForPartInfoSigning.Where((pk) => { return pk.RSA.ToXmlString(false) == selectedPartInfoPublicKey; }).First().RSA;
+							var keyPair = isDefaultKey ? new PartInfoKeyValue(LibraryPartInfo.DefaultPartInfoPrivateKey, true).RSA : nonDefaultPrivateKeysForPartInfoSigning.Where((pk) => { return pk.RSA.ToXmlString(false) == selectedPartInfoPublicKey; }).First().RSA;
 
 							// Clearing lets the save write only the current signatures; when
 							// keeping them, any recalled entry left over blocks re-signing this

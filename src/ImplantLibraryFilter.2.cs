@@ -6,7 +6,6 @@ using System.Linq;
 using System.Diagnostics;
 
 using Teeth;
-using ToothSorter = Teeth.ToothSorter;
 
 using SurgicalGuide;
 
@@ -83,7 +82,7 @@ public class ImplantLibraryFilter
     public static IEnumerable<IImplantLibraryEntry> AllowedConfigsForToothFilter(int toothNumber, IEnumerable<IImplantLibraryEntry> filterTheseEntries)
     {
         // An invalid tooth number gives an empty list rather than an unfiltered one.
-        if (ToothSorter.INVALID_TOOTH_NUMBER(toothNumber) || filterTheseEntries == null)
+        if (Teeth.ToothSorter.INVALID_TOOTH_NUMBER(toothNumber) || filterTheseEntries == null)
         {
             return new List<IImplantLibraryEntry>();
         }

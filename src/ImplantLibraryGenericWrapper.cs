@@ -145,7 +145,7 @@ namespace EvreNor
             {
                 try
                 {
-                    e = (ImplantLibraryEntry)ImplantLibraryEntry.DeserializeObjectFromXml(f, true);
+                    e = (ImplantLibraryEntry)ImplantLibraryEntry.DeserializeObjectFromXml(f);
                     e.Initialize();
                     // FullDirectoryName must be set before the next two lines, which derive the
                     // keyword from it.

@@ -257,9 +257,9 @@ namespace EvreNor
             // result, not a warning.
             if (settings.IgnoreLibsWithKeywords.Contains(entry.Keyword))
                 return result;
-            var presult = ImplantDataQualityAnalysis.CheckSignaturesAndIntegrity(implantConfig, entry.FullDirectoryName, settings.CheckForMissingFiles, settings.CheckPartInfos, settings.CheckFileSignatures, actGreedyLoad: true, ignoreSoftwareVersionConstraint: settings.IgnoreSoftwareVersionConstraint);
+            var presult = ImplantDataQualityAnalysis.CheckSignaturesAndIntegrity(implantConfig, entry.FullDirectoryName, settings.CheckForMissingFiles, settings.CheckPartInfos, settings.CheckFileSignatures, ignoreSoftwareVersionConstraint: settings.IgnoreSoftwareVersionConstraint);
             result.Issues.AddRange(presult.Issues);
-            result.Issues.AddRange(ImplantDataQualityAnalysis.CheckAllRegulatoryClearances(entry, !presult, checkMarketClearancesNotAlwaysRequiredButBySoftware:settings.CheckMarketClearancesRequiredBySoftwareForAbutmentCADOnly).Issues);
+            result.Issues.AddRange(ImplantDataQualityAnalysis.CheckAllRegulatoryClearances(entry, !presult, forAbutmentCADOnly:settings.CheckMarketClearancesRequiredBySoftwareForAbutmentCADOnly).Issues);
             if (settings.CheckForUnusedFiles)
             {
                 result.Issues.AddRange(ImplantDataQualityAnalysis.CheckForUnusedFiles(implantConfig, entry.FullDirectoryName).Issues);
@@ -294,9 +294,9 @@ namespace EvreNor
             // Unlike implant libraries, missing and part-info-less mesh checks always run here,
             // whatever CheckForMissingFiles and CheckPartInfos say. The software version
             // constraint setting is not passed on.
-            var presult = ImplantDataQualityAnalysis.CheckSignaturesAndIntegrity(config, fullDirectoryName, actCheckForMissingOrPartInfoLessMeshes: true, actGreedyLoad: true);
+            var presult = ImplantDataQualityAnalysis.CheckSignaturesAndIntegrity(config, fullDirectoryName, ignoreSoftwareVersionConstraint: false);
             result.Issues.AddRange(presult.Issues);
-            result.Issues.AddRange(ImplantDataQualityAnalysis.CheckAllRegulatoryClearances(config, !presult, checkMarketClearancesNotAlwaysRequiredButBySoftware:settings.CheckMarketClearancesRequiredBySoftwareForAbutmentCADOnly).Issues);
+            result.Issues.AddRange(ImplantDataQualityAnalysis.CheckAllRegulatoryClearances(config, !presult, forAbutmentCADOnly:settings.CheckMarketClearancesRequiredBySoftwareForAbutmentCADOnly).Issues);
             if (settings.CheckForUnusedFiles)
                 result.Issues.AddRange(ImplantDataQualityAnalysis.CheckForUnusedFiles(config, fullDirectoryName, null).Issues);
             if (settings.CheckAllMeshesEncrypted)
@@ -515,7 +515,7 @@ namespace EvreNor
                 // The protocol's SleeveOffset overrides the sleeve's own offset. It is null when
                 // no protocol is set.
                 var sleeveOffsetOverride = primaryTooth.SurgicalGuideConfiguration.DrillProtocol?.SleeveOffset;
-                primaryTooth.SurgicalGuideConfiguration.Sleeve.LoadSleeveToTooth(primaryTooth, sleeveOffsetOverride: sleeveOffsetOverride, scene: scene);
+                primaryTooth.SurgicalGuideConfiguration.Sleeve.LoadSleeveToTooth(primaryTooth, null, sleeveOffsetOverride, null, scene: scene);
             }
             // The kit falls back to the cloned protocol's Kit, not the library kit matched by
             // keyword during pairing.

@@ -167,6 +167,16 @@ public partial class ProstheticComponentTypeService : IProstheticComponentTypeSe
         return implantConfig.SelectedAxisScrewChannel!.Value.GetNormalized().isEqual(implantConfig.SelectedAxisOcclusal.GetNormalized());
     }
 
+    private static bool IsUserDefinedScrewChannelAngleUpperBoundSpecified(ImplantConfig implantConfig)
+    {
+        return implantConfig.SelectedAxisScrewChannelMaxUserAngle != null;
+    }
+
+    private static bool IsScrewChannelAxisSpecified(ImplantConfig implantConfig)
+    {
+        return implantConfig.SelectedAxisScrewChannel != null;
+    }
+
     private static bool IsScrewChannelNotAngulated(ImplantConfig implantConfig)
     {
         return !IsUserDefinedScrewChannelAngleUpperBoundSpecified(implantConfig) &&

@@ -509,7 +509,7 @@ namespace EvreNor
                 }
                 catch (Exception ex)
                 {
-                    ErrorReporting.HandleException(ex, true); // crash safe
+                    DentalConfig.ErrorReporting.HandleException(ex, true); // crash safe
                 }
             }
             return false;

@@ -379,7 +379,7 @@ namespace EvreNor
             if (Viewer.CustomerDisableOutputWriting)
                 return RetVal.CUSTOMER_DISABLES_SAVING;
 
-            DentalGUIHelper.SaveFileDialog fileOpenDialog = new DentalGUIHelper.SaveFileDialog();
+            WinForms.SaveFileDialog fileOpenDialog = new WinForms.SaveFileDialog();
             foreach (var customPlaceDir in LastKnownCustomPlaceDirs)
                 fileOpenDialog.CustomPlaces.Add(customPlaceDir);
             try
@@ -906,7 +906,7 @@ AccessibleObject IScene.AccessibilityObject{get{return AccessibilityObject;}}
         string IScene.AccessibleName{get{return AccessibleName;}set{AccessibleName=value;}}
         AccessibleRole IScene.AccessibleRole{get{return AccessibleRole;}set{AccessibleRole=value;}}
         int IScene.Bottom{get{return Bottom;}}
-        System.Drawing.Rectangle IScene.Bounds{set{Bounds=value;}}
+        System.Drawing.Rectangle IScene.Bounds{get{return Bounds;}set{Bounds=value;}}
         bool IScene.CanFocus{get{return CanFocus;}}
         bool IScene.CanSelect{get{return CanSelect;}}
         bool IScene.Capture{get{return Capture;}set{Capture=value;}}

@@ -307,9 +307,14 @@ namespace EvreNor
         /// <summary>
         /// The message is passed by ref, so changes made during preprocessing reach the caller.
         /// </summary>
-        PreProcessControlState IScene.PreProcessControlMessage(ref Message msg)
+        PreProcessControlState IScene.PreProcessControlMessage(ref System.Windows.Forms.Message msg)
         {
             return base.PreProcessControlMessage(ref msg);
+        }
+
+        void IScene.DefWndProc(ref System.Windows.Forms.Message msg)
+        {
+            base.DefWndProc(ref msg);
         }
 
         Rectangle IScene.RectangleToClient(Rectangle r)

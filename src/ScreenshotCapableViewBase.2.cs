@@ -10,12 +10,12 @@ namespace EvreNor
 	{
 		private Scene _scene;
 		private FrameworkElement _control;
-		private DentalConfig.Visualisation.Jaw _jaw;
+		private Jaw _jaw;
 
 		/// <summary>
 		/// The control is optional; screenshots need only the scene and the jaw.
 		/// </summary>
-		public ScreenshotCapableViewBase(Scene scene, DentalConfig.Visualisation.Jaw jaw, FrameworkElement control = null)
+		public ScreenshotCapableViewBase(Scene scene, Jaw jaw, FrameworkElement control = null)
 		{
 			_scene = scene;
 			_jaw = jaw;

@@ -377,7 +377,7 @@ namespace EvreNor
         /// <returns>A RaiseOnChangedEventLock (is an IDisposable) to wrap a using</returns>
         public RaiseOnChangedEventLock GetRaiseOnChangedEventLock()
         {
-            return new RaiseOnChangedEventLock(this);
+            return new RaiseOnChangedEventLock(new[] { this });
         }
 
         /// <summary>

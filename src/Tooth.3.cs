@@ -595,7 +595,7 @@ namespace EvreNor
 					var parts = t.GetPartsOfTypes(prioritiesAnatomic);
 					ToothPart anaPart;
 					bool implantWithoutOrCustomAbutment = ImplantTypeCollection.ImplantWithoutAbutments.Contains(t.ImplantType);
-					int c = parts.Length;
+					int c = parts.Count;
 					for (int j = 0; j < c; ++j)
 					{
 						anaPart = parts[j];
@@ -850,6 +850,10 @@ namespace EvreNor
 		public bool IsAxisVisualizationVisible
 		{
 			get { return IsAxisVisualizationTypeVisible(AxisVisualizationType.All); }
+		}
+		public bool IsAxisVisualizationTypeVisible(AxisVisualizationType type)
+		{
+			return (AxisVisualization & type) != 0;
 		}
 
 	}

@@ -304,6 +304,9 @@ namespace EvreNor
             // direction/plane and imported margins skip that final check.
             Color clrBefore_IfUseColorFromParameterFile = ColorDiffuse;
 
+            // Cleared only when a display-name override sets the opacity itself, so the
+            // opacity from the colour file further down does not overwrite it.
+            bool get_from_color_file = true;
             {
                 // Image2D is drawn as a white, smooth, flat-shaded material. It also gets a
                 // light-yellow freeform material, opacity 0.99 and no selected material, and then
@@ -337,9 +340,6 @@ namespace EvreNor
                     return;
                 }
 
-                // Cleared only when a display-name override sets the opacity itself, so the
-                // opacity from the colour file further down does not overwrite it.
-                bool get_from_color_file = true;
                 if (PartType == ToothPartType.GenericVisualization)
                 {
                     String key = GetMeshData_String("CustomUserSelectedRenderColor");

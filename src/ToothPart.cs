@@ -718,7 +718,7 @@ namespace EvreNor
 
         public double EstimateHeight(Vec3 axis)
         {
-            BoundingBox bb = this.GetBoundingBoxO_XY(axis);
+            OBox3 bb = this.GetBoundingBoxO_XY(axis);
             // The height is twice the length of the box's third axis. For example, an axis length
             // of 4.5 gives 9.
             return bb.GetAxis(2).GetLength() * 2;

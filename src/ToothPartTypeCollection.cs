@@ -13,6 +13,9 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
 
     public ToothPartTypeCollection(IEnumerable<ToothPartType> types) : base(types ?? Enumerable.Empty<ToothPartType>()) { }
 
+    // A single type where a collection is asked for.
+    public static implicit operator ToothPartTypeCollection(ToothPartType type) => new ToothPartTypeCollection(type);
+
     // New collection: these types followed by the other's types not yet in it.
     public ToothPartTypeCollection Join(IEnumerable<ToothPartType> other)
     {

@@ -402,6 +402,16 @@ namespace EvreNor
         }
 
 
+        // Parts by their foremost tooth: right side (quadrants 1 and 4) before left, upper before lower, then front to back.
+        // Parts without a valid tooth number come last; equal keys keep their order.
+        public static List<ToothPart> OrderTeethByTheRightSideBeforeLeftSideAndUpperBeforeLowerFrontToBack(IEnumerable<ToothPart> parts)
+        {
+            int Key(int tn) => INVALID_TOOTH_NUMBER(tn) ? int.MaxValue : ((tn / 10 == 1 || tn / 10 == 4) ? 0 : 100) + (tn < 30 ? 0 : 10) + tn % 10;
+            return (parts ?? Enumerable.Empty<ToothPart>())
+                .OrderBy(p => p.Teeth == null || p.Teeth.Count == 0 ? int.MaxValue : p.Teeth.Min(t => Key(t.ToothNumber)))
+                .ToList();
+        }
+
         public static List<int> GetSortedTeethAlongJaw(IReadOnlyList<int> teethUnmodified)
         {
             List<int> t = new List<int>(teethUnmodified);

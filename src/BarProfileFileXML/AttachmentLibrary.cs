@@ -16,7 +16,6 @@ using DentalConfig.CommonNative;
 using DentalBaseDotNet;
 using Welnodor.ModelData;
 using BarProfileFileXML;
-using static EvreNor.Config;
 
 
 namespace BarProfileFileXML

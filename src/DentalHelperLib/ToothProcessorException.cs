@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DentalConfig;
 using DentalConfig.Utils;
-using static EvreNor.Config;
 using DentalGUIHelper;
 using System.Windows;
 using System.Linq;

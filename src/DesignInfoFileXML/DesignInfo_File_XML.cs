@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using DentalBaseDotNet;
 using EvreNor;
-using static EvreNor.Config;
 /// <summary>
 /// 
 /// Xml Serialization. We can specify namespaces of the serialized Code, or just keep it empty for now. 

@@ -98,8 +98,8 @@ namespace EvreNor.ImplantPlanning
                 {
                     if (Jaw.ImplantPlanningData != null)
                     {
-                        // ConvertAll with an identity lambda gives a shallow copy of the list.
-                        var localReferencePlaneNameList = Jaw.ImplantPlanningData.GeneralReferencePlaneObjects.ConvertAll(sgass => { return sgass; });
+                        // ConvertAll with a cast lambda gives a shallow copy of the list.
+                        var localReferencePlaneNameList = Jaw.ImplantPlanningData.GeneralReferencePlaneObjects.ConvertAll(sgass => { return (ImplantPlanningGeneralReferencePlane)sgass; });
                         // Picks the smallest n that no existing name contains as a substring.
                         // Example: with names ending "1" and "12", both 1 and 2 are taken, so the
                         // new plane gets 3. This object's own name is still null and never blocks
@@ -213,7 +213,7 @@ namespace EvreNor.ImplantPlanning
                 {
                     if (Jaw.ImplantPlanningData != null)
                     {
-                        var localReferencePlaneNameList = Jaw.ImplantPlanningData.ReferenceDirectionObjects.ConvertAll(sgass => { return sgass; });
+                        var localReferencePlaneNameList = Jaw.ImplantPlanningData.ReferenceDirectionObjects.ConvertAll(sgass => { return (ImplantPlanningReferenceDirectionObject)sgass; });
                         int implicitNumber = 1;
                         while (localReferencePlaneNameList.Any(pin => pin._referenceDirectionName != null && pin._referenceDirectionName.Contains(implicitNumber.ToString())))
                         {

@@ -1,6 +1,43 @@
-// Part G. Missing class of this assembly.
+// Part G. A mandibular nerve canal in implant planning: a tube mesh around a spline, coloured by the nerve rules.
+using DentalBaseDotNet;
+
 namespace EvreNor.ImplantPlanning;
 
-public partial class ImplantPlanningNerveObject
+[Serializable]
+public partial class ImplantPlanningNerveObject : ImplantPlanningToothPart
 {
+    [NonSerialized]
+    private SplineCurveDrawingInterface _spline;
+    private bool _drawSplineCurve;
+
+    public ImplantPlanningNerveObject(Scene scene, SplineCurveDrawingInterface spline, ToothPartType toothPartType, bool drawSplineCurve)
+        : base(toothPartType, scene)
+    {
+        _spline = spline;
+        DrawSplineCurve = drawSplineCurve;
+    }
+
+    public SplineCurveDrawingInterface Spline => _spline;
+
+    public bool IsLeftNerve => PartType == ToothPartType.MandibularNerveLeft;
+
+    // Tube radius around the spline (mm).
+    public double Radius { get; set; }
+
+    // Whether the spline's line is shown together with the tube.
+    public bool DrawSplineCurve
+    {
+        get => _drawSplineCurve;
+        set
+        {
+            _drawSplineCurve = value;
+            if (_spline != null)
+                _spline.Visible = value && Visible;
+        }
+    }
+
+    protected override void CreatePropertyAdministratorIfNotYetCreated()
+    {
+        _propertyAdmin ??= PropertyRules.NervePropertyAdministrator.Instance;
+    }
 }

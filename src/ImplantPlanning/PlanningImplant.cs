@@ -458,9 +458,9 @@ namespace EvreNor.ImplantPlanning
         {
           throw new NullReferenceException("Implant config was null when calculating axis up for planning implant (" + base.NameShort + ")");
         }
-        // dummyAsFallback is false, so the axis must come from the library itself; null, NaN,
-        // infinite or zero axes throw instead of producing a bad point.
-        Vec3? vec = AxisOcclusalFromLibrary(ImplantConfigSetForThisPart.ImplantConfig, dummyAsFallback: false);
+        // The axis must come from the library itself; null, NaN, infinite or zero axes throw
+        // instead of producing a bad point.
+        Vec3? vec = AxisOcclusalFromLibrary(ImplantConfigSetForThisPart.ImplantConfig, false);
         if (!vec.HasValue)
         {
           throw new Exception("Calculated axis occlusal from library was null (" + base.NameShort + ")");

@@ -1,9 +1,15 @@
-// Part G. Missing class of this assembly.
+// Part G. Named groups of implant types.
 namespace EvreNor.Libraries;
 
-public partial class Library
+public static partial class Library
 {
-    public partial class ImplantTypeCollection
+    public partial class ImplantTypeCollection : List<ImplantType>
     {
+        public ImplantTypeCollection(params ImplantType[] types) : base(types ?? Array.Empty<ImplantType>()) { }
+
+        // Implants whose abutment is not a stock part: designed (custom) abutments or none at all.
+        public static ImplantTypeCollection ImplantWithoutAbutments => new ImplantTypeCollection(
+            ImplantType.WithoutAbutment, ImplantType.WithoutAbutmentWithImport, ImplantType.WithoutAbutmentManual,
+            ImplantType.CustomAbutment, ImplantType.CustomAbutmentWithImport, ImplantType.CustomAbutmentManual);
     }
 }

@@ -1,6 +1,6 @@
-// Part G. Missing class of this assembly.
+// Part G. Shared groups of library values used by the tooth code (imported there with "using static").
 namespace EvreNor.Libraries;
 
-public partial class Library
+public static partial class Library
 {
 }

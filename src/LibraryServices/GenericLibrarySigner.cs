@@ -1,6 +1,27 @@
-// Part G. Missing class of this assembly.
+// Part G. Reads which implant library type a library file holds (from its XML: the LibraryType of an implant or generic library).
+using System.Xml;
+
 namespace EvreNor.LibraryServices;
 
-public partial class GenericLibrarySigner
+public static partial class GenericLibrarySigner
 {
+    // Null when the file is no implant library file or names no known library type.
+    public static ImplantLibraryType? GetImplantLibraryTypeFromFile(string fullfilename)
+    {
+        if (string.IsNullOrWhiteSpace(fullfilename) || !File.Exists(fullfilename))
+            return null;
+        try
+        {
+            var type = LibraryTesterTools.DetermineLibraryTypeOfXmlFile(fullfilename, out var subType, new LibraryTesterTools.Settings());
+            if (type == typeof(ImplantLibraryEntry) && subType is ImplantLibraryType libraryType)
+                return libraryType;
+            if (type == typeof(ImplantLibraryEntry))
+                return ImplantLibraryType.CADProsthetic;
+        }
+        catch (Exception e) when (e is XmlException || e is IOException || e is InvalidOperationException)
+        {
+            System.Diagnostics.Trace.WriteLine("Error: library type of " + fullfilename + " could not be read. " + e.Message);
+        }
+        return null;
+    }
 }

@@ -31,5 +31,7 @@ public enum ScrewChannelAngulationType
 {
     NotAngulated,
     WithFixedAngulation,
-    WithVariableAngulation
+    WithVariableAngulation,
+    CustomFixed,
+    Unknown
 }

@@ -108,9 +108,7 @@ namespace EvreNor.LibraryServices {
 
       // The default direction is stored on the generated part under
       // ScrewChannelDirectionSetFromCode so it can be read back from the mesh data.
-      abutmentSupporWithScrewChannel.SetMeshData_Direction(
-        ScrewChannelDirectionSetFromCodeName, screwChannelDirection, autoregister: true, chainMatrixCoordinateSystem: false
-      );
+      abutmentSupporWithScrewChannel.SetMeshData_Direction(ScrewChannelDirectionSetFromCodeName, screwChannelDirection);
       return abutmentSupporWithScrewChannel;
     }
 

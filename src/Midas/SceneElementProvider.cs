@@ -17,13 +17,13 @@ namespace EvreNor.Midas
             // are appended after them.
             var allRestoratives = new ToothPartTypeCollection()
             {
-                ToothPart.ToothPartType.LibraryModelForOrthoPlan,
-                ToothPart.ToothPartType.PonticModelForOrthoPlan,
+                ToothPartType.LibraryModelForOrthoPlan,
+                ToothPartType.PonticModelForOrthoPlan,
             };
             var allAnchors = new ToothPartTypeCollection()
             {
-                ToothPart.ToothPartType.LibraryModel,
-                ToothPart.ToothPartType.AnatomicPontic,
+                ToothPartType.LibraryModel,
+                ToothPartType.AnatomicPontic,
             };
             var restoratives = jaw.AllPartsOfTypes(allRestoratives);
 

@@ -1,7 +1,7 @@
 using DentalBaseDotNet;
 using System.Collections.Generic;
 using System;
-using static EvreNor.SmileDesign.ProportionGuideLibrary;
+using ProportionGuide = EvreNor.SmileDesign.ProportionGuideLibrary.ProportionGuide;
 
 namespace ProjectFileXML
 {

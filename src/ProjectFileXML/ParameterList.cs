@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using EvreNor;
 using System.Diagnostics;
-using static EvreNor.Config;
 using welnodor;
 namespace ProjectFileXML
 {

@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using DentalBase;
 using DentalBaseDotNet;
+using Viewer = DentalBaseDotNet.Viewer;
 
 namespace EvreNor.Services;
 

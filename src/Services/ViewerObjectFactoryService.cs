@@ -1,5 +1,6 @@
 using System.Linq;
 using DentalBaseDotNet;
+using Viewer = DentalBaseDotNet.Viewer;
 using DentalBase;
 
 namespace EvreNor.Services

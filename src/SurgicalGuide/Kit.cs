@@ -17,6 +17,8 @@ using DentalConfig.LegacyCode;
 
 namespace EvreNor.SurgicalGuide
 {
+    using FileSignature = DentalConfig.GenericLibrary.FileSignature;
+
     [Serializable()]
     public class Kit : ICloneableDeep, IEvaluateClassMembersByGenericInfoSignature, ILibraryEntryWithSignature, ILibraryFileLoadedFromDisk, ILibraryGeneralData
     {
@@ -902,6 +904,13 @@ namespace EvreNor.SurgicalGuide
             get { return GetPropertyValueOfFirstComponent(ref _previewIconFilenameSpecified) ?? false; }
         }
 
+
+        [NonSerialized]
+        private bool? _supplierIconFilenameSpecified = null;
+        public bool SupplierIconFilenameSpecified
+        {
+            get { return GetPropertyValueOfFirstComponent(ref _supplierIconFilenameSpecified) ?? false; }
+        }
 
         [NonSerialized]
         private string? _supplier = null;

@@ -25,7 +25,7 @@ public partial class BackgroundGradient
         if (area.Width <= 0 || area.Height <= 0) return;
         using var brush = new LinearGradientBrush(area, ColorTop, ColorBottom, (float)(90 + Angle));
         float a = (float)Math.Max(0, Math.Min(1, BeginTop)), b = (float)Math.Max(0, Math.Min(1, 1 - BeginBottom));
-        if (b > a) brush.Blend = new Blend { Factors = new[] { 0f, 0f, 1f, 1f }, Positions = new[] { 0f, a, b, 1f } };
+        if (a > 0 && b < 1 && b > a) brush.Blend = new Blend { Factors = new[] { 0f, 0f, 1f, 1f }, Positions = new[] { 0f, a, b, 1f } };
         g.FillRectangle(brush, area);
     }
 }

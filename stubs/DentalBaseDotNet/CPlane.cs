@@ -15,12 +15,17 @@ public partial struct CPlane
         _normal = l > 0 ? normal / l : normal;
         _distance = l > 0 ? distanceToOrigin / l : distanceToOrigin;
     }
+    // Plane through the origin.
+    public CPlane(Vec3 normal) : this(normal, 0.0) { }
     public CPlane(Vec3 normal, Vec3 pointOnPlane) : this(normal.GetNormalized(), normal.GetNormalized().Dot(pointOnPlane))
     {
         _valid = _valid && !pointOnPlane.isNaN_Or_Infinity;
     }
     // Plane through three points, normal by the right-hand rule (p1-p0) x (p2-p0).
     public CPlane(Vec3 p0, Vec3 p1, Vec3 p2) : this((p1 - p0).Cross(p2 - p0), p0) { }
+
+    // The same plane facing the other way (normal and distance negated).
+    public static CPlane operator -(CPlane p) => new CPlane { _normal = -p._normal, _distance = -p._distance, _valid = p._valid };
 
     public static CPlane NaN => new CPlane { _normal = Vec3.NaN, _distance = double.NaN, _valid = false };
 

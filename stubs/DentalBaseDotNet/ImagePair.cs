@@ -9,12 +9,17 @@ public partial class ImagePair : IDisposable
 
     private ImagePair(object color, object niri) { Color = color; Niri = niri; }
 
+    // A pair whose metadata image is chosen by the caller (may be null when neither image has a good position).
+    public ImagePair(object color, object niri, object imageToUseMetadataOf) : this(color, niri) { _metadataImage = imageToUseMetadataOf; _metadataImageGiven = true; }
+    private object _metadataImage;
+    private readonly bool _metadataImageGiven;
+
     // A pair of the images that were given (null ones stay null); null when neither image is given.
     public static ImagePair CreateFromImagesWithGoodPositionMetadata(object color, object nearInfrared)
         => color == null && nearInfrared == null ? null : new ImagePair(color, nearInfrared);
 
     // The image whose position metadata is used for the pair: the colour image, else the near-infrared one.
-    public dynamic ImageToUseMetadataOf => (object)Color ?? (object)Niri;
+    public dynamic ImageToUseMetadataOf => _metadataImageGiven ? _metadataImage : (object)Color ?? (object)Niri;
 
     // Metadata of the image of the given type (compared by enum name: "Color" or "NearInfrared"/"Niri").
     public dynamic GetImageMetadataForType(object imageType)
@@ -28,6 +33,6 @@ public partial class ImagePair : IDisposable
     {
         ((object)Color as IDisposable)?.Dispose();
         ((object)Niri as IDisposable)?.Dispose();
-        Color = null; Niri = null;
+        Color = null; Niri = null; _metadataImage = null;
     }
 }

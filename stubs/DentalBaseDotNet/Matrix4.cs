@@ -53,6 +53,8 @@ public partial struct Matrix4 : IEquatable<Matrix4>
         }
     }
 
+    public double this[int index] { get => this[index / 4, index % 4]; set => this[index / 4, index % 4] = value; }
+
     public double[] ToArray() { var a = new double[16]; for (int i = 0; i < 16; i++) a[i] = this[i / 4, i % 4]; return a; }
 
     public static Matrix4 Identity => new Matrix4(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
@@ -176,6 +178,25 @@ public partial struct Matrix4 : IEquatable<Matrix4>
         return m;
     }
 
+    // The 3x3 part replaced by the nearest orthogonal matrix (polar factor by Newton iteration, handedness kept, scaling and
+    // shear removed); the translation is kept or set to zero. A singular 3x3 part falls back to GetRotationMatrix3.
+    public Matrix4 GetNearestOrthogonalMatrix3(bool keepTranslation)
+    {
+        var q = GetDirMatrix();
+        for (int i = 0; i < 100; i++)
+        {
+            var inv = q.Inverse();
+            if (inv.isNaN_Or_Infinity) { q = GetRotationMatrix3(); break; }
+            var next = q;
+            for (int r = 0; r < 3; r++) for (int c = 0; c < 3; c++) next[r, c] = 0.5 * (q[r, c] + inv[c, r]);
+            bool converged = next.isEqual(q, 1e-14);
+            q = next;
+            if (converged) break;
+        }
+        if (keepTranslation) q.SetRow(3, TranslationPart);
+        return q;
+    }
+
     public static Matrix4 Translation(Vec3 t) { var m = Identity; m._30 = t.x; m._31 = t.y; m._32 = t.z; return m; }
     public static Matrix4 Translation(double x, double y, double z) => Translation(new Vec3(x, y, z));
     public static Matrix4 Scaling(double s) => Scaling(new Vec3(s, s, s));
@@ -261,4 +282,6 @@ public partial struct Matrix4 : IEquatable<Matrix4>
     public override bool Equals(object obj) => obj is Matrix4 m && Equals(m);
     public override int GetHashCode() { int h = 17; for (int i = 0; i < 16; i++) h = h * 31 + this[i / 4, i % 4].GetHashCode(); return h; }
     public override string ToString() => string.Join(" ", ToArray().Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
+    // The 16 elements row by row with the given number of significant digits, in the invariant or the current culture.
+    public string ToString(int digits, bool invariantCulture) => string.Join(" ", ToArray().Select(v => v.ToString("G" + digits, invariantCulture ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture)));
 }

@@ -59,7 +59,8 @@ public partial struct OBox3
         var r = GetAxis(best);
         return r.Dot(direction) < 0 ? -r : r;
     }
-    public double[] AxisLengths => new[] { Axis0.Length, Axis1.Length, Axis2.Length };
+    // Half lengths along Axis0, Axis1, Axis2 (x, y, z; also by index 0..2).
+    public Vec3 AxisLengths => new Vec3(Axis0.Length, Axis1.Length, Axis2.Length);
     public Vec3 Size => new Vec3(Axis0.Length * 2, Axis1.Length * 2, Axis2.Length * 2);
 
     public List<Vec3> Corners

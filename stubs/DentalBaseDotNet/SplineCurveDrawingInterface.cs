@@ -54,7 +54,7 @@ public partial class SplineCurveDrawingInterface : ViewerObject
 
     public int ControlPointCount => _controlPoints.Count;
     public List<Vec3> ControlPoints => new(_controlPoints);
-    public IReadOnlyList<Vec3> RenderPoints => _renderPoints.AsReadOnly();
+    public List<Vec3> RenderPoints => new List<Vec3>(_renderPoints);
     public Vec3 RenderPointCenter
     {
         get

@@ -28,10 +28,10 @@ public partial class TextObject : ViewerObject
         get => _fontSize;
         set { if (_fontSize == value) return; _fontSize = value; UpdateLayout(); OnFontSizeChanged?.Invoke(this, EventArgs.Empty); OnPropertyChanged(nameof(FontSize)); }
     }
-    // 0: left/top, 1: centre, 2: right/bottom.
-    public int HorizontalAlignment { get => _hAlign; set { _hAlign = value; UpdateLayout(); } }
-    public int VerticalAlignment { get => _vAlign; set { _vAlign = value; UpdateLayout(); } }
-    private int _hAlign, _vAlign;
+    // Anchor as a fraction of the text box: 0 left/top, 0.5 centre, 1 right/bottom.
+    public double HorizontalAlignment { get => _hAlign; set { _hAlign = value; UpdateLayout(); } }
+    public double VerticalAlignment { get => _vAlign; set { _vAlign = value; UpdateLayout(); } }
+    private double _hAlign, _vAlign;
     public bool Selected { get; set; }
     protected override void OnIsAddedToViewerChanged(bool added) { if (added) OnAddObjectToViewer?.Invoke(this); }
 
@@ -40,7 +40,7 @@ public partial class TextObject : ViewerObject
     {
         var lines = _text.Split('\n');
         double w = lines.Max(l => l.TrimEnd('\r').Length) * 0.6 * _fontSize, h = lines.Length * _fontSize;
-        double x0 = -w * 0.5 * _hAlign, y0 = -h + h * 0.5 * _vAlign;
+        double x0 = -w * _hAlign, y0 = -h + h * _vAlign;
         if (w <= 0 || h <= 0) { ClearMesh(); return; }
         SetMesh(new[] { new Vec3(x0, y0, 0), new Vec3(x0 + w, y0, 0), new Vec3(x0 + w, y0 + h, 0), new Vec3(x0, y0 + h, 0) }, new[] { 0, 1, 2, 0, 2, 3 });
     }

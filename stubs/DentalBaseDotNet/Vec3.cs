@@ -54,12 +54,16 @@ public partial struct Vec3 : IEquatable<Vec3>
     public Vec3 Cross(Vec3 v) => new Vec3(y * v.z - z * v.y, z * v.x - x * v.z, x * v.y - y * v.x);
     public double distanceTo(Vec3 v) => (this - v).Length;
 
-    public void Normalize()
+    // Scales to unit length; false (vector left as it is) when the length is zero, NaN or infinite.
+    public bool Normalize()
     {
         double l = Length;
-        if (l > 0) { x /= l; y /= l; z /= l; }
+        if (!(l > 0) || double.IsInfinity(l)) return false;
+        x /= l; y /= l; z /= l;
+        return true;
     }
     public Vec3 GetNormalized() { var v = this; v.Normalize(); return v; }
+    public Vec3 GetNormalized(out double length) { length = Length; return GetNormalized(); }
     public Vec3 GetNormalizedOrDefault(Vec3 defaultValue)
     {
         double l = Length;

@@ -748,10 +748,11 @@ public partial class Viewer
         {
             float dx = e.X - previous.X, dy = e.Y - previous.Y;
             if (dx == 0 && dy == 0) return;
+            float w = Math.Max(1, ClientSize.Width), h = Math.Max(1, ClientSize.Height);
             if (ButtonMatches(MouseViewRotate, _mouseViewButtons) && !ViewRotationByUserDisabled)
-                RotateView(dx * MouseRotationSpeed.X, dy * MouseRotationSpeed.Y, 0f, Vec3.NaN);
+                RotateView(dx * 36f / w * MouseRotationSpeed.X, dy * 36f / h * MouseRotationSpeed.Y, 0f, Vec3.NaN);
             else if (ButtonMatches(MouseViewMove, _mouseViewButtons))
-                MoveView(-dx * MouseTranslationSpeed.X, dy * MouseTranslationSpeed.Y);
+                MoveView(-dx * 20f / w * MouseTranslationSpeed.X, dy * 20f / h * MouseTranslationSpeed.Y);
             _lastMouseViewModeTime = now;
             if (FixMouseCursorOnViewRotation && previous != e.Location)
             {
@@ -822,9 +823,13 @@ public partial class Viewer
         if (e == null || e.Delta == 0 || SuppressUserInput || SuppressUserZoom || MouseWheelZoom == 0) return;
         RecordInput();
         double steps = e.Delta / 120.0 * Math.Sign(MouseWheelZoom);
-        double factor = Math.Pow(1.1, -steps);
-        ViewWidth *= factor;
-        ViewHeight *= factor;
+        double height = ViewHeight * Math.Pow(1.1, -steps);
+        if (LimitUserZoom)
+        {
+            if (MinimumUserZoomHeight > 0) height = Math.Max(height, MinimumUserZoomHeight);
+            if (MaximumUserZoomHeight > 0) height = Math.Min(height, MaximumUserZoomHeight);
+        }
+        ViewHeight = height;
         InvokeOnViewerCameraChangedByUserInput();
         EnforceDrawSoon();
     }
@@ -850,7 +855,7 @@ public partial class Viewer
         InvokeOnViewerKeyDownEvent(e);
         if (e.Handled || SuppressUserInput || KeyboardViewMove == 0) return;
         if (!intern_IsViewKeyboardHotkeyAllowed((int)e.KeyCode, e.Shift ? 1 : 0, e.Control ? 1 : 0)) return;
-        float step = 5f;
+        float step = 1f;
         float dx = e.KeyCode == Keys.Left ? -step : e.KeyCode == Keys.Right ? step : 0;
         float dy = e.KeyCode == Keys.Up ? -step : e.KeyCode == Keys.Down ? step : 0;
         if (dx == 0 && dy == 0) return;
@@ -1385,6 +1390,8 @@ public partial class Viewer
         get => _polygonSelectionClicks;
         set { _polygonSelectionClicks = value ?? new List<PolygonSelectionClick>(); _polygonSelectionHits.Clear(); }
     }
+
+    public PolygonSelectionMode PolygonSelectionMode { get; set; }
 
     public void PolygonSelectonPrepareAcceleration() => InitMeshAcceleratorsForRays();
 

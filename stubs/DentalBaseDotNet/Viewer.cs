@@ -33,7 +33,6 @@ public partial class Viewer : UserControl
     private Vec3 _rotationCenter = Vec3.NaN;
     private Vec3 _limitRotationAxis = Vec3.NaN;
     private double _limitRotationAngle;
-    private int _viewChangeCount;
 
     private static readonly Stopwatch s_clock = Stopwatch.StartNew();
     private static double s_dpiX, s_dpiY;
@@ -66,12 +65,11 @@ public partial class Viewer : UserControl
     private int PixelHeight => Math.Max(1, ClientSize.Height);
     private double Aspect => (double)PixelWidth / PixelHeight;
 
-    // Every change of the camera ends here: it counts the change and schedules a redraw.
+    // Every change of the camera ends here; it schedules a redraw (the view-changed events follow with the next frame).
     private void SetCam(Cam c)
     {
         if (!(c.H > 0) || double.IsInfinity(c.H)) c.H = _cam.H;
         _cam = c;
-        _viewChangeCount++;
         RequestRedraw();
     }
 
@@ -243,7 +241,9 @@ public partial class Viewer : UserControl
             var c = _cam;
             c.Fov = Math.Max(0, value.PerspectiveViewFOV);
             if (!CamFromViewMatrix(ref c, value.ViewMatrix)) return;
+            var eye = EyeOf(c);
             if (!value.ViewCenter.isNaN_Or_Infinity) c.C = value.ViewCenter;
+            if (c.Fov <= 0 && (c.C - eye).Dot(c.D) > 0) c.Dist = (c.C - eye).Dot(c.D);
             if (value.ZoomFactor > 0) c.H = PixelHeight / value.ZoomFactor;
             else if (value.ViewWidth > 0 || value.ViewHeight > 0) c.H = Math.Max(value.ViewHeight, value.ViewWidth / Aspect);
             SetCam(c);
@@ -714,6 +714,8 @@ public partial class Viewer : UserControl
     }
 
     public void SetMainWindowHandle(IntPtr handle) => s_mainWindowHandle = handle;
+    // IScene lists the control's window procedure as public.
+    public new void DefWndProc(ref Message m) => base.DefWndProc(ref m);
 
     private unsafe DentalBase.Viewer* _nativeViewer;
     public int ViewerIdentifierBySetViewerNativeCallNumber { get; private set; }
@@ -879,6 +881,17 @@ public partial class Viewer : UserControl
     {
         var size = rectangle.Width > 0 && rectangle.Height > 0 ? rectangle.Size : ClientSize;
         return BackgroundBitmap(size.Width, size.Height, false);
+    }
+
+    // The view at nStepsX x nStepsY times the control size (rendered tile by tile by the real viewer) on backColor;
+    // a transparent backColor keeps the alpha channel.
+    public Image ScreenshotHuge(int nStepsX, int nStepsY, Color backColor)
+    {
+        var size = ClientSize;
+        var bmp = new Bitmap(Math.Max(1, size.Width) * Math.Max(1, nStepsX), Math.Max(1, size.Height) * Math.Max(1, nStepsY), PixelFormat.Format32bppArgb);
+        using var g = Graphics.FromImage(bmp);
+        g.Clear(backColor);
+        return bmp;
     }
 
     public Image DrawToImage(Vec3 bottomLeft, Vec3 right, Vec3 up, int horizontalResolution) => DrawToImage(bottomLeft, right, up, horizontalResolution, true, 0, false);
@@ -1083,8 +1096,9 @@ public partial class Viewer : UserControl
     {
         if (IsHandleCreated && InvokeRequired)
             return (string[])Invoke(new Func<string[]>(() => GetMeshFilenamesFromDialog(title, includeDocumentationFiles, defaultSelectionShowsTriangulatedFiles, projectDir)));
-        using var dlg = new OpenFileDialog { Title = title ?? "", Multiselect = true, Filter = FileDialog_LoadMesh_Filter + (includeDocumentationFiles ? "|Documents (*.pdf;*.png;*.jpg)|*.pdf;*.png;*.jpg" : "") };
-        if (!defaultSelectionShowsTriangulatedFiles) dlg.FilterIndex = FileDialog_ShowOnlyStandardMeshes ? 2 : 6;
+        string filter = FileDialog_LoadMesh_Filter + (includeDocumentationFiles ? "|Documents (*.pdf;*.png;*.jpg)|*.pdf;*.png;*.jpg" : "");
+        // The first entry lists the mesh files; otherwise the last one (all files or documents) is preselected.
+        using var dlg = new OpenFileDialog { Title = title ?? "", Multiselect = true, Filter = filter, FilterIndex = defaultSelectionShowsTriangulatedFiles ? 1 : filter.Split('|').Length / 2 };
         if (!string.IsNullOrEmpty(projectDir) && Directory.Exists(projectDir)) dlg.InitialDirectory = projectDir;
         return dlg.ShowDialog(FindForm()) == DialogResult.OK ? dlg.FileNames : null;
     }

@@ -91,6 +91,8 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     public virtual void InvokeOnRestartAfterDeserialization() { }
     public virtual void InvokeOnUseVertexColoringChanged() => OnPropertyChanged(nameof(UseVertexColoring));
     public virtual void InvokeOnTextureChannelConfigurationChanged(int textureChannelId, int textureDimensionIfKnown, bool validTextureAvailable, bool onOff) { }
+    // Tells the object and its listeners that its mesh was replaced or edited from outside.
+    public void MeshWasUpdated() => InvokeOnMeshChanged(false, true, true);
     protected void InvokeOnMeshChanged(bool transformationChanged, bool positionsChanged, bool indicesChanged)
     {
         if (positionsChanged || indicesChanged) _normalsCache = null;
@@ -122,11 +124,11 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
         get => _opacity;
         set { value = Math.Max(0, Math.Min(1, value)); if (_opacity == value) return; _opacity = value; OnOpacityChanged?.Invoke(this); OnPropertyChanged(nameof(Opacity)); }
     }
-    // Opacity in percent, negative while hidden.
-    public int OpacitySignedWithVisibility
+    // Opacity (0..1), negative while hidden.
+    public double OpacitySignedWithVisibility
     {
-        get { int p = (int)Math.Round(Opacity * 100); return Visible ? p : -p; }
-        set { Visible = value > 0; Opacity = Math.Abs(value) / 100.0; }
+        get => Visible ? Opacity : -Opacity;
+        set { Visible = value > 0; Opacity = Math.Abs(value); }
     }
     public bool OpacityIsFixedForUsers { get; set; }
     public virtual bool? InvisibleAutoHideObstructionStatus { get; set; }
@@ -148,8 +150,8 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     public void SetColorDiffuseAndSpecular(Color color) { ColorDiffuse = color; ColorSpecular = color; InvokeOnColorChangedEvent(); }
     public void RefreshColors() => InvokeOnColorChangedEvent();
     public RenderMaterial RenderMaterial { get; set; }
-    public RenderMaterial RenderMaterial_IsSelected { get; set; }
-    public RenderMaterial RenderMaterial_FreeformingAllowed { get; set; }
+    public RenderMaterial? RenderMaterial_IsSelected { get; set; }
+    public RenderMaterial? RenderMaterial_FreeformingAllowed { get; set; }
     public RenderMaterial LightingOverrideLightColorSettingsMaterial { get; set; }
     public bool LightingOverrideLightColorSettingsMaterialEnabled { get; set; }
     public uint OverrideLightColorSettingsAffectedLightsBitMask { get; set; } = uint.MaxValue;

@@ -14,4 +14,5 @@ public partial class WeakReferenceT<T> where T : class
         set => _ref = new WeakReference<T>(value);
     }
     public bool IsAlive => Target != null;
+    public static explicit operator T(WeakReferenceT<T> reference) => reference?.Target;
 }

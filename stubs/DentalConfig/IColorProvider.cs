@@ -3,4 +3,5 @@ namespace DentalConfig;
 
 public partial interface IColorProvider
 {
+    ColorDefinition GetColorDefinition(string typeString);
 }

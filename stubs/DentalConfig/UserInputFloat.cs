@@ -5,7 +5,7 @@ namespace DentalConfig;
 
 public partial class UserInputFloat
 {
-    public static string ToString(double value, int decimalPrecision, bool addThousandsSeparatorIfPositiveAndGreaterThan4Digits)
+    public static string ToString(double value, int decimalPrecision, bool addThousandsSeparatorIfPositiveAndGreaterThan4Digits = false)
     {
         if (double.IsNaN(value) || double.IsInfinity(value))
             return value.ToString(CultureInfo.CurrentCulture);

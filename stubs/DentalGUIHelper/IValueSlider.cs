@@ -18,4 +18,10 @@ public partial interface IValueSlider
     bool Focus();
 
     void ValueSlider_MouseWheel(object sender, MouseWheelEventArgs e);
+
+    // Whether the slider is shown, so that wheel turns over the scene may move it.
+    bool IsSliderVisibleForMouseWheelScrolling { get; }
+
+    // Moves the slider by a wheel turn (delta as in MouseWheelEventArgs.Delta).
+    void DoMouseWheelEvent(int delta, bool requireFocus);
 }

@@ -39,6 +39,10 @@ public partial class SolverenNotification
     public static void Show(string text, string caption, string iconName, bool keepOpenUntilClosed = false)
         => ShowCore(null, text, caption, iconName, keepOpenUntilClosed);
 
+    // Without an icon.
+    public static void Show(string text, string caption, bool keepOpenUntilClosed)
+        => ShowCore(null, text, caption, MessageBoxImage.None.ToString(), keepOpenUntilClosed);
+
     // Shows the message, or adds it to the open notification with the same consolidation key.
     public static void ShowOrConsolidate(string text, string caption, MessageBoxImage image, string consolidationKey,
         ConsolidationMode mode = ConsolidationMode.ConcatenateMessagesWithNewLine, string iconName = null)

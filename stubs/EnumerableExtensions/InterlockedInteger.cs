@@ -30,6 +30,7 @@ public partial class InterlockedInteger
     }
 
     public static implicit operator int(InterlockedInteger counter) => counter?.Value ?? 0;
+    public static explicit operator InterlockedInteger(int value) => new InterlockedInteger(value);
 
     public override string ToString() => Value.ToString();
 }

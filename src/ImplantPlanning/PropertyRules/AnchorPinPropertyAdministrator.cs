@@ -56,7 +56,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
                 }
             }
 
-            _renderEffectSettings = DentalConfig.RenderEffectSettings.RenderEffectSettings.Load(Config.ApplicationSettings.RenderEffectsDir + "Fixation.renderEffect");
+            _renderEffectSettings = global::DentalConfig.RenderEffectSettings.RenderEffectSettings.Load(Config.ApplicationSettings.RenderEffectsDir + "Fixation.renderEffect");
             if (_renderEffectSettings != null && _renderEffectSettings.ColorParameters != null)
             {
                 // Both defaults read the same "material_color" parameter, so matt and shiny start

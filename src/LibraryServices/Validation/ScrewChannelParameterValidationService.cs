@@ -202,12 +202,12 @@ internal class ScrewChannelParameterValidationService : IScrewChannelParameterVa
 
         // Only marks the defect; no issue is added here for an invalid screw-channel direction.
         if (IsScrewChannelAxisSpecified(implantConfig) &&
-            vec3ValidationService.ValidateAsDirection(GetScrewChannelAxis(implantConfig)) != Vec3ValidationService.DirectionValidationResult.NoError)
+            vec3ValidationService.ValidateAsDirection(GetScrewChannelAxis(implantConfig)) != Vec3ValidationResult.ValidVec3)
         {
             defectParameters |= DefectParameters.ScrewChannelAxis;
         }
 
-        if (vec3ValidationService.ValidateAsDirection(GetOcclusalAxis(implantConfig)) != Vec3ValidationService.DirectionValidationResult.NoError)
+        if (vec3ValidationService.ValidateAsDirection(GetOcclusalAxis(implantConfig)) != Vec3ValidationResult.ValidVec3)
         {
             defectParameters |= DefectParameters.OcclusalAxis;
         }

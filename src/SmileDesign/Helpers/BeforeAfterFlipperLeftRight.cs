@@ -1,4 +1,5 @@
 using DentalBaseDotNet;
+using System.Drawing;
 
 namespace EvreNor.SmileDesign.Helpers
 {
@@ -8,6 +9,11 @@ namespace EvreNor.SmileDesign.Helpers
     public class BeforeAfterFlipperBefore : ImageMarker
     {
         private double _size = 0.61;
+
+        public BeforeAfterFlipperBefore(Viewer viewer, Vec3 location, Color color, MarkerMoved onMarkerMoved, MarkerMouseUp onMouseUp, MarkerHover onMarkerHover)
+            : base(viewer, location, "\\controls\\beforeAfterSplitterFlipperBefore.png", color, onMarkerMoved, null, onMarkerHover, onMouseUp)
+        {
+        }
 
         protected override Matrix4 MarkerTransformation()
         {
@@ -26,6 +32,11 @@ namespace EvreNor.SmileDesign.Helpers
     public class BeforeAfterFlipperAfter : ImageMarker
     {
         private double _size = 0.61;
+
+        public BeforeAfterFlipperAfter(Viewer viewer, Vec3 location, Color color, MarkerMoved onMarkerMoved, MarkerMouseUp onMouseUp, MarkerHover onMarkerHover)
+            : base(viewer, location, "\\controls\\beforeAfterSplitterFlipperAfter.png", color, onMarkerMoved, null, onMarkerHover, onMouseUp)
+        {
+        }
 
         protected override Matrix4 MarkerTransformation()
         {

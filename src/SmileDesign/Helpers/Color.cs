@@ -3,7 +3,8 @@ using System;
 
 namespace EvreNor.SmileDesign.Helpers
 {
-	class Color
+	// Named HelperColors, not Color: as Color this unused helper hid System.Drawing.Color from every file of this namespace.
+	class HelperColors
 	{
 		protected static double currentColor;
 		public static ColorHSL NextColor(double saturation = 1, double lightness = 0.5)

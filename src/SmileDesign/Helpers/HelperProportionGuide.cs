@@ -4,6 +4,7 @@ using System.Linq;
 
 using DentalBaseDotNet;
 using ProportionGuideLibrary;
+using ProportionGuide = EvreNor.SmileDesign.ProportionGuideLibrary.ProportionGuide;
 
 namespace EvreNor.SmileDesign.Helpers
 {

@@ -1,4 +1,5 @@
 using DentalBaseDotNet;
+using System.Drawing;
 
 namespace EvreNor.SmileDesign.Helpers {
     /// <summary>
@@ -7,7 +8,13 @@ namespace EvreNor.SmileDesign.Helpers {
     /// </summary>
     public class SmileDesignAIMarker : ImageMarker {
 
+        private const double DefaultMarkerSize = 0.61;
         private double _size = DefaultMarkerSize;
+
+        public SmileDesignAIMarker(Viewer viewer, Vec3 location, Color color, MarkerMoved onMarkerMoved, MarkerMouseUp onMouseUp, MarkerHover onMarkerHover)
+            : base(viewer, location, ImageFileNameAI, color, onMarkerMoved, null, onMarkerHover, onMouseUp)
+        {
+        }
 
         private bool? _ToggleToAIState;
         public bool? ToggleToAIState {

@@ -3,5 +3,7 @@ namespace DentalConfig.Extensions;
 
 public static partial class StringExtension
 {
+    public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+
     public static bool IsNotNullNorEmpty(this string value) => !string.IsNullOrEmpty(value);
 }

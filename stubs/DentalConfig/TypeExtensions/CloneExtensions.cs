@@ -18,6 +18,26 @@ public static partial class CloneExtensions
         return CloneObject(obj, rcache, excluded, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), true);
     }
 
+    // Assigns the instance fields (any visibility, also those of base classes) of source to target, sharing references; only
+    // fields declared in a type both objects are, and that acceptField accepts (all when null); readonly fields are skipped.
+    public static void CopyFieldsFromObjectByReflectionShallow(this object target, object source, Func<FieldInfo, bool> acceptField = null)
+    {
+        if (target == null || source == null)
+            return;
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            if (!type.IsInstanceOfType(source))
+                continue;
+            foreach (var field in type.GetFields(flags))
+            {
+                if (field.IsInitOnly || field.IsLiteral || (acceptField != null && !acceptField(field)))
+                    continue;
+                field.SetValue(target, field.GetValue(source));
+            }
+        }
+    }
+
     private static object CloneValue(object value, ReflectionCache rcache, Dictionary<object, object> done)
     {
         if (value == null)

@@ -20,6 +20,8 @@ namespace System.Runtime.CompilerServices
         Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// Internally created whenever annotation metadata refers to a single value,
         /// such as <c>[Nullable(0)]</c> (oblivious), <c>[Nullable(1)]</c> (non-nullable reference),

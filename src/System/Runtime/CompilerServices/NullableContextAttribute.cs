@@ -15,6 +15,8 @@ namespace System.Runtime.CompilerServices
     )]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// The default nullable state for members that carry no NullableAttribute of their own.
         /// </summary>

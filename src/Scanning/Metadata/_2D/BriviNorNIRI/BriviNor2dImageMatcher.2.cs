@@ -301,9 +301,9 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                     Vec3 pointX = intersection + stepX;
                     Vec3 pointY = intersection + stepY;
 
-                    Vec3 intersectionOnImage = CalculatePointOnImage(intersection, jawToCam);
-                    Vec3 pointXOnImage = CalculatePointOnImage(pointX, jawToCam);
-                    Vec3 pointYOnImage = CalculatePointOnImage(pointY, jawToCam);
+                    Vec3 intersectionOnImage = CalculatePointOnImage(intersection, jawToCam, bestMatchImageMetadata);
+                    Vec3 pointXOnImage = CalculatePointOnImage(pointX, jawToCam, bestMatchImageMetadata);
+                    Vec3 pointYOnImage = CalculatePointOnImage(pointY, jawToCam, bestMatchImageMetadata);
                     Vec3 intersectionInViewer = pixelToViewer * intersectionOnImage;
                     Vec3 pointXInViewer = pixelToViewer * pointXOnImage;
                     Vec3 pointYInViewer = pixelToViewer * pointYOnImage;

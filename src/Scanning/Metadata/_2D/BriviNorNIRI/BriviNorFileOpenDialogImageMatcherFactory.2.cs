@@ -67,7 +67,7 @@ public class BriviNorFileOpenDialogImageMatcherFactory : IImageMatcherFactory
         // loader receives the inverse of the full product.
         actualUsedTransform *= additionalMeshTransform;
 
-        return new BriviNorImageMatcherModule(jaw, new ScanDataLoader(brivinorImagesData, actualUsedTransform.Inverse(), brivinorOpenDataFile));
+        return new BriviNorImageMatcherModule(jaw, this, new ScanDataLoader(brivinorImagesData, actualUsedTransform.Inverse(), brivinorOpenDataFile));
     }
 
     public bool IsDataAvailable(IJaw jaw, ImageMatcherAvailabilityCheckDepth depth)

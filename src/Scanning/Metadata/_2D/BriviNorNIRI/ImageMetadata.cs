@@ -47,7 +47,7 @@ public partial class ImageMetadata : IDisposable
     public Matrix4 JsonToCam => LocalToWorld.Inverse() * ScanToCam;
 
     // Unit vector in the JSON frame from the imaged surface back towards the camera.
-    public Vec3 RotationVector => JsonToCam.Inverse().MultDirMatrix(-Vec3.AxisZ).GetNormalized(out _);
+    public Vec3 RotationVector => JsonToCam.Inverse().MultDirMatrix(-Vec3.AxisZ).GetNormalized();
 
     // Jaw (scene) coordinates to camera coordinates, given the jaw's tilt/project matrix.
     public Matrix4 GetJawToCam(Matrix4 jawTiltProjectMatrix) => jawTiltProjectMatrix.Inverse() * MeshCoordinatesToJsonCoordinates * JsonToCam;

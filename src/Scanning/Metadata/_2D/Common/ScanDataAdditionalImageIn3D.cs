@@ -73,7 +73,7 @@ namespace EvreNor.Scanning.Metadata._2D.Common
                 // Create a new object or dispose and recreate
                 this.ViewerObject?.Dispose();
                 this.ViewerObject = new ViewerObject(this._scene, texture, this.Image.ImagePath, true);
-                this.ViewerObject.RenderMaterial = Config.ColorParams.GetRenderMaterial(ToothPart.ToothPartType.Image2D);
+                this.ViewerObject.RenderMaterial = Config.ColorParams.GetRenderMaterial(ToothPartType.Image2D);
                 this.ViewerObject.RenderDepthOffset = 5000; //it's not doing much, DepthRange is better, but patching it belong to OSS
                 this.ViewerObject.Lighting = false;
                 // The image is stored with the scene only when the application setting allows 3D

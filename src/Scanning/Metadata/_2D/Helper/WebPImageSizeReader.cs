@@ -137,6 +137,8 @@ public static partial class WebPImageSizeReader
 
         public readonly int UpscaleTypeHeight => VerticalScaleAndHeight >> 14;
 
+        public readonly unsafe bool IsStartCodeValid => StartCode[0] == 0x9D && StartCode[1] == 0x01 && StartCode[2] == 0x2A;
+
         public readonly Size ImageSize => new(width: HorizontalScaleAndWidth & 0x3FFF, height: VerticalScaleAndHeight & 0x3FFF);
     }
 
@@ -192,5 +194,8 @@ public static partial class WebPImageSizeReader
         [FieldOffset(1)] private unsafe fixed byte Reserved[3];
         [FieldOffset(4)] private unsafe fixed byte CanvasWidthMinusOne[3];
         [FieldOffset(7)] private unsafe fixed byte CanvasHeightMinusOne[3];
+
+        public readonly unsafe Size ImageSize => new(width: (CanvasWidthMinusOne[0] | CanvasWidthMinusOne[1] << 8 | CanvasWidthMinusOne[2] << 16) + 1,
+            height: (CanvasHeightMinusOne[0] | CanvasHeightMinusOne[1] << 8 | CanvasHeightMinusOne[2] << 16) + 1);
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Drawing;
 using EvreNor.Common.EnumerableExtensions;
+using EnumerableExtensions;
 using EvreNor.Scanning.Metadata._2D.Common;
 using EvreNor.Scanning.Metadata._2D.Helper;
 using DentalConfig;

@@ -25,12 +25,14 @@ internal class ScanDataLoaderAngieV1_6
         // ImageInfo.
         var allImageInfos = LoadImageInfo(loaderProperties, jsonTree);
         
-        return new ScanDataLoadResult(
-            ScannerProgramVersion: loaderProperties.ScannerProgramVersion,
-            LowerJawImages: jsonTree.Jaws?.LowerJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
-            UpperJawImages: jsonTree.Jaws?.UpperJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
-            RadialDistortionCoefficients: null,
-            TangentialDistortionCoefficients: null);
+        return new ScanDataLoadResult
+        {
+            ScannerProgramVersion = loaderProperties.ScannerProgramVersion,
+            LowerJawImages = jsonTree.Jaws?.LowerJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
+            UpperJawImages = jsonTree.Jaws?.UpperJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
+            RadialDistortionCoefficients = null,
+            TangentialDistortionCoefficients = null
+        };
     }
 
     /// <summary>
@@ -135,7 +137,7 @@ internal class ScanDataLoaderAngieV1_6
             FileUrl: jsonObject.Url,
             ImageType: imageType,
             LazyLoad: properties.LazyLoadImages,
-            IsInfrared: imageType is ScannerCameraImageType.NearInfrared,
+            IsInfrared: imageType == ScannerCameraImageType.NearInfrared,
             DesiredSize: Size.Empty,
             FileLoader: properties.FileLoader);
     }

@@ -72,8 +72,8 @@ public static class ScanDataLoaderRthV1_5
 		{
 			throw new InvalidFileException("Extraneous calibration data");
 		}
-		var colorMatrices = colorCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(colorCalibrationData.First()) : null;
-		var niriMatrices = niriCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(niriCalibrationData.First()) : null;
+		CameraMatrices? colorMatrices = colorCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(colorCalibrationData.First()) : null;
+		CameraMatrices? niriMatrices = niriCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(niriCalibrationData.First()) : null;
 		return (colorMatrices, niriMatrices);
 
 		CameraMatrices GetMatricesFromCalibrationData(BriviNorMetadataV1_5.CalibrationDataType calibrationData)
@@ -116,7 +116,7 @@ public static class ScanDataLoaderRthV1_5
 				jsonObject.Url,
 				imageType,
 				properties.LazyLoadImages,
-				isMonochrome: imageType == ScannerCameraImageType.NearInfrared,
+				IsInfrared: imageType == ScannerCameraImageType.NearInfrared,
 				Size.Empty,
 				properties.FileLoader
 			),

@@ -60,8 +60,8 @@ internal class ScanDataLoaderRthV1_6
 		{
 			throw new InvalidFileException("Extraneous calibration data");
 		}
-		var colorMatrices = colorCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(colorCalibrationData.First()) : null;
-		var niriMatrices = niriCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(niriCalibrationData.First()) : null;
+		CameraMatrices? colorMatrices = colorCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(colorCalibrationData.First()) : null;
+		CameraMatrices? niriMatrices = niriCalibrationData.Count > 0 ? GetMatricesFromCalibrationData(niriCalibrationData.First()) : null;
 		return (colorMatrices, niriMatrices);
 
 		CameraMatrices GetMatricesFromCalibrationData(BriviNorMetadataV1_6.CalibrationDataType calibrationData)
@@ -109,7 +109,7 @@ internal class ScanDataLoaderRthV1_6
 					jsonObject.Url,
 					imageType,
 					properties.LazyLoadImages,
-					isMonochrome: imageType == ScannerCameraImageType.NearInfrared,
+					IsInfrared: imageType == ScannerCameraImageType.NearInfrared,
 					Size.Empty,
 					properties.FileLoader
 				),

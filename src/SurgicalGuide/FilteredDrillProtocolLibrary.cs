@@ -1,0 +1,14 @@
+// Part G. Drill protocols offered on a single level: the protocol itself.
+using DentalConfig.GenericLibrary;
+
+namespace EvreNor.SurgicalGuide;
+
+public partial class FilteredDrillProtocolLibrary : FilteredLibraryBase<DrillProtocol>
+{
+    public FilteredDrillProtocolLibrary(IGenericLibrary<DrillProtocol> libraryToFilter) : base(libraryToFilter)
+    {
+    }
+
+    protected override KeywordAndDisplayInformation? DisplayInformationOfLevel(DrillProtocol protocol, int level)
+        => level == 0 ? new KeywordAndDisplayInformation(protocol.DrillProtocolKeyword, protocol.DrillProtocolName) : null;
+}
