@@ -63,8 +63,6 @@ public enum AxisVisualizationType
     /// Every new bit must be added here too, or All will not include it.
     /// </summary>
     All = Anatomic + Insertion + InsertionPrimary + Implant + Overpress + Telescope + HybridCrownBottom + ScrewChannel + AngulatedScrewChannelRelativeToAbutmentTop + ImplantReferencePoints + ImplantSecondary + ImplantSuperstructures + OcclusalScanOrientation + AverageBridgeInsertion + InsertionProstheticBaseBottom + InsertionVirtualPreparationForCrown + InsertionVirtualPreparationForVeneer,
-    NONE = None,
-    Disabled = None,
     Segmented = 1048576,
     OrthoPlannedTooth = 2097152,
     BarTop = 4194304,

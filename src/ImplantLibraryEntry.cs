@@ -316,6 +316,10 @@ namespace EvreNor
 		[XmlIgnore]
 		public String FullDirectoryName;
 
+		// The library file the entry was loaded from: config.xml in FullDirectoryName; null while no directory is known.
+		[XmlIgnore]
+		public string SourceFilename => string.IsNullOrEmpty(FullDirectoryName) ? null : Path.Combine(FullDirectoryName, "config.xml");
+
 
 
 		/// <summary>

@@ -34,31 +34,36 @@ public partial class ReconstructionTypeCollection : List<ReconstructionType>
 
     private static ReconstructionTypeCollection C(params ReconstructionType[] types) => new ReconstructionTypeCollection(types.Distinct());
 
-    // Each call returns a fresh copy, so callers may change what they get.
-    public static ReconstructionTypeCollection HealthyToothOrPreviouslyReconstructedTooth => C(R.HealthyTooth, R.PreviouslyReconstructedTooth);
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, ReconstructionType[]> _groups = new System.Collections.Concurrent.ConcurrentDictionary<string, ReconstructionType[]>();
 
-    public static ReconstructionTypeCollection TeethWithoutReconstruction => C(R.UnknownDueToParseError, R.Undefined, R.HealthyTooth, R.Antagonist, R.PreviouslyReconstructedTooth,
+    // Each group is worked out once; every read returns a fresh copy, so callers may change what they get.
+    private static ReconstructionTypeCollection Cached(Func<ReconstructionTypeCollection> build, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
+        => new ReconstructionTypeCollection(_groups.GetOrAdd(name, _ => build().ToArray()));
+
+    public static ReconstructionTypeCollection HealthyToothOrPreviouslyReconstructedTooth => Cached(() => C(R.HealthyTooth, R.PreviouslyReconstructedTooth));
+
+    public static ReconstructionTypeCollection TeethWithoutReconstruction => Cached(() => C(R.UnknownDueToParseError, R.Undefined, R.HealthyTooth, R.Antagonist, R.PreviouslyReconstructedTooth,
         R.BrokenTooth, R.DecayedTooth, R.Preparation, R.ModelHealthy_Legacy, R.ModelStump_Legacy, R.DataLabelingOnlayPreparation, R.DataLabelingOverlayPreparation,
-        R.DataLabelingInlayPreparation, R.DataLabelingVeneerPreparation, R.DataLabelingImplant, R.ImplantPlanningTooth);
+        R.DataLabelingInlayPreparation, R.DataLabelingVeneerPreparation, R.DataLabelingImplant, R.ImplantPlanningTooth));
 
-    public static ReconstructionTypeCollection TeethMissingOrWithoutReconstruction => TeethWithoutReconstruction.Join(R.MissingTooth, R.ModelMissing_Legacy, R.NestingOnly);
+    public static ReconstructionTypeCollection TeethMissingOrWithoutReconstruction => Cached(() => TeethWithoutReconstruction.Join(R.MissingTooth, R.ModelMissing_Legacy, R.NestingOnly));
 
-    public static ReconstructionTypeCollection TeethWithReconstructions => new ReconstructionTypeCollection(
+    public static ReconstructionTypeCollection TeethWithReconstructions => Cached(() => new ReconstructionTypeCollection(
         Enum.GetValues(typeof(ReconstructionType)).Cast<ReconstructionType>().Distinct()
-            .Where(t => t >= 0 && !TeethMissingOrWithoutReconstruction.Contains(t) && !t.ToString().Contains("_INTERNAL_PLACEHOLDER")));
+            .Where(t => t >= 0 && !TeethMissingOrWithoutReconstruction.Contains(t) && !t.ToString().Contains("_INTERNAL_PLACEHOLDER"))));
 
-    public static ReconstructionTypeCollection Pontics => C(R.AnatomicPontic, R.ReducedPontic, R.OverpressPontic, R.PreManufacturedPontic, R.PreManufacturedPonticFramework,
-        R.HybridPontic, R.WaxupPontic, R.ProvisionalPontic, R.SmilePlanningPontic);
+    public static ReconstructionTypeCollection Pontics => Cached(() => C(R.AnatomicPontic, R.ReducedPontic, R.OverpressPontic, R.PreManufacturedPontic, R.PreManufacturedPonticFramework,
+        R.HybridPontic, R.WaxupPontic, R.ProvisionalPontic, R.SmilePlanningPontic));
 
-    public static ReconstructionTypeCollection Waxups => C(R.AnatomicWaxup, R.ReducedWaxup, R.WaxupPontic, R.WaxupSecondary);
+    public static ReconstructionTypeCollection Waxups => Cached(() => C(R.AnatomicWaxup, R.ReducedWaxup, R.WaxupPontic, R.WaxupSecondary));
 
-    public static ReconstructionTypeCollection Telescopes => C(R.PrimaryTelescope, R.SecondaryTelescope);
+    public static ReconstructionTypeCollection Telescopes => Cached(() => C(R.PrimaryTelescope, R.SecondaryTelescope));
 
-    public static ReconstructionTypeCollection Hybrid => C(R.HybridCrown, R.HybridPontic, R.HybridInlay);
+    public static ReconstructionTypeCollection Hybrid => Cached(() => C(R.HybridCrown, R.HybridPontic, R.HybridInlay));
 
     // Types that can be joined to a neighbour by a connector.
-    public static ReconstructionTypeCollection ConnectorPossible => C(R.AnatomicCrown, R.Coping, R.OffsetCoping, R.AnatomicPontic, R.ReducedPontic, R.AnatomicInlay, R.ReducedInlay,
+    public static ReconstructionTypeCollection ConnectorPossible => Cached(() => C(R.AnatomicCrown, R.Coping, R.OffsetCoping, R.AnatomicPontic, R.ReducedPontic, R.AnatomicInlay, R.ReducedInlay,
         R.AnatomicWaxup, R.ReducedWaxup, R.WaxupPontic, R.OverpressCrown, R.OverpressPontic, R.OverpressInlay, R.OffsetInlay, R.PrettauBridge, R.PreManufacturedCrown,
         R.PreManufacturedPontic, R.PreManufacturedCrownFramework, R.PreManufacturedPonticFramework, R.PreManufacturedBridge, R.HybridCrown, R.HybridPontic, R.HybridInlay,
-        R.TorontoBridge, R.Veneer, R.ProvisionalCrown, R.ProvisionalPontic, R.OffsetSubstructure, R.OverlayCrown, R.MockupTooth);
+        R.TorontoBridge, R.Veneer, R.ProvisionalCrown, R.ProvisionalPontic, R.OffsetSubstructure, R.OverlayCrown, R.MockupTooth));
 }

@@ -149,7 +149,7 @@ namespace EvreNor
             part.IsSelected = this.Selected;
             part.AddTooth(this);
 
-            if (this.AxisVisualization != AxisVisualizationType.NONE)
+            if (this.AxisVisualization != AxisVisualizationType.None)
             {
                 if (Config.ApplicationSettings.ShowAxisAutoHideByToothPartVisibility || Config.ApplicationSettings.ShowAxisAutoRemoveToothNumberByToothPartVisibility)
                 {
@@ -248,7 +248,7 @@ namespace EvreNor
                     part.Dispose();
             }
 
-            if (this.AxisVisualization != AxisVisualizationType.NONE)
+            if (this.AxisVisualization != AxisVisualizationType.None)
             {
                 if (Config.ApplicationSettings.ShowAxisAutoHideByToothPartVisibility || Config.ApplicationSettings.ShowAxisAutoRemoveToothNumberByToothPartVisibility)
                 {

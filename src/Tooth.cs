@@ -185,7 +185,7 @@ namespace EvreNor
 
 		#region Axis visualization
 
-		AxisVisualizationType m_AxisVisualizationType = AxisVisualizationType.Disabled;
+		AxisVisualizationType m_AxisVisualizationType = AxisVisualizationType.None;
 
 		/// <summary>
 		/// this delegate is used to draw a aritificial hook of a custom marker shape into the AXIS

@@ -478,15 +478,6 @@ public enum ToothPartType
     /// Last member, value 376. New members go after it so no existing number moves.
     /// </summary>
     MasterGuideClearance,
-    NotSet = Undefined,
-    BoundingRegion = ModelSpatialBounds,
-    ModelBasePlateDesign = ModelBaseShape,
-    VirtualCrownPreparationTopOutcome = VirtualPreparationForCrown,
-    VirtualVeneerPreparationTopOutcome = VirtualPreparationForVeneer,
-    VirtualCrownPreparationTopOutcomeScanResult = VirtualPreparationReducedToothForCrown,
-    VirtualVeneerPreparationTopOutcomeScanResult = VirtualPreparationReducedToothForVeneer,
-    Marker_InsertionVirtualCrownPreparationMarker = Marker_AxisInsertionVirtualPreparationForCrown,
-    Marker_InsertionVirtualVeneerPreparationMarker = Marker_AxisInsertionVirtualPreparationForVeneer,
 }
 }
 

@@ -63,7 +63,12 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
         .Distinct()
         .ToArray();
 
-    // Each call returns a fresh copy, so callers may change what they get.
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, ToothPartType[]> _groups = new System.Collections.Concurrent.ConcurrentDictionary<string, ToothPartType[]>();
+
+    // Each group is worked out once; every read returns a fresh copy, so callers may change what they get.
+    private static ToothPartTypeCollection Cached(Func<ToothPartTypeCollection> build, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
+        => new ToothPartTypeCollection(_groups.GetOrAdd(name, _ => build().ToArray()));
+
     public static ToothPartTypeCollection All => new ToothPartTypeCollection(AllDefined);
 
     public static int AllCount => AllDefined.Length;
@@ -87,180 +92,180 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
         }
     }
 
-    public static ToothPartTypeCollection Marker => Named(n => n.StartsWith("Marker_", StringComparison.Ordinal));
+    public static ToothPartTypeCollection Marker => Cached(() => Named(n => n.StartsWith("Marker_", StringComparison.Ordinal)));
 
     // Markers that hold user or import data and are kept when a scene is read back; the others are rebuilt.
-    public static ToothPartTypeCollection DeserializableMarker => C(T.Marker_PreparationMargin, T.Marker_PreparationDetection, T.Marker_ArticulatorVerticalPlane,
+    public static ToothPartTypeCollection DeserializableMarker => Cached(() => C(T.Marker_PreparationMargin, T.Marker_PreparationDetection, T.Marker_ArticulatorVerticalPlane,
         T.Marker_ArticulatorAdditionalPlane, T.Marker_ArticulatorFrontPlane, T.Marker_ArticulatorOcclusionPlane, T.Marker_ArticulatorAdditionalPlaneFor2DImageBasedAlignment,
         T.Marker_SceneRegistration, T.Marker_CutOutMouthPart, T.Marker_ProductionBlankAllowedArea, T.Marker_AbutmentProductionBlankAllowedArea,
         T.Marker_ApproximalBlockout_Mesial, T.Marker_ApproximalBlockout_Distal, T.Marker_UnsegmentedJawBlockOut, T.Marker_OcclusalScanOrientation,
         T.Marker_ToothModelInitialOBox3, T.Marker_ProstheticProductionBlankTransitionAndLimit, T.Marker_OldToothModel, T.Marker_EstimatedToothPosition,
-        T.Marker_SplitDentureBarCurveLevelSet, T.Marker_BarSplitDrawSurface, T.Marker_MesialSegmented, T.Marker_DistalSegmented);
+        T.Marker_SplitDentureBarCurveLevelSet, T.Marker_BarSplitDrawSurface, T.Marker_MesialSegmented, T.Marker_DistalSegmented));
 
-    public static ToothPartTypeCollection MarkerPartsAxisVisualization => Named(n => n.StartsWith("Marker_Axis", StringComparison.Ordinal))
-        .Join(T.Marker_ToothNumber, T.Marker_Legend, T.Marker_InsertionVirtualCrownPreparationMarker, T.Marker_InsertionVirtualVeneerPreparationMarker);
+    public static ToothPartTypeCollection MarkerPartsAxisVisualization => Cached(() => Named(n => n.StartsWith("Marker_Axis", StringComparison.Ordinal))
+        .Join(T.Marker_ToothNumber, T.Marker_Legend, T.Marker_AxisInsertionVirtualPreparationForCrown, T.Marker_AxisInsertionVirtualPreparationForVeneer));
 
-    public static ToothPartTypeCollection ScanDataOfJaw => C(T.UnsegmentedJaw, T.SituScan, T.ExtraJawScan, T.ExtraSituScan, T.ExtraMultiDieScan, T.DentureScan, T.ScanOfSubstructureDesign, T.ScanOfAbutmentDesign);
+    public static ToothPartTypeCollection ScanDataOfJaw => Cached(() => C(T.UnsegmentedJaw, T.SituScan, T.ExtraJawScan, T.ExtraSituScan, T.ExtraMultiDieScan, T.DentureScan, T.ScanOfSubstructureDesign, T.ScanOfAbutmentDesign));
 
-    public static ToothPartTypeCollection ScanData => ScanDataOfJaw.Join(T.UnsegmentedTooth, T.Antagonist, T.WaxupScan, T.ExtraWaxupScan, T.ScanAbutmentScan,
-        T.ScanAbutmentScanPreciseImplantReference, T.BiteRegister, T.ExtraBiteRegister, T.UnsegmentedToothBeforeRepairMesh, T.WaxupScanForAdaptationOnWaxupBottom);
+    public static ToothPartTypeCollection ScanData => Cached(() => ScanDataOfJaw.Join(T.UnsegmentedTooth, T.Antagonist, T.WaxupScan, T.ExtraWaxupScan, T.ScanAbutmentScan,
+        T.ScanAbutmentScanPreciseImplantReference, T.BiteRegister, T.ExtraBiteRegister, T.UnsegmentedToothBeforeRepairMesh, T.WaxupScanForAdaptationOnWaxupBottom));
 
-    public static ToothPartTypeCollection ScanDataAll => ScanData.Join(T.FaceScan, T.DICOM_Face, T.ArticulatorBiteforkRegisterScan, T.BiteRegister_JawMovement, T.BiteRegister_ArticulatorPart, T.Image2D);
+    public static ToothPartTypeCollection ScanDataAll => Cached(() => ScanData.Join(T.FaceScan, T.DICOM_Face, T.ArticulatorBiteforkRegisterScan, T.BiteRegister_JawMovement, T.BiteRegister_ArticulatorPart, T.Image2D));
 
-    public static ToothPartTypeCollection ScanTypesThatDefineJaws => C(T.UnsegmentedJaw, T.SituScan, T.ExtraJawScan, T.ExtraSituScan, T.DentureScan, T.Antagonist);
+    public static ToothPartTypeCollection ScanTypesThatDefineJaws => Cached(() => C(T.UnsegmentedJaw, T.SituScan, T.ExtraJawScan, T.ExtraSituScan, T.DentureScan, T.Antagonist));
 
-    public static ToothPartTypeCollection ScanTypesThatHaveJawScanOcclusalAxisForSegmentation => C(T.UnsegmentedJaw, T.SituScan, T.ExtraJawScan, T.ExtraSituScan, T.DentureScan);
+    public static ToothPartTypeCollection ScanTypesThatHaveJawScanOcclusalAxisForSegmentation => Cached(() => C(T.UnsegmentedJaw, T.SituScan, T.ExtraJawScan, T.ExtraSituScan, T.DentureScan));
 
-    public static ToothPartTypeCollection Unsegmented => C(T.UnsegmentedJaw, T.UnsegmentedTooth, T.Antagonist, T.SituScan, T.ExtraJawScan, T.ExtraSituScan);
+    public static ToothPartTypeCollection Unsegmented => Cached(() => C(T.UnsegmentedJaw, T.UnsegmentedTooth, T.Antagonist, T.SituScan, T.ExtraJawScan, T.ExtraSituScan));
 
-    public static ToothPartTypeCollection PartsPossiblyWithTogglableScanTextures => ScanData.Join(T.GingivaSegmented, T.SegmentedTooth, T.SegmentedPartialTooth, T.ModelSegmentedTooth);
+    public static ToothPartTypeCollection PartsPossiblyWithTogglableScanTextures => Cached(() => ScanData.Join(T.GingivaSegmented, T.SegmentedTooth, T.SegmentedPartialTooth, T.ModelSegmentedTooth));
 
-    public static ToothPartTypeCollection SegmentedToothPartTypes => C(T.SegmentedTooth, T.SegmentedPartialTooth, T.GingivaSegmented, T.DentureSegmentedTooth, T.OrthoSegmentedTooth, T.ModelSegmentedTooth);
+    public static ToothPartTypeCollection SegmentedToothPartTypes => Cached(() => C(T.SegmentedTooth, T.SegmentedPartialTooth, T.GingivaSegmented, T.DentureSegmentedTooth, T.OrthoSegmentedTooth, T.ModelSegmentedTooth));
 
-    public static ToothPartTypeCollection SegmentedToothPartTypesIncludingOrthoPlannedTooth => SegmentedToothPartTypes.Join(T.OrthoPlannedTooth, T.OrthoReducedTooth);
+    public static ToothPartTypeCollection SegmentedToothPartTypesIncludingOrthoPlannedTooth => Cached(() => SegmentedToothPartTypes.Join(T.OrthoPlannedTooth, T.OrthoReducedTooth));
 
-    public static ToothPartTypeCollection Preparations => C(T.CrownPreparation, T.InlayCavity, T.EndoCrownPreparation, T.EndoCrownPostCavity, T.PostSpace, T.ThimbleCrownPreparation,
-        T.WaxupPreparation, T.AbutmentTopPreparation, T.DentureSegmentationTopPreparation, T.DentureSegmentationBottomPreparation, T.AbutmentScrewChannelManualPreparation);
+    public static ToothPartTypeCollection Preparations => Cached(() => C(T.CrownPreparation, T.InlayCavity, T.EndoCrownPreparation, T.EndoCrownPostCavity, T.PostSpace, T.ThimbleCrownPreparation,
+        T.WaxupPreparation, T.AbutmentTopPreparation, T.DentureSegmentationTopPreparation, T.DentureSegmentationBottomPreparation, T.AbutmentScrewChannelManualPreparation));
 
-    public static ToothPartTypeCollection AbutmentSupports => C(T.AbutmentSupport, T.StockAbutmentSupport, T.AbutmentSupportWithoutScrewChannelHole, T.SleeveSupport, T.FixationSupport);
+    public static ToothPartTypeCollection AbutmentSupports => Cached(() => C(T.AbutmentSupport, T.StockAbutmentSupport, T.AbutmentSupportWithoutScrewChannelHole, T.SleeveSupport, T.FixationSupport));
 
-    public static ToothPartTypeCollection PreparationsOrAbutmentSupports => Preparations.Join(AbutmentSupports);
+    public static ToothPartTypeCollection PreparationsOrAbutmentSupports => Cached(() => Preparations.Join(AbutmentSupports));
 
-    public static ToothPartTypeCollection Bottoms => C(T.CrownBottom, T.InlayBottom, T.HybridCrownBottom, T.ProvisionalCrownBottom, T.WaxupBottom, T.ThimbleCrownBottom,
-        T.BiteSplintBottom, T.ProstheticBaseBottom, T.PostBottom, T.AbutmentBottom, T.ProstheticBasePlateBottom, T.FixationGuideBottom, T.BoneReductionGuideBottom, T.SurgicalGuideBottom, T.VirtualGingivaDesignBottom);
+    public static ToothPartTypeCollection Bottoms => Cached(() => C(T.CrownBottom, T.InlayBottom, T.HybridCrownBottom, T.ProvisionalCrownBottom, T.WaxupBottom, T.ThimbleCrownBottom,
+        T.BiteSplintBottom, T.ProstheticBaseBottom, T.PostBottom, T.AbutmentBottom, T.ProstheticBasePlateBottom, T.FixationGuideBottom, T.BoneReductionGuideBottom, T.SurgicalGuideBottom, T.VirtualGingivaDesignBottom));
 
-    public static ToothPartTypeCollection AnatomicParts => C(T.AnatomicCrown, T.AnatomicPontic, T.AnatomicInlay, T.AnatomicWaxup, T.LibraryModel, T.PreManufacturedTooth, T.ProstheticTooth, T.ThimbleCrown);
+    public static ToothPartTypeCollection AnatomicParts => Cached(() => C(T.AnatomicCrown, T.AnatomicPontic, T.AnatomicInlay, T.AnatomicWaxup, T.LibraryModel, T.PreManufacturedTooth, T.ProstheticTooth, T.ThimbleCrown));
 
-    public static ToothPartTypeCollection ReducedParts => C(T.Coping, T.ReducedPontic, T.ReducedWaxup, T.InlaySupport, T.PrimaryTelescope, T.OffsetSubstructure, T.PreReducedTooth, T.HybridCrownBottom, T.PartialFramework);
+    public static ToothPartTypeCollection ReducedParts => Cached(() => C(T.Coping, T.ReducedPontic, T.ReducedWaxup, T.InlaySupport, T.PrimaryTelescope, T.OffsetSubstructure, T.PreReducedTooth, T.HybridCrownBottom, T.PartialFramework));
 
-    public static ToothPartTypeCollection Pontics => C(T.AnatomicPontic, T.ReducedPontic, T.ProvisionalPontic, T.MergedPontic);
+    public static ToothPartTypeCollection Pontics => Cached(() => C(T.AnatomicPontic, T.ReducedPontic, T.ProvisionalPontic, T.MergedPontic));
 
-    public static ToothPartTypeCollection Bars => C(T.Bar, T.BarAttachment, T.BarBolt, T.BarRider, T.BarRetention);
+    public static ToothPartTypeCollection Bars => Cached(() => C(T.Bar, T.BarAttachment, T.BarBolt, T.BarRider, T.BarRetention));
 
-    public static ToothPartTypeCollection MergedBars => C(T.MergedBar, T.MergedBarSLM);
+    public static ToothPartTypeCollection MergedBars => Cached(() => C(T.MergedBar, T.MergedBarSLM));
 
-    public static ToothPartTypeCollection BarPartsWithMerged => Bars.Join(MergedBars);
+    public static ToothPartTypeCollection BarPartsWithMerged => Cached(() => Bars.Join(MergedBars));
 
-    public static ToothPartTypeCollection BarAttachedParts => C(T.BarAttachment, T.BarBolt, T.BarRider, T.BarRetention, T.Attachment);
+    public static ToothPartTypeCollection BarAttachedParts => Cached(() => C(T.BarAttachment, T.BarBolt, T.BarRider, T.BarRetention, T.Attachment));
 
-    public static ToothPartTypeCollection ConnectingParts => C(T.Connector, T.Bar, T.GenericBridgeElement);
+    public static ToothPartTypeCollection ConnectingParts => Cached(() => C(T.Connector, T.Bar, T.GenericBridgeElement));
 
-    public static ToothPartTypeCollection OverPressed => C(T.OverPressed, T.Marker_AxisOverpress);
+    public static ToothPartTypeCollection OverPressed => Cached(() => C(T.OverPressed, T.Marker_AxisOverpress));
 
-    public static ToothPartTypeCollection Adapted => C(T.AdaptedProstheticBase, T.AdaptedToothOnVirtualPreparationForCrown, T.AdaptedToothOnVirtualPreparationForVeneer,
-        T.AdaptedToothOnVirtualPreparationForOrthoPlanCrown, T.AdaptedToothOnVirtualPreparationForOrthoPlanVeneer);
+    public static ToothPartTypeCollection Adapted => Cached(() => C(T.AdaptedProstheticBase, T.AdaptedToothOnVirtualPreparationForCrown, T.AdaptedToothOnVirtualPreparationForVeneer,
+        T.AdaptedToothOnVirtualPreparationForOrthoPlanCrown, T.AdaptedToothOnVirtualPreparationForOrthoPlanVeneer));
 
-    public static ToothPartTypeCollection Reconstructions => AnatomicParts.Join(ReducedParts).Join(Pontics).Join(T.Connector, T.OverPressed, T.ProvisionalCrownTop,
-        T.BiteSplint, T.ProstheticBase, T.AestheticPlate, T.PostAndCore, T.Abutment, T.AbutmentTop, T.Attachment, T.Bar, T.VirtualTooth, T.ProstheticMonoblock, T.ThimbleCrown);
+    public static ToothPartTypeCollection Reconstructions => Cached(() => AnatomicParts.Join(ReducedParts).Join(Pontics).Join(T.Connector, T.OverPressed, T.ProvisionalCrownTop,
+        T.BiteSplint, T.ProstheticBase, T.AestheticPlate, T.PostAndCore, T.Abutment, T.AbutmentTop, T.Attachment, T.Bar, T.VirtualTooth, T.ProstheticMonoblock, T.ThimbleCrown));
 
-    public static ToothPartTypeCollection ConstructedParts => Reconstructions.Join(Bottoms).Join(T.GingivaModelling, T.GingivaModellingBottom, T.AbutmentScrewChannel,
+    public static ToothPartTypeCollection ConstructedParts => Cached(() => Reconstructions.Join(Bottoms).Join(T.GingivaModelling, T.GingivaModellingBottom, T.AbutmentScrewChannel,
         T.EmergenceProfile, T.BiteSplintTop, T.ProstheticBasePlateTop, T.ProstheticBiteTemplateTop, T.ProstheticBiteTemplate, T.SurgicalGuideTop, T.FixationGuideTop,
-        T.BoneReductionGuideTop, T.MasterGuideTop, T.VirtualGingivaDesignBase, T.ModelBasePlate, T.ModelStudyBase);
+        T.BoneReductionGuideTop, T.MasterGuideTop, T.VirtualGingivaDesignBase, T.ModelBasePlate, T.ModelStudyBase));
 
-    public static ToothPartTypeCollection ConstructedPartsOrPartsThatAreLoadedFromImplantOrAttachedToImplants => ConstructedParts.Join(ImplantPartsToLoadFromLibrary).Join(BarAttachedParts);
+    public static ToothPartTypeCollection ConstructedPartsOrPartsThatAreLoadedFromImplantOrAttachedToImplants => Cached(() => ConstructedParts.Join(ImplantPartsToLoadFromLibrary).Join(BarAttachedParts));
 
-    public static ToothPartTypeCollection MergedParts => C(T.MergedTooth, T.MergedBridge, T.MergedBridgeSLM, T.MergedWaxup, T.MergedWaxupSLM, T.MergedBar, T.MergedBarSLM,
-        T.MergedPontic, T.MergedSurgicalGuide, T.MergedFixationGuide, T.MergedOffsetSubstructure, T.MergedThimbleCrown, T.MergedThimbleSubstructure);
+    public static ToothPartTypeCollection MergedParts => Cached(() => C(T.MergedTooth, T.MergedBridge, T.MergedBridgeSLM, T.MergedWaxup, T.MergedWaxupSLM, T.MergedBar, T.MergedBarSLM,
+        T.MergedPontic, T.MergedSurgicalGuide, T.MergedFixationGuide, T.MergedOffsetSubstructure, T.MergedThimbleCrown, T.MergedThimbleSubstructure));
 
-    public static ToothPartTypeCollection MergedPartsNotYetSLMOptimized => C(T.MergedBridge, T.MergedWaxup, T.MergedBar);
+    public static ToothPartTypeCollection MergedPartsNotYetSLMOptimized => Cached(() => C(T.MergedBridge, T.MergedWaxup, T.MergedBar));
 
-    public static ToothPartTypeCollection MergedBridgesOrWaxups => C(T.MergedBridge, T.MergedBridgeSLM, T.MergedWaxup, T.MergedWaxupSLM, T.MergedTooth, T.MergedPontic);
+    public static ToothPartTypeCollection MergedBridgesOrWaxups => Cached(() => C(T.MergedBridge, T.MergedBridgeSLM, T.MergedWaxup, T.MergedWaxupSLM, T.MergedTooth, T.MergedPontic));
 
-    public static ToothPartTypeCollection MergedBridgesOrWaxupsOrPonticsOrTeethExcludingSubstructuresAndOtherAppliances => MergedBridgesOrWaxups.Join(T.MergedThimbleCrown);
+    public static ToothPartTypeCollection MergedBridgesOrWaxupsOrPonticsOrTeethExcludingSubstructuresAndOtherAppliances => Cached(() => MergedBridgesOrWaxups.Join(T.MergedThimbleCrown));
 
-    public static ToothPartTypeCollection MergedFullDentureParts => C(T.ProstheticMonoblock, T.ProstheticBaseWithTeeth, T.PreManufacturedDenture);
+    public static ToothPartTypeCollection MergedFullDentureParts => Cached(() => C(T.ProstheticMonoblock, T.ProstheticBaseWithTeeth, T.PreManufacturedDenture));
 
-    public static ToothPartTypeCollection PartsThatAreSavedWithoutMerging => C(T.Abutment, T.AbutmentTop, T.AbutmentBottom, T.PostAndCore, T.BiteSplint, T.ProstheticBase, T.AdaptedProstheticBase,
-        T.ProstheticTooth, T.ProstheticMonoblock, T.ModelBasePlate, T.ModelStudyBase, T.ProstheticBasePlateTop, T.ProstheticBiteTemplate, T.SurgicalGuideTop, T.FixationGuideTop, T.BoneReductionGuideTop, T.MasterGuideTop);
+    public static ToothPartTypeCollection PartsThatAreSavedWithoutMerging => Cached(() => C(T.Abutment, T.AbutmentTop, T.AbutmentBottom, T.PostAndCore, T.BiteSplint, T.ProstheticBase, T.AdaptedProstheticBase,
+        T.ProstheticTooth, T.ProstheticMonoblock, T.ModelBasePlate, T.ModelStudyBase, T.ProstheticBasePlateTop, T.ProstheticBiteTemplate, T.SurgicalGuideTop, T.FixationGuideTop, T.BoneReductionGuideTop, T.MasterGuideTop));
 
-    public static ToothPartTypeCollection MergedPartsAndPartsThatAreSavedWithoutMerging => MergedParts.Join(PartsThatAreSavedWithoutMerging);
+    public static ToothPartTypeCollection MergedPartsAndPartsThatAreSavedWithoutMerging => Cached(() => MergedParts.Join(PartsThatAreSavedWithoutMerging));
 
     public static ToothPartTypeCollection MergedOrSavedPartsThatAreSubstructureOrProstheticBasesOrGingivaBelowTeethWhereTheToothColorSelectionDoesNotMatter =>
         C(T.MergedOffsetSubstructure, T.MergedThimbleSubstructure, T.OffsetSubstructure, T.PartialFramework, T.ProstheticBase, T.AdaptedProstheticBase, T.ProstheticBaseWithTeeth, T.GingivaModelling, T.VirtualGingivaDesignBase, T.MergedBar, T.MergedBarSLM);
 
-    public static ToothPartTypeCollection MergePartsProcessorInput => Reconstructions.Join(Bottoms).Join(BarAttachedParts).Join(T.GingivaModelling, T.GingivaModellingBottom, T.EmergenceProfile);
+    public static ToothPartTypeCollection MergePartsProcessorInput => Cached(() => Reconstructions.Join(Bottoms).Join(BarAttachedParts).Join(T.GingivaModelling, T.GingivaModellingBottom, T.EmergenceProfile));
 
-    public static ToothPartTypeCollection PartsThatAreUsedForColorSelectionTool => AnatomicParts.Join(MergedBridgesOrWaxups).Join(T.ProstheticMonoblock, T.ProstheticBaseWithTeeth, T.GingivaModelling);
+    public static ToothPartTypeCollection PartsThatAreUsedForColorSelectionTool => Cached(() => AnatomicParts.Join(MergedBridgesOrWaxups).Join(T.ProstheticMonoblock, T.ProstheticBaseWithTeeth, T.GingivaModelling));
 
-    public static ToothPartTypeCollection WaxupsAnatomicFirstIncludingMerged => C(T.AnatomicWaxup, T.ReducedWaxup, T.MergedWaxup, T.MergedWaxupSLM, T.WaxupBottom);
+    public static ToothPartTypeCollection WaxupsAnatomicFirstIncludingMerged => Cached(() => C(T.AnatomicWaxup, T.ReducedWaxup, T.MergedWaxup, T.MergedWaxupSLM, T.WaxupBottom));
 
-    public static ToothPartTypeCollection AbutmentParts => C(T.Abutment, T.AbutmentTop, T.AbutmentBottom, T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentScrew, T.AbutmentMinThickness,
-        T.AbutmentInterface, T.EmergenceProfile, T.StockAbutment, T.StockAbutmentSupport, T.StockAbutmentCap, T.AbutmentScrewChannelManual, T.AbutmentScrewChannelManualBottom, T.AbutmentSupportWithoutScrewChannelHole);
+    public static ToothPartTypeCollection AbutmentParts => Cached(() => C(T.Abutment, T.AbutmentTop, T.AbutmentBottom, T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentScrew, T.AbutmentMinThickness,
+        T.AbutmentInterface, T.EmergenceProfile, T.StockAbutment, T.StockAbutmentSupport, T.StockAbutmentCap, T.AbutmentScrewChannelManual, T.AbutmentScrewChannelManualBottom, T.AbutmentSupportWithoutScrewChannelHole));
 
-    public static ToothPartTypeCollection AbutmentPartsThatMoveWithSupport => C(T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentScrew, T.AbutmentInterface, T.StockAbutment, T.StockAbutmentSupport,
-        T.StockAbutmentCap, T.AbutmentImplantTransitionCollider, T.AbutmentPremillCollider, T.Marker_AxisImplant, T.Marker_AxisScrewChannel, T.Marker_AxisAbutmentInterface);
+    public static ToothPartTypeCollection AbutmentPartsThatMoveWithSupport => Cached(() => C(T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentScrew, T.AbutmentInterface, T.StockAbutment, T.StockAbutmentSupport,
+        T.StockAbutmentCap, T.AbutmentImplantTransitionCollider, T.AbutmentPremillCollider, T.Marker_AxisImplant, T.Marker_AxisScrewChannel, T.Marker_AxisAbutmentInterface));
 
-    public static ToothPartTypeCollection ImplantPartsToLoadFromLibrary => C(T.Implant, T.AbutmentSupport, T.AbutmentInterface, T.AbutmentScrew, T.AbutmentScrewChannel, T.AbutmentMinThickness,
+    public static ToothPartTypeCollection ImplantPartsToLoadFromLibrary => Cached(() => C(T.Implant, T.AbutmentSupport, T.AbutmentInterface, T.AbutmentScrew, T.AbutmentScrewChannel, T.AbutmentMinThickness,
         T.StockAbutment, T.StockAbutmentSupport, T.StockAbutmentCap, T.ScanAbutmentGeometry, T.ScanAbutmentComplete, T.ImplantForImplantPlanning, T.ImplantScrew, T.ModelImplantLabAnalog,
-        T.ModelImplantLabAnalogRetention, T.AbutmentImplantTransitionCollider, T.AbutmentPremillCollider, T.AbutmentSupportWithoutScrewChannelHole, T.ScrewChannelMinThicknessMarker);
+        T.ModelImplantLabAnalogRetention, T.AbutmentImplantTransitionCollider, T.AbutmentPremillCollider, T.AbutmentSupportWithoutScrewChannelHole, T.ScrewChannelMinThicknessMarker));
 
-    public static ToothPartTypeCollection ImplantPartLoadedAboveStockAbutment => C(T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentMinThickness, T.AbutmentSupportWithoutScrewChannelHole, T.StockAbutmentCap);
+    public static ToothPartTypeCollection ImplantPartLoadedAboveStockAbutment => Cached(() => C(T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentMinThickness, T.AbutmentSupportWithoutScrewChannelHole, T.StockAbutmentCap));
 
-    public static ToothPartTypeCollection ImplantPartLoadedAboveAngulatedImplant => C(T.AbutmentInterface, T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentScrew, T.AbutmentMinThickness, T.StockAbutment, T.StockAbutmentSupport);
+    public static ToothPartTypeCollection ImplantPartLoadedAboveAngulatedImplant => Cached(() => C(T.AbutmentInterface, T.AbutmentSupport, T.AbutmentScrewChannel, T.AbutmentScrew, T.AbutmentMinThickness, T.StockAbutment, T.StockAbutmentSupport));
 
-    public static ToothPartTypeCollection ImplantDecorators => C(T.ImplantDrillingChannel, T.ImplantPlanningImplantSafetyDistance, T.ImplantDummyObject, T.ImplantForImplantPlanningPreview, T.Marker_AxisImplantOrientation);
+    public static ToothPartTypeCollection ImplantDecorators => Cached(() => C(T.ImplantDrillingChannel, T.ImplantPlanningImplantSafetyDistance, T.ImplantDummyObject, T.ImplantForImplantPlanningPreview, T.Marker_AxisImplantOrientation));
 
-    public static ToothPartTypeCollection ImplantPositioningProcessorPartsMovedWithImplants => ImplantPartsToLoadFromLibrary.Join(ImplantDecorators).Join(T.Sleeve, T.SurgicalDrill,
-        T.SurgicalDrillHandle, T.SurgicalImplantDriver, T.SurgicalTissuePunch, T.SurgicalGuideSleevePillar, T.SurgicalGuideSleevePillarTopClearance, T.SurgicalGuideImplantRotationMarker, T.SurgicalGuideCustomImplantRotationMarker);
+    public static ToothPartTypeCollection ImplantPositioningProcessorPartsMovedWithImplants => Cached(() => ImplantPartsToLoadFromLibrary.Join(ImplantDecorators).Join(T.Sleeve, T.SurgicalDrill,
+        T.SurgicalDrillHandle, T.SurgicalImplantDriver, T.SurgicalTissuePunch, T.SurgicalGuideSleevePillar, T.SurgicalGuideSleevePillarTopClearance, T.SurgicalGuideImplantRotationMarker, T.SurgicalGuideCustomImplantRotationMarker));
 
-    public static ToothPartTypeCollection PartsWithSecondaryInsertionAxis => C(T.PrimaryTelescope, T.HybridCrownBottom, T.ThimbleCrownBottom, T.Attachment);
+    public static ToothPartTypeCollection PartsWithSecondaryInsertionAxis => Cached(() => C(T.PrimaryTelescope, T.HybridCrownBottom, T.ThimbleCrownBottom, T.Attachment));
 
-    public static ToothPartTypeCollection ImportedMarginsOfAllTypes => C(T.ImportedMargin, T.ImportedMarginFromAI, T.ImportedMarginInner);
+    public static ToothPartTypeCollection ImportedMarginsOfAllTypes => Cached(() => C(T.ImportedMargin, T.ImportedMarginFromAI, T.ImportedMarginInner));
 
-    public static ToothPartTypeCollection CADObjectsWithFlatShading => C(T.GenericConstructionObject, T.BarEditInterface, T.BarPillarEditInterface, T.ConnectorEditInterface, T.AbutmentEditInterface,
-        T.TelescopeEditInterface, T.InsertionDirectionEditInterface, T.ScrewHoleEditInterface, T.CrownBorderSafetyEditInterface, T.EmergenceProfileEditInterface, T.HybridCrownEditInterface);
+    public static ToothPartTypeCollection CADObjectsWithFlatShading => Cached(() => C(T.GenericConstructionObject, T.BarEditInterface, T.BarPillarEditInterface, T.ConnectorEditInterface, T.AbutmentEditInterface,
+        T.TelescopeEditInterface, T.InsertionDirectionEditInterface, T.ScrewHoleEditInterface, T.CrownBorderSafetyEditInterface, T.EmergenceProfileEditInterface, T.HybridCrownEditInterface));
 
-    public static ToothPartTypeCollection MeshesExtractedFromDicomData => C(T.DICOM_Gingiva, T.DICOM_Teeth, T.DICOM_Bone, T.DICOM_Face, T.ExtractedDICOMSinusSegmentationObject, T.ExtractedDICOMTeethSegmentationObject,
-        T.ExtractedDICOMJawBoneSegmentationObject, T.ExtractedDICOMJawBoneSegmentationObjectReduced, T.ImplantPlanningOutputMeshDicom, T.MandibularNerveLeft, T.MandibularNerveRight);
+    public static ToothPartTypeCollection MeshesExtractedFromDicomData => Cached(() => C(T.DICOM_Gingiva, T.DICOM_Teeth, T.DICOM_Bone, T.DICOM_Face, T.ExtractedDICOMSinusSegmentationObject, T.ExtractedDICOMTeethSegmentationObject,
+        T.ExtractedDICOMJawBoneSegmentationObject, T.ExtractedDICOMJawBoneSegmentationObjectReduced, T.ImplantPlanningOutputMeshDicom, T.MandibularNerveLeft, T.MandibularNerveRight));
 
-    public static ToothPartTypeCollection ModelBuilderResults => C(T.ModelBasePlate, T.ModelBasePlatePins, T.ModelPlatelessBase, T.ModelPlatelessDie, T.ModelPlateTypeHealthy, T.ModelPlateTypeStump,
-        T.ModelPlateTypeGingiva, T.ModelPlateTypeMixed, T.ModelPlatelessGingiva, T.ModelSegmentedTooth, T.ModelImplantLabAnalog, T.ModelImplantLabAnalogRetention);
+    public static ToothPartTypeCollection ModelBuilderResults => Cached(() => C(T.ModelBasePlate, T.ModelBasePlatePins, T.ModelPlatelessBase, T.ModelPlatelessDie, T.ModelPlateTypeHealthy, T.ModelPlateTypeStump,
+        T.ModelPlateTypeGingiva, T.ModelPlateTypeMixed, T.ModelPlatelessGingiva, T.ModelSegmentedTooth, T.ModelImplantLabAnalog, T.ModelImplantLabAnalogRetention));
 
-    public static ToothPartTypeCollection ModelBuilderDigitalWaxupResults => C(T.ModelDigitalWaxup, T.ModelDigitalWaxupWithVirtualPreparedTeeth, T.ModelDigitalWaxupWithVirtualAdaptedTeeth,
+    public static ToothPartTypeCollection ModelBuilderDigitalWaxupResults => Cached(() => C(T.ModelDigitalWaxup, T.ModelDigitalWaxupWithVirtualPreparedTeeth, T.ModelDigitalWaxupWithVirtualAdaptedTeeth,
         T.ModelDigitalWaxupWithVirtualPreparedTeethForOrthoPlan, T.ModelDigitalWaxupWithVirtualAdaptedTeethForOrthoPlan, T.ModelDigitalWaxupAdaptedToothOnVirtualPreparationForCrown,
-        T.ModelDigitalWaxupAdaptedToothOnVirtualPreparationForVeneer, T.ModelDigitalWaxupAdaptedToothOnVirtualPreparationForOrthoPlanCrown, T.ModelDigitalWaxupAdaptedToothOnVirtualPreparationForOrthoPlanVeneer);
+        T.ModelDigitalWaxupAdaptedToothOnVirtualPreparationForVeneer, T.ModelDigitalWaxupAdaptedToothOnVirtualPreparationForOrthoPlanCrown, T.ModelDigitalWaxupAdaptedToothOnVirtualPreparationForOrthoPlanVeneer));
 
-    public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => ModelBuilderResults.Join(T.ModelStudyBase);
+    public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => Cached(() => ModelBuilderResults.Join(T.ModelStudyBase));
 
-    public static ToothPartTypeCollection ModelBuilderResultsOfReallyAllTypesIncludingStudyModelAndDigitalWaxupEtc => ModelBuilderAndStudyModelResults.Join(ModelBuilderDigitalWaxupResults)
-        .Join(T.ModelCreatorWaxupDecompositionOpen, T.ModelCreatorWaxupDecompositionClosed);
+    public static ToothPartTypeCollection ModelBuilderResultsOfReallyAllTypesIncludingStudyModelAndDigitalWaxupEtc => Cached(() => ModelBuilderAndStudyModelResults.Join(ModelBuilderDigitalWaxupResults)
+        .Join(T.ModelCreatorWaxupDecompositionOpen, T.ModelCreatorWaxupDecompositionClosed));
 
-    public static ToothPartTypeCollection ModelBuilderGingivas => C(T.ModelPlateTypeGingiva, T.ModelPlatelessGingiva);
+    public static ToothPartTypeCollection ModelBuilderGingivas => Cached(() => C(T.ModelPlateTypeGingiva, T.ModelPlatelessGingiva));
 
-    public static ToothPartTypeCollection ModelBuilderHelperParts => C(T.ModelSpatialBounds, T.ModelBaseShape, T.Marker_CutOutMouthPart, T.Marker_UnsegmentedJawBlockOut);
+    public static ToothPartTypeCollection ModelBuilderHelperParts => Cached(() => C(T.ModelSpatialBounds, T.ModelBaseShape, T.Marker_CutOutMouthPart, T.Marker_UnsegmentedJawBlockOut));
 
-    public static ToothPartTypeCollection OrthoArchiverResults => C(T.ModelStudyBase, T.OrthoSegmentedTooth, T.OrthoPlannedTooth, T.GingivaSegmented);
+    public static ToothPartTypeCollection OrthoArchiverResults => Cached(() => C(T.ModelStudyBase, T.OrthoSegmentedTooth, T.OrthoPlannedTooth, T.GingivaSegmented));
 
-    public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => C(T.LibraryModelForOrthoPlan, T.PonticModelForOrthoPlan, T.VirtualPreparationForOrthoPlanCrown, T.VirtualPreparationForOrthoPlanVeneer);
+    public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => Cached(() => C(T.LibraryModelForOrthoPlan, T.PonticModelForOrthoPlan, T.VirtualPreparationForOrthoPlanCrown, T.VirtualPreparationForOrthoPlanVeneer));
 
-    public static ToothPartTypeCollection RestorativeToothModelsBeforeAdaptation => C(T.LibraryModel, T.LibraryModelForOrthoPlan, T.PonticModelForOrthoPlan, T.ToothModelAlternative, T.VirtualTooth);
+    public static ToothPartTypeCollection RestorativeToothModelsBeforeAdaptation => Cached(() => C(T.LibraryModel, T.LibraryModelForOrthoPlan, T.PonticModelForOrthoPlan, T.ToothModelAlternative, T.VirtualTooth));
 
-    public static ToothPartTypeCollection ToothModelToothPartTypes => RestorativeToothModelsBeforeAdaptation.Join(T.ProstheticTooth, T.ProstheticToothLibraryModel, T.PreManufacturedTooth);
+    public static ToothPartTypeCollection ToothModelToothPartTypes => Cached(() => RestorativeToothModelsBeforeAdaptation.Join(T.ProstheticTooth, T.ProstheticToothLibraryModel, T.PreManufacturedTooth));
 
-    public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReduced => C(T.LibraryModel, T.AnatomicCrown, T.AnatomicPontic, T.AnatomicInlay, T.AnatomicWaxup, T.VirtualTooth, T.ProstheticTooth);
+    public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReduced => Cached(() => C(T.LibraryModel, T.AnatomicCrown, T.AnatomicPontic, T.AnatomicInlay, T.AnatomicWaxup, T.VirtualTooth, T.ProstheticTooth));
 
-    public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReducedLibraryModelFirst => C(T.LibraryModel).Join(PartsCreatedFromLibraryModelWithoutReduced);
+    public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReducedLibraryModelFirst => Cached(() => C(T.LibraryModel).Join(PartsCreatedFromLibraryModelWithoutReduced));
 
-    public static ToothPartTypeCollection ProductionBlankRelatedTypes => C(T.ProductionBlank, T.ProductionBlankDecoration, T.ProductionBlankSupport, T.Marker_ProductionBlankAllowedArea,
-        T.AbutmentProductionBlank, T.AbutmentProductionBlankSupport, T.AbutmentProductionBlankDecoration, T.Marker_AbutmentProductionBlankAllowedArea);
+    public static ToothPartTypeCollection ProductionBlankRelatedTypes => Cached(() => C(T.ProductionBlank, T.ProductionBlankDecoration, T.ProductionBlankSupport, T.Marker_ProductionBlankAllowedArea,
+        T.AbutmentProductionBlank, T.AbutmentProductionBlankSupport, T.AbutmentProductionBlankDecoration, T.Marker_AbutmentProductionBlankAllowedArea));
 
-    public static ToothPartTypeCollection ProductionBlankSupportTypes => C(T.ProductionBlankSupport, T.AbutmentProductionBlankSupport);
+    public static ToothPartTypeCollection ProductionBlankSupportTypes => Cached(() => C(T.ProductionBlankSupport, T.AbutmentProductionBlankSupport));
 
-    public static ToothPartTypeCollection ProstheticProductionBlankAlignmentParts => C(T.ProstheticProductionBlankAlignmentObject, T.ProstheticProductionBlankVisualization, T.Marker_ProstheticProductionBlankTransitionAndLimit);
+    public static ToothPartTypeCollection ProstheticProductionBlankAlignmentParts => Cached(() => C(T.ProstheticProductionBlankAlignmentObject, T.ProstheticProductionBlankVisualization, T.Marker_ProstheticProductionBlankTransitionAndLimit));
 
-    public static ToothPartTypeCollection SurgicalGuideRelatedLibraryParts => C(T.Sleeve, T.SleeveSupport, T.SurgicalDrill, T.SurgicalDrillHandle, T.SurgicalImplantDriver, T.SurgicalTissuePunch,
-        T.Fixation, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationPillarTopClearance, T.FixationSafetyDistance);
+    public static ToothPartTypeCollection SurgicalGuideRelatedLibraryParts => Cached(() => C(T.Sleeve, T.SleeveSupport, T.SurgicalDrill, T.SurgicalDrillHandle, T.SurgicalImplantDriver, T.SurgicalTissuePunch,
+        T.Fixation, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationPillarTopClearance, T.FixationSafetyDistance));
 
-    public static ToothPartTypeCollection SurgicalGuideMergePartsProcessorRequiredToothParts => C(T.SurgicalGuideBottom, T.SurgicalGuideTop, T.SurgicalGuideSleevePillar, T.SurgicalGuideSleevePillarTopClearance,
-        T.SleeveSupport, T.Sleeve, T.SurgicalGuideImplantRotationMarker, T.SurgicalGuideCustomImplantRotationMarker, T.SurgicalGuideTopCap, T.MasterGuideClearance);
+    public static ToothPartTypeCollection SurgicalGuideMergePartsProcessorRequiredToothParts => Cached(() => C(T.SurgicalGuideBottom, T.SurgicalGuideTop, T.SurgicalGuideSleevePillar, T.SurgicalGuideSleevePillarTopClearance,
+        T.SleeveSupport, T.Sleeve, T.SurgicalGuideImplantRotationMarker, T.SurgicalGuideCustomImplantRotationMarker, T.SurgicalGuideTopCap, T.MasterGuideClearance));
 
-    public static ToothPartTypeCollection SurgicalGuideMergePartsProcessorRequiredToothPartsWhenUsingDentureWorkflow => SurgicalGuideMergePartsProcessorRequiredToothParts.Join(T.DualScanExtractedProsthesisMesh, T.DualScanExtractedProsthesisBottom);
+    public static ToothPartTypeCollection SurgicalGuideMergePartsProcessorRequiredToothPartsWhenUsingDentureWorkflow => Cached(() => SurgicalGuideMergePartsProcessorRequiredToothParts.Join(T.DualScanExtractedProsthesisMesh, T.DualScanExtractedProsthesisBottom));
 
-    public static ToothPartTypeCollection SurgicalGuideMergeFixationGuideProcessorRequiredToothParts => C(T.FixationGuideBottom, T.FixationGuideTop, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationPillarTopClearance);
+    public static ToothPartTypeCollection SurgicalGuideMergeFixationGuideProcessorRequiredToothParts => Cached(() => C(T.FixationGuideBottom, T.FixationGuideTop, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationPillarTopClearance));
 
-    public static ToothPartTypeCollection RequiredToothPartsForFixationGuideDesign => C(T.Fixation, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationSafetyDistance);
+    public static ToothPartTypeCollection RequiredToothPartsForFixationGuideDesign => Cached(() => C(T.Fixation, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationSafetyDistance));
 
-    public static ToothPartTypeCollection ExtractSurgicalGuideBottomOutputTypes => C(T.SurgicalGuideBottom, T.FixationGuideBottom, T.BoneReductionGuideBottom);
+    public static ToothPartTypeCollection ExtractSurgicalGuideBottomOutputTypes => Cached(() => C(T.SurgicalGuideBottom, T.FixationGuideBottom, T.BoneReductionGuideBottom));
 
-    public static ToothPartTypeCollection ThimbleCrownRelatedParts => C(T.ThimbleCrownPreparation, T.ThimbleCrownBottom, T.ThimbleCrown, T.MergedThimbleCrown, T.MergedThimbleSubstructure, T.Marker_ThimbleCrownEstimatedSubstructureSurface);
+    public static ToothPartTypeCollection ThimbleCrownRelatedParts => Cached(() => C(T.ThimbleCrownPreparation, T.ThimbleCrownBottom, T.ThimbleCrown, T.MergedThimbleCrown, T.MergedThimbleSubstructure, T.Marker_ThimbleCrownEstimatedSubstructureSurface));
 }

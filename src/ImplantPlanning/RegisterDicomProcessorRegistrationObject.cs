@@ -21,8 +21,8 @@ namespace EvreNor.ImplantPlanning
         public const ToothPartType PROSTHESIS_MESH_PART_TYPE = ToothPartType.DualScanExtractedProsthesisMesh;
 
         /// <summary>
-        /// Stays ToothPartType.NotSet until ChangePartTypeToProsthesisMesh has run once.
-        /// ResetPartType treats NotSet as "nothing to restore".
+        /// Stays ToothPartType.Undefined until ChangePartTypeToProsthesisMesh has run once.
+        /// ResetPartType treats Undefined as "nothing to restore".
         /// </summary>
         private ToothPartType _registrationObjectInPrimaryViewOriginalPartType;
         public string RegistrationObjectInPrimaryViewOriginalNameOverrideForDisplay = string.Empty;
@@ -156,7 +156,7 @@ namespace EvreNor.ImplantPlanning
         {
             if (RegistrationObjectInPrimaryView == null ||
                 RegistrationObjectInHelpingView == null ||
-                _registrationObjectInPrimaryViewOriginalPartType == ToothPartType.NotSet)
+                _registrationObjectInPrimaryViewOriginalPartType == ToothPartType.Undefined)
             {
                 return;
             }

@@ -308,6 +308,21 @@ namespace EvreNor.LibraryPartInfoNS
             var part = FromXmlString(xmlinput, config, ignoreSoftwareVersionConstraint);
             return part;
         }
+
+        private static readonly object _loadFromFileLock = new object();
+
+        // LoadFromFile for callers on several threads: one load at a time. Without a config the signature is not checked.
+        public static LibraryPartInfo LoadFromFileThreadSafe(string fullFileName, IConfigWithPartInfo config = null, bool ignoreSoftwareVersionConstraint = false)
+        {
+            lock (_loadFromFileLock)
+                return LoadFromFile(fullFileName, config, ignoreSoftwareVersionConstraint);
+        }
+
+        // The file beside a library file that holds the key for its part infos: the library file name plus ".partInfoKey".
+        public static string DetermineLibraryPartInfoKeyPath(string librarySourceFilename)
+        {
+            return string.IsNullOrEmpty(librarySourceFilename) ? null : librarySourceFilename + ".partInfoKey";
+        }
         #endregion
 
         #region (De-)Serialization

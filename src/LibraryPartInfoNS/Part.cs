@@ -161,6 +161,15 @@ public class Part : INotifyPropertyChanged, ICloneable
         return new Part(this);
     }
 
+    // True when a part info of this part names the file (name only, case-insensitive) as its part illustration.
+    public bool UsesMesh(string fileName)
+    {
+        if (string.IsNullOrEmpty(fileName) || PartInfos == null)
+            return false;
+        return PartInfos.Any(info => info != null && info.PartIllustrationFileSpecified
+            && string.Equals(System.IO.Path.GetFileName(info.PartIllustrationFile), System.IO.Path.GetFileName(fileName), StringComparison.OrdinalIgnoreCase));
+    }
+
     public override bool Equals(object obj)
     {
         // If parameter is null, return false.

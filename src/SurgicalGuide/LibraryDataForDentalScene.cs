@@ -117,9 +117,8 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
         }
         var name = string.IsNullOrWhiteSpace(libraryDisplayInformation) ? loadedFrom?.LibrarySubFolderName : libraryDisplayInformation;
         Trace.WriteLine("Warning: unsigned surgical guide library " + name + (partType.HasValue ? " (" + partType + ")" : "") + " from " + loadedFrom?.Filename);
-        useAnyWay = LibraryPromptService.AskUserIfHeWantsToUseUnsignedLibrary(name, false);
-        if (!useAnyWay)
-            throw new UnsignedLibraryNotAcceptedException(name);
+        // Without a prompt service nobody can accept the library, so it stays refused.
+        useAnyWay = LibraryPromptService?.AskUserIfHeWantsToUseUnsignedLibrary(name, false) ?? false;
     }
 
     internal static LibraryServices.ILibraryPromptService LibraryPromptService =>
@@ -764,7 +763,9 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
             throw new ArgumentNullException(nameof(t));
         if (Config.ApplicationSettings.AlwaysMarkImplantLibraryAsUseAnyWay)
             MarkAsUseAnyWay();
-        SignatureCheck();
+        // An unsigned library the user did not accept is not loaded.
+        if (!SignatureCheck() && !UseAnyWay)
+            return null;
 
         LibraryDataForDentalScene<T> source = this;
         if (!CheckCacheIsValid(out var reloaded) && reloaded is LibraryDataForDentalScene<T> reloadedEntry)
@@ -815,8 +816,13 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
         if (File.Exists(fullName))
         {
             var signature = FileSignatures?.FirstOrDefault(f => f != null && string.Equals(f.Filename, Path.GetFileName(filename), StringComparison.OrdinalIgnoreCase));
-            if (!UseAnyWay && (signature == null || !signature.Matches(fullName)) && IsSigned)
+            // A mesh that does not match the signed file signature is only loaded when the user accepts it.
+            if (!UseAnyWay && IsSigned && (signature == null || !signature.Matches(fullName)))
+            {
                 ShowUnsignedWarning();
+                if (!UseAnyWay)
+                    return null;
+            }
             part = new ToothPart(tp, s, fullName);
             part.HashFromFileOnLoad_StoreNow(fullName);
         }
@@ -895,16 +901,4 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
     protected virtual void CloneDeepMembers(LibraryDataForDentalScene<T> source, ReflectionCache rcache) { }
 
     #endregion
-}
-
-// The user declined to use an unsigned library.
-public class UnsignedLibraryNotAcceptedException : Exception
-{
-    public UnsignedLibraryNotAcceptedException(string libraryDisplayInformation)
-        : base("The unsigned library " + libraryDisplayInformation + " was not accepted.")
-    {
-        LibraryDisplayInformation = libraryDisplayInformation;
-    }
-
-    public string LibraryDisplayInformation { get; }
 }

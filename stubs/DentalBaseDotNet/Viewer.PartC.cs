@@ -834,20 +834,6 @@ public partial class Viewer
         EnforceDrawSoon();
     }
 
-    public bool? Scene_MouseWheelHandler(object sender, MouseEventArgs e, bool eMouseCoordsAreInScreenCoordinates)
-    {
-        if (e == null || e.Delta == 0) return false;
-        if (!IsHandleCreated) return null;
-        var client = eMouseCoordsAreInScreenCoordinates ? PointToClient(e.Location) : e.Location;
-        if (!ClientRectangle.Contains(client)) return null;
-        if (eMouseCoordsAreInScreenCoordinates)
-        {
-            ViewerDotNet_MouseWheel(this, new MouseEventArgs(e.Button, e.Clicks, client.X, client.Y, e.Delta));
-            return true;
-        }
-        return false;
-    }
-
     public void ViewerDotNet_KeyDown(object sender, KeyEventArgs e)
     {
         if (e == null) return;
@@ -1385,13 +1371,13 @@ public partial class Viewer
     private readonly List<ObjectPartInfo> _polygonSelectionHits = new();
     private readonly Dictionary<ViewerObject, HashSet<int>> _vertexSelections = new();
 
+    public PolygonSelectionMode PolygonSelectionMode { get; set; }
+
     public List<PolygonSelectionClick> PolygonSelectionClicks
     {
         get => _polygonSelectionClicks;
         set { _polygonSelectionClicks = value ?? new List<PolygonSelectionClick>(); _polygonSelectionHits.Clear(); }
     }
-
-    public PolygonSelectionMode PolygonSelectionMode { get; set; }
 
     public void PolygonSelectonPrepareAcceleration() => InitMeshAcceleratorsForRays();
 
@@ -1399,7 +1385,7 @@ public partial class Viewer
     {
         if (ray == null) return null;
         var hit = castRayRespectingMouseColliderStatesVisibilityAndTransparency(ray, false).FirstOrDefault();
-        if (hit == null) return null;
+        if (hit == null && PolygonSelectionMode != PolygonSelectionMode.PositionQuad) return null;
         _pendingPolygonHit = hit;
         return new PolygonSelectionClick();
     }
@@ -1701,6 +1687,21 @@ public partial class Viewer
         AddMarker(new TextObject(this, text, FontSize) { Location = position }, color);
 
     public BoxObject AddBoxMarker(OBox3 box, Color color) => AddMarker(new BoxObject(this, box), color);
+
+    public CaptionTextObject AddCaptionTextMarker(ViewerObject captionObj, Vec3 position, string text, double fontSize, Color color) =>
+        AddMarker(new CaptionTextObject(this, captionObj, text, fontSize) { Location = position }, color);
+
+    public ArrowTextObject AddArrowTextMarker(ArrowObject arrow, string text, double fontSize) =>
+        AddMarker(new ArrowTextObject(this, arrow, text, fontSize), arrow?.ColorDiffuse ?? Color.White);
+
+    public WeightFunctionShapeObject AddWeightFunctionShapeObject(Vec3 position) => AddWeightFunctionShapeObject(position, ViewDirection);
+
+    public WeightFunctionShapeObject AddWeightFunctionShapeObject(Vec3 position, Vec3 direction)
+    {
+        var obj = new WeightFunctionShapeObject(this, position, direction) { SerializationDisabled = true };
+        AddObject(obj);
+        return obj;
+    }
 
     #endregion
 

@@ -17,17 +17,4 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 		public IList<double> RadialDistortionCoefficients;
 		public IList<double> TangentialDistortionCoefficients;
 	}
-
-	/// <summary>
-	/// Images are split by jaw, and both lists share the same Matrices.
-	/// </summary>
-	public struct ScanDataLoadResult
-	{
-		public IList<ImagePair> UpperJawImages;
-		public IList<ImagePair> LowerJawImages;
-		public ScanDataMatrices Matrices;
-		public ScannerProgramVersion ScannerProgramVersion;
-		public IReadOnlyList<double> RadialDistortionCoefficients;
-		public IReadOnlyList<double> TangentialDistortionCoefficients;
-	}
 }

@@ -71,7 +71,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                 .ToDictionary(entry => entry.Item1, entry => entry.Item2);
             // An image can be listed here as well as under its jaw tag, so the good-position tag
             // returns images that are also reachable through the jaw tags.
-            goodPositionImages.AddRange(_allImagePairs.SelectMany(pair => new[] { pair.Color, pair.Niri })
+            goodPositionImages.AddRange(_allImagePairs.SelectMany(pair => new ImageMetadata[] { pair.Color, pair.Niri })
                                                       .Where(image => image != null && image.IsPositionInformationAccurate)
                                                       .ToList());
             // All images are assumed to share one size, so the first pair's color image (or its

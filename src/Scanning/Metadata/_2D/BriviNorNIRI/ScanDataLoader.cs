@@ -54,16 +54,6 @@ public partial class ScanDataLoader
 
         var result = loader.Load(properties, _orderIdSource);
         result.ScannerProgramVersion = programVersion;
-        var first = (result.UpperJawImages ?? Enumerable.Empty<ImagePair>()).Concat(result.LowerJawImages ?? Enumerable.Empty<ImagePair>())
-            .Select(p => (ImageMetadata)p?.ImageToUseMetadataOf).FirstOrDefault(m => m != null);
-        result.Matrices = new ScanDataMatrices
-        {
-            MeshCoordinatesToJsonCoordinates = _meshCoordinatesToJsonCoordinates,
-            CameraToPixel = first?.CameraToPixel ?? BriviNorJsonSerializerUtils.DefaultCameraToPixelMatrix.Value,
-            RegionOfInterestAndRotation = first?.RegionOfInterestAndRotation ?? Matrix4.Identity,
-            RadialDistortionCoefficients = result.RadialDistortionCoefficients?.ToList(),
-            TangentialDistortionCoefficients = result.TangentialDistortionCoefficients?.ToList(),
-        };
         return result;
     }
 
