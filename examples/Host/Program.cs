@@ -12,8 +12,7 @@ public static class Program
         var files = args.Where(a => a != "--exit").ToList();
         HostStart.BuildServices(Console.WriteLine);
         using var form = new Form { Text = "EvreNor", Width = 800, Height = 600 };
-        var scene = HostStart.OpenScene(form, files, Console.WriteLine);
-        Console.WriteLine($"scene holds {scene.ViewerObjects.Count} objects");
+        HostStart.OpenScene(form, files, Console.WriteLine);
         if (exit)
         {
             form.Close();

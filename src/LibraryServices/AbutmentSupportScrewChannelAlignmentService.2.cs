@@ -62,7 +62,7 @@ namespace EvreNor.LibraryServices
         private static AbutmentSupportScrewChannelAlignmentService _defaultInstance;
         public static AbutmentSupportScrewChannelAlignmentService DefaultInstance => _defaultInstance ??= new AbutmentSupportScrewChannelAlignmentService();
 
-        private AbutmentSupportScrewChannelAlignmentService()
+        public AbutmentSupportScrewChannelAlignmentService()
         { }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace EvreNor.LibraryServices {
     internal IProstheticComponentTypeService ProstheticComponentTypeService { get; set; }
       = EvreNor.ProstheticComponentTypeService.DefaultInstance;
 
-    private TiBaseLibraryPartGenerationService() { }
+    public TiBaseLibraryPartGenerationService() { }
 
     private static TiBaseLibraryPartGenerationService _defaultInstance;
 

@@ -7,7 +7,8 @@ namespace DentalConfig.Services.UI;
 public class FolderIconProvider : IIconProvider
 {
     private static readonly string[] Extensions = { ".png", ".ico", ".bmp", ".jpg" };
-    private readonly ConcurrentDictionary<string, BitmapSource> _cache = new(StringComparer.OrdinalIgnoreCase);
+    // Values are BitmapSources, kept as object so that the class loads where WPF is missing (Mono).
+    private readonly ConcurrentDictionary<string, object> _cache = new(StringComparer.OrdinalIgnoreCase);
 
     public FolderIconProvider(string iconDirectory)
     {
@@ -22,7 +23,7 @@ public class FolderIconProvider : IIconProvider
         {
             if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(IconDirectory))
                 return null;
-            return _cache.GetOrAdd(key, Load);
+            return (BitmapSource)_cache.GetOrAdd(key, k => Load(k));
         }
     }
 
