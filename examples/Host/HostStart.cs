@@ -26,6 +26,7 @@ public static class HostStart
             log($"bootstrap {module.GetType().Name}: {services.Count - before} services registered");
         }
         var provider = DependencyLocator.Build(services);
+        DentalConfig.ConfigBase.Translation = provider.GetRequiredService<DentalConfig.ITranslationProvider>();
         foreach (var descriptor in services.Skip(hostCount))
         {
             try

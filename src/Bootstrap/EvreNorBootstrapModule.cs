@@ -15,6 +15,7 @@ public class EvreNorBootstrapModule : IBootstrapModule
         // Resolvable only with this exact key; an unkeyed IDictionary request won't get it. It is
         // concurrent because a singleton cache can be reached from several threads.
         serviceRegistry.AddKeyedSingleton<IDictionary<string, IReadOnlyCollection<string>>, ConcurrentDictionary<string, IReadOnlyCollection<string>>>("IPartInfoService.PreviewPartNumberCache");
+        serviceRegistry.AddSingleton<IPartInfoService, PartInfoService>();
 
         // Set application and color settings for EvreNor
         serviceRegistry.AddSingleton<IColorProviderCAD>(_ => Config.ColorParams);

@@ -1,63 +1,7 @@
 // Part G. The Drill entries of all kits in the kit library, as a library of their own.
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-using DentalConfig.GenericLibrary;
-using DentalConfig.Utils;
-
 namespace EvreNor.SurgicalGuide;
 
-public partial class DrillLibrary : IGenericLibrary<Drill>
+public partial class DrillLibrary : KitComponentLibrary<Drill>
 {
-    public DrillLibrary(KitLibrary kitLibrary)
-    {
-        KitLibrary = kitLibrary;
-        if (kitLibrary != null)
-            kitLibrary.PropertyChanged += KitLibrary_PropertyChanged;
-    }
-
-    private void KitLibrary_PropertyChanged(object sender, PropertyChangedEventArgs e)
-    {
-        if (e.PropertyName == nameof(KitLibrary.Entries))
-            RaisePropertyChanged(nameof(Entries));
-    }
-
-    public KitLibrary KitLibrary { get; }
-
-    public KeywordAndDisplayInformation LastLoaded => KitLibrary?.LastLoaded ?? default;
-
-    // Recomputed on every read; the generic kit has no parts.
-    public IEnumerable<Drill> Entries => KitLibrary?.Entries?.Where(k => k != null && !k.IsGenericKit && k.Drills != null).SelectMany(k => k.Drills).Where(e => e != null).ToList()
-                                       ?? new List<Drill>();
-
-    public void LoadFolder(string path)
-    {
-        if (KitLibrary == null)
-            return;
-        KitLibrary.LoadFolder(path);
-        RaisePropertyChanged(nameof(Entries));
-    }
-
-    public async Task LoadFolderAsync(string path)
-    {
-        if (KitLibrary == null)
-            return;
-        await KitLibrary.LoadFolderAsync(path);
-        RaisePropertyChanged(nameof(Entries));
-    }
-
-    public bool LoadFromFile(string path)
-    {
-        var loaded = KitLibrary?.LoadFromFile(path) ?? false;
-        if (loaded)
-            RaisePropertyChanged(nameof(Entries));
-        return loaded;
-    }
-
-    public void ResetLibrary() => Entries.ToList().ForEach(e => e.ResetWarnings());
-
-    public object GetLibraryItemFromIdentifier(string identifier) => Entries.FirstOrDefault(e => e.CAMDescriptorForSelected == identifier);
-
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    private void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    public DrillLibrary(KitLibrary kitLibrary) : base(kitLibrary, k => k.Drills) { }
 }

@@ -145,36 +145,8 @@ public partial class DrillProtocol : LibraryDataForDentalScene<DrillProtocol>, I
     public override List<Type> GenericLibraryEntryTypes => new List<Type> { typeof(DrillProtocol) };
 
     public override ILibraryEntryWithSignature FindInstalled(bool checkSignature, out List<Type> missingCompatibilities)
-    {
-        missingCompatibilities = new List<Type>();
-        var installed = Config.ProtocolLibrary.Entries.FirstOrDefault(p => p != null && p.DrillProtocolKeyword == DrillProtocolKeyword && p.ConfigurationEquals(this, checkSignature, true));
-        try
-        {
-            if (installed != null)
-            {
-                if (!installed.CheckCacheIsValid(out var reloaded, false))
-                    return reloaded;
-            }
-            else if (!WasReloadedFromFile && Config.ApplicationSettings.ImplantLibraryUseCacheForFastStart)
-            {
-                installed = ReLoadFromFile() as DrillProtocol;
-                if (installed != null)
-                    installed.WasReloadedFromFile = true;
-            }
-            return installed;
-        }
-        catch (FileUtils.CacheInvalidException)
-        {
-        }
-        catch (BlacklistedLibraryException)
-        {
-        }
-        catch (MissingLibraryTypeCompatibilityException e)
-        {
-            missingCompatibilities = new List<Type>(e.MissingCompatibleLibraryTypes);
-        }
-        return null;
-    }
+        => FindInstalledFrom(Config.ProtocolLibrary.Entries.FirstOrDefault(p => p != null && p.DrillProtocolKeyword == DrillProtocolKeyword && p.ConfigurationEquals(this, checkSignature, true)),
+            true, out missingCompatibilities);
 
     public override LibraryDataForDentalScene<DrillProtocol> ReLoadFromFile() => Config.ProtocolLibrary.ReLoadFromFile(this);
 

@@ -1,76 +1,49 @@
 // Part G. The catalogue of surgical kits: the config.xml files of library type SurgicalKit hold the kits' drills, handles,
 // tissue punches and implant drivers; the parts are grouped into kits by their kit keyword. The generic kit is always offered.
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Windows;
 using DentalConfig;
 using DentalConfig.GenericLibrary;
-using DentalConfig.Ioc;
 using DentalConfig.TypeExtensions;
-using EvreNor.LibraryServices;
 
 namespace EvreNor.SurgicalGuide;
 
-public partial class KitLibrary : IGenericLibrary<Kit>
+public partial class KitLibrary : SurgicalGuideLibraryBase<Kit>, IGenericLibrary<Kit>
 {
-    private readonly List<Kit> _kits = new List<Kit>();
-    private List<Kit> _pendingEntries;
-    private Thread _updateThread;
     private readonly Kit _genericKit = Kit.CreateGenericKit();
 
-    public KeywordAndDisplayInformation LastLoaded { get; private set; }
+    public KitLibrary() : base(ImplantLibraryType.SurgicalKit, "kit") { }
 
     // The loaded kits followed by the generic kit.
     public IEnumerable<Kit> Entries
     {
         get
         {
-            lock (_kits)
-                return _kits.Concat(new[] { _genericKit }).ToList();
+            lock (Loaded)
+                return Loaded.Concat(new[] { _genericKit }).ToList();
         }
     }
 
     public static event EventHandler KitLibraryCanBeUpdated;
 
-    internal IImplantLibraryStatisticsService LibraryStatisticsService { get; set; } = DependencyLocator.GetDependency<IImplantLibraryStatisticsService>();
+    protected override EventHandler CanBeUpdated => KitLibraryCanBeUpdated;
 
     private static string LibraryTypeString => Enum.GetName(typeof(ImplantLibraryType), ImplantLibraryType.SurgicalKit);
 
-    public void LoadFolder(string path)
-    {
-        try
-        {
-            foreach (var configPath in SurgicalGuideLibraryFiles.ConfigFilesOfType(path, ImplantLibraryType.SurgicalKit))
-                LoadFromFile(configPath);
-        }
-        catch (DirectoryNotFoundException e)
-        {
-            Trace.WriteLine("Error: kit library directory missing. " + e.Message);
-        }
-        catch (Exception e)
-        {
-            ErrorReporting.HandleException(e);
-        }
-        PersistStatistics();
-        RaisePropertyChanged(nameof(Entries));
-    }
+    protected override KeywordAndDisplayInformation KeyOf(Kit kit) => new KeywordAndDisplayInformation(kit.KitKeyword, kit.KitName);
 
-    public Task LoadFolderAsync(string path) => Task.Run(() => LoadFolder(path));
-
-    public bool LoadFromFile(string path)
+    public override bool LoadFromFile(string path)
     {
         List<string> existingKits;
-        lock (_kits)
-            existingKits = _kits.Select(k => k.KitKeyword).ToList();
+        lock (Loaded)
+            existingKits = Loaded.Select(k => k.KitKeyword).ToList();
         var loaded = BuildKitsFromFile(path, existingKits);
         if (loaded == null || loaded.Count == 0)
             return false;
-        lock (_kits)
+        lock (Loaded)
         {
-            _kits.AddRange(loaded);
-            LastLoaded = new KeywordAndDisplayInformation(loaded[0].KitKeyword, loaded[0].KitName);
+            Loaded.AddRange(loaded);
+            LastLoaded = KeyOf(loaded[0]);
         }
         RegisterStatistics(loaded);
         RaisePropertyChanged(nameof(Entries));
@@ -139,8 +112,8 @@ public partial class KitLibrary : IGenericLibrary<Kit>
         if (file == null || !File.Exists(file))
             return null;
         List<string> otherKits;
-        lock (_kits)
-            otherKits = _kits.Where(k => !string.Equals(k.LoadedFromFileInfo?.Filename, loadedFrom, StringComparison.OrdinalIgnoreCase)).Select(k => k.KitKeyword).ToList();
+        lock (Loaded)
+            otherKits = Loaded.Where(k => !string.Equals(k.LoadedFromFileInfo?.Filename, loadedFrom, StringComparison.OrdinalIgnoreCase)).Select(k => k.KitKeyword).ToList();
         var reloaded = BuildKitsFromFile(file, otherKits);
         if (reloaded == null)
             return null;
@@ -151,12 +124,7 @@ public partial class KitLibrary : IGenericLibrary<Kit>
             Trace.WriteLine("Error: Could not find any kit library part with this CAM descriptor");
             return null;
         }
-        lock (_kits)
-        {
-            _kits.RemoveAll(k => string.Equals(k.LoadedFromFileInfo?.Filename, loadedFrom, StringComparison.OrdinalIgnoreCase));
-            _kits.AddRange(reloaded);
-        }
-        RegisterStatistics(reloaded);
+        ReplaceEntriesOfFile(loadedFrom, reloaded);
         RaisePropertyChanged(nameof(Entries));
         match.GetType().GetProperty(nameof(ILibraryDataForDentalScene.WasReloadedFromFile))?.SetValue(match, true);
         return match.CloneDeep() as ILibraryDataForDentalScene;
@@ -164,91 +132,28 @@ public partial class KitLibrary : IGenericLibrary<Kit>
 
     public void CheckCachesAndReloadIfNecesarry(string path) => CheckCachesAndReloadIfNecesarry(path, true);
 
-    // Rebuilds the kits of the library files below path that changed since they were loaded; applied by ApplyPendingLibraryUpdate.
-    public void CheckCachesAndReloadIfNecesarry(string path, bool startNewThread)
-    {
-        lock (_kits)
-        {
-            if (_updateThread != null || (_pendingEntries != null && _pendingEntries.Count > 0))
-                return;
-            _updateThread = startNewThread ? new Thread(() => UpdateCache(path)) { IsBackground = true, Priority = ThreadPriority.Lowest } : Thread.CurrentThread;
-        }
-        if (startNewThread)
-            _updateThread.Start();
-        else
-            UpdateCache(path);
-    }
+    // A kit part's folder is passed for one kit; its library folder is scanned then.
+    protected override string FolderToScan(string path) => File.Exists(Path.Combine(path ?? "", "config.xml")) ? Path.GetDirectoryName(path) : path;
 
-    private void UpdateCache(string path)
+    protected override void AddEntriesOfFiles(List<Kit> entries, IEnumerable<string> files)
     {
-        try
+        foreach (var file in files)
         {
-            List<Kit> current;
-            lock (_kits)
-                current = _kits.ToList();
-            // A kit part's folder is passed for one kit; its library folder is scanned then.
-            var scanPath = File.Exists(Path.Combine(path ?? "", "config.xml")) ? Path.GetDirectoryName(path) : path;
-            var changed = SurgicalGuideLibraryFiles.ChangedFiles(scanPath, ImplantLibraryType.SurgicalKit, current.Select(k => k.LoadedFromFileInfo));
-            if (changed.Count == 0)
-                return;
-            var refreshed = current.Where(k => !changed.Contains(k.LoadedFromFileInfo?.Filename ?? "")).ToList();
-            foreach (var file in changed.Where(File.Exists))
-            {
-                var loaded = BuildKitsFromFile(file, refreshed.Select(k => k.KitKeyword));
-                if (loaded != null)
-                    refreshed.AddRange(loaded);
-            }
-            lock (_kits)
-                _pendingEntries = refreshed;
-            var handler = KitLibraryCanBeUpdated;
-            if (handler != null)
-            {
-                var dispatcher = Application.Current?.Dispatcher;
-                if (dispatcher != null)
-                    dispatcher.BeginInvoke(handler, null, EventArgs.Empty);
-                else
-                    handler(null, EventArgs.Empty);
-            }
-        }
-        catch (Exception e)
-        {
-            ErrorReporting.HandleException(e);
-        }
-        finally
-        {
-            lock (_kits)
-                _updateThread = null;
+            var loaded = BuildKitsFromFile(file, entries.Select(k => k.KitKeyword));
+            if (loaded != null)
+                entries.AddRange(loaded);
         }
     }
 
-    public void ApplyPendingLibraryUpdate()
+    protected override void RegisterStatistics(Kit kit)
     {
-        List<Kit> pending;
-        lock (_kits)
-        {
-            pending = _pendingEntries;
-            if (pending == null || pending.Count == 0)
-                return;
-            _pendingEntries = null;
-            _kits.Clear();
-            _kits.AddRange(pending);
-            LastLoaded = new KeywordAndDisplayInformation(pending.Last().KitKeyword, pending.Last().KitName);
-        }
-        RegisterStatistics(pending);
-        RaisePropertyChanged(nameof(Entries));
+        foreach (var (exists, parts) in kit.Parts.Values)
+            if (exists)
+                foreach (var part in parts)
+                    LibraryStatisticsService?.RegisterInstalledLibrary(part);
     }
 
-    private void RegisterStatistics(IEnumerable<Kit> kits)
-    {
-        foreach (var kit in kits)
-            foreach (var (exists, parts) in kit.Parts.Values)
-                if (exists)
-                    foreach (var part in parts)
-                        LibraryStatisticsService?.RegisterInstalledLibrary(part);
-        PersistStatistics();
-    }
-
-    private void PersistStatistics() => Task.Run(() =>
+    protected override void PersistStatistics() => Task.Run(() =>
     {
         LibraryStatisticsService?.Persist<Drill>();
         LibraryStatisticsService?.Persist<DrillHandle>();
@@ -266,8 +171,4 @@ public partial class KitLibrary : IGenericLibrary<Kit>
     }
 
     public object GetLibraryItemFromIdentifier(string identifier) => Entries.FirstOrDefault(k => k.KitKeyword == identifier);
-
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    private void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }

@@ -134,6 +134,15 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
     public void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
+    // Sets a property's field and notifies when the value changed.
+    protected void Set<TValue>(ref TValue field, TValue value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+    {
+        if (EqualityComparer<TValue>.Default.Equals(field, value))
+            return;
+        field = value;
+        RaisePropertyChanged(propertyName);
+    }
+
     #endregion
 
     #region Tooth and loading state
@@ -436,6 +445,39 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
     public virtual ILibraryEntryWithSignature FindInstalled(bool checkSignature, out List<Type> missingCompatibilities)
     {
         missingCompatibilities = new List<Type>();
+        return null;
+    }
+
+    // For FindInstalled: the installed entry found (or its reloaded copy when its library file changed); when none was found and
+    // fast start may reload (and this entry was not itself reloaded), this entry read again from its file.
+    protected ILibraryEntryWithSignature FindInstalledFrom(LibraryDataForDentalScene<T> installed, bool mayReloadOnFastStart, out List<Type> missingCompatibilities)
+    {
+        missingCompatibilities = new List<Type>();
+        try
+        {
+            if (installed != null)
+            {
+                if (!installed.CheckCacheIsValid(out var reloaded, false))
+                    return reloaded;
+            }
+            else if (!WasReloadedFromFile && Config.ApplicationSettings.ImplantLibraryUseCacheForFastStart && mayReloadOnFastStart)
+            {
+                installed = ReLoadFromFile();
+                if (installed != null)
+                    installed.WasReloadedFromFile = true;
+            }
+            return installed;
+        }
+        catch (DentalConfig.Utils.FileUtils.CacheInvalidException)
+        {
+        }
+        catch (BlacklistedLibraryException)
+        {
+        }
+        catch (MissingLibraryTypeCompatibilityException e)
+        {
+            missingCompatibilities = new List<Type>(e.MissingCompatibleLibraryTypes);
+        }
         return null;
     }
 

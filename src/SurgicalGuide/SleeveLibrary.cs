@@ -1,84 +1,55 @@
 // Part G. The catalogue of sleeves: every config.xml of library type Sleeve in the library folder's subfolders.
-using System.ComponentModel;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using DentalConfig;
 using DentalConfig.GenericLibrary;
-using DentalConfig.Ioc;
 using DentalConfig.TypeExtensions;
-using EvreNor.LibraryServices;
 
 namespace EvreNor.SurgicalGuide;
 
-public partial class SleeveLibrary : IGenericLibrary<Sleeve>
+public partial class SleeveLibrary : SurgicalGuideLibraryBase<Sleeve>, IGenericLibrary<Sleeve>
 {
-    private readonly List<Sleeve> _sleeves = new List<Sleeve>();
-    private List<Sleeve> _pendingEntries;
-    private Thread _updateThread;
-
-    public KeywordAndDisplayInformation LastLoaded { get; private set; }
+    public SleeveLibrary() : base(ImplantLibraryType.Sleeve, "sleeve") { }
 
     // The live list of loaded sleeves.
     public IEnumerable<Sleeve> Entries
     {
         get
         {
-            lock (_sleeves)
-                return _sleeves.ToList();
+            lock (Loaded)
+                return Loaded.ToList();
         }
     }
 
     public static event EventHandler SleeveLibraryCanBeUpdated;
 
-    internal IImplantLibraryStatisticsService LibraryStatisticsService { get; set; } = DependencyLocator.GetDependency<IImplantLibraryStatisticsService>();
+    protected override EventHandler CanBeUpdated => SleeveLibraryCanBeUpdated;
 
-    public void LoadFolder(string path)
-    {
-        try
-        {
-            foreach (var configPath in SurgicalGuideLibraryFiles.ConfigFilesOfType(path, ImplantLibraryType.Sleeve))
-                LoadFromFile(configPath);
-        }
-        catch (DirectoryNotFoundException e)
-        {
-            Trace.WriteLine("Error: sleeve library directory missing. " + e.Message);
-        }
-        catch (Exception e)
-        {
-            if (Config.ApplicationSettings.UnitTestMode)
-                Trace.WriteLine(e.ToString());
-            ErrorReporting.HandleException(e);
-        }
-        Task.Run(() => LibraryStatisticsService?.Persist<Sleeve>());
-        RaisePropertyChanged(nameof(Entries));
-    }
+    protected override KeywordAndDisplayInformation KeyOf(Sleeve sleeve) => new KeywordAndDisplayInformation(sleeve.Keywords.FirstOrDefault(), sleeve.LibraryDisplayInformation);
 
-    public Task LoadFolderAsync(string path) => Task.Run(() => LoadFolder(path));
-
-    public bool LoadFromFile(string path)
+    public override bool LoadFromFile(string path)
     {
         var loaded = BuildFromFile(path, ExistingKeys(null));
         if (loaded == null || loaded.Count == 0)
             return false;
-        lock (_sleeves)
+        lock (Loaded)
         {
-            _sleeves.AddRange(loaded);
-            LastLoaded = new KeywordAndDisplayInformation(loaded[0].Keywords.FirstOrDefault(), loaded[0].LibraryDisplayInformation);
+            Loaded.AddRange(loaded);
+            LastLoaded = KeyOf(loaded[0]);
         }
-        loaded.ForEach(s => LibraryStatisticsService?.RegisterInstalledLibrary(s));
+        loaded.ForEach(RegisterStatistics);
         RaisePropertyChanged(nameof(Entries));
         return true;
     }
 
     private (HashSet<string> CamDescriptors, HashSet<string> Keywords) ExistingKeys(string exceptFile)
     {
-        lock (_sleeves)
-        {
-            var others = _sleeves.Where(s => exceptFile == null || !string.Equals(s.LoadedFromFileInfo?.Filename, exceptFile, StringComparison.OrdinalIgnoreCase)).ToList();
-            return (new HashSet<string>(others.Select(s => s.CAMDescriptorForSelected)), new HashSet<string>(others.Select(s => s.Keywords.FirstOrDefault()).Where(k => k != null)));
-        }
+        lock (Loaded)
+            return KeysOf(Loaded.Where(s => exceptFile == null || !string.Equals(s.LoadedFromFileInfo?.Filename, exceptFile, StringComparison.OrdinalIgnoreCase)).ToList());
     }
+
+    private static (HashSet<string> CamDescriptors, HashSet<string> Keywords) KeysOf(List<Sleeve> sleeves)
+        => (new HashSet<string>(sleeves.Select(s => s.CAMDescriptorForSelected)), new HashSet<string>(sleeves.Select(s => s.Keywords.FirstOrDefault()).Where(k => k != null)));
 
     // Null when the file cannot be read or holds duplicates of libraries already loaded.
     private static List<Sleeve> BuildFromFile(string path, (HashSet<string> CamDescriptors, HashSet<string> Keywords) existing)
@@ -117,104 +88,30 @@ public partial class SleeveLibrary : IGenericLibrary<Sleeve>
         return match.CloneDeep() as Sleeve;
     }
 
-    private void ReplaceEntriesOfFile(string file, List<Sleeve> replacement)
+    protected override void AddEntriesOfFiles(List<Sleeve> entries, IEnumerable<string> files)
     {
-        lock (_sleeves)
+        var keys = KeysOf(entries);
+        foreach (var file in files)
         {
-            _sleeves.RemoveAll(s => string.Equals(s.LoadedFromFileInfo?.Filename, file, StringComparison.OrdinalIgnoreCase));
-            _sleeves.AddRange(replacement);
-        }
-        replacement.ForEach(s => LibraryStatisticsService?.RegisterInstalledLibrary(s));
-        Task.Run(() => LibraryStatisticsService?.Persist<Sleeve>());
-    }
-
-    // Rebuilds the entries of the library files below path that changed since they were loaded; the result waits for
-    // ApplyPendingLibraryUpdate.
-    public void CheckCachesAndReloadIfNecesarry(string path, bool startNewThread)
-    {
-        lock (_sleeves)
-        {
-            if (_updateThread != null || (_pendingEntries != null && _pendingEntries.Count > 0))
-                return;
-            _updateThread = startNewThread ? new Thread(() => UpdateCache(path)) { IsBackground = true, Priority = ThreadPriority.Lowest } : Thread.CurrentThread;
-        }
-        if (startNewThread)
-            _updateThread.Start();
-        else
-            UpdateCache(path);
-    }
-
-    private void UpdateCache(string path)
-    {
-        try
-        {
-            var current = Entries.ToList();
-            var changed = SurgicalGuideLibraryFiles.ChangedFiles(path, ImplantLibraryType.Sleeve, current.Select(s => s.LoadedFromFileInfo));
-            if (changed.Count == 0)
-                return;
-            var refreshed = current.Where(s => !changed.Contains(s.LoadedFromFileInfo?.Filename)).ToList();
-            var keys = (new HashSet<string>(refreshed.Select(s => s.CAMDescriptorForSelected)), new HashSet<string>(refreshed.Select(s => s.Keywords.FirstOrDefault()).Where(k => k != null)));
-            foreach (var file in changed.Where(File.Exists))
-            {
-                var loaded = BuildFromFile(file, keys);
-                if (loaded != null)
-                    refreshed.AddRange(loaded);
-            }
-            lock (_sleeves)
-                _pendingEntries = refreshed;
-            var handler = SleeveLibraryCanBeUpdated;
-            if (handler != null)
-            {
-                var dispatcher = Application.Current?.Dispatcher;
-                if (dispatcher != null)
-                    dispatcher.BeginInvoke(handler, null, EventArgs.Empty);
-                else
-                    handler(null, EventArgs.Empty);
-            }
-        }
-        catch (Exception e)
-        {
-            ErrorReporting.HandleException(e);
-        }
-        finally
-        {
-            lock (_sleeves)
-                _updateThread = null;
+            var loaded = BuildFromFile(file, keys);
+            if (loaded != null)
+                entries.AddRange(loaded);
         }
     }
 
-    public void ApplyPendingLibraryUpdate()
-    {
-        List<Sleeve> pending;
-        lock (_sleeves)
-        {
-            pending = _pendingEntries;
-            if (pending == null || pending.Count == 0)
-                return;
-            _pendingEntries = null;
-            _sleeves.Clear();
-            _sleeves.AddRange(pending);
-            var last = pending.Last();
-            LastLoaded = new KeywordAndDisplayInformation(last.Keywords.FirstOrDefault(), last.LibraryDisplayInformation);
-        }
-        pending.ForEach(s => LibraryStatisticsService?.RegisterInstalledLibrary(s));
-        Task.Run(() => LibraryStatisticsService?.Persist<Sleeve>());
-        RaisePropertyChanged(nameof(Entries));
-    }
+    protected override void RegisterStatistics(Sleeve sleeve) => LibraryStatisticsService?.RegisterInstalledLibrary(sleeve);
+
+    protected override void PersistStatistics() => Task.Run(() => LibraryStatisticsService?.Persist<Sleeve>());
 
     public void ResetLibrary() => Entries.ToList().ForEach(s => s.ResetWarnings());
 
     public object GetLibraryItemFromIdentifier(string identifier) => Entries.FirstOrDefault(e => e.CAMDescriptorForSelected == identifier);
-
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    private void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }
 
 // Finding and checking the config.xml files of the surgical guide library folder.
 internal static class SurgicalGuideLibraryFiles
 {
-    public static bool IsConfigOfType(string configPath, ImplantLibraryType libraryType)
+    private static bool IsConfigOfType(string configPath, ImplantLibraryType libraryType)
     {
         var type = LibraryTesterTools.DetermineLibraryTypeOfXmlFile(configPath, out var subType, new LibraryTesterTools.Settings());
         return type == typeof(ImplantLibraryEntry) && subType is ImplantLibraryType t && t == libraryType;

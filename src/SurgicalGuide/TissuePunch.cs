@@ -1,792 +1,306 @@
 // Part G. Tissue punch of a surgical kit (library entry of kit config files; loaded onto a tooth as SurgicalTissuePunch, placed in the sleeve like the implant driver).
-using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
-using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.GenericLibrary;
 using DentalConfig.TypeExtensions;
-using DentalConfig.Utils;
 using EvreNor.LibraryPartInfoNS;
 using ConditionFlags = DentalConfig.GenericLibrary.IncludeInGenericSignatureAttribute.ConditionFlags;
 using EvaluationMode = DentalConfig.GenericLibrary.IncludeInGenericSignatureAttribute.EvaluationMode;
 using PartInfoProperty = DentalConfig.MandatoryPartInfoPropertyAttribute.PartInfoProperty;
 
-namespace EvreNor.SurgicalGuide {
-    [System.SerializableAttribute()]
+namespace EvreNor.SurgicalGuide;
+
+// Members, XML names and attributes as the kit config files and the generic signatures expect them (the same shape as ImplantDriver).
+// The general data (icons, supplier, legal texts) is kept by the base class; the overrides here only add the level, signature and
+// requirement rules. Whitespace-only text counts as unspecified.
+[Serializable]
+[IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+[welnodor.GenerateXmlSerializerInclude]
+public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, ICloneableDeep, IValidatable, ISurgicalKitComponent
+{
+    public const string TissuePunchMeshFilenamePartToIdentifyDummies = "dummy";
+
+    private string _kitName, _diameterName, _lengthName, _kitKeyword, _diameterKeyword, _lengthKeyword, _meshFilename, _tags;
+    private Color? _referenceColor, _referenceColor2;
+    private PartInfoKeyValue _partInfoPublicKey;
+
+    public TissuePunch() { }
+
+    public TissuePunch(LibraryFileLoadedFromDisk source, IConfigWithPartInfo configSourceUsedToGenerateThisInstance)
+    {
+        LoadedFromFileInfo = source?.CloneDeep(null) as LibraryFileLoadedFromDisk;
+        GenericLibraryEntrySource = configSourceUsedToGenerateThisInstance;
+    }
+
+    private static bool Given(string text) => !string.IsNullOrWhiteSpace(text);
+
+    [DisplayInformation(0)]
+    [Requirements(true, (string)null, true, false)]
+    public string KitName { get => _kitName; set => Set(ref _kitName, value); }
+
+    [XmlIgnore] public bool KitNameSpecified => Given(KitName);
+
+    [DisplayInformation(1)]
     [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-    [welnodor.GenerateXmlSerializerInclude]
-    public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, ICloneableDeep, IValidatable, ISurgicalKitComponent {
-        [XmlIgnore]
-        private string _KitName;
-        [XmlIgnore]
-        private string _TissuePunchDiameterName;
-        [XmlIgnore]
-        private string _TissuePunchLengthName;
-        [XmlIgnore]
-        private string _KitKeyword;
-        [XmlIgnore]
-        private string _TissuePunchDiameterKeyword;
-        [XmlIgnore]
-        private string _TissuePunchLengthKeyword;
-        [XmlIgnore]
-        public Color? _ReferenceColor;
-        [XmlIgnore]
-        public Color? _ReferenceColor2;
-        [XmlIgnore]
-        private string _DRMName;
-        [XmlIgnore]
-        private string _previewIconFilename;
-        [XmlIgnore]
-        private string _TissuePunchMeshFilename;
-        /// <summary>
-        /// Passed to NotEncryptedIfDummy on TissuePunchMeshFilename.
-        /// </summary>
-        [XmlIgnore]
-        public const string TissuePunchMeshFilenamePartToIdentifyDummies = "dummy";
-        [XmlIgnore]
-        private string _tags;
-        [XmlIgnore]
-        private string _Supplier;
-        [XmlIgnore]
-        private string _SupplierLink;
-        [XmlIgnore]
-        private string _supplierIconFilename;
-        [XmlIgnore]
-        private string _LegalInformation;
-        [XmlIgnore]
-        private string _WarrantyInformation;
-        [XmlIgnore]
-        private PartInfoKeyValue _PartInfoPublicKey;
-
-        /// <summary>
-        /// Whitespace-only text counts as unspecified, so XmlSerializer leaves the element out.
-        /// </summary>
-        [XmlIgnore]
-        public bool KitNameSpecified {
-            get { return !string.IsNullOrWhiteSpace(_KitName); }
-        }
-
-        [DisplayInformation(0)]
-        [Requirements(true, (string)null, true, false)]
-        public string KitName {
-            get { return _KitName; }
-            set {
-                _KitName = value;
-                RaisePropertyChanged("KitName");
-            }
-        }
-
-        [XmlIgnore]
-        public bool TissuePunchDiameterNameSpecified {
-            get { return !string.IsNullOrWhiteSpace(_TissuePunchDiameterName); }
-        }
-
-        [DisplayInformation(1)]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public string TissuePunchDiameterName {
-            get { return _TissuePunchDiameterName; }
-            set {
-                _TissuePunchDiameterName = value;
-                RaisePropertyChanged("TissuePunchDiameterName");
-            }
-        }
-
-        [XmlIgnore]
-        public bool TissuePunchLengthNameSpecified {
-            get { return !string.IsNullOrWhiteSpace(_TissuePunchLengthName); }
-        }
-
-        [DisplayInformation(2)]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public string TissuePunchLengthName {
-            get { return _TissuePunchLengthName; }
-            set {
-                _TissuePunchLengthName = value;
-                RaisePropertyChanged("TissuePunchLengthName");
-            }
-        }
-
-        [XmlIgnore]
-        public bool KitKeywordSpecified {
-            get { return !string.IsNullOrWhiteSpace(_KitKeyword); }
-        }
-
-        [Keyword(0, true)]
-        [IncludeInGenericSignature(3u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public string KitKeyword {
-            get { return _KitKeyword; }
-            set {
-                _KitKeyword = value;
-                RaisePropertyChanged("KitKeyword");
-            }
-        }
-
-        [XmlIgnore]
-        public bool TissuePunchDiameterKeywordSpecified {
-            get { return !string.IsNullOrWhiteSpace(_TissuePunchDiameterKeyword); }
-        }
-
-        [Keyword(1, true)]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public string TissuePunchDiameterKeyword {
-            get { return _TissuePunchDiameterKeyword; }
-            set {
-                _TissuePunchDiameterKeyword = value;
-                RaisePropertyChanged("TissuePunchDiameterKeyword");
-            }
-        }
-
-        [XmlIgnore]
-        public bool TissuePunchLengthKeywordSpecified {
-            get { return !string.IsNullOrWhiteSpace(_TissuePunchLengthKeyword); }
-        }
-
-        [Keyword(2, true)]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public string TissuePunchLengthKeyword {
-            get { return _TissuePunchLengthKeyword; }
-            set {
-                _TissuePunchLengthKeyword = value;
-                RaisePropertyChanged("TissuePunchLengthKeyword");
-            }
-        }
-
-        [XmlIgnore]
-        public bool ReferenceColorSpecified {
-            // The XmlSerializer *Specified pattern: a null or Color.Empty colour leaves the
-            // element out.
-            get { return _ReferenceColor.HasValue && !_ReferenceColor.Value.IsEmpty; }
-        }
-
-        /// <summary>
-        /// Controls whether the ReferenceColor element is written, since that element is produced
-        /// by ReferenceColorHtml.
-        /// </summary>
-        [XmlIgnore]
-        public bool ReferenceColorHtmlSpecified {
-            get { return ReferenceColorSpecified; }
-        }
-
-        [XmlIgnore]
-        [IncludeInGenericSignature(3u, ConditionFlags.All, default(EvaluationMode))]
-        public Color? ReferenceColor {
-            get { return _ReferenceColor; }
-            set {
-                // Skips the change notification when the colour is unchanged.
-                if (_ReferenceColor == value) {
-                    return;
-                }
-                _ReferenceColor = value;
-                RaisePropertyChanged("ReferenceColor");
-            }
-        }
-
-        [XmlElement("ReferenceColor")]
-        [Requirements(false, (string)null, true, false)]
-        public string ReferenceColorHtml {
-            get { return ColorTranslator.ToHtml(ReferenceColor.GetValueOrDefault(Color.Empty)); }
-            // ColorTranslator.FromHtml throws on text it cannot parse as a colour.
-            set { ReferenceColor = ColorTranslator.FromHtml(value); }
-        }
-
-        [XmlIgnore]
-        public bool ReferenceColor2Specified {
-            get { return _ReferenceColor2.HasValue && !_ReferenceColor2.Value.IsEmpty; }
-        }
-
-        [XmlIgnore]
-        public bool ReferenceColor2HtmlSpecified {
-            get { return ReferenceColor2Specified; }
-        }
-
-        [XmlIgnore]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        public Color? ReferenceColor2 {
-            get { return _ReferenceColor2; }
-            set {
-                if (_ReferenceColor2 == value) {
-                    return;
-                }
-                _ReferenceColor2 = value;
-                RaisePropertyChanged("ReferenceColor2");
-            }
-        }
-
-        [XmlElement("ReferenceColor2")]
-        [Requirements(false, (string)null, true, false)]
-        public string ReferenceColor2Html {
-            get { return ColorTranslator.ToHtml(ReferenceColor2.GetValueOrDefault(Color.Empty)); }
-            set { ReferenceColor2 = ColorTranslator.FromHtml(value); }
-        }
-
-        [XmlIgnore]
-        public bool DRMNameSpecified {
-            get { return !string.IsNullOrWhiteSpace(_DRMName); }
-        }
-
-        [OnlyDefineInLevel(new int[] { 0 })]
-        [Requirements(false, (string)null, true, false)]
-        public override string DRMName {
-            get { return _DRMName; }
-            set {
-                _DRMName = value;
-                RaisePropertyChanged("DRMName");
-            }
-        }
-
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [IncludeInGenericFileSignatures]
-        [FileRequirements(true, (string)null, true, "CheckPreviewIcon", true, new object[] { })]
-        [NotEncryptedByDefault]
-        public override string PreviewIconFilename {
-            get { return _previewIconFilename; }
-            set {
-                _previewIconFilename = value;
-                // PreviewIconSource is derived from the filename, so bindings to it are notified
-                // as well.
-                RaisePropertyChanged("PreviewIconSource");
-                RaisePropertyChanged("PreviewIconFilename");
-            }
-        }
-
-        [XmlIgnore]
-        protected override BitmapSource PreviewIconSourceFromCache {
-            get {
-                if (!PreviewIconFilenameSpecified) {
-                    return null;
-                }
-                // Icon paths are relative to the directory of the library file this entry was
-                // loaded from. LoadedFromFileInfo must be set.
-                string path = Alphaleonis.Win32.Filesystem.Path.Combine(System.IO.Path.GetDirectoryName(LoadedFromFileInfo.Filename), PreviewIconFilename);
-                // IconCache is [NonSerialized], so it can be null after binary deserialization
-                // even though it has an initializer.
-                if (IconCache == null) {
-                    IconCache = new Dictionary<string, FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry>();
-                }
-                lock (IconCache) {
-                    FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry entry;
-                    if (IconCache.TryGetValue(path, out entry)) {
-                        return entry.FileContentAsBitmapSource;
-                    }
-                }
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// Order matters here. PreviewIconSourceFromCache creates IconCache if it is null, and the
-        /// lock below relies on that.
-        /// </summary>
-        [XmlIgnore]
-        public override BitmapSource PreviewIconSource {
-            get {
-                if (!PreviewIconFilenameSpecified) {
-                    return null;
-                }
-                BitmapSource cached = PreviewIconSourceFromCache;
-                if (cached != null) {
-                    return cached;
-                }
-                string path = Alphaleonis.Win32.Filesystem.Path.Combine(System.IO.Path.GetDirectoryName(LoadedFromFileInfo.Filename), PreviewIconFilename);
-                // A missing icon file gives null rather than an exception.
-                if (!System.IO.File.Exists(path)) {
-                    return null;
-                }
-                // Decodes at the configured pixel width. When caching is off, every read decodes
-                // the file again.
-                var entry = new FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry(path, true, (System.IO.FileInfo)null, Config.ApplicationSettings.ImplantLibraryIconDecodePixelWidth);
-                if (Config.ApplicationSettings.ImplantLibraryCacheLoadedPictures) {
-                    lock (IconCache) {
-                        IconCache[path] = entry;
-                    }
-                }
-                return entry.FileContentAsBitmapSource;
-            }
-        }
-
-        [XmlIgnore]
-        public bool TissuePunchMeshFilenameSpecified {
-            get { return !string.IsNullOrWhiteSpace(_TissuePunchMeshFilename); }
-        }
-
-        [ToothPartTypeAttribute(ToothPartType.SurgicalTissuePunch)]
-        [OnlyDefineInLevel(new int[] { 1, 2 })]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [IncludeInGenericFileSignatures]
-        [ViewerObjectRequirements(true, (string)null, true, (string)null, false, new object[] { })]
-        [MandatoryPartInfoProperty(PartInfoProperty.Udi, true, true)]
-        [MandatoryPartInfoProperty(PartInfoProperty.ReferenceNumber, true, true)]
-        [MandatoryPartInfoProperty(PartInfoProperty.Manufacturer, true, true)]
-        [NotEncryptedIfDummy(TissuePunchMeshFilenamePartToIdentifyDummies)]
-        [IsPreviewMesh(EvreNor.ImplantLibraryType.SurgicalKit, true)]
-        public string TissuePunchMeshFilename {
-            get { return _TissuePunchMeshFilename; }
-            set {
-                // Skips the change notification when the filename is unchanged.
-                if (value == _TissuePunchMeshFilename) {
-                    return;
-                }
-                _TissuePunchMeshFilename = value;
-                RaisePropertyChanged("TissuePunchMeshFilename");
-            }
-        }
-
-        [XmlIgnore]
-        public bool TagsSpecified {
-            get { return !string.IsNullOrWhiteSpace(_tags); }
-        }
-
-        [OnlyDefineInLevel(new int[] { 0 })]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(false, (string)null, true, true)]
-        public string Tags {
-            get { return _tags; }
-            set {
-                _tags = value;
-                RaisePropertyChanged("Tags");
-            }
-        }
+    [Requirements(true, (string)null, true, false)]
+    public string TissuePunchDiameterName { get => _diameterName; set => Set(ref _diameterName, value); }
 
-        /// <summary>
-        /// Tags must be set. Entries are neither trimmed nor dropped when empty, so "a,,b" gives
-        /// three items.
-        /// </summary>
-        [XmlIgnore]
-        public IEnumerable<string> TagList {
-            get { return Tags.Split(',', StringSplitOptions.None); }
-        }
-
-        [XmlIgnore]
-        public bool SupplierSpecified {
-            get { return !string.IsNullOrWhiteSpace(_Supplier); }
-        }
-
-        [OnlyDefineInLevel(new int[] { 0 })]
-        [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public override string Supplier {
-            get { return _Supplier; }
-            set {
-                _Supplier = value;
-                RaisePropertyChanged("Supplier");
-            }
-        }
-
-        [XmlIgnore]
-        public bool SupplierLinkSpecified {
-            get { return !string.IsNullOrWhiteSpace(_SupplierLink); }
-        }
-
-        [OnlyDefineInLevel(new int[] { 0 })]
-        [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public override string SupplierLink {
-            get { return _SupplierLink; }
-            set {
-                _SupplierLink = value;
-                RaisePropertyChanged("SupplierLink");
-            }
-        }
-
-        [OnlyDefineInLevel(new int[] { 0 })]
-        [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
-        [IncludeInGenericFileSignatures]
-        [FileRequirements(true, (string)null, true, "CheckSupplierIcon", true, new object[] { })]
-        [NotEncryptedByDefault]
-        public override string SupplierIconFilename {
-            get { return _supplierIconFilename; }
-            set {
-                _supplierIconFilename = value;
-                // SupplierIconSource is derived from the filename, so bindings to it are notified
-                // as well.
-                RaisePropertyChanged("SupplierIconSource");
-                RaisePropertyChanged("SupplierIconFilename");
-            }
-        }
-
-        /// <summary>
-        /// Same lookup as PreviewIconSourceFromCache, with the same lazy creation of IconCache that
-        /// SupplierIconSource relies on before locking.
-        /// </summary>
-        [XmlIgnore]
-        protected override BitmapSource SupplierIconSourceFromCache {
-            get {
-                if (!SupplierIconFilenameSpecified) {
-                    return null;
-                }
-                string path = Alphaleonis.Win32.Filesystem.Path.Combine(System.IO.Path.GetDirectoryName(LoadedFromFileInfo.Filename), SupplierIconFilename);
-                if (IconCache == null) {
-                    IconCache = new Dictionary<string, FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry>();
-                }
-                lock (IconCache) {
-                    FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry entry;
-                    if (IconCache.TryGetValue(path, out entry)) {
-                        return entry.FileContentAsBitmapSource;
-                    }
-                }
-                return null;
-            }
-        }
-
-        [XmlIgnore]
-        public override BitmapSource SupplierIconSource {
-            get {
-                if (!SupplierIconFilenameSpecified) {
-                    return null;
-                }
-                BitmapSource cached = SupplierIconSourceFromCache;
-                if (cached != null) {
-                    return cached;
-                }
-                string path = Alphaleonis.Win32.Filesystem.Path.Combine(System.IO.Path.GetDirectoryName(LoadedFromFileInfo.Filename), SupplierIconFilename);
-                if (!System.IO.File.Exists(path)) {
-                    return null;
-                }
-                var entry = new FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry(path, true, (System.IO.FileInfo)null, Config.ApplicationSettings.ImplantLibraryIconDecodePixelWidth);
-                if (Config.ApplicationSettings.ImplantLibraryCacheLoadedPictures) {
-                    lock (IconCache) {
-                        IconCache[path] = entry;
-                    }
-                }
-                return entry.FileContentAsBitmapSource;
-            }
-        }
-
-        [XmlIgnore]
-        public bool LegalInformationSpecified {
-            get { return !string.IsNullOrWhiteSpace(_LegalInformation); }
-        }
-
-        [OnlyDefineInLevel(new int[] { 0 })]
-        [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(false, (string)null, true, false)]
-        public override string LegalInformation {
-            get { return _LegalInformation; }
-            set {
-                _LegalInformation = value;
-                RaisePropertyChanged("LegalInformation");
-            }
-        }
-
-        [XmlIgnore]
-        public bool WarrantyInformationSpecified {
-            get { return !string.IsNullOrWhiteSpace(_WarrantyInformation); }
-        }
-
-        [OnlyDefineInLevel(new int[] { 0 })]
-        [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
-        [Requirements(true, (string)null, true, false)]
-        public override string WarrantyInformation {
-            get { return _WarrantyInformation; }
-            set {
-                _WarrantyInformation = value;
-                RaisePropertyChanged("WarrantyInformation");
-            }
-        }
-
-        /// <summary>
-        /// The punch's frame is fixed: Z is occlusal, Y is asymmetric, the origin is the reference
-        /// point, and there is no rotation marker. The setters discard any value.
-        /// </summary>
-        [XmlIgnore]
-        public override Vec3? AxisOcclusal {
-            get { return Vec3.AxisZ; }
-            set { }
-        }
-
-        [XmlIgnore]
-        public override Vec3? AxisAsymmetric {
-            get { return Vec3.AxisY; }
-            set { }
-        }
-
-        [XmlIgnore]
-        public override Vec3? ReferencePoint {
-            get { return Vec3.Zero; }
-            set { }
-        }
+    [XmlIgnore] public bool TissuePunchDiameterNameSpecified => Given(TissuePunchDiameterName);
 
-        [XmlIgnore]
-        public override Vec3? AxisRotationMarker {
-            get { return null; }
-            set { }
-        }
-
-        /// <summary>
-        /// Registers the loaded instance, which base.LoadToTooth returns and which may differ from
-        /// this, in the tooth's surgical guide configuration. It is then positioned against the
-        /// sleeve and handle held there.
-        /// </summary>
-        public override TissuePunch LoadToTooth(Tooth t, ToothPartTypeCollection onlyLoadThese = null, Scene scene = null) {
-            TissuePunch loaded = base.LoadToTooth(t, onlyLoadThese, scene);
-            t.SurgicalGuideConfiguration.TissuePunch = loaded;
-            loaded.PositionComponent();
-            return loaded;
-        }
-
-        public override LibraryDataForDentalScene<TissuePunch> GetAlreadyLoadedConfig(Tooth t) {
-            return t.SurgicalGuideConfiguration.TissuePunch;
-        }
-
-        /// <summary>
-        /// Loads and positions the punch without putting it into the surgical guide configuration
-        /// slot. Positioning still reads the sleeve and handle from that configuration.
-        /// </summary>
-        public TissuePunch LoadToToothWithoutSurgicalGuideConfiguration(Tooth t, ToothPartTypeCollection onlyLoadThese = null) {
-            TissuePunch loaded = base.LoadToTooth(t, onlyLoadThese, null);
-            loaded.PositionComponent();
-            return loaded;
-        }
+    [DisplayInformation(2)]
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(true, (string)null, true, false)]
+    public string TissuePunchLengthName { get => _lengthName; set => Set(ref _lengthName, value); }
 
-        /// <summary>
-        /// Clears the configuration slot while this.Tooth is still read here. A punch that isn't
-        /// on a tooth is left untouched.
-        /// </summary>
-        public override void RemoveFromTooth() {
-            if (this.Tooth == null) {
-                return;
-            }
-            this.Tooth.SurgicalGuideConfiguration.TissuePunch = null;
-            base.RemoveFromTooth();
-        }
-
-        /// <summary>
-        /// Builds the punch's placement from three factors, multiplied in this order: the handle's
-        /// depth offset, the sleeve part's stored library matrix, then the sleeve part's world
-        /// matrix. Matrix products don't commute, so reordering them moves the punch. For example,
-        /// a DepthOffset of 2 adds Translation(0, 0, 2) as the first factor.
-        /// </summary>
-        public Matrix4 GetMeshTransformationToCompatibleSleeve(Sleeve sleeve, DrillHandle usedHandle, Matrix4? sleeveTransForEditor = default) {
-            Matrix4 transformation = Matrix4.Identity;
-            // With no handle, or a handle without a depth offset, no translation is added.
-            if (usedHandle != null && usedHandle.DepthOffsetSpecified) {
-                transformation *= Matrix4.Translation(Vec3.AxisZ * (double)usedHandle.DepthOffset.Value);
-            }
-            // A sleeve that isn't on a tooth has no sleeve part. In that case the caller-supplied
-            // editor transform is used instead. With neither, only the depth offset (or Identity)
-            // is returned.
-            ToothPart sleevePart = sleeve.Tooth != null ? sleeve.Tooth[ToothPartType.Sleeve] : null;
-            if (sleevePart != null) {
-                // The library matrix is optional. When it is missing, the sleeve's world matrix is
-                // used alone.
-                Matrix4? libraryMatrix = sleevePart.GetMeshData_Matrix4("ImplantMatrixLibrary");
-                if (libraryMatrix.HasValue) {
-                    transformation *= libraryMatrix.Value;
-                }
-                transformation *= sleevePart.MatrixToWorld;
-            } else if (sleeveTransForEditor.HasValue) {
-                transformation *= sleeveTransForEditor.Value;
-            }
-            return transformation;
-        }
+    [XmlIgnore] public bool TissuePunchLengthNameSpecified => Given(TissuePunchLengthName);
 
-        /// <summary>
-        /// Placeholders are refused when the viewer is a Scene.
-        /// </summary>
-        protected virtual bool AllowDummyCreation(Viewer viewer) {
-            return !(viewer is Scene);
-        }
-
-        /// <summary>
-        /// Only the tissue punch part gets a placeholder. Any other part type yields null.
-        /// </summary>
-        public override ViewerObject CreateDummyObject(Viewer viewer, ToothPartType tpt) {
-            if (tpt != ToothPartType.SurgicalTissuePunch) {
-                return null;
-            }
-            return MeshFactoryDotNet.CreateCylinder(viewer, Vec3.AxisZ * -5d, Vec3.AxisZ, 1f, 1f, 30, 5, 1, default(FeatureLabel), default(FeatureLabel), default(FeatureLabel));
-        }
+    [Keyword(0, true)]
+    [IncludeInGenericSignature(3u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(true, (string)null, true, false)]
+    public string KitKeyword { get => _kitKeyword; set => Set(ref _kitKeyword, value); }
 
-        [NonSerialized]
-        [XmlIgnore]
-        internal Dictionary<string, FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry> IconCache = new Dictionary<string, FileUtils.FileContentInSubdirectoriesCachePreviewFileEntry>();
+    [XmlIgnore] public bool KitKeywordSpecified => Given(KitKeyword);
 
-        public TissuePunch() {
-        }
+    [Keyword(1, true)]
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(true, (string)null, true, false)]
+    public string TissuePunchDiameterKeyword { get => _diameterKeyword; set => Set(ref _diameterKeyword, value); }
+
+    [XmlIgnore] public bool TissuePunchDiameterKeywordSpecified => Given(TissuePunchDiameterKeyword);
+
+    [Keyword(2, true)]
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(true, (string)null, true, false)]
+    public string TissuePunchLengthKeyword { get => _lengthKeyword; set => Set(ref _lengthKeyword, value); }
+
+    [XmlIgnore] public bool TissuePunchLengthKeywordSpecified => Given(TissuePunchLengthKeyword);
 
-        /// <summary>
-        /// A null source leaves LoadedFromFileInfo null. Icon lookup, validation and cache checks
-        /// all build paths from it.
-        /// </summary>
-        public TissuePunch(LibraryFileLoadedFromDisk source, IConfigWithPartInfo configSourceUsedToGenerateThisInstance) {
-            LoadedFromFileInfo = source != null ? source.CloneDeep((ReflectionCache)null) as LibraryFileLoadedFromDisk : null;
-            this.GenericLibraryEntrySource = configSourceUsedToGenerateThisInstance;
-        }
+    // The colours are written as HTML colours (ReferenceColor / ReferenceColor2 elements); a null or empty colour is left out.
+    [XmlIgnore]
+    [IncludeInGenericSignature(3u, ConditionFlags.All, default(EvaluationMode))]
+    public Color? ReferenceColor { get => _referenceColor; set => Set(ref _referenceColor, value); }
+
+    [XmlIgnore] public bool ReferenceColorSpecified => ReferenceColor.HasValue && !ReferenceColor.Value.IsEmpty;
 
-        [XmlIgnore]
-        public bool PartInfoPublicKeySpecified {
-            get { return _PartInfoPublicKey != null; }
-        }
+    [XmlElement("ReferenceColor")]
+    [Requirements(false, (string)null, true, false)]
+    public string ReferenceColorHtml { get => ColorTranslator.ToHtml(ReferenceColor ?? Color.Empty); set => ReferenceColor = ColorTranslator.FromHtml(value); }
 
-        [XmlElement("PartInfoKeyInfo")]
-        [IncludeInGenericSignature(3u, ConditionFlags.All, default(EvaluationMode))]
-        public PartInfoKeyValue PartInfoPublicKey {
-            get { return _PartInfoPublicKey; }
-            set {
-                // Compares by reference, so assigning a different object with equal content still
-                // raises the notification.
-                if (ReferenceEquals(_PartInfoPublicKey, value)) {
-                    return;
-                }
-                _PartInfoPublicKey = value;
-                RaisePropertyChanged("PartInfoPublicKey");
-            }
-        }
+    [XmlIgnore] public bool ReferenceColorHtmlSpecified => ReferenceColorSpecified;
 
-        [XmlIgnore]
-        public override bool PartInfoKeyInfoSpecified {
-            get { return _PartInfoPublicKey != null; }
-        }
+    [XmlIgnore]
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    public Color? ReferenceColor2 { get => _referenceColor2; set => Set(ref _referenceColor2, value); }
 
-        [XmlIgnore]
-        public override IPartInfoKeyValue PartInfoKeyInfo {
-            get { return PartInfoPublicKey; }
-            // A value that isn't a PartInfoKeyValue is stored as null.
-            set { PartInfoPublicKey = value as PartInfoKeyValue; }
-        }
+    [XmlIgnore] public bool ReferenceColor2Specified => ReferenceColor2.HasValue && !ReferenceColor2.Value.IsEmpty;
 
-        [XmlIgnore]
-        public override List<Type> GenericLibraryEntryTypes {
-            // Uses the same list of supported types as Kit.
-            get { return Kit.SupportedGenericLibraryEntryTypes; }
-        }
+    [XmlElement("ReferenceColor2")]
+    [Requirements(false, (string)null, true, false)]
+    public string ReferenceColor2Html { get => ColorTranslator.ToHtml(ReferenceColor2 ?? Color.Empty); set => ReferenceColor2 = ColorTranslator.FromHtml(value); }
 
-        [XmlIgnore]
-        public override object ImplantLibraryType {
-            get { return EvreNor.ImplantLibraryType.SurgicalKit; }
-        }
+    [XmlIgnore] public bool ReferenceColor2HtmlSpecified => ReferenceColor2Specified;
 
-        [XmlIgnore]
-        public override string ImplantLibraryTypeString {
-            // The name of the enum value, e.g. "SurgicalKit".
-            get { return Enum.GetName(typeof(EvreNor.ImplantLibraryType), this.ImplantLibraryType); }
-        }
+    [OnlyDefineInLevel(new int[] { 0 })]
+    [Requirements(false, (string)null, true, false)]
+    public override string DRMName { get => base.DRMName; set { base.DRMName = value; RaisePropertyChanged(); } }
 
-        /// <summary>
-        /// Looks for an installed copy only among kits with the same KitKeyword. An equal punch in
-        /// another kit is not found. A match must also satisfy ConfigurationEquals, including the
-        /// signature when checkSignature is set.
-        /// </summary>
-        public override ILibraryEntryWithSignature FindInstalled(bool checkSignature, out List<Type> missingCompatibilities) {
-            LibraryDataForDentalScene<TissuePunch> installed = Config.KitLibrary.Entries
-                .Where(k => k != null && k.KitKeyword == KitKeyword)
-                .SelectMany(k => k.TissuePunches)
-                .FirstOrDefault(d => d != null && d.ConfigurationEquals(this, checkSignature, true));
-            missingCompatibilities = new List<Type>();
-            try {
-                if (installed != null) {
-                    ILibraryDataForDentalScene reloaded;
-                    // A found entry whose cache is no longer valid is replaced by the reloaded
-                    // instance. A valid one is returned as found.
-                    if (!installed.CheckCacheIsValid(out reloaded, false)) {
-                        return reloaded;
-                    }
-                } else if (!WasReloadedFromFile && Config.ApplicationSettings.ImplantLibraryUseCacheForFastStart) {
-                    if (Config.ApplicationSettings.ImplantLibraryUseCacheForFastStartDontLookForChangedConfigFiles || Config.ApplicationSettings.ImplantLibraryUseCacheForFastStartDontLookForChangedFolders) {
-                        installed = ReLoadFromFile();
-                        if (installed != null) {
-                            // Marks the reloaded copy so it isn't reloaded again through this
-                            // branch.
-                            installed.WasReloadedFromFile = true;
-                        }
-                    }
-                }
-                return installed;
-            } catch (FileUtils.CacheInvalidException) {
-            } catch (BlacklistedLibraryException) {
-            } catch (MissingLibraryTypeCompatibilityException e) {
-                // A missing compatibility also yields null, but the caller receives the missing
-                // types.
-                missingCompatibilities = new List<Type>(e.MissingCompatibleLibraryTypes);
-            }
-            return null;
-        }
+    [XmlIgnore] public bool DRMNameSpecified => Given(DRMName);
 
-        public override LibraryDataForDentalScene<TissuePunch> ReLoadFromFile() {
-            return Config.KitLibrary.ReLoadFromFile(this) as TissuePunch;
-        }
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    [IncludeInGenericFileSignatures]
+    [FileRequirements(true, (string)null, true, "CheckPreviewIcon", true, new object[] { })]
+    [NotEncryptedByDefault]
+    public override string PreviewIconFilename
+    {
+        get => base.PreviewIconFilename;
+        set { base.PreviewIconFilename = value; RaisePropertyChanged(nameof(PreviewIconSource)); RaisePropertyChanged(); }
+    }
 
-        public override void CheckCachesAndReloadIfNecesarry() {
-            // Checks caches for the whole directory of this entry's library file, not just this
-            // entry.
-            Config.KitLibrary.CheckCachesAndReloadIfNecesarry(System.IO.Path.GetDirectoryName(LoadedFromFileInfo.Filename), true);
-        }
+    [ToothPartTypeAttribute(ToothPartType.SurgicalTissuePunch)]
+    [OnlyDefineInLevel(new int[] { 1, 2 })]
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    [IncludeInGenericFileSignatures]
+    [ViewerObjectRequirements(true, (string)null, true, (string)null, false, new object[] { })]
+    [MandatoryPartInfoProperty(PartInfoProperty.Udi, true, true)]
+    [MandatoryPartInfoProperty(PartInfoProperty.ReferenceNumber, true, true)]
+    [MandatoryPartInfoProperty(PartInfoProperty.Manufacturer, true, true)]
+    [NotEncryptedIfDummy(TissuePunchMeshFilenamePartToIdentifyDummies)]
+    [IsPreviewMesh(EvreNor.ImplantLibraryType.SurgicalKit, true)]
+    public string TissuePunchMeshFilename { get => _meshFilename; set => Set(ref _meshFilename, value); }
 
-        public override string CacheFilePrefix {
-            get { return "kitLibraryCache"; }
-        }
+    [XmlIgnore] public bool TissuePunchMeshFilenameSpecified => Given(TissuePunchMeshFilename);
 
-        /// <summary>
-        /// Combines the reflection-based checks, made relative to the library file's directory,
-        /// with the regulatory clearance check. The two shared sets carry files and keywords
-        /// already checked across calls, so repeats are skipped.
-        /// </summary>
-        public ValidateResult Validate(object scene, ref HashSet<string> alreadyValidatedFiles, ref HashSet<string> alreadyValidatedKeywords) {
-            return ImplantDataQualityAnalysis.ValidateByReflection(this, scene as Viewer, System.IO.Path.GetDirectoryName(LoadedFromFileInfo.Filename), ref alreadyValidatedFiles, ref alreadyValidatedKeywords)
-                + ImplantDataQualityAnalysis.CheckRegulatoryClearance((ILibraryDataForDentalScene)this, true, false);
-        }
+    [OnlyDefineInLevel(new int[] { 0 })]
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(false, (string)null, true, true)]
+    public string Tags { get => _tags; set => Set(ref _tags, value); }
 
-        /// <summary>
-        /// A punch already on a tooth is only repositioned.
-        /// </summary>
-        public void UpdateComponent(ISurgicalKitComponent backingComponent, Tooth backupTooth) {
-            if (this.Tooth != null) {
-                PositionComponent();
-                return;
-            }
-            // Otherwise it is loaded onto the backup tooth only when signed or UseAnyWay is set.
-            // The backing punch is removed first so it doesn't stay on that tooth.
-            if (IsSigned || UseAnyWay) {
-                (backingComponent as TissuePunch)?.RemoveFromTooth();
-                LoadToTooth(backupTooth, null, null);
-            }
-        }
+    [XmlIgnore] public bool TagsSpecified => Given(Tags);
 
-        /// <summary>
-        /// Rebuilds the world matrix of every punch part on the tooth. Does nothing when the
-        /// punch is not on a tooth.
-        /// </summary>
-        public void PositionComponent() {
-            if (this.Tooth == null) {
-                return;
-            }
-            foreach (ToothPartType partType in LibraryDataForDentalScene<TissuePunch>.ToothPartTypes) {
-                ToothPart part = this.Tooth[partType];
-                if (part != null) {
-                    // Applies the current transformation to the mesh before MatrixToWorld is
-                    // overwritten below.
-                    part.ApplyTransformationToMesh();
-                    Matrix4? libraryMatrix = part.GetMeshData_Matrix4("ImplantMatrixLibrary");
-                    if (libraryMatrix.HasValue) {
-                        // Starts from the inverse of the stored library matrix.
-                        part.MatrixToWorld = libraryMatrix.Value.Inverse();
-                    } else {
-                        // When no library matrix is stored, Identity is stored. MatrixToWorld is
-                        // then left as it is before the sleeve transform is multiplied in.
-                        part.SetMeshData_Matrix4("ImplantMatrixLibrary", Matrix4.Identity);
-                    }
-                    // Without a sleeve in the surgical guide configuration, the punch keeps only
-                    // the library-matrix placement. The drill handle is read from the same
-                    // configuration and may be null.
-                    if (part?.Tooth?.SurgicalGuideConfiguration?.Sleeve != null) {
-                        part.MatrixToWorld *= GetMeshTransformationToCompatibleSleeve(part.Tooth.SurgicalGuideConfiguration.Sleeve, part.Tooth.SurgicalGuideConfiguration.DrillHandle, null);
-                    }
-                    // Applied a second time so the mesh reflects the new MatrixToWorld.
-                    part.ApplyTransformationToMesh();
-                }
-            }
-        }
+    // Tags must be set; items are neither trimmed nor dropped when empty.
+    [XmlIgnore]
+    public IEnumerable<string> TagList => Tags.Split(',', StringSplitOptions.None);
 
-        [XmlIgnore]
-        private static Dictionary<string, ViewerObject> _dummyCaches = new Dictionary<string, ViewerObject>();
+    [OnlyDefineInLevel(new int[] { 0 })]
+    [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(true, (string)null, true, false)]
+    public override string Supplier { get => base.Supplier; set { base.Supplier = value; RaisePropertyChanged(); } }
+
+    [XmlIgnore] public bool SupplierSpecified => Given(Supplier);
+
+    [OnlyDefineInLevel(new int[] { 0 })]
+    [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(true, (string)null, true, false)]
+    public override string SupplierLink { get => base.SupplierLink; set { base.SupplierLink = value; RaisePropertyChanged(); } }
+
+    [XmlIgnore] public bool SupplierLinkSpecified => Given(SupplierLink);
+
+    [OnlyDefineInLevel(new int[] { 0 })]
+    [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
+    [IncludeInGenericFileSignatures]
+    [FileRequirements(true, (string)null, true, "CheckSupplierIcon", true, new object[] { })]
+    [NotEncryptedByDefault]
+    public override string SupplierIconFilename
+    {
+        get => base.SupplierIconFilename;
+        set { base.SupplierIconFilename = value; RaisePropertyChanged(nameof(SupplierIconSource)); RaisePropertyChanged(); }
+    }
+
+    [OnlyDefineInLevel(new int[] { 0 })]
+    [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(false, (string)null, true, false)]
+    public override string LegalInformation { get => base.LegalInformation; set { base.LegalInformation = value; RaisePropertyChanged(); } }
+
+    [XmlIgnore] public bool LegalInformationSpecified => Given(LegalInformation);
+
+    [OnlyDefineInLevel(new int[] { 0 })]
+    [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
+    [Requirements(true, (string)null, true, false)]
+    public override string WarrantyInformation { get => base.WarrantyInformation; set { base.WarrantyInformation = value; RaisePropertyChanged(); } }
+
+    [XmlIgnore] public bool WarrantyInformationSpecified => Given(WarrantyInformation);
+
+    [XmlElement("PartInfoKeyInfo")]
+    [IncludeInGenericSignature(3u, ConditionFlags.All, default(EvaluationMode))]
+    public PartInfoKeyValue PartInfoPublicKey { get => _partInfoPublicKey; set => Set(ref _partInfoPublicKey, value); }
+
+    [XmlIgnore] public bool PartInfoPublicKeySpecified => PartInfoPublicKey != null;
+
+    // A value that is no PartInfoKeyValue is stored as null.
+    [XmlIgnore]
+    public override IPartInfoKeyValue PartInfoKeyInfo { get => PartInfoPublicKey; set => PartInfoPublicKey = value as PartInfoKeyValue; }
+
+    // The punch's frame is fixed: Z occlusal, Y asymmetric, the origin as reference point, no rotation marker; set values are dropped.
+    [XmlIgnore] public override Vec3? AxisOcclusal { get => Vec3.AxisZ; set { } }
+
+    [XmlIgnore] public override Vec3? AxisAsymmetric { get => Vec3.AxisY; set { } }
+
+    [XmlIgnore] public override Vec3? ReferencePoint { get => Vec3.Zero; set { } }
+
+    [XmlIgnore] public override Vec3? AxisRotationMarker { get => null; set { } }
+
+    [XmlIgnore] public override List<Type> GenericLibraryEntryTypes => Kit.SupportedGenericLibraryEntryTypes;
+
+    [XmlIgnore] public override string CacheFilePrefix => "kitLibraryCache";
+
+    // Only kits with the same kit keyword are searched; when none matches and fast start skips the file scan, the file is read again.
+    public override ILibraryEntryWithSignature FindInstalled(bool checkSignature, out List<Type> missingCompatibilities)
+    {
+        var installed = Config.KitLibrary.Entries
+            .Where(k => k != null && k.KitKeyword == KitKeyword)
+            .SelectMany(k => k.TissuePunches)
+            .FirstOrDefault(d => d != null && d.ConfigurationEquals(this, checkSignature, true));
+        var settings = Config.ApplicationSettings;
+        return FindInstalledFrom(installed, settings.ImplantLibraryUseCacheForFastStartDontLookForChangedConfigFiles || settings.ImplantLibraryUseCacheForFastStartDontLookForChangedFolders, out missingCompatibilities);
+    }
+
+    public override LibraryDataForDentalScene<TissuePunch> ReLoadFromFile() => Config.KitLibrary.ReLoadFromFile(this) as TissuePunch;
+
+    // Checks the caches of the whole folder of this entry's library file.
+    public override void CheckCachesAndReloadIfNecesarry() => Config.KitLibrary.CheckCachesAndReloadIfNecesarry(Path.GetDirectoryName(LoadedFromFileInfo.Filename), true);
+
+    public ValidateResult Validate(object scene, ref HashSet<string> alreadyValidatedFiles, ref HashSet<string> alreadyValidatedKeywords)
+        => ImplantDataQualityAnalysis.ValidateByReflection(this, scene as Viewer, Path.GetDirectoryName(LoadedFromFileInfo.Filename), ref alreadyValidatedFiles, ref alreadyValidatedKeywords)
+           + ImplantDataQualityAnalysis.CheckRegulatoryClearance((ILibraryDataForDentalScene)this, true, false);
+
+    // Registers the loaded copy in the tooth's surgical guide configuration and places it in the sleeve.
+    public override TissuePunch LoadToTooth(Tooth t, ToothPartTypeCollection onlyLoadThese = null, Scene scene = null)
+    {
+        var loaded = base.LoadToTooth(t, onlyLoadThese, scene);
+        t.SurgicalGuideConfiguration.TissuePunch = loaded;
+        loaded.PositionComponent();
+        return loaded;
+    }
+
+    public override LibraryDataForDentalScene<TissuePunch> GetAlreadyLoadedConfig(Tooth t) => t.SurgicalGuideConfiguration.TissuePunch;
+
+    public override void RemoveFromTooth()
+    {
+        if (Tooth == null)
+            return;
+        Tooth.SurgicalGuideConfiguration.TissuePunch = null;
+        base.RemoveFromTooth();
+    }
+
+    // Only the punch part gets a placeholder cylinder.
+    public override ViewerObject CreateDummyObject(Viewer viewer, ToothPartType tpt)
+        => tpt != ToothPartType.SurgicalTissuePunch ? null
+            : MeshFactoryDotNet.CreateCylinder(viewer, Vec3.AxisZ * -5d, Vec3.AxisZ, 1f, 1f, 30, 5, 1, default(FeatureLabel), default(FeatureLabel), default(FeatureLabel));
+
+    // A punch on a tooth is only placed again; otherwise a signed (or accepted) punch replaces the backing one on the backup tooth.
+    public void UpdateComponent(ISurgicalKitComponent backingComponent, Tooth backupTooth)
+    {
+        if (Tooth != null)
+        {
+            PositionComponent();
+            return;
+        }
+        if (IsSigned || UseAnyWay)
+        {
+            (backingComponent as TissuePunch)?.RemoveFromTooth();
+            LoadToTooth(backupTooth, null, null);
+        }
+    }
+
+    // Each punch part: undo its library matrix (stored as identity when missing), then the handle's depth offset, the sleeve part's
+    // library matrix and its world matrix, in this order.
+    public void PositionComponent()
+    {
+        if (Tooth == null)
+            return;
+        foreach (var partType in ToothPartTypes)
+        {
+            var part = Tooth[partType];
+            if (part == null)
+                continue;
+            part.ApplyTransformationToMesh();
+            var libraryMatrix = part.GetMeshData_Matrix4("ImplantMatrixLibrary");
+            if (libraryMatrix.HasValue)
+                part.MatrixToWorld = libraryMatrix.Value.Inverse();
+            else
+                part.SetMeshData_Matrix4("ImplantMatrixLibrary", Matrix4.Identity);
+            var configuration = part.Tooth?.SurgicalGuideConfiguration;
+            if (configuration?.Sleeve != null)
+                part.MatrixToWorld *= TransformationInSleeve(configuration.Sleeve, configuration.DrillHandle);
+            part.ApplyTransformationToMesh();
+        }
+    }
+
+    private static Matrix4 TransformationInSleeve(Sleeve sleeve, DrillHandle usedHandle)
+    {
+        var transformation = Matrix4.Identity;
+        if (usedHandle != null && usedHandle.DepthOffsetSpecified)
+            transformation *= Matrix4.Translation(Vec3.AxisZ * (double)usedHandle.DepthOffset.Value);
+        var sleevePart = sleeve.Tooth?[ToothPartType.Sleeve];
+        if (sleevePart != null)
+        {
+            var libraryMatrix = sleevePart.GetMeshData_Matrix4("ImplantMatrixLibrary");
+            if (libraryMatrix.HasValue)
+                transformation *= libraryMatrix.Value;
+            transformation *= sleevePart.MatrixToWorld;
+        }
+        return transformation;
     }
 }

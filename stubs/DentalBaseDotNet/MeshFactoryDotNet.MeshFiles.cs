@@ -80,6 +80,42 @@ public partial class MeshFactoryDotNet
             return RetVal.OK;
         }
 
+        // Like the native importers, keeps a file's header text as mesh data: an STL header (a binary file's 80 bytes up to
+        // the first NUL, an ASCII file's first line) as "STLLoadedHeader"; the header comment lines of PLY ("comment",
+        // "obj_info") and OBJ/OFF ("#") files as FILE_COMMENT_LINES (count) and FILE_COMMENT_LINE_0..count-1.
+        public static void StoreHeaderText(ViewerObject vo, string fileName, MeshFileFormat format = MeshFileFormat.Auto_Detect_By_Extension)
+        {
+            if (format == MeshFileFormat.Auto_Detect_By_Extension || format == MeshFileFormat.Undefined || format == MeshFileFormat.Default)
+                format = FormatFromExtension(fileName, out _);
+            var data = File.ReadAllBytes(fileName);
+            if (format == MeshFileFormat.Stl || format == MeshFileFormat.StlAscii)
+            {
+                bool binary = data.Length >= 84 && 84 + 50L * BitConverter.ToUInt32(data, 80) == data.Length;
+                var head = binary ? Encoding.ASCII.GetString(data, 0, 80).Split('\0')[0] : Encoding.ASCII.GetString(data, 0, Math.Min(data.Length, 1024)).Split('\n')[0];
+                vo.SetMeshData_String("STLLoadedHeader", head.Trim());
+                return;
+            }
+            var comments = new List<string>();
+            foreach (var raw in Encoding.ASCII.GetString(data, 0, Math.Min(data.Length, 65536)).Split('\n').Skip(format == MeshFileFormat.OBJ ? 0 : 1))
+            {
+                var l = raw.Trim();
+                if (format == MeshFileFormat.OBJ || format == MeshFileFormat.OFF || format == MeshFileFormat.EOFF)
+                {
+                    if (l.Length == 0) continue;
+                    if (!l.StartsWith("#")) break;
+                    comments.Add(l.Substring(1).Trim());
+                }
+                else if (format == MeshFileFormat.PLY || format == MeshFileFormat.POLYGON_VERTEX_FORMATTED_FILE_FORMAT_ASCII)
+                {
+                    if (l == "end_header") break;
+                    if (l.StartsWith("comment ") || l.StartsWith("obj_info ")) comments.Add(l.Substring(l.IndexOf(' ') + 1).Trim());
+                }
+            }
+            if (comments.Count == 0) return;
+            vo.SetMeshData_Int("FILE_COMMENT_LINES", comments.Count);
+            for (int i = 0; i < comments.Count; i++) vo.SetMeshData_String("FILE_COMMENT_LINE_" + i, comments[i]);
+        }
+
         // ---- STL ----
         public static Mesh ReadStl(byte[] data)
         {

@@ -31,6 +31,8 @@ public abstract partial class GenericInfoSignatureBase<T> : GenericInfoSignature
 
     public static List<Type> AllSignatureVersionsOrderedDescending { get; } = AllSignatureVersionNumbersOrderedDescending.Select(v => _versionTypes[v - 1]).ToList();
 
+    public override uint Version => VersionOfType(GetType());
+
     public static Type SignatureTypeOfVersion(uint version) => version >= 1 && version <= HighestKnownVersion ? _versionTypes[version - 1] : null;
 
     public static uint VersionOfType(Type signatureType)
@@ -48,44 +50,11 @@ public abstract partial class GenericInfoSignatureBase<T> : GenericInfoSignature
     }
 }
 
-public sealed class GenericInfoSignatureV1<T> : GenericInfoSignatureBase<T>
-{
-    public GenericInfoSignatureV1(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : base(entriesToHash, signatureHolder) { }
-    public override uint Version => 1;
-}
-
-public sealed class GenericInfoSignatureV2<T> : GenericInfoSignatureBase<T>
-{
-    public GenericInfoSignatureV2(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : base(entriesToHash, signatureHolder) { }
-    public override uint Version => 2;
-}
-
-public sealed class GenericInfoSignatureV3<T> : GenericInfoSignatureBase<T>
-{
-    public GenericInfoSignatureV3(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : base(entriesToHash, signatureHolder) { }
-    public override uint Version => 3;
-}
-
-public sealed class GenericInfoSignatureV4<T> : GenericInfoSignatureBase<T>
-{
-    public GenericInfoSignatureV4(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : base(entriesToHash, signatureHolder) { }
-    public override uint Version => 4;
-}
-
-public sealed class GenericInfoSignatureV5<T> : GenericInfoSignatureBase<T>
-{
-    public GenericInfoSignatureV5(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : base(entriesToHash, signatureHolder) { }
-    public override uint Version => 5;
-}
-
-public sealed class GenericInfoSignatureV6<T> : GenericInfoSignatureBase<T>
-{
-    public GenericInfoSignatureV6(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : base(entriesToHash, signatureHolder) { }
-    public override uint Version => 6;
-}
-
-public sealed class GenericInfoSignatureV7<T> : GenericInfoSignatureBase<T>
-{
-    public GenericInfoSignatureV7(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : base(entriesToHash, signatureHolder) { }
-    public override uint Version => 7;
-}
+// One type per signature version; the version is the type's place in the list above.
+public sealed class GenericInfoSignatureV1<T>(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : GenericInfoSignatureBase<T>(entriesToHash, signatureHolder);
+public sealed class GenericInfoSignatureV2<T>(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : GenericInfoSignatureBase<T>(entriesToHash, signatureHolder);
+public sealed class GenericInfoSignatureV3<T>(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : GenericInfoSignatureBase<T>(entriesToHash, signatureHolder);
+public sealed class GenericInfoSignatureV4<T>(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : GenericInfoSignatureBase<T>(entriesToHash, signatureHolder);
+public sealed class GenericInfoSignatureV5<T>(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : GenericInfoSignatureBase<T>(entriesToHash, signatureHolder);
+public sealed class GenericInfoSignatureV6<T>(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : GenericInfoSignatureBase<T>(entriesToHash, signatureHolder);
+public sealed class GenericInfoSignatureV7<T>(Func<IEnumerable<object>> entriesToHash, object signatureHolder) : GenericInfoSignatureBase<T>(entriesToHash, signatureHolder);

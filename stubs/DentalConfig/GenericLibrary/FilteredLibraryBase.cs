@@ -1,42 +1,22 @@
 // Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.FilteredLibraryBase`1.
-using System.ComponentModel;
-
 namespace DentalConfig.GenericLibrary;
 
 // A filtered view on a library whose entries are chosen level by level (e.g. library, type, subtype).
 // Subclasses give the keyword and display text of each level; a level without one (null) is not offered for that entry.
-public abstract partial class FilteredLibraryBase<T> : IFilteredLibrary where T : class
+public abstract partial class FilteredLibraryBase<T> : FilteredLibraryCore<T> where T : class
 {
-    private readonly List<Func<T, bool>> _filters = new List<Func<T, bool>>();
     private readonly KeywordAndDisplayInformation?[] _selected;
 
     // maxLevel is the index of the deepest level: 0 gives a one-level view, 2 gives library/type/subtype.
-    protected FilteredLibraryBase(IGenericLibrary<T> libraryToFilter, int maxLevel = 0)
+    protected FilteredLibraryBase(IGenericLibrary<T> libraryToFilter, int maxLevel = 0) : base(libraryToFilter)
     {
-        LibraryToFilter = libraryToFilter ?? throw new ArgumentNullException(nameof(libraryToFilter));
         NumberOfLevels = Math.Max(0, maxLevel) + 1;
         _selected = new KeywordAndDisplayInformation?[NumberOfLevels];
-        LibraryToFilter.PropertyChanged += LibraryToFilter_PropertyChanged;
     }
 
-    public virtual event PropertyChangedEventHandler PropertyChanged;
-    public event EventHandler SelectionChanged;
-
-    public IGenericLibrary<T> LibraryToFilter { get; }
     public int NumberOfLevels { get; }
 
     protected abstract KeywordAndDisplayInformation? DisplayInformationOfLevel(T entry, int level);
-
-    public IEnumerable<T> UnfilteredEntries => (LibraryToFilter.Entries ?? Enumerable.Empty<T>()).Where(e => e != null).ToList();
-
-    public IEnumerable<T> FilteredEntries
-    {
-        get
-        {
-            var filters = _filters.ToList();
-            return UnfilteredEntries.Where(e => filters.All(f => f(e))).ToList();
-        }
-    }
 
     // Values offered at a level: those of the filtered entries that match the selection of all levels above.
     public IEnumerable<KeywordAndDisplayInformation> ValuesOfLevel(int level)
@@ -77,6 +57,8 @@ public abstract partial class FilteredLibraryBase<T> : IFilteredLibrary where T 
 
     public KeywordAndDisplayInformation? GetSelectedValue(int level) => level >= 0 && level < NumberOfLevels ? _selected[level] : null;
 
+    protected override IEnumerable<T> CurrentSelection => SelectedObjects;
+
     // The filtered entries that match every selected level (levels without selection match all).
     public IEnumerable<T> SelectedObjects
     {
@@ -89,7 +71,7 @@ public abstract partial class FilteredLibraryBase<T> : IFilteredLibrary where T 
     }
 
     // The entry whose every defined level is selected; null while the selection is incomplete.
-    public T SelectedObject
+    public override T SelectedObject
     {
         get
         {
@@ -105,31 +87,6 @@ public abstract partial class FilteredLibraryBase<T> : IFilteredLibrary where T 
             RaiseAllSelectionProperties();
             RaiseSelectionChanged();
         }
-    }
-
-    object IFilteredLibrary.SelectedObject
-    {
-        get => SelectedObject;
-        set => SelectedObject = value as T;
-    }
-
-    System.Collections.IEnumerable IFilteredLibrary.SelectedObjects => SelectedObjects;
-    System.Collections.IEnumerable IFilteredLibrary.FilteredObjects => FilteredEntries;
-    System.Collections.IEnumerable IFilteredLibrary.UnfilteredObjects => UnfilteredEntries;
-
-    public void AddFilter(Func<T, bool> filter)
-    {
-        if (filter == null)
-            return;
-        _filters.Add(filter);
-        OnFiltersChanged();
-    }
-
-    public void RemoveFilter(Func<T, bool> filter, bool updateSelection = true)
-    {
-        if (!_filters.Remove(filter) || !updateSelection)
-            return;
-        OnFiltersChanged();
     }
 
     // Sets one level and clears the levels below it; raises nothing.
@@ -180,7 +137,7 @@ public abstract partial class FilteredLibraryBase<T> : IFilteredLibrary where T 
         => a.Keyword != null || b.Keyword != null ? a.Keyword == b.Keyword : a.DisplayInformation == b.DisplayInformation;
 
     // Drops selections that the filters no longer offer.
-    private void OnFiltersChanged()
+    protected override void OnFiltersChanged()
     {
         bool selectionChanged = false;
         for (int level = 0; level < NumberOfLevels; level++)
@@ -199,12 +156,6 @@ public abstract partial class FilteredLibraryBase<T> : IFilteredLibrary where T 
             RaiseSelectionChanged();
     }
 
-    private void LibraryToFilter_PropertyChanged(object sender, PropertyChangedEventArgs e)
-    {
-        RaisePropertyChanged(nameof(UnfilteredEntries));
-        OnFiltersChanged();
-    }
-
     private void RaiseAllSelectionProperties()
     {
         RaisePropertyChanged(nameof(CurrentLibraries));
@@ -214,13 +165,4 @@ public abstract partial class FilteredLibraryBase<T> : IFilteredLibrary where T 
         RaisePropertyChanged(nameof(SelectedType));
         RaisePropertyChanged(nameof(SelectedSubType));
     }
-
-    protected void RaiseSelectionChanged()
-    {
-        RaisePropertyChanged(nameof(SelectedObjects));
-        RaisePropertyChanged(nameof(SelectedObject));
-        SelectionChanged?.Invoke(this, EventArgs.Empty);
-    }
-
-    public void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }

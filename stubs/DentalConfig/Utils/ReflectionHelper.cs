@@ -32,7 +32,7 @@ public static partial class ReflectionHelper
             for (var current = t; current != null; current = current.BaseType)
             {
                 foreach (var property in current.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                    if (property.GetIndexParameters().Length == 0 && property.CanRead && !members.ContainsKey(property.Name))
+                    if (IsReadableHere(property) && !members.ContainsKey(property.Name))
                         members[property.Name] = property;
                 foreach (var field in current.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                     if (!members.ContainsKey(field.Name))
@@ -43,5 +43,18 @@ public static partial class ReflectionHelper
                     members[property.Name] = property;
             return members.Values.OrderBy(m => m.Name, StringComparer.Ordinal).ToList();
         });
+    }
+
+    // A property whose type this runtime cannot load (WPF types on Mono) can't be read, so it is left out.
+    private static bool IsReadableHere(PropertyInfo property)
+    {
+        try
+        {
+            return property.GetIndexParameters().Length == 0 && property.CanRead && property.PropertyType != null;
+        }
+        catch (Exception e) when (e is FileNotFoundException || e is TypeLoadException)
+        {
+            return false;
+        }
     }
 }

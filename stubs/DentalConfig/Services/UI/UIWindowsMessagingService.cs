@@ -1,5 +1,5 @@
 // Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.UI.UIWindowsMessagingService: message boxes through SolverenMessageBox / MultiMessageBox
-// (which take a preset answer when no one is there); notifications are recorded, traced and shown as a small non-modal window only when the application has an open form.
+// (which take a preset answer when no one is there); notifications are traced and shown as a small non-modal window only when the application has an open form.
 using System.Diagnostics;
 using System.Windows;
 using WinForms = System.Windows.Forms;
@@ -8,22 +8,9 @@ namespace DentalConfig.Services.UI;
 
 public partial class UIWindowsMessagingService : IUIMessagingService
 {
-    private static readonly List<string> _notifications = new();
-    private static readonly List<string> _asserts = new();
+    private const int NotificationDisplayMilliseconds = 6000;
 
     public static bool TraceAssertEnabled { get; set; }
-
-    public static int NotificationDisplayMilliseconds { get; set; } = 6000;
-
-    public static IReadOnlyList<string> Notifications
-    {
-        get { lock (_notifications) return _notifications.ToArray(); }
-    }
-
-    public static IReadOnlyList<string> Asserts
-    {
-        get { lock (_asserts) return _asserts.ToArray(); }
-    }
 
     public PromptResult ShowMessageBox(string message, string title = null, PromptOption promptOption = PromptOption.Ok, PromptImage promptImage = PromptImage.None)
         => ShowMessageBoxWpfTypes(message, title, promptOption, promptImage) switch
@@ -53,10 +40,7 @@ public partial class UIWindowsMessagingService : IUIMessagingService
 
     public void SolverenNotificationShow(string title, string message, PromptImage promptImage, bool stayOpen = false)
     {
-        var line = promptImage + ": " + title + ": " + message;
-        lock (_notifications)
-            _notifications.Add(line);
-        Trace.WriteLine(line, "Notification");
+        Trace.WriteLine(promptImage + ": " + title + ": " + message, "Notification");
         var owner = WinForms.Application.OpenForms.Cast<WinForms.Form>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed);
         if (owner == null)
             return;
@@ -65,8 +49,6 @@ public partial class UIWindowsMessagingService : IUIMessagingService
 
     public void TraceAssert(string message)
     {
-        lock (_asserts)
-            _asserts.Add(message);
         Trace.WriteLine("Assert: " + message, "UIWindowsMessagingService");
         if (TraceAssertEnabled)
             ErrorReporting.AddSessionEvent("TraceAssert(" + message + ")");
@@ -96,7 +78,7 @@ public partial class UIWindowsMessagingService : IUIMessagingService
         form.Load += (_, _) => form.Location = new System.Drawing.Point(area.Right - form.Width - 10, area.Bottom - form.Height - 10);
         if (!stayOpen)
         {
-            var timer = new WinForms.Timer { Interval = Math.Max(500, NotificationDisplayMilliseconds) };
+            var timer = new WinForms.Timer { Interval = NotificationDisplayMilliseconds };
             timer.Tick += (_, _) => { timer.Dispose(); form.Close(); };
             timer.Start();
         }
