@@ -62,7 +62,7 @@ public enum AxisVisualizationType
     /// <summary>
     /// Every new bit must be added here too, or All will not include it.
     /// </summary>
-    All = Anatomic + Insertion + InsertionPrimary + Implant + Overpress + Telescope + HybridCrownBottom + ScrewChannel + AngulatedScrewChannelRelativeToAbutmentTop + ImplantReferencePoints + ImplantSecondary + ImplantSuperstructures + OcclusalScanOrientation + AverageBridgeInsertion + InsertionProstheticBaseBottom + InsertionVirtualPreparationForCrown + InsertionVirtualPreparationForVeneer,
+    All = Anatomic + Insertion + InsertionPrimary + Implant + Overpress + Telescope + HybridCrownBottom + ScrewChannel + AngulatedScrewChannelRelativeToAbutmentTop + ImplantReferencePoints + ImplantSecondary + ImplantSuperstructures + OcclusalScanOrientation + AverageBridgeInsertion + InsertionProstheticBaseBottom + InsertionVirtualPreparationForCrown + InsertionVirtualPreparationForVeneer + Segmented + OrthoPlannedTooth + BarTop,
     Segmented = 1048576,
     OrthoPlannedTooth = 2097152,
     BarTop = 4194304,

@@ -38,8 +38,6 @@ public class BarLibraryService : IBarLibraryService
         return entry;
     }
 
-    public void ClearCache() => _librariesByDirectory.Clear();
-
     private static AttachmentLibrary LoadLibrary(string directory)
     {
         var serializer = new XmlSerializer(typeof(AttachmentLibrary));

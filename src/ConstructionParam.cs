@@ -817,7 +817,7 @@ namespace EvreNor
         /// onward) or give them a value that is not yet used, and check that the value is free,
         /// because the compiler does not report duplicate enum values.
         /// </summary>
-        AbutmentCutScrewChannelAlsoThroughSuperstructureMinDiameter,                            //602,
+        AbutmentCutScrewChannelAlsoThroughSuperstructureMinDiameter,                            //602
         None = UnknownParameter,
         GothicArchTracerMode = 603,
         OcclusalPlaneRegistrationMode,

@@ -32,8 +32,4 @@ public partial class CrownGenerationToothPartInformation : ICrownGenerationTooth
                 _lockedCrowns.Add(part, isLocked.Value ? Locked : Unlocked);
         }
     }
-
-    public bool? GetIsLockedCrown(ToothPart part) => IsLockedCrown(part);
-
-    public void SetIsLockedCrown(ToothPart part, bool? isLocked) => SetLockedCrown(part, isLocked);
 }

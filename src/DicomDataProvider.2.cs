@@ -379,35 +379,6 @@ namespace EvreNor
 
         }
 
-        // The curve points of an annotation: the first array in it whose items are points, as objects with x, y and z
-        // (any letter case) or as arrays of three numbers. Throws when there is none, which fails the load.
-        protected static List<Vec3> GetPointsFromAnnotation(JObject annotation)
-        {
-            foreach (JArray array in annotation.DescendantsAndSelf().OfType<JArray>().Where(a => a.Count > 0))
-            {
-                var points = array.Select(ToPoint).ToList();
-                if (points.All(p => p.HasValue))
-                    return points.Select(p => p.Value).ToList();
-            }
-            throw new FormatException("The annotation holds no curve points.");
-
-            static Vec3? ToPoint(JToken token)
-            {
-                if (token is JObject o)
-                {
-                    var x = o.GetValue("x", StringComparison.OrdinalIgnoreCase);
-                    var y = o.GetValue("y", StringComparison.OrdinalIgnoreCase);
-                    var z = o.GetValue("z", StringComparison.OrdinalIgnoreCase);
-                    return IsNumber(x) && IsNumber(y) && IsNumber(z) ? new Vec3((double)x, (double)y, (double)z) : null;
-                }
-                if (token is JArray a && a.Count == 3 && a.All(IsNumber))
-                    return new Vec3((double)a[0], (double)a[1], (double)a[2]);
-                return null;
-            }
-
-            static bool IsNumber(JToken t) => t != null && (t.Type == JTokenType.Float || t.Type == JTokenType.Integer);
-        }
-
         /// <summary>
         /// Needs LoadedPartPoints to be filled, which means LoadCurvePoints must have succeeded
         /// first. The stored points are relative, and each one is shifted by the centre of the
@@ -520,16 +491,12 @@ namespace EvreNor
         {
         }
 
-        // The nerve canal annotation of this nerve: the one whose id ("NerveId", "Id", ...) is NerveId, or, when the
-        // annotations carry no id, the NerveId-th one. Throws when there is none, which fails the load.
+        // The NerveId-th nerve canal annotation (a guess: the tree does not show how NerveId picks it). Throws when there is
+        // none, which fails the load.
         public override JObject GetAnnotation(JObject state)
         {
-            var nerves = (state.GetValue("Annotations") as JArray ?? new JArray()).OfType<JObject>()
-                .Where(a => (string)a.GetValue("AnnotationName") == "NerveCanalAnnotation").ToList();
-            JToken IdOf(JObject a) => a.Properties().FirstOrDefault(p => p.Name.EndsWith("Id", StringComparison.OrdinalIgnoreCase) && p.Value.Type == JTokenType.Integer)?.Value;
-            if (nerves.Any(a => IdOf(a) != null))
-                return nerves.First(a => IdOf(a) != null && (int)IdOf(a) == NerveId);
-            return nerves[NerveId - 1];
+            return ((JArray)state.GetValue("Annotations")).OfType<JObject>()
+                .Where(a => (string)a.GetValue("AnnotationName") == "NerveCanalAnnotation").ElementAt(NerveId - 1);
         }
 
 

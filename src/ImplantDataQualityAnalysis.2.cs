@@ -323,7 +323,7 @@ namespace EvreNor
                 var minSignatureVersion = _libraryReflectionCache.GetMinGenericInfoSignature(type);
                 var allSigVersions = _libraryReflectionCache.GetAllGenericInfoSignatureVersions(type)
                                          .Select(sigType => libraryDataWithSig.GenericLibraryEntrySource?.InfoSignatureByType(sigType))
-                                         .Where(s => s != null && s.Version >= minSignatureVersion && !s.VerifySignature()).ToList();
+                                         .Where(s => s != null && !s.VerifySignature()).ToList();
                 foreach (var sig in allSigVersions)
                 {
                     result.Issues.Add(new Issue(libraryDataWithSig, ConfigBase.Translation.StringFormat("ValidateResult.InvalidInfoSignatureV", sig.Version), Severity.Info, VerbosityLevel.Level2, true));
@@ -341,32 +341,6 @@ namespace EvreNor
 
             }
 
-            return result;
-        }
-
-        // Generic libraries: files in the top folder that nothing of the library names. Used are the library file, every file a
-        // string or string-list property of the library data names, and the part infos of those files.
-        public static ValidateResult CheckForUnusedFiles(ILibraryDataForDentalScene config, string directory, Func<FileInfo, bool> ignoreIfTrue = null)
-        {
-            var result = new ValidateResult();
-            var used = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "config.xml" };
-            var libraryFile = ((ILibraryFileLoadedFromDisk)config).LoadedFromFileInfo?.Filename;
-            if (!string.IsNullOrEmpty(libraryFile))
-                used.Add(Path.GetFileName(libraryFile));
-            foreach (var prop in _reflectionCache.GetProperties(config.GetType(), BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0))
-            {
-                object value;
-                try { value = prop.GetValue(config); } catch { continue; }
-                var names = value is string name ? new[] { name } : (value as IEnumerable<string>)?.ToArray() ?? new string[0];
-                foreach (var fn in names.Where(n => !string.IsNullOrWhiteSpace(n) && n.IndexOfAny(Path.GetInvalidPathChars()) < 0))
-                {
-                    used.Add(Path.GetFileName(fn));
-                    used.Add(Path.GetFileName(fn) + LibraryPartInfo.FileExtension);
-                }
-            }
-            foreach (var file in new DirectoryInfo(directory).EnumerateFiles("*", SearchOption.TopDirectoryOnly))
-                if (!used.Contains(file.Name) && (ignoreIfTrue == null || !ignoreIfTrue(file)))
-                    result.Issues.Add(new Issue(config, file.FullName, ConfigBase.Translation["ValidateResult.UnusedFileFound"], Severity.Warning, VerbosityLevel.Level2));
             return result;
         }
 

@@ -1,14 +1,17 @@
-// The members of ImplantDataQualityAnalysis that src calls and no piece of the class holds: the entry point of the
-// reflection checks, the axis check of sleeves and the library tester's mesh, encryption and attachment checks.
+// The members of ImplantDataQualityAnalysis that src calls and no piece of the class holds: the caches and helpers of the
+// reflection checks and their entry point, the axis check of sleeves and the library tester's mesh, encryption and attachment checks.
 using System.Collections;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
 using BarProfileFileXML;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.GenericLibrary;
+using DentalConfig.TypeExtensions;
 using DentalConfig.Utils;
+using EvreNor.ImplantProperties;
 using EvreNor.LibraryPartInfoNS;
 using EvreNor.SurgicalGuide;
 
@@ -16,11 +19,44 @@ namespace EvreNor;
 
 public static partial class ImplantDataQualityAnalysis
 {
+    private static readonly ReflectionCache _reflectionCache = new ReflectionCache();
+    private static readonly LibraryValidationReflectionCache _libraryReflectionCache = new LibraryValidationReflectionCache(_reflectionCache);
+
+    private static ITranslationProvider TranslationService => ConfigBase.Translation;
+    private static LibraryServices.IVec3ValidationService Vec3ValidationService => DentalConfig.Ioc.DependencyLocator.GetDependency<LibraryServices.IVec3ValidationService>();
+    private static LibraryServices.Validation.IPointCollectionValidationService PointCollectionValidationService => DentalConfig.Ioc.DependencyLocator.GetDependency<LibraryServices.Validation.IPointCollectionValidationService>();
+
+    // Remembers the results of checked files while they are unchanged; null checks every file each time.
+    public static FileValidationCache FileValidationCache { get; set; }
+
+    // Loads a library mesh for the scene requirement checks (scene, file, DRM name); null skips loading.
+    public static Func<Viewer, string, string, ViewerObject> LoadViewerObjectFunc { get; set; }
+
+    // The library's folder-name rule (IImplantLibraryEntry.FolderNameContainsForbiddenCharacters): letters, digits, '_', '-',
+    // whitespace, '*' and '.' only.
+    private static bool FileOrFolderNameContainsInvalidCharactersForUseInLibrary(string name, out IEnumerable<char> invalidChars)
+    {
+        invalidChars = Regex.Replace(name ?? "", @"[A-Za-z0-9_\-\s*\.]", "").Distinct().ToList();
+        return invalidChars.Any();
+    }
+
+    // The translation key per result ("ValidateResult.Vec3." + result) is a guess; the tree holds no Vec3 key.
+    private static void AddVec3ValidationIssueIfNecessary(IValidatable validatable, LibraryServices.Vec3ValidationResult validation, string propertyName, ValidateResult result)
+    {
+        if (validation == LibraryServices.Vec3ValidationResult.ValidVec3 || validation == LibraryServices.Vec3ValidationResult.NotApplicable)
+            return;
+        result.Issues.Add(new ValidateResult.Issue(validatable, TranslationService.StringFormat("ValidateResult.Vec3." + validation, propertyName), ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Verbose));
+    }
+
+    // Issues found on nested objects are reported for the validated library entry.
+    private static void ReassignIssuesTo(ValidateResult result, IValidatable validatable)
+    {
+        foreach (ValidateResult.Issue issue in result.Issues)
+            issue.Entry = validatable;
+    }
+
     private static LibraryServices.ILibraryRegulatoryRequirementService LibraryRegulatoryRequirementService
         => DentalConfig.Ioc.DependencyLocator.GetDependency<LibraryServices.ILibraryRegulatoryRequirementService>();
-
-    // Above this |cos| between the normalized axes the asymmetric axis counts as not perpendicular to the occlusal axis (about 0.06 degrees).
-    private const double AxisPerpendicularTolerance = 1e-3;
 
     // Above this |cos| the two axes are (almost) parallel and span no frame (about 2.6 degrees, as in DetectAxisAsymmetricBasedOnClickPoint).
     private const double AxisParallelLimit = 0.999;
@@ -35,8 +71,8 @@ public static partial class ImplantDataQualityAnalysis
         return ValidateByReflectionIterateProperties(properties, source, source, scene, filesFolder ?? string.Empty, ref alreadyValidatedFiles, ref alreadyValidatedKeywords, showOnlyRootEntry);
     }
 
-    // The asymmetric axis must be perpendicular to the occlusal axis: parallel axes are an error, others only a warning
-    // (they are orthogonalized on use). Missing or invalid axes are left to the property checks.
+    // An asymmetric axis (almost) parallel to the occlusal axis spans no frame and is an error; others are orthogonalized on use.
+    // Missing or invalid axes are left to the property checks. The translation key is a guess; the tree holds none for this check.
     public static ValidateResult CheckAxisAsymmetricVsAxisOcclusal(IReferenceCoordinateSystem entry)
     {
         var result = new ValidateResult();
@@ -47,9 +83,6 @@ public static partial class ImplantDataQualityAnalysis
         double cos = Math.Abs(occlusal.GetNormalized().Dot(asymmetric.GetNormalized()));
         if (cos > AxisParallelLimit)
             result.Issues.Add(new ValidateResult.Issue(entry, ConfigBase.Translation["ValidateResult.AxisAsymmetricParallelToAxisOcclusal"], ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Mandatory));
-        else if (cos > AxisPerpendicularTolerance)
-            result.Issues.Add(new ValidateResult.Issue(entry, ConfigBase.Translation.StringFormat("ValidateResult.AxisAsymmetricNotPerpendicularToAxisOcclusal",
-                (90.0 - Math.Acos(cos) * 180.0 / Math.PI).ToString("0.###")), ValidateResult.Severity.Warning, ValidateResult.VerbosityLevel.Details));
         return result;
     }
 
@@ -69,7 +102,7 @@ public static partial class ImplantDataQualityAnalysis
             foreach (var file in new DirectoryInfo(directory).EnumerateFiles("*", SearchOption.TopDirectoryOnly))
             {
                 if (extensions.Contains(file.Extension) && !named.Contains(file.Name))
-                    result.Issues.Add(new ValidateResult.Issue(entry, file.FullName, ConfigBase.Translation["ValidateResult.MeshFileNotInLibraryData"], ValidateResult.Severity.Warning, ValidateResult.VerbosityLevel.Details));
+                    result.Issues.Add(new ValidateResult.Issue(entry, file.FullName, ConfigBase.Translation["ValidateResult.UnusedFileFound"], ValidateResult.Severity.Warning, ValidateResult.VerbosityLevel.Details));
             }
         }
         return result;
@@ -87,6 +120,27 @@ public static partial class ImplantDataQualityAnalysis
             .Concat(MeshFilenamesOfLibraryData(entry).Select(m => m.Filename))
             .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
         return CheckMeshFilesLoading(entry, meshFiles, directory, scene, true, checkNonCritical, entry.CAMDescriptorForSelected ?? entry.DRMName, findMeshCertificateHandler);
+    }
+
+    // Generic libraries: files in the top folder that nothing of the library names. Used are config.xml, the library file, the
+    // files the library data names (its viewer object files and file name members) and the part infos of those files.
+    public static ValidateResult CheckForUnusedFiles(ILibraryDataForDentalScene config, string directory, Func<FileInfo, bool> ignoreIfTrue = null)
+    {
+        var result = new ValidateResult();
+        var used = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "config.xml" };
+        var libraryFile = ((ILibraryFileLoadedFromDisk)config).LoadedFromFileInfo?.Filename;
+        if (!string.IsNullOrEmpty(libraryFile))
+            used.Add(Path.GetFileName(libraryFile));
+        var named = FilenamesOfLibraryData(config).Concat(config.FilenamesForViewerObjects ?? Enumerable.Empty<string>());
+        foreach (var name in named.Where(n => !string.IsNullOrWhiteSpace(n) && n.IndexOfAny(Path.GetInvalidPathChars()) < 0).Select(Path.GetFileName))
+        {
+            used.Add(name);
+            used.Add(name + LibraryPartInfo.FileExtension);
+        }
+        foreach (var file in new DirectoryInfo(directory).EnumerateFiles("*", SearchOption.TopDirectoryOnly))
+            if (!used.Contains(file.Name) && (ignoreIfTrue == null || !ignoreIfTrue(file)))
+                result.Issues.Add(new ValidateResult.Issue(config, file.FullName, ConfigBase.Translation["ValidateResult.UnusedFileFound"], ValidateResult.Severity.Warning, ValidateResult.VerbosityLevel.Level2));
+        return result;
     }
 
     // Every mesh file of the implant library that is not marked as allowed unencrypted must be an encrypted mesh file.
@@ -117,7 +171,7 @@ public static partial class ImplantDataQualityAnalysis
             }
             catch (Exception e) when (e is XmlException || e is InvalidOperationException || e is IOException || e is UnauthorizedAccessException)
             {
-                result.Issues.Add(new ValidateResult.Issue(file.FullName, file.FullName, ConfigBase.Translation["ValidateResult.LibraryFailedToLoad"] + " " + e.Message, ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Critical));
+                result.Issues.Add(new ValidateResult.Issue(file.FullName, file.FullName, "Loading triggered " + e.GetType().ToString(), ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Critical));
             }
         }
         if (libraries.Count == 0)
@@ -191,7 +245,7 @@ public static partial class ImplantDataQualityAnalysis
             }
             if (info.Length == 0)
             {
-                result.Issues.Add(new ValidateResult.Issue(entry, fullName, ConfigBase.Translation["ValidateResult.ViewerObject.EmptyMesh"], ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Mandatory));
+                result.Issues.Add(new ValidateResult.Issue(entry, fullName, ConfigBase.Translation["ValidateResult.ViewerObject.ExceptionOnLoad"], ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Mandatory));
                 continue;
             }
             if (checkNonCritical && !File.Exists(fullName + LibraryPartInfo.FileExtension))
@@ -227,7 +281,7 @@ public static partial class ImplantDataQualityAnalysis
             if (retVal != RetVal.OK)
                 return new ValidateResult.Issue(entry, fullName, ConfigBase.Translation["ValidateResult.ViewerObject.ExceptionOnLoad"] + " (" + retVal + ")", ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Mandatory);
             if (viewerObject.VertexCount == 0)
-                return new ValidateResult.Issue(entry, fullName, ConfigBase.Translation["ValidateResult.ViewerObject.EmptyMesh"], ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Mandatory);
+                return new ValidateResult.Issue(entry, fullName, ConfigBase.Translation["ValidateResult.ViewerObject.ExceptionOnLoad"], ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Mandatory);
             return null;
         }
         catch (Exception ex)

@@ -22,40 +22,6 @@ namespace EvreNor
 {
     public static partial class ImplantDataQualityAnalysis
     {
-        private static readonly ReflectionCache _reflectionCache = new ReflectionCache();
-        private static readonly LibraryValidationReflectionCache _libraryReflectionCache = new LibraryValidationReflectionCache(_reflectionCache);
-
-        private static ITranslationProvider TranslationService => ConfigBase.Translation;
-        private static LibraryServices.IVec3ValidationService Vec3ValidationService => DentalConfig.Ioc.DependencyLocator.GetDependency<LibraryServices.IVec3ValidationService>();
-        private static LibraryServices.Validation.IPointCollectionValidationService PointCollectionValidationService => DentalConfig.Ioc.DependencyLocator.GetDependency<LibraryServices.Validation.IPointCollectionValidationService>();
-
-        // Remembers the results of checked files while they are unchanged; null checks every file each time.
-        public static FileValidationCache FileValidationCache { get; set; }
-
-        // Loads a library mesh for the scene requirement checks (scene, file, DRM name); null skips loading.
-        public static Func<Viewer, string, string, ViewerObject> LoadViewerObjectFunc { get; set; }
-
-        // Characters a library file or folder name must not hold: <>:"/\|?* and control characters.
-        private static bool FileOrFolderNameContainsInvalidCharactersForUseInLibrary(string name, out IEnumerable<char> invalidChars)
-        {
-            invalidChars = (name ?? "").Where(c => c < 32 || "<>:\"/\\|?*".IndexOf(c) >= 0).Distinct().ToList();
-            return invalidChars.Any();
-        }
-
-        private static void AddVec3ValidationIssueIfNecessary(IValidatable validatable, LibraryServices.Vec3ValidationResult validation, string propertyName, ValidateResult result)
-        {
-            if (validation == LibraryServices.Vec3ValidationResult.ValidVec3 || validation == LibraryServices.Vec3ValidationResult.NotApplicable)
-                return;
-            result.Issues.Add(new ValidateResult.Issue(validatable, TranslationService.StringFormat("ValidateResult.Vec3." + validation, propertyName), ValidateResult.Severity.Error, ValidateResult.VerbosityLevel.Verbose));
-        }
-
-        // Issues found on nested objects are reported for the validated library entry.
-        private static void ReassignIssuesTo(ValidateResult result, IValidatable validatable)
-        {
-            foreach (ValidateResult.Issue issue in result.Issues)
-                issue.Entry = validatable;
-        }
-
         /// <summary>
         /// Checks every property of source against its attributes, recurses into list items, and
         /// returns all issues found. The two sets are shared by reference across the whole

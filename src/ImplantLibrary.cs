@@ -196,8 +196,9 @@ public static partial class ImplantLibrary
         return required != null && required.VerifySignature();
     }
 
+    // Every signature version counts, as in ImplantDataQualityAnalysis.CheckSignaturesAndIntegrity.
     private static bool HasRecalledSignature(ImplantLibraryEntry entry) =>
-        new[] { entry.InfoSignature, entry.InfoSignatureV2, entry.InfoSignatureV3, entry.InfoSignatureV4, entry.InfoSignatureV5, entry.InfoSignatureV6 }
+        InfoSignatureBase.AllSignatureVersionsOrderedDescending.Select(t => entry.InfoSignatureByType(t)?.Signature)
             .Where(s => !string.IsNullOrEmpty(s))
             .Any(s => RecalledLibrarySignatureManager.IsRecalledLibrarySignature(s, LibrarySignatureType.Implant));
 

@@ -851,10 +851,6 @@ namespace EvreNor
 		{
 			get { return IsAxisVisualizationTypeVisible(AxisVisualizationType.All); }
 		}
-		public bool IsAxisVisualizationTypeVisible(AxisVisualizationType type)
-		{
-			return (AxisVisualization & type) != 0;
-		}
 
 	}
 }

@@ -99,26 +99,6 @@ namespace EvreNor
         private DentalBaseDotNet.Matrix4 CurrentJawTransformationUpperJaw => Jaw.CurrentJawTransformationUpperJaw;
         private DentalBaseDotNet.Matrix4 CurrentJawTransformationLowerJaw => Jaw.CurrentJawTransformationLowerJaw;
 
-        // Schedules one UpdateAxisVisualization on the dispatcher; while one is pending, a call only reschedules it at a higher priority.
-        public void UpdateAxisVisualizationDeferred(DispatcherPriority priority = DispatcherPriority.Normal)
-        {
-            if (_updateAxisVisualizationDeferredPending && _updateAxisVisualizationDeferredPendingWithPriority >= priority)
-                return;
-            _updateAxisVisualizationDeferredPending = true;
-            _updateAxisVisualizationDeferredPendingWithPriority = priority;
-            Dispatcher.BeginInvoke(priority, new Action(UpdateAxisVisualizationDeferredInvoke));
-        }
-
-        // The redraw that waited for running async tasks is scheduled once they have finished.
-        private void UpdateAxisVisualizationDeferred_AsyncAwaitHelperBase_AsyncTasksFinished(object sender, EventArgs e)
-        {
-            AsyncAwaitHelperBase.AsyncTasksFinished -= UpdateAxisVisualizationDeferred_AsyncAwaitHelperBase_AsyncTasksFinished;
-            _updateAxisVisualizationDeferredPendingAsyncAwait = false;
-            UpdateAxisVisualizationDeferred(DispatcherPriority.Input);
-        }
-
-        internal void RaiseOnToothAxesChanged() => OnToothAxesChanged?.Invoke(this);
-
         private void UpdateAxisVisualizationDeferredInvoke()
         {
             try

@@ -1,5 +1,6 @@
-// Part G. Axis marker helpers of Tooth used by UpdateAxisVisualization (Tooth_Axes.cs): arrow marker parts with optional
-// 3D legend, the insertion directions they show, and re-running the visualization when a part's visibility changes.
+// Part G. Axis visualization helpers of Tooth that src calls and no piece of the class holds: the deferred re-run of
+// UpdateAxisVisualization (Tooth_Axes.cs), arrow marker parts with optional 3D legend, the insertion directions they show,
+// and re-running the visualization when a part's visibility changes.
 using System.Windows.Threading;
 using DentalBaseDotNet;
 using DentalConfig;
@@ -9,6 +10,28 @@ namespace EvreNor;
 
 public partial class Tooth
 {
+    public bool IsAxisVisualizationTypeVisible(AxisVisualizationType type) => (AxisVisualization & type) != 0;
+
+    // Schedules one UpdateAxisVisualization on the dispatcher; while one is pending, a call only reschedules it at a higher priority.
+    public void UpdateAxisVisualizationDeferred(DispatcherPriority priority = DispatcherPriority.Normal)
+    {
+        if (_updateAxisVisualizationDeferredPending && _updateAxisVisualizationDeferredPendingWithPriority >= priority)
+            return;
+        _updateAxisVisualizationDeferredPending = true;
+        _updateAxisVisualizationDeferredPendingWithPriority = priority;
+        Dispatcher.BeginInvoke(priority, new Action(UpdateAxisVisualizationDeferredInvoke));
+    }
+
+    // The redraw that waited for running async tasks is scheduled once they have finished.
+    private void UpdateAxisVisualizationDeferred_AsyncAwaitHelperBase_AsyncTasksFinished(object sender, EventArgs e)
+    {
+        AsyncAwaitHelperBase.AsyncTasksFinished -= UpdateAxisVisualizationDeferred_AsyncAwaitHelperBase_AsyncTasksFinished;
+        _updateAxisVisualizationDeferredPendingAsyncAwait = false;
+        UpdateAxisVisualizationDeferred(DispatcherPriority.Input);
+    }
+
+    internal void RaiseOnToothAxesChanged() => OnToothAxesChanged?.Invoke(this);
+
     // Arrow shaft radius relative to the arrow length when the caller gives none.
     private const double DefaultAxisMarkerBodyRatio = 0.025;
 

@@ -46,8 +46,6 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
         return new ToothPartTypeCollection(this.Where(keep.Contains));
     }
 
-    public bool ContainsAny(IEnumerable<ToothPartType> types) => types != null && types.Any(Contains);
-
     public override string ToString() => string.Join(", ", this);
 
     private static ToothPartTypeCollection C(params ToothPartType[] types) => new ToothPartTypeCollection(types.Distinct());
@@ -260,8 +258,6 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
         T.SleeveSupport, T.Sleeve, T.SurgicalGuideImplantRotationMarker, T.SurgicalGuideCustomImplantRotationMarker, T.SurgicalGuideTopCap, T.MasterGuideClearance));
 
     public static ToothPartTypeCollection SurgicalGuideMergePartsProcessorRequiredToothPartsWhenUsingDentureWorkflow => Cached(() => SurgicalGuideMergePartsProcessorRequiredToothParts.Join(T.DualScanExtractedProsthesisMesh, T.DualScanExtractedProsthesisBottom));
-
-    public static ToothPartTypeCollection SurgicalGuideMergeFixationGuideProcessorRequiredToothParts => Cached(() => C(T.FixationGuideBottom, T.FixationGuideTop, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationPillarTopClearance));
 
     public static ToothPartTypeCollection RequiredToothPartsForFixationGuideDesign => Cached(() => C(T.Fixation, T.FixationSupport, T.FixationSleeve, T.FixationPillar, T.FixationSafetyDistance));
 

@@ -8,14 +8,7 @@ public partial class ViewerHost : ContentControl
     public ViewerHost(bool useD3DInterop)
     {
         UseD3DInterop = useD3DInterop;
-        Focusable = true;
     }
 
     public bool UseD3DInterop { get; }
-
-    public object Viewer
-    {
-        get => Content;
-        set => Content = value;
-    }
 }

@@ -318,7 +318,8 @@ namespace EvreNor.LibraryPartInfoNS
                 return LoadFromFile(fullFileName, config, ignoreSoftwareVersionConstraint);
         }
 
-        // The file beside a library file that holds the key for its part infos: the library file name plus ".partInfoKey".
+        // The file beside a library file that holds the key for its part infos: the library file name plus ".partInfoKey"
+        // (a guess after FileExtension; the tree does not name this file).
         public static string DetermineLibraryPartInfoKeyPath(string librarySourceFilename)
         {
             return string.IsNullOrEmpty(librarySourceFilename) ? null : librarySourceFilename + ".partInfoKey";

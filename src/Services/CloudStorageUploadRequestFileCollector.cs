@@ -23,21 +23,4 @@ public class CloudStorageUploadRequestFileCollector : ICloudStorageUploadRequest
             }
         }
     }
-
-    public IReadOnlyList<string> GetFilesOfProject(string projectName)
-    {
-        if (string.IsNullOrWhiteSpace(projectName) || !_filesByProject.TryGetValue(projectName, out var set))
-            return Array.Empty<string>();
-        lock (set)
-            return set.OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToList();
-    }
-
-    // Hands the collected files over and forgets them, so the next request starts empty.
-    public IReadOnlyList<string> TakeFilesOfProject(string projectName)
-    {
-        if (string.IsNullOrWhiteSpace(projectName) || !_filesByProject.TryRemove(projectName, out var set))
-            return Array.Empty<string>();
-        lock (set)
-            return set.OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToList();
-    }
 }

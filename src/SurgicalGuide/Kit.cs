@@ -8,7 +8,6 @@ using DentalConfig;
 using EvreNor;
 using DentalConfig.TypeExtensions;
 using DentalConfig.GenericLibrary;
-using FileSignature = DentalConfig.GenericLibrary.FileSignature;
 using System.Diagnostics;
 using System.Reflection;
 using Newtonsoft.Json;

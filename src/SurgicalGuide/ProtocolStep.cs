@@ -31,8 +31,6 @@ public partial class ProtocolStep
     [XmlIgnore]
     public bool StepPlaceInChronologyXmlSpecified => StepPlaceInChronologySpecified;
 
-    public string StepName { get; set; }
-
     // Identifiers are the parts' CAM descriptors ("KIT:..."), so the kit keyword is the text before the first ':'.
     public string TissuePunchIdentifier { get; set; }
 

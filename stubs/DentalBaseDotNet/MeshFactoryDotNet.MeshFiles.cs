@@ -109,6 +109,7 @@ public partial class MeshFactoryDotNet
                 {
                     if (l == "end_header") break;
                     if (l.StartsWith("comment ") || l.StartsWith("obj_info ")) comments.Add(l.Substring(l.IndexOf(' ') + 1).Trim());
+                    if (l.StartsWith("comment TextureFile ")) vo.TextureFileNamePending = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(fileName)), l.Substring(20).Trim());
                 }
             }
             if (comments.Count == 0) return;

@@ -66,7 +66,7 @@ public partial class MeshFactoryDotNet
     public static RetVal LoadMeshFromFile(ViewerObject vo, string fileName, MeshFileFormat format = MeshFileFormat.Auto_Detect_By_Extension)
     {
         var rv = MeshFiles.Load(fileName, out var mesh, format);
-        if (rv == RetVal.OK) { SetMesh(vo, mesh); MeshFiles.StoreHeaderText(vo, fileName, format); }
+        if (rv == RetVal.OK) { SetMesh(vo, mesh); vo.TextureFileNamePending = null; MeshFiles.StoreHeaderText(vo, fileName, format); }
         return rv;
     }
     public static RetVal SaveMeshToFile(ViewerObject vo, string fileName, MeshFileFormat format, Matrix4? transform = null)

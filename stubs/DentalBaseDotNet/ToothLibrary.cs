@@ -15,7 +15,7 @@ public partial class ToothLibrary
 
     public string Name { get; set; }
     public string Directory { get; set; }
-    // Marked as locked by a ".locked" file in the library folder; such a library is never unlocked here.
+    // Locked when the library folder holds a ".locked" marker or protected (encrypted) model files; such a library is never unlocked here.
     public bool IsLocked { get; set; }
     public bool? IsUnlocked => IsLocked ? false : (bool?)true;
     public bool IsComplete => ToothModelFiles.Count > 0;
@@ -35,7 +35,8 @@ public partial class ToothLibrary
     public ToothLibrary(string name, string directory)
     {
         Name = name; Directory = directory;
-        IsLocked = !string.IsNullOrEmpty(directory) && File.Exists(Path.Combine(directory, ".locked"));
+        IsLocked = !string.IsNullOrEmpty(directory) && (File.Exists(Path.Combine(directory, ".locked"))
+            || (System.IO.Directory.Exists(directory) && System.IO.Directory.EnumerateFiles(directory).Any(DentalConfig.GenericLibrary.NotEncryptedByDefaultAttribute.IsConsideredEncrypted)));
     }
 
     public static void Register(ToothLibrary library)

@@ -1387,7 +1387,7 @@ public partial class Viewer
         var hit = castRayRespectingMouseColliderStatesVisibilityAndTransparency(ray, false).FirstOrDefault();
         if (hit == null && PolygonSelectionMode != PolygonSelectionMode.PositionQuad) return null;
         _pendingPolygonHit = hit;
-        return new PolygonSelectionClick();
+        return new PolygonSelectionClick(ray);
     }
 
     private ObjectPartInfo _pendingPolygonHit;

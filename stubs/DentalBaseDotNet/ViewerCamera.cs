@@ -1,5 +1,5 @@
-// Part B (added: not in the generated type list; Viewer.Camera returns it, src/SmileDesign/Helpers/Helper.cs and BeforeAfterSplitter.cs use it).
-// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerCamera: view mode and visible extent of a viewer's camera.
+// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerCamera: view mode and visible extent of a viewer's camera.
+// (Not in the generated type list: Viewer.Camera returns it; src/SmileDesign/Helpers/Helper.cs and BeforeAfterSplitter.cs use it.)
 namespace DentalBaseDotNet;
 
 public partial class ViewerCamera

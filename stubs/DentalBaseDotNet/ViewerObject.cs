@@ -211,8 +211,23 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     }
     public ITexture GetTexture(int channel = 0) => _textures.TryGetValue(channel, out var t) ? t : null;
     public bool IsTextureEnabled(int channel) => _texturesEnabled.Contains(channel) && _textures.ContainsKey(channel);
+    // Texture image named by the loaded mesh file (PLY "comment TextureFile <name>"), loaded on demand into channel 0.
     public string TextureFileNamePending { get; set; }
-    public void TextureLoadPendingTextureFileNameNow() { }
+    public void TextureLoadPendingTextureFileNameNow()
+    {
+        var file = TextureFileNamePending;
+        TextureFileNamePending = null;
+        if (string.IsNullOrEmpty(file) || !File.Exists(file)) return;
+        try
+        {
+            using var bitmap = new Bitmap(file);
+            var texture = ITexture.CreateFromBitmap(Viewer, bitmap, System.Drawing.Image.IsAlphaPixelFormat(bitmap.PixelFormat));
+            if (texture == null) return;
+            texture.Name = Path.GetFileName(file);
+            SetTexture(0, true, texture);
+        }
+        catch (ArgumentException) { System.Diagnostics.Trace.WriteLine("Texture file is no image: " + file); }
+    }
     public void UpdateTextureRendererAssociation() { }
 
     // ---- transformation ----
@@ -885,10 +900,11 @@ public partial class ViewerObject
         return n;
     }
 
-    // Closes open boundaries by triangle fans around a new centre vertex. Only boundaries whose vertices all have 'boundaryMustHave' are closed
+    // Closes open boundaries by triangle fans around a new centre vertex (none with DO_NOT_CLOSE_OPEN_HOLES). Only boundaries whose vertices all have 'boundaryMustHave' are closed
     // (all when NONE). New vertices get 'labelForFill'; 'clearOnBoundary' is cleared on the closed boundaries' vertices. Returns the number closed.
     public int CloseHoles(FeatureLabel labelForFill, FeatureLabel clearOnBoundary, DentalConfig.Utils.CloseHoleType type, FeatureLabel boundaryMustHave)
     {
+        if (type == DentalConfig.Utils.CloseHoleType.DO_NOT_CLOSE_OPEN_HOLES) return 0;
         var m = MeshFactoryDotNet.GetMesh(this);
         int closed = 0;
         foreach (var loop in m.BoundaryLoops())

@@ -10,6 +10,7 @@ namespace EvreNor.SmileDesign.Helpers
     {
         private double _size = 0.61;
 
+        // The image name is a guess after the splitter's other images; the tree does not name it.
         public BeforeAfterFlipperBefore(Viewer viewer, Vec3 location, Color color, MarkerMoved onMarkerMoved, MarkerMouseUp onMouseUp, MarkerHover onMarkerHover)
             : base(viewer, location, "\\controls\\beforeAfterSplitterFlipperBefore.png", color, onMarkerMoved, null, onMarkerHover, onMouseUp)
         {
@@ -33,6 +34,7 @@ namespace EvreNor.SmileDesign.Helpers
     {
         private double _size = 0.61;
 
+        // The image name is a guess, as for the before flipper.
         public BeforeAfterFlipperAfter(Viewer viewer, Vec3 location, Color color, MarkerMoved onMarkerMoved, MarkerMouseUp onMouseUp, MarkerHover onMarkerHover)
             : base(viewer, location, "\\controls\\beforeAfterSplitterFlipperAfter.png", color, onMarkerMoved, null, onMarkerHover, onMouseUp)
         {

@@ -8,6 +8,7 @@ namespace EvreNor.SmileDesign.Helpers {
     /// </summary>
     public class SmileDesignAIMarker : ImageMarker {
 
+        // Not in the tree: guessed as the size of the flipper labels the splitter places beside this marker.
         private const double DefaultMarkerSize = 0.61;
         private double _size = DefaultMarkerSize;
 

@@ -6,7 +6,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI;
 
 public partial class ImageMetadata : IDisposable
 {
-    // Distance in front of the camera (mm, along its optical axis) at which the scanned surface lies.
+    // Distance in front of the camera (mm, along its optical axis) at which the scanned surface lies; 12 is a guess, the tree gives none.
     public const double FocusDistance = 12.0;
 
     public ImageMetadata(ScannerType scannerType, Matrix4 localToWorld, Matrix4 scanToCam, Matrix4 meshCoordinatesToJsonCoordinates,

@@ -1,4 +1,4 @@
-// Part G. One chosen scanner image with how it is currently rotated in the 2D view and placed in the 3D scene.
+// Part G. One chosen scanner image and how it is currently placed in the 3D scene.
 using System.Windows.Media;
 using DentalBaseDotNet;
 
@@ -13,13 +13,11 @@ public partial class ChosenImage
         SelectedIn2D,
     }
 
-    private readonly Func<RotateTransform> _getCurrentRotation;
     private readonly Func<ScanDataAdditionalImageIn3D, Matrix4> _getCurrentTransformation;
 
     public ChosenImage(ImageInfo img, Func<RotateTransform> getCurrentRotation, Func<ScanDataAdditionalImageIn3D, Matrix4> getCurrentTransformation, Chooser chooser)
     {
         Img = img;
-        _getCurrentRotation = getCurrentRotation;
         _getCurrentTransformation = getCurrentTransformation;
         ChosenBy = chooser;
     }
@@ -29,8 +27,6 @@ public partial class ChosenImage
     public string ImagePath => Img?.Path;
 
     public Chooser ChosenBy { get; }
-
-    public RotateTransform GetCurrentRotation() => _getCurrentRotation?.Invoke() ?? new RotateTransform(0);
 
     public Matrix4 GetMatrixToWorld(ScanDataAdditionalImageIn3D imageIn3D) => _getCurrentTransformation?.Invoke(imageIn3D) ?? Matrix4.Identity;
 }

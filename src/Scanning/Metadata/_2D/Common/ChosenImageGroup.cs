@@ -9,8 +9,4 @@ public partial class ChosenImageGroup
     }
 
     public IReadOnlyList<ChosenImage> Images { get; }
-
-    public ChosenImage First => Images.Count > 0 ? Images[0] : null;
-
-    public ChosenImage GetImageOfType(ScannerCameraImageType type) => Images.FirstOrDefault(i => i?.Img?.ImageType == type);
 }

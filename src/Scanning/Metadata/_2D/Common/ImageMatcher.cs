@@ -24,7 +24,5 @@ public abstract partial class ImageMatcher : IDisposable
 
     public virtual double GetImagePositionWeight(ImageInfo image) => 1.0;
 
-    public bool HasImages => GetAvailableImageTypes().Any();
-
     public virtual void Dispose() { }
 }
