@@ -108,7 +108,9 @@ namespace EvreNor.LibraryServices {
 
       // The default direction is stored on the generated part under
       // ScrewChannelDirectionSetFromCode so it can be read back from the mesh data.
-      abutmentSupporWithScrewChannel.SetMeshData_Direction(ScrewChannelDirectionSetFromCodeName, screwChannelDirection);
+      abutmentSupporWithScrewChannel.SetMeshData_Direction(
+        ScrewChannelDirectionSetFromCodeName, screwChannelDirection, autoregister: true, chainMatrixCoordinateSystem: false
+      );
       return abutmentSupporWithScrewChannel;
     }
 

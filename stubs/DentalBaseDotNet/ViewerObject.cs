@@ -470,11 +470,13 @@ public partial class ViewerObject
         return p.HasValue ? (worldCoordinates ? _matrixToWorld.Mult(p.Value.Value) : p.Value.Value) : null;
     }
     public void SetMeshData_Direction(string key, Vec3? value) => SetMeshData_Direction(key, value, false, false);
-    public void SetMeshData_Direction(string key, Vec3? value, bool worldCoordinates, bool normalize)
+    // chainMatrixCoordinateSystem: the direction is given in world coordinates and is stored through the object's matrix.
+    // Every key is kept and follows the mesh when its transformation is applied, registered or not.
+    public void SetMeshData_Direction(string key, Vec3? value, bool autoregister, bool chainMatrixCoordinateSystem)
     {
         if (!value.HasValue) { SetData(key, null); return; }
-        var d = worldCoordinates ? MatrixFromWorld.MultDirMatrix(value.Value) : value.Value;
-        SetData(key, new MeshDataDirection(normalize ? d.GetNormalizedOrDefault(d) : d));
+        var d = chainMatrixCoordinateSystem ? MatrixFromWorld.MultDirMatrix(value.Value) : value.Value;
+        SetData(key, new MeshDataDirection(d.GetNormalizedOrDefault(d)));
     }
     public Vec3? GetMeshData_Direction(string key, bool worldCoordinates = false)
     {
