@@ -20,6 +20,4 @@ public partial class AsyncOperationWatchDog
         Progress = fraction; ProgressText = text;
         ProgressChanged?.Invoke(fraction, text);
     }
-    // Throws UserBreakException when cancellation was requested.
-    public void ThrowIfCancellationPending() { if (_cancel) throw new UserBreakException(); }
 }

@@ -7,7 +7,6 @@ public partial class DicomInfo
 {
     public string Source { get; }
     public List<DicomPatient> Patients { get; } = new List<DicomPatient>();
-    public IEnumerable<DicomSeries> AllSeries => Patients.SelectMany(p => p.Studies).SelectMany(s => s.Series);
     public int SkippedFiles { get; private set; }
 
     public DicomInfo(string folderOrFile, AsyncOperationWatchDog watchDog = null)

@@ -33,12 +33,6 @@ public partial class ImplantPlanningData
 
     // Extracted gingiva surfaces registered per base part.
     [NonSerialized] private ConditionalWeakTable<object, object> _extractedGingiva = new ConditionalWeakTable<object, object>();
-    public void SetExtractedGingivaSurfaceForBasePart(object basePart, object gingivaSurface)
-    {
-        _extractedGingiva ??= new ConditionalWeakTable<object, object>();
-        _extractedGingiva.Remove(basePart);
-        if (gingivaSurface != null) _extractedGingiva.Add(basePart, gingivaSurface);
-    }
     public dynamic GetExtractedGingivaSurfaceFromBasePartIfExisting(object basePart)
         => basePart != null && _extractedGingiva != null && _extractedGingiva.TryGetValue(basePart, out var s) ? s : null;
 

@@ -79,23 +79,6 @@ public partial struct Matrix4 : IEquatable<Matrix4>
 
     public double Det3 => _00 * (_11 * _22 - _12 * _21) - _01 * (_10 * _22 - _12 * _20) + _02 * (_10 * _21 - _11 * _20);
 
-    public double Determinant
-    {
-        get
-        {
-            double d = 0;
-            for (int c = 0; c < 4; c++) d += (c % 2 == 0 ? 1 : -1) * this[0, c] * Minor3(0, c);
-            return d;
-        }
-    }
-    private double Minor3(int skipRow, int skipCol)
-    {
-        var m = new double[9];
-        int k = 0;
-        for (int r = 0; r < 4; r++) { if (r == skipRow) continue; for (int c = 0; c < 4; c++) { if (c == skipCol) continue; m[k++] = this[r, c]; } }
-        return m[0] * (m[4] * m[8] - m[5] * m[7]) - m[1] * (m[3] * m[8] - m[5] * m[6]) + m[2] * (m[3] * m[7] - m[4] * m[6]);
-    }
-
     // Largest deviation of the 3x3 part from orthogonality: |cos| between axis rows, and with
     // ignoreScaling false also the deviation of the row lengths from 1.
     public double EstimateNonOrthogonality3(bool ignoreScaling)

@@ -34,7 +34,6 @@ public partial class MeshFactoryDotNet
             return Vertices.Count - 1;
         }
         public int AddTriangle(int a, int b, int c) { Triangles.Add(a); Triangles.Add(b); Triangles.Add(c); return TriangleCount - 1; }
-        public int TriangleVertexIndex(int triangle, int corner) => Triangles[triangle * 3 + corner];
         public Vec3 TriangleVertex(int triangle, int corner) => Vertices[Triangles[triangle * 3 + corner]];
         public Vec3 TriangleCenter(int t) => (TriangleVertex(t, 0) + TriangleVertex(t, 1) + TriangleVertex(t, 2)) / 3.0;
         // Area-weighted (unnormalised) normal: (b-a) x (c-a).
@@ -249,6 +248,5 @@ public partial class MeshFactoryDotNet
             for (int t = 0; t < TriangleCount; t++) v += TriangleVertex(t, 0).Dot(TriangleVertex(t, 1).Cross(TriangleVertex(t, 2)));
             return v / 6.0;
         }
-        public double SurfaceArea() { double a = 0; for (int t = 0; t < TriangleCount; t++) a += TriangleArea(t); return a; }
     }
 }

@@ -14,7 +14,6 @@ public partial class ObjectPartInfo
     public ViewerObject obj => ViewerObject;
     public Vec3 LocationGlobal { get; set; } = Vec3.NaN;
     public Vec3 NormalGlobal { get; set; } = Vec3.NaN;
-    public Vec3 LocationLocal => ViewerObject == null ? LocationGlobal : ViewerObject.MatrixFromWorld.Mult(LocationGlobal);
     public int VertexIndex { get; set; } = -1;
     public int TriangleIndex { get; set; } = -1;
     public double DistanceToRayOriginIfApplicable { get; set; } = double.NaN;

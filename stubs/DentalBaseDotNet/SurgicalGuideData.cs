@@ -9,7 +9,6 @@ public partial class SurgicalGuideData
 
     public object Jaw { get; set; }
     public DesignInformationPerJaw SurgicalGuideDesignInformation { get; } = new DesignInformationPerJaw();
-    public DesignInformationPerJaw SurgicalGuideDesignInformationForEachJaw => SurgicalGuideDesignInformation;
 
     [Serializable]
     public class DesignInformationPerJaw

@@ -15,10 +15,7 @@ public partial class Vertex
         get => Valid ? MeshFactoryDotNet.VO.Position(Owner, Index) : Vec3.NaN;
         set { if (Valid) MeshFactoryDotNet.VO.SetPosition(Owner, Index, value); }
     }
-    public FeatureLabel FeatureLabels => Valid ? MeshFactoryDotNet.VO.Label(Owner, Index) : default;
-
     public void ActivateFeatureLabel(FeatureLabel label) { if (Valid) MeshFactoryDotNet.VO.SetLabel(Owner, Index, MeshFactoryDotNet.VO.Label(Owner, Index) | label); }
-    public void DeactivateFeatureLabel(FeatureLabel label) { if (Valid) MeshFactoryDotNet.VO.SetLabel(Owner, Index, MeshFactoryDotNet.VO.Label(Owner, Index) & ~label); }
     public bool HasFeatureLabel(FeatureLabel label) => Valid && !EqualityComparer<FeatureLabel>.Default.Equals(label, default) && (MeshFactoryDotNet.VO.Label(Owner, Index) & label) == label;
 
     // True when the edge to 'other' belongs to exactly one triangle.

@@ -13,8 +13,6 @@ public partial class Viewer
             if (viewer != null) Interlocked.Increment(ref viewer._animateDisabledCount);
         }
 
-        public bool IsReleased => _viewer == null;
-
         public void Dispose()
         {
             var v = Interlocked.Exchange(ref _viewer, null);

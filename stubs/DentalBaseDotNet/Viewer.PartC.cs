@@ -476,8 +476,19 @@ public partial class Viewer
         _objectsUnderCursor = newHits;
         if (!ReferenceEquals(oldTop, newTop))
         {
-            if (oldTop != null) OnMouseLeaveObject?.Invoke(CreateViewerMouseEventArgs(argsMayBeNull, _objectsUnderCursor.FirstOrDefault(p => ReferenceEquals(p.ViewerObject, oldTop))));
-            if (newTop != null) OnMouseEnterObject?.Invoke(CreateViewerMouseEventArgs(argsMayBeNull, newHits[0]));
+            if (oldTop != null)
+            {
+                var leave = CreateViewerMouseEventArgs(argsMayBeNull, null);
+                leave.ViewerObject = oldTop;
+                OnMouseLeaveObject?.Invoke(leave);
+                oldTop.InvokeOnMouseLeaveObject(leave);
+            }
+            if (newTop != null)
+            {
+                var enter = CreateViewerMouseEventArgs(argsMayBeNull, newHits[0]);
+                OnMouseEnterObject?.Invoke(enter);
+                newTop.InvokeOnMouseEnterObject(enter);
+            }
         }
         if (changed) OnObjectsUnderCursorChanged?.Invoke(this, ObjectsUnderCursor);
     }
@@ -705,6 +716,7 @@ public partial class Viewer
         OnMouseDownObjectOverrideListenersAndIgnoreFurtherEvents?.Invoke(args);
         if (!args.IgnoreFurtherEvents) OnMouseDownObjectBeforeProcessingObjects?.Invoke(args);
         if (!args.IgnoreFurtherEvents) OnMouseDownObject?.Invoke(args);
+        if (!args.IgnoreFurtherEvents) args.ViewerObject?.InvokeOnMouseDownObject(args);
         if (args.IgnoreFurtherEvents) return;
 
         bool freeformButton = ButtonMatches(FreeformButtons, e.Button) && args.ViewerObject != null && !_freeformIgnoreUntilMouseUp && now >= _freeformIgnoreUntil;
@@ -782,6 +794,7 @@ public partial class Viewer
         OnMouseMoveOverObjectOverrideListenersAndIgnoreFurtherEvents?.Invoke(args);
         if (!args.IgnoreFurtherEvents) OnMouseMoveOverObjectBeforeProcessingObjects?.Invoke(args);
         if (!args.IgnoreFurtherEvents) OnMouseMoveOverObject?.Invoke(args);
+        if (!args.IgnoreFurtherEvents) args.ViewerObject?.InvokeOnMouseMoveOverObject(args);
     }
 
     public void ViewerDotNet_MouseUp(object sender, MouseEventArgs e)
@@ -806,6 +819,7 @@ public partial class Viewer
         OnMouseUpObjectEventOverrideListenersAndIgnoreFurtherEvents?.Invoke(args);
         if (!args.IgnoreFurtherEvents) OnMouseUpObjectBeforeProcessingObjects?.Invoke(args);
         if (!args.IgnoreFurtherEvents) OnMouseUpObject?.Invoke(args);
+        if (!args.IgnoreFurtherEvents) args.ViewerObject?.InvokeOnMouseUpObject(args);
 
         if (!clicked || args.IgnoreFurtherEvents) { _contextMenuDisabledForNextMouseUp = false; return; }
         if (e.Button == MouseButtons.Middle && !SetRotationCenterByMouseWheelClickDisabled)

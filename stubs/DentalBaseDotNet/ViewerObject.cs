@@ -79,13 +79,15 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     [field: NonSerialized] public event OnVisibilityChangedEvent OnOpacityChanged;
     [field: NonSerialized] public event OnVisibilityChangedEvent OnColorChanged;
     [field: NonSerialized] public event OnMeshChangedEvent OnMeshChanged;
+
+    // Raised by the viewer for the object under the mouse.
+    internal void InvokeOnMouseDownObject(ViewerMouseEventArgs args) => OnMouseDownObject?.Invoke(args);
+    internal void InvokeOnMouseUpObject(ViewerMouseEventArgs args) => OnMouseUpObject?.Invoke(args);
+    internal void InvokeOnMouseMoveOverObject(ViewerMouseEventArgs args) => OnMouseMoveOverObject?.Invoke(args);
+    internal void InvokeOnMouseEnterObject(ViewerMouseEventArgs args) { MouseIsOnObject = true; OnMouseEnterObject?.Invoke(args); }
+    internal void InvokeOnMouseLeaveObject(ViewerMouseEventArgs args) { MouseIsOnObject = false; OnMouseLeaveObject?.Invoke(args); }
     [field: NonSerialized] public event Viewer.OnViewerObjectLocationChangedEvent OnViewerObjectLocationChanged;
 
-    public void InvokeOnMouseDownObject(ViewerMouseEventArgs e) => OnMouseDownObject?.Invoke(e);
-    public void InvokeOnMouseUpObject(ViewerMouseEventArgs e) => OnMouseUpObject?.Invoke(e);
-    public void InvokeOnMouseEnterObject(ViewerMouseEventArgs e) { MouseIsOnObject = true; OnMouseEnterObject?.Invoke(e); }
-    public void InvokeOnMouseLeaveObject(ViewerMouseEventArgs e) { MouseIsOnObject = false; OnMouseLeaveObject?.Invoke(e); }
-    public void InvokeOnMouseMoveOverObject(ViewerMouseEventArgs e) => OnMouseMoveOverObject?.Invoke(e);
     public void InvokeOnVisibilityChangedEvent() { OnVisibilityChanged?.Invoke(this); OnPropertyChanged(nameof(Visible)); }
     public void InvokeOnColorChangedEvent() { OnColorChanged?.Invoke(this); OnPropertyChanged(nameof(ColorDiffuse)); }
     public virtual void InvokeOnRestartAfterDeserialization() { }
@@ -252,7 +254,6 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     public void Transform(Matrix4 m) => MatrixToWorld = _matrixToWorld * m;
     public virtual void TransformWithDataUpdate(Matrix4 transformationMatrix) => Transform(transformationMatrix);
     public Vec3 FromLocalCoordinateSystem(Vec3 local) => _matrixToWorld.Mult(local);
-    public Vec3 ToLocalCoordinateSystem(Vec3 world) => MatrixFromWorld.Mult(world);
 
     // Bakes the transformation into the vertices; the object then has the identity matrix.
     public void ApplyTransformationToMesh() => ApplyTransformationToMeshRelative(Matrix4.Identity);
@@ -307,10 +308,6 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     public (int a, int b, int c) GetTriangleIndices(int triangle) => (_triangles[3 * triangle], _triangles[3 * triangle + 1], _triangles[3 * triangle + 2]);
     public FeatureLabel GetVertexFeatureLabel(int index) => _vertexLabels[index];
     public void SetVertexFeatureLabel(int index, FeatureLabel label) => _vertexLabels[index] = label;
-    public SurfaceType GetVertexSurfaceType(int index) => _vertexSurfaceTypes[index];
-    public void SetVertexSurfaceType(int index, SurfaceType type) => _vertexSurfaceTypes[index] = type;
-    public int GetTriangleFeature(int triangle) => _triangleFeatures[triangle];
-    public void SetTriangleFeature(int triangle, int value) => _triangleFeatures[triangle] = value;
 
     // Replaces the mesh with the given local vertices and triangle indices (3 per triangle). Optional per-vertex labels and colours.
     public void SetMesh(IList<Vec3> vertices, IList<int> triangleIndices, IList<FeatureLabel> labels = null, IList<Color> colors = null)
@@ -459,7 +456,6 @@ public partial class ViewerObject
     public string GetMeshData_String(string key) { lock (_meshData) return _meshData.TryGetValue(key, out var o) ? o as string : null; }
     public void SetMeshData_Matrix4(string key, Matrix4? value) => SetData(key, value);
     public Matrix4? GetMeshData_Matrix4(string key) => GetData<Matrix4>(key);
-    public void SetMeshData_OBox3(string key, OBox3? value) => SetData(key, value);
     public OBox3? GetMeshData_OBox3(string key) => GetData<OBox3>(key);
     // worldCoordinates: the value is given / wanted in world coordinates (otherwise local mesh coordinates).
     public void SetMeshData_Point(string key, Vec3? value, bool worldCoordinates = false) =>
@@ -562,7 +558,6 @@ public partial class ViewerObject
     // Attached objects move together with this object (kept as a list; the caller moves them).
     public void AttachViewerObject(ViewerObject obj) { if (obj != null && !_attachedObjects.Contains(obj)) _attachedObjects.Add(obj); }
     public void DeattachViewerObject(ViewerObject obj) => _attachedObjects.Remove(obj);
-    public List<ViewerObject> AttachedViewerObjects => _attachedObjects.ToList();
     // Objects sharing their properties with a reference object (set by the owner).
     public ViewerObject SharedPropertyReferenceObject { get; set; }
     public static string SharedObjectSetsPropertyOfReferenceObjectError => "A shared object must not set a property of its reference object.";
@@ -1112,7 +1107,6 @@ public partial class ViewerObject
     public const int MaxBackupsPerObject = 32;
     public AdditionalVertexDataFlags Backup_AdditionalVertexDataFlagsToStore { get; set; }
     public Matrix4 Backup_RelativeMatrix { get; private set; } = Matrix4.Identity;
-    public IReadOnlyList<ulong> BackupTimes => _backups.Select(b => b.Time).ToList();
 
     private static ulong NextBackupTime(ulong atLeast)
     {
@@ -1148,17 +1142,6 @@ public partial class ViewerObject
     private bool SameAsBackup(BackupEntry b) =>
         b.Matrix.isEqual(_matrixToWorld) && b.Vertices.Length == _vertices.Count && b.Triangles.Length == _triangles.Count
         && b.Vertices.SequenceEqual(_vertices) && b.Triangles.SequenceEqual(_triangles) && b.Labels.SequenceEqual(_vertexLabels);
-    // Restores the newest backup not newer than 'time'; false when there is none.
-    public bool Backup_Restore(ulong time)
-    {
-        var b = _backups.LastOrDefault(x => x.Time <= time);
-        if (b == null) return false;
-        ClearMeshGeometry();
-        AppendMesh(b.Vertices, b.Triangles, b.Labels);
-        MatrixToWorld = b.Matrix;
-        InvokeOnMeshChanged(true, true, true);
-        return true;
-    }
     // Records the matrix the backups of this object and its children are relative to.
     public void Backup_RelativeMatrixSetForThisAndItsChildObjects(Matrix4 relativeMatrix)
     {

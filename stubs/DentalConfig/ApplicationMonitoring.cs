@@ -11,8 +11,6 @@ public static partial class ApplicationMonitoring
 
         public TimeSpan IdleTime => DateTime.UtcNow - LastUserActivityUtc;
 
-        public bool IsIdleFor(TimeSpan span) => IdleTime >= span;
-
         public void ForceUserUnidleNow() => Interlocked.Exchange(ref _lastActivityTicks, DateTime.UtcNow.Ticks);
     }
 

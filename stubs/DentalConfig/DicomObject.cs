@@ -72,7 +72,6 @@ public partial class DicomObject : ViewerObject
 
     // ---- density histogram ----
     [NonSerialized] private int[] _histogram;
-    public int[] DensityHistogram => _histogram;
     public const int DensityHistogramBins = 256;
 
     // Histogram of the grey values over XRayRange (recomputed when forced or missing).
@@ -96,7 +95,6 @@ public partial class DicomObject : ViewerObject
 
     // ---- gradient map ----
     [NonSerialized] private float[] _gradient;
-    public float[] GradientMagnitude => _gradient;
 
     // |grad| of the grey values per mm (central differences), one value per voxel (recomputed when forced or missing).
     public bool InitGradientMap(bool force, AsyncOperationWatchDog watchDog)

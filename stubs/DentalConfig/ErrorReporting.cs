@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ErrorReporting: records what it is handed (lists a test can read) and writes it to Trace and the console.
+// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ErrorReporting: writes what it is handed (exceptions, session events, meta data) to Trace and the console.
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
@@ -7,25 +7,7 @@ namespace DentalConfig;
 
 public partial class ErrorReporting
 {
-    public sealed class ReportedException
-    {
-        public ReportedException(Exception exception, bool showUserMessage, string additionalInfo, DateTime time)
-        {
-            Exception = exception;
-            ShowUserMessage = showUserMessage;
-            AdditionalInfo = additionalInfo;
-            Time = time;
-        }
-
-        public Exception Exception { get; }
-        public bool ShowUserMessage { get; }
-        public string AdditionalInfo { get; }
-        public DateTime Time { get; }
-    }
-
     private static readonly object _lock = new();
-    private static readonly List<ReportedException> _exceptions = new();
-    private static readonly List<string> _sessionEvents = new();
     private static readonly Dictionary<string, string> _metaData = new();
     private static readonly HashSet<string> _namesToAnonymize = new(StringComparer.OrdinalIgnoreCase);
     private static int _handlingDepth;
@@ -42,16 +24,6 @@ public partial class ErrorReporting
 
     public static bool WriteToConsole { get; set; } = true;
 
-    public static IReadOnlyList<ReportedException> ReportedExceptions
-    {
-        get { lock (_lock) return _exceptions.ToArray(); }
-    }
-
-    public static IReadOnlyList<string> SessionEvents
-    {
-        get { lock (_lock) return _sessionEvents.ToArray(); }
-    }
-
     public static IReadOnlyDictionary<string, string> MetaData
     {
         get { lock (_lock) return new Dictionary<string, string>(_metaData); }
@@ -61,8 +33,6 @@ public partial class ErrorReporting
     {
         lock (_lock)
         {
-            _exceptions.Clear();
-            _sessionEvents.Clear();
             _metaData.Clear();
             _namesToAnonymize.Clear();
         }
@@ -71,8 +41,6 @@ public partial class ErrorReporting
     public static string AddSessionEvent(string sessionEvent)
     {
         var line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + " " + Anonymize(sessionEvent ?? string.Empty);
-        lock (_lock)
-            _sessionEvents.Add(line);
         Log("SessionEvent: " + line);
         return line;
     }
@@ -84,9 +52,6 @@ public partial class ErrorReporting
         Interlocked.Increment(ref _handlingDepth);
         try
         {
-            var report = new ReportedException(ex, showUserMessage, additionalInfo, DateTime.Now);
-            lock (_lock)
-                _exceptions.Add(report);
             var text = Anonymize(DescribeException(ex) + (string.IsNullOrEmpty(additionalInfo) ? "" : Environment.NewLine + "Info: " + additionalInfo));
             Log("HandleException: " + text);
             if (showUserMessage)

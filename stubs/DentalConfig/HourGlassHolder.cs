@@ -12,8 +12,6 @@ public partial class HourGlassHolder : IDisposable
             SetCursor(true);
     }
 
-    public static bool IsHeld => Volatile.Read(ref _held) > 0;
-
     public void Dispose()
     {
         if (_disposed)

@@ -56,23 +56,6 @@ public partial class I18nProvider : ITranslationProvider
 
     public bool Remove(string key) => key != null && _texts.TryRemove(key, out _);
 
-    // Reads "key=value" lines (blank lines and lines starting with # are skipped; \n in a value stands for a line break).
-    public int LoadKeyValueFile(string path)
-    {
-        int count = 0;
-        foreach (var line in File.ReadAllLines(path))
-        {
-            if (string.IsNullOrWhiteSpace(line) || line.TrimStart().StartsWith("#"))
-                continue;
-            int eq = line.IndexOf('=');
-            if (eq <= 0)
-                continue;
-            Set(line.Substring(0, eq).Trim(), line.Substring(eq + 1).Replace("\\n", "\n"));
-            count++;
-        }
-        return count;
-    }
-
     public bool TryTranslate(string key, ref string translation)
     {
         if (key != null && _texts.TryGetValue(key, out var text))

@@ -7,14 +7,7 @@ namespace DentalConfig;
 
 public partial class MultiMessageBox
 {
-    private static readonly List<string> _shown = new();
-
     public static int? AutomaticAnswer { get; set; }
-
-    public static IReadOnlyList<string> ShownQuestions
-    {
-        get { lock (_shown) return _shown.ToArray(); }
-    }
 
     public static int Show(string questionKey, params string[] optionKeys) => Show(questionKey, (IEnumerable<string>)optionKeys);
 
@@ -36,8 +29,6 @@ public partial class MultiMessageBox
     // Works on plain strings, so hosts without WPF (e.g. Mono) can use the string overloads.
     private static int ShowChoices(string title, string message, IList<(string Title, string Description, bool Enabled)> choices)
     {
-        lock (_shown)
-            _shown.Add((string.IsNullOrEmpty(title) ? "" : title + ": ") + message);
         System.Diagnostics.Trace.WriteLine((title ?? "") + ": " + message + " [" + string.Join(" | ", choices.Select(i => i.Title)) + "]", "MultiMessageBox");
         if (AutomaticAnswer.HasValue)
             return AutomaticAnswer.Value;

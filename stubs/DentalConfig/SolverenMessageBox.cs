@@ -6,19 +6,10 @@ namespace DentalConfig;
 
 public partial class SolverenMessageBox
 {
-    private static readonly List<string> _shown = new();
-
     public static MessageBoxResult? AutomaticResult { get; set; }
-
-    public static IReadOnlyList<string> ShownMessages
-    {
-        get { lock (_shown) return _shown.ToArray(); }
-    }
 
     public static MessageBoxResult Show(string messageBoxText, string caption = null, MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.None)
     {
-        lock (_shown)
-            _shown.Add((string.IsNullOrEmpty(caption) ? "" : caption + ": ") + messageBoxText);
         System.Diagnostics.Trace.WriteLine((caption ?? "") + ": " + messageBoxText, "SolverenMessageBox");
         if (AutomaticResult.HasValue)
             return AutomaticResult.Value;

@@ -21,12 +21,4 @@ public partial class ADFile
     public List<double[]> Calibrations { get; } = new List<double[]>();
     public List<string> ColumnNames { get; } = new List<string>();
     public List<Sample> Samples { get; } = new List<Sample>();
-
-    // The left condyle, right condyle and anterior (incisal) point tracks.
-    public List<JawMovementPath> ToPaths()
-    {
-        var l = new JawMovementPath("left"); var r = new JawMovementPath("right"); var a = new JawMovementPath("ant");
-        foreach (var s in Samples) { l.Add(s.Time, s.Left); r.Add(s.Time, s.Right); a.Add(s.Time, s.Anterior); }
-        return new List<JawMovementPath> { l, r, a };
-    }
 }

@@ -13,8 +13,6 @@ public partial class ColorParams
     public static Func<string, Color?> ColorFallback { get; set; }
     public static Func<string, ColorDefinition> ColorDefinitionFallback { get; set; }
 
-    public static void SetColor(string name, Color color) => _colors[name] = color;
-
     public static void SetColorDefinition(string name, ColorDefinition definition) => _definitions[name] = definition;
 
     // Color.Empty (or the given default) when the name is unknown.

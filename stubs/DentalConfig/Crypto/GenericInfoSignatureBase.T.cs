@@ -33,8 +33,6 @@ public abstract partial class GenericInfoSignatureBase<T> : GenericInfoSignature
 
     public override uint Version => VersionOfType(GetType());
 
-    public static Type SignatureTypeOfVersion(uint version) => version >= 1 && version <= HighestKnownVersion ? _versionTypes[version - 1] : null;
-
     public static uint VersionOfType(Type signatureType)
     {
         var index = Array.IndexOf(_versionTypes, signatureType);

@@ -58,8 +58,6 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
 
     public byte[] CreateHashCached() => _hashCache ??= CreateHash();
 
-    public void ResetHashCache() => _hashCache = null;
-
     // Signs with the given private key and stores the signature; the maker's keys are not part of this program.
     public string CreateSignature(RSA privateKey)
     {

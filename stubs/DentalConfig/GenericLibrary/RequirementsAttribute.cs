@@ -23,8 +23,6 @@ public partial class RequirementsAttribute : Attribute
     // Null or empty: mandatory in every level.
     public int[] MandatoryOnlyInLevels { get; set; }
 
-    public bool IsMandatoryInLevel(int level) => MandatoryOnlyInLevels == null || MandatoryOnlyInLevels.Length == 0 || Array.IndexOf(MandatoryOnlyInLevels, level) >= 0;
-
     // A member that is mandatory only for signed files is a warning when missing, otherwise an error.
     public virtual ValidateResult.Severity GetIssueSeverityIfMandatoryUnspecified()
         => MandatoryOnlyIfFileIsSigned ? ValidateResult.Severity.Warning : ValidateResult.Severity.Error;

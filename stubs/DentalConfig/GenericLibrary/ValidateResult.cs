@@ -18,9 +18,7 @@ public partial class ValidateResult
 
     public bool IsValid => !HasErrors;
     public bool HasErrors => Issues.Any(i => i.Severity == Severity.Error);
-    public bool HasWarnings => Issues.Any(i => i.Severity == Severity.Warning);
     public IEnumerable<Issue> Errors => Issues.Where(i => i.Severity == Severity.Error);
-    public IEnumerable<Issue> Warnings => Issues.Where(i => i.Severity == Severity.Warning);
 
     public void Add(Issue issue)
     {
@@ -36,8 +34,6 @@ public partial class ValidateResult
 
     // Issues that are shown at the given verbosity: an issue shows once the level reaches its own verbosity.
     public IEnumerable<Issue> IssuesUpToVerbosity(VerbosityLevel level) => Issues.Where(i => i.Verbosity <= level);
-
-    public IEnumerable<Issue> IssuesOfSeverity(Severity severity) => Issues.Where(i => i.Severity == severity);
 
     public IEnumerable<Issue> IssuesOf(object entry) => Issues.Where(i => ReferenceEquals(i.Entry, entry) || Equals(i.Entry, entry));
 

@@ -4,6 +4,4 @@ namespace DentalConfig.Tasks;
 public static partial class ColorConversionExtensions
 {
     public static System.Drawing.Color ToWinformsColor(this System.Windows.Media.Color color) => System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
-
-    public static System.Windows.Media.Color ToWpfColor(this System.Drawing.Color color) => System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
 }

@@ -9,10 +9,6 @@ public static partial class ExtensionManager
 
     public static IEnumerable<string> GetExtensionsForPictures() => PictureExtensions;
 
-    public static IEnumerable<string> GetExtensionsForTriangulatedMeshes() => TriangulatedMeshExtensions;
-
-    public static IEnumerable<string> GetExtensionsForPointClouds() => PointCloudExtensions;
-
     public static IEnumerable<string> GetExtensionsForAllMeshes() => TriangulatedMeshExtensions.Concat(PointCloudExtensions);
 
     // An OpenFileDialog filter; the first entry is the default selection.

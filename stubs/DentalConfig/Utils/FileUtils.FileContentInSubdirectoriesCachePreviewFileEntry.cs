@@ -29,16 +29,6 @@ public static partial class FileUtils
         public DateTime? LastWriteTimeUtc { get; }
         public long? Length { get; }
 
-        // The entry still shows the file when size and time of the file did not change.
-        public bool IsUpToDate
-        {
-            get
-            {
-                var info = new FileInfo(FullFilename);
-                return info.Exists && LastWriteTimeUtc == info.LastWriteTimeUtc && Length == info.Length;
-            }
-        }
-
         // Null when the file is missing or no picture.
         public BitmapSource FileContentAsBitmapSource
         {

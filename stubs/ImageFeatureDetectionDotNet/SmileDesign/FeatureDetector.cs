@@ -6,8 +6,6 @@ namespace ImageFeatureDetectionDotNet.SmileDesign;
 
 public partial class FeatureDetector
 {
-    public static bool IsAvailable => false;
-
     public void WarmUp(FaceImage image) => throw NotAvailable();
 
     public void GetLeftEye(FaceImage image, out int x, out int y) => throw NotAvailable();

@@ -26,11 +26,6 @@ public partial class Debouncer : IDisposable
 
     public TimeSpan Delay { get; }
 
-    public bool IsPending
-    {
-        get { lock (_lock) return _pending; }
-    }
-
     public void Fire()
     {
         lock (_lock)
