@@ -1,4 +1,4 @@
-// Part H. Missing class of this assembly: short access to the program's settings (Config.ApplicationSettings) for code that names them
+// Missing class of this assembly: short access to the program's settings (Config.ApplicationSettings) for code that names them
 // as ApplicationSettings.X; every member reads and writes the current settings object.
 namespace EvreNor;
 

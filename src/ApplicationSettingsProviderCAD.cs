@@ -1,4 +1,4 @@
-// Part H. Missing class of this assembly: the program's settings in their plainest form, one property per setting,
+// Missing class of this assembly: the program's settings in their plainest form, one property per setting,
 // read from and written to the XML settings file through ApplicationSettingsProviderBase (LoadOrUpdateApplicationSettings / Save).
 // A setting without a default from its callers starts at its type's default; directories left unset follow AppDir and are not written.
 using System.Security.Cryptography;

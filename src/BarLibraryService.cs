@@ -1,4 +1,4 @@
-// Part G. Finds the attachment library entry (AttachmentLibrary XML beside the attachment file) that describes an attachment file.
+// Finds the attachment library entry (AttachmentLibrary XML beside the attachment file) that describes an attachment file.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Xml;

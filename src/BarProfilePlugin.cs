@@ -1,4 +1,4 @@
-// Part G. Bar profile whose outline is drawn by a plugin type (implementing BarProfilePluginInterface) named in the profile file.
+// Bar profile whose outline is drawn by a plugin type (implementing BarProfilePluginInterface) named in the profile file.
 using System.Xml.Serialization;
 
 namespace EvreNor;

@@ -1,4 +1,4 @@
-// Part G. Times a scope (using block) and writes its duration to the trace when it ends.
+// Times a scope (using block) and writes its duration to the trace when it ends.
 using System.Diagnostics;
 
 namespace EvreNor;

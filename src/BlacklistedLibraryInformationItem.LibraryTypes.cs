@@ -1,4 +1,4 @@
-// Part G. Kind of library reported in a BlacklistedLibraryInformationItem.
+// Kind of library reported in a BlacklistedLibraryInformationItem.
 namespace EvreNor;
 
 public partial class BlacklistedLibraryInformationItem

@@ -1,4 +1,4 @@
-// Part G. One blacklisted or unsigned library found in a scene: its display text, the teeth using it and its kind.
+// One blacklisted or unsigned library found in a scene: its display text, the teeth using it and its kind.
 namespace EvreNor;
 
 public partial class BlacklistedLibraryInformationItem

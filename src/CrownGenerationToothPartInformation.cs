@@ -1,4 +1,4 @@
-// Part G. Lock state of crowns delivered by crown generation; a locked crown may only be written encrypted.
+// Lock state of crowns delivered by crown generation; a locked crown may only be written encrypted.
 using System.Runtime.CompilerServices;
 using DentalConfig.Bootstrap;
 

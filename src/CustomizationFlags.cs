@@ -1,4 +1,4 @@
-// Part G. Bits of BarProfileXY.CustomizationDisabledFlags (FixLeft 1, FixRight 2, FixTop 4, FixBottom 8).
+// Bits of BarProfileXY.CustomizationDisabledFlags (FixLeft 1, FixRight 2, FixTop 4, FixBottom 8).
 namespace EvreNor;
 
 public static partial class CustomizationFlags

@@ -1,4 +1,4 @@
-// Part G. Marker for attributes that say how a Vec3 member is validated (PointAttribute, DirectionAttribute).
+// Marker for attributes that say how a Vec3 member is validated (PointAttribute, DirectionAttribute).
 namespace EvreNor;
 
 public partial interface IVec3Attribute

@@ -1,4 +1,4 @@
-// Part G. The implant library: every implant/abutment config.xml in the implant library folders, its signature and
+// The implant library: every implant/abutment config.xml in the implant library folders, its signature and
 // blacklist state, and lookups into it.
 using System.Diagnostics;
 using DentalBaseDotNet;

@@ -1,4 +1,4 @@
-// Part G. Old and new implant planning data of a jaw's ImplantPlanningDataChanged event.
+// Old and new implant planning data of a jaw's ImplantPlanningDataChanged event.
 using DentalBaseDotNet;
 
 namespace EvreNor;

@@ -1,4 +1,4 @@
-// Part G. One entry of a jaw's scene history: which program build started or saved the scene, and when.
+// One entry of a jaw's scene history: which program build started or saved the scene, and when.
 using System.Text.RegularExpressions;
 
 namespace EvreNor;

@@ -1,4 +1,4 @@
-// Part G. A list of reconstruction types, plus the named groups of reconstruction types the program works with.
+// A list of reconstruction types, plus the named groups of reconstruction types the program works with.
 using R = EvreNor.ReconstructionType;
 
 namespace EvreNor;

@@ -1,4 +1,4 @@
-// Part H. Missing enum of this assembly: value type of the setting RotateRestorationsToLongestAxis. Values above Disabled put the longer
+// Missing enum of this assembly: value type of the setting RotateRestorationsToLongestAxis. Values above Disabled put the longer
 // axis of the restoration's box on x, values below it the shorter one (ToothPartTypes compares against Disabled).
 namespace EvreNor;
 

@@ -1,4 +1,4 @@
-// Part G. Finds the surgical guide libraries (sleeves, kit parts, drill protocols) used in a scene that are blacklisted, or
+// Finds the surgical guide libraries (sleeves, kit parts, drill protocols) used in a scene that are blacklisted, or
 // unsigned without being blacklisted, and reports each through the caller's updater.
 using DentalConfig.GenericLibrary;
 using DentalConfig.Ioc;

@@ -1,4 +1,4 @@
-// Part G. A list of tooth part types, plus the named groups of part types the program works with.
+// A list of tooth part types, plus the named groups of part types the program works with.
 using System.Reflection;
 using T = EvreNor.ToothPartType;
 

@@ -1,4 +1,4 @@
-// Part G. WPF host for a viewer control; says whether the viewer renders through Direct3D interop (D3DImage) or a hosted window.
+// WPF host for a viewer control; says whether the viewer renders through Direct3D interop (D3DImage) or a hosted window.
 using System.Windows.Controls;
 
 namespace EvreNor;

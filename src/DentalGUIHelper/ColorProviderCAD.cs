@@ -1,4 +1,4 @@
-// Part H. The host's colour provider for the CAD program (DentalGUIHelper.ColorProviderCAD), kept in this assembly because it implements
+// The host's colour provider for the CAD program (DentalGUIHelper.ColorProviderCAD), kept in this assembly because it implements
 // this assembly's IColorProviderCAD: colour definitions and render materials by type string (usually a ToothPartType name).
 // The table is filled by the host (SetColorDefinition / SetRenderMaterial / SetOpacity) or read from an XML file (Load).
 using System.Drawing;

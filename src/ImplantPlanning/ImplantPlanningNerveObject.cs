@@ -1,4 +1,4 @@
-// Part G. A mandibular nerve canal in implant planning: a tube mesh around a spline, coloured by the nerve rules.
+// A mandibular nerve canal in implant planning: a tube mesh around a spline, coloured by the nerve rules.
 using DentalBaseDotNet;
 
 namespace EvreNor.ImplantPlanning;

@@ -1,4 +1,4 @@
-// Part G. Checks a library entry property marked [CollectionMinCount(n)] holds at least n items.
+// Checks a library entry property marked [CollectionMinCount(n)] holds at least n items.
 using System.Collections;
 using System.Reflection;
 using DentalConfig;

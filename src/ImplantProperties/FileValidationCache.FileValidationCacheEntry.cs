@@ -1,4 +1,4 @@
-// Part G. One cached file validation: the file's state when checked and the issues found.
+// One cached file validation: the file's state when checked and the issues found.
 using DentalConfig.GenericLibrary;
 
 namespace EvreNor.ImplantProperties;

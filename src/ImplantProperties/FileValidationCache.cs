@@ -1,4 +1,4 @@
-// Part G. Remembers the validation result of library files, valid while the file's size and write time are unchanged.
+// Remembers the validation result of library files, valid while the file's size and write time are unchanged.
 using System.Collections.Concurrent;
 
 namespace EvreNor.ImplantProperties;

@@ -1,4 +1,4 @@
-// Part G. Thrown when a library file cannot be loaded because its library is locked (no licence for it).
+// Thrown when a library file cannot be loaded because its library is locked (no licence for it).
 namespace EvreNor.ImplantProperties;
 
 public partial class LibraryLockedException : Exception

@@ -1,4 +1,4 @@
-// Part G. Library file describing a movement register. src only names the type (the library tester's known XML roots), so its
+// Library file describing a movement register. src only names the type (the library tester's known XML roots), so its
 // contents are not modelled here.
 using System.Xml.Serialization;
 

@@ -1,4 +1,4 @@
-// Part G. Named groups of implant types.
+// Named groups of implant types.
 namespace EvreNor.Libraries;
 
 public static partial class Library

@@ -1,4 +1,4 @@
-// Part G. Shared groups of library values used by the tooth code (imported there with "using static").
+// Shared groups of library values used by the tooth code (imported there with "using static").
 namespace EvreNor.Libraries;
 
 public static partial class Library

@@ -1,4 +1,4 @@
-// Part G. Reads which implant library type a library file holds (from its XML: the LibraryType of an implant or generic library).
+// Reads which implant library type a library file holds (from its XML: the LibraryType of an implant or generic library).
 using System.Xml;
 
 namespace EvreNor.LibraryServices;

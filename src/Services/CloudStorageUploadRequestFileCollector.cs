@@ -1,4 +1,4 @@
-// Part G. Collects, per project, the files that the next cloud-storage upload request of that project must carry.
+// Collects, per project, the files that the next cloud-storage upload request of that project must carry.
 using System.Collections.Concurrent;
 using DentalConfig.CloudStorage;
 

@@ -1,4 +1,4 @@
-// Part H. Missing class of this assembly: the smile design module's view of the program configuration.
+// Missing class of this assembly: the smile design module's view of the program configuration.
 namespace EvreNor.SmileDesign;
 
 public class Config : EvreNor.Config

@@ -1,4 +1,4 @@
-// Part G. The Drill entries of all kits in the kit library, as a library of their own.
+// The Drill entries of all kits in the kit library, as a library of their own.
 namespace EvreNor.SurgicalGuide;
 
 public partial class DrillLibrary : KitComponentLibrary<Drill>

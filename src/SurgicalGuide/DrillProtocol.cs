@@ -1,4 +1,4 @@
-// Part G. A drilling protocol (library type DrillProtocol): for one kit, the compatible implants and sleeves, the sleeve offset
+// A drilling protocol (library type DrillProtocol): for one kit, the compatible implants and sleeves, the sleeve offset
 // and the ordered steps with the kit parts used in each.
 using System.Xml.Serialization;
 using DentalBaseDotNet;

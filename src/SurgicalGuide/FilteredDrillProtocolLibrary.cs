@@ -1,4 +1,4 @@
-// Part G. Drill protocols offered on a single level: the protocol itself.
+// Drill protocols offered on a single level: the protocol itself.
 using DentalConfig.GenericLibrary;
 
 namespace EvreNor.SurgicalGuide;

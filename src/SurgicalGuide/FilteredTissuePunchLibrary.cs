@@ -1,4 +1,4 @@
-// Part G. Tissue punches offered level by level: kit, diameter, length.
+// Tissue punches offered level by level: kit, diameter, length.
 using DentalConfig.GenericLibrary;
 
 namespace EvreNor.SurgicalGuide;

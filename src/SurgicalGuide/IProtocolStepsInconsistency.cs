@@ -1,4 +1,4 @@
-// Part G. Marker for one kind of drilling-protocol inconsistency (see ProtocolStepsInconsistencyBase<T>).
+// Marker for one kind of drilling-protocol inconsistency (see ProtocolStepsInconsistencyBase<T>).
 namespace EvreNor.SurgicalGuide;
 
 public partial interface IProtocolStepsInconsistency

@@ -1,4 +1,4 @@
-// Part G. The entries of one kit component type (Drill, DrillHandle, TissuePunch) of all kits in the kit library, as a library of their own.
+// The entries of one kit component type (Drill, DrillHandle, TissuePunch) of all kits in the kit library, as a library of their own.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using DentalConfig.GenericLibrary;

@@ -1,4 +1,4 @@
-// Part G. The catalogue of surgical kits: the config.xml files of library type SurgicalKit hold the kits' drills, handles,
+// The catalogue of surgical kits: the config.xml files of library type SurgicalKit hold the kits' drills, handles,
 // tissue punches and implant drivers; the parts are grouped into kits by their kit keyword. The generic kit is always offered.
 using System.Diagnostics;
 using System.Reflection;

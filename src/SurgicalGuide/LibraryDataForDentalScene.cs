@@ -1,4 +1,4 @@
-// Part G. Base of surgical-guide library entries (Drill, DrillHandle, ImplantDriver, Sleeve, TissuePunch, DrillProtocol):
+// Base of surgical-guide library entries (Drill, DrillHandle, ImplantDriver, Sleeve, TissuePunch, DrillProtocol):
 // keywords and descriptors from the entry's attributes, signatures, icons, part info, and loading the entry's meshes onto a tooth.
 using System.ComponentModel;
 using System.Diagnostics;

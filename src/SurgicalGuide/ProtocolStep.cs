@@ -1,4 +1,4 @@
-// Part G. One step of a drilling protocol: its place in the sequence and the kit parts (by identifier) used in it.
+// One step of a drilling protocol: its place in the sequence and the kit parts (by identifier) used in it.
 using System.Reflection;
 using System.Xml.Serialization;
 using DentalConfig.GenericLibrary;

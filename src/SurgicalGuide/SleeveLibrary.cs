@@ -1,4 +1,4 @@
-// Part G. The catalogue of sleeves: every config.xml of library type Sleeve in the library folder's subfolders.
+// The catalogue of sleeves: every config.xml of library type Sleeve in the library folder's subfolders.
 using System.Diagnostics;
 using System.Windows;
 using DentalConfig;

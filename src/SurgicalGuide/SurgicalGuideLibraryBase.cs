@@ -1,4 +1,4 @@
-// Part G. What the kit and sleeve libraries share: the loaded entries, loading a folder, and rebuilding the entries of changed library
+// What the kit and sleeve libraries share: the loaded entries, loading a folder, and rebuilding the entries of changed library
 // files on a background thread, applied later by ApplyPendingLibraryUpdate.
 using System.ComponentModel;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Part G. Tissue punch of a surgical kit (library entry of kit config files; loaded onto a tooth as SurgicalTissuePunch, placed in the sleeve like the implant driver).
+// Tissue punch of a surgical kit (library entry of kit config files; loaded onto a tooth as SurgicalTissuePunch, placed in the sleeve like the implant driver).
 using System.Drawing;
 using System.Xml.Serialization;
 using DentalBaseDotNet;

@@ -1,4 +1,4 @@
-// Part G. The TissuePunch entries of all kits in the kit library, as a library of their own.
+// The TissuePunch entries of all kits in the kit library, as a library of their own.
 namespace EvreNor.SurgicalGuide;
 
 public partial class TissuePunchLibrary : KitComponentLibrary<TissuePunch>

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's native DentalBase type DentalBase.IMesh: an opaque native object, only handled through pointers.
+// Stand-in for the maker's native DentalBase type DentalBase.IMesh: an opaque native object, only handled through pointers.
 namespace DentalBase;
 
 public struct IMesh

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBase assembly, type DentalBase.IMeshReferenceDotNet: a managed handle to mesh data, passed through unchanged.
+// Stand-in for the maker's DentalBase assembly, type DentalBase.IMeshReferenceDotNet: a managed handle to mesh data, passed through unchanged.
 namespace DentalBase;
 
 public partial interface IMeshReferenceDotNet

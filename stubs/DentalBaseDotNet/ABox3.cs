@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ABox3: an axis-aligned box (Min/Max corners; empty when Min > Max).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ABox3: an axis-aligned box (Min/Max corners; empty when Min > Max).
 namespace DentalBaseDotNet;
 
 [Serializable]

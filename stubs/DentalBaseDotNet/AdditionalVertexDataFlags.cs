@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.AdditionalVertexDataFlags: extra per-vertex data kept in undo backups.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.AdditionalVertexDataFlags: extra per-vertex data kept in undo backups.
 namespace DentalBaseDotNet;
 
 [Flags]

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ArrowObject: an arrow from Start to End (world); its mesh is a shaft cylinder and a head cone.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ArrowObject: an arrow from Start to End (world); its mesh is a shaft cylinder and a head cone.
 namespace DentalBaseDotNet;
 
 public partial class ArrowObject : ViewerObject

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ArticulatorSettingsXML+articulator: one articulator with its
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ArticulatorSettingsXML+articulator: one articulator with its
 // left and right joint parameters (name/value pairs).
 using System.Reflection;
 using System.Xml.Serialization;

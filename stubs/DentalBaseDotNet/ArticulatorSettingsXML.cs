@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ArticulatorSettingsXML: articulator definitions read from XML.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ArticulatorSettingsXML: articulator definitions read from XML.
 using System.Xml.Serialization;
 
 namespace DentalBaseDotNet;

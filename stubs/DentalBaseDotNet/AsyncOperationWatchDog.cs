@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.AsyncOperationWatchDog: cancellation and progress channel of a long operation.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.AsyncOperationWatchDog: cancellation and progress channel of a long operation.
 namespace DentalBaseDotNet;
 
 public partial class AsyncOperationWatchDog

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.BackgroundGradient: the two colours and layout of the viewer's background gradient.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.BackgroundGradient: the two colours and layout of the viewer's background gradient.
 using System.Drawing;
 using System.Drawing.Drawing2D;
 

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.BooleanOperationType: the boolean operations of MeshFactoryDotNet.BooleanOperationOnMesh.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.BooleanOperationType: the boolean operations of MeshFactoryDotNet.BooleanOperationOnMesh.
 namespace DentalBaseDotNet;
 
 public enum BooleanOperationType

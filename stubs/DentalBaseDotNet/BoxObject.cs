@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.BoxObject: an oriented box (world); its mesh is the closed box.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.BoxObject: an oriented box (world); its mesh is the closed box.
 namespace DentalBaseDotNet;
 
 public partial class BoxObject : ViewerObject

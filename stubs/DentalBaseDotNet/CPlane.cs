@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.CPlane: an oriented plane Normal . p = DistanceToOrigin (unit normal).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.CPlane: an oriented plane Normal . p = DistanceToOrigin (unit normal).
 namespace DentalBaseDotNet;
 
 [Serializable]

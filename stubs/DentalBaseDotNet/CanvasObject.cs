@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.CanvasObject: a drawing list of 3D lines and balls (kept, not drawn).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.CanvasObject: a drawing list of 3D lines and balls (kept, not drawn).
 using System.Drawing;
 
 namespace DentalBaseDotNet;

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ColorHSL: a colour as hue (degrees), saturation, luminosity (0..1) and alpha.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ColorHSL: a colour as hue (degrees), saturation, luminosity (0..1) and alpha.
 namespace DentalBaseDotNet;
 
 public partial class ColorHSL

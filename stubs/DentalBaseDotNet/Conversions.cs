@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Conversions: unit conversions.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Conversions: unit conversions.
 namespace DentalBaseDotNet;
 
 public static partial class Conversions

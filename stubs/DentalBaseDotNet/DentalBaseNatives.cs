@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DentalBaseNatives: helpers of the native kernel.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DentalBaseNatives: helpers of the native kernel.
 // LoadCryptoBlob (decryption of protected files) is not available: it always returns null.
 namespace DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part A. Part of the stand-in for the maker's DentalBaseDotNet assembly (helper): a plain DICOM Part 10 reader for the DentalBaseDotNet DICOM classes: explicit and implicit VR little endian data sets (headers and
+// Part of the stand-in for the maker's DentalBaseDotNet assembly (helper): a plain DICOM Part 10 reader for the DentalBaseDotNet DICOM classes: explicit and implicit VR little endian data sets (headers and
 // native pixel data). Big endian and compressed (encapsulated) pixel data are not decoded: such files give headers only.
 using System.Globalization;
 using System.Text;

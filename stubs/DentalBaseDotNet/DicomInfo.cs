@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomInfo: the DICOM files found in a folder (recursively) or
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomInfo: the DICOM files found in a folder (recursively) or
 // given as a list, grouped into patients, studies and series by Patient ID, Study and Series Instance UID.
 namespace DentalBaseDotNet;
 

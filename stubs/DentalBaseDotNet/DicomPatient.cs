@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomPatient: one patient (group 0010 data elements and the studies).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomPatient: one patient (group 0010 data elements and the studies).
 namespace DentalBaseDotNet;
 
 [Serializable]

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomSeries+ImageInfo: one image (slice) of a DicomSeries: file, position of its first pixel and voxel spacing (column, row, slice).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomSeries+ImageInfo: one image (slice) of a DicomSeries: file, position of its first pixel and voxel spacing (column, row, slice).
 namespace DentalBaseDotNet;
 
 public partial class DicomSeries

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomSeries+RecoverableErrorFlags: problems in the DICOM
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomSeries+RecoverableErrorFlags: problems in the DICOM
 // data that were worked around while reading.
 namespace DentalBaseDotNet;
 

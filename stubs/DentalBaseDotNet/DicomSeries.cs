@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomSeries: the images of one DICOM series, their header
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomSeries: the images of one DICOM series, their header
 // data elements and (after LoadVolumeData) the voxel volume, read with DicomFileReader.
 using DentalConfig;
 

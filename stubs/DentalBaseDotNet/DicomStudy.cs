@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomStudy: one study (study-level data elements and its series).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomStudy: one study (study-level data elements and its series).
 namespace DentalBaseDotNet;
 
 [Serializable]

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomTag: one DICOM data element as read from a file: tag, VR, standard name, value as text and raw bytes.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomTag: one DICOM data element as read from a file: tag, VR, standard name, value as text and raw bytes.
 namespace DentalBaseDotNet;
 
 [Serializable]

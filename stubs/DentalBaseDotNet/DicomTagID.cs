@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomTagID: identifier (group, element) of a DICOM data element.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DicomTagID: identifier (group, element) of a DICOM data element.
 namespace DentalBaseDotNet;
 
 [Serializable]

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DrawStyle3D: how a viewer object is drawn (solid, wireframe, edges, box), compared by value.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.DrawStyle3D: how a viewer object is drawn (solid, wireframe, edges, box), compared by value.
 namespace DentalBaseDotNet;
 
 [Serializable]

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Exoception: exception raised by the kernel's asynchronous loaders.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Exoception: exception raised by the kernel's asynchronous loaders.
 namespace DentalBaseDotNet;
 
 [Serializable]

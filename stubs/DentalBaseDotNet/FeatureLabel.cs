@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FeatureLabel: per-vertex label bits of a mesh (aliases share a bit).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FeatureLabel: per-vertex label bits of a mesh (aliases share a bit).
 namespace DentalBaseDotNet;
 
 [Flags]

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FeatureLabelBackup: saves an object's vertex labels and on Dispose
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FeatureLabelBackup: saves an object's vertex labels and on Dispose
 // restores the bits in 'restoreMask' (the other bits keep their current values).
 namespace DentalBaseDotNet;
 

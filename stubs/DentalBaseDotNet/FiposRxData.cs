@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FiposRxData: an entry of the ortho prescription data list (no members are used).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FiposRxData: an entry of the ortho prescription data list (no members are used).
 namespace DentalBaseDotNet;
 
 [Serializable]

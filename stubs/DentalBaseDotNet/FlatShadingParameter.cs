@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FlatShadingParameter: shading mode when FlatShadingOnly is set.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FlatShadingParameter: shading mode when FlatShadingOnly is set.
 namespace DentalBaseDotNet;
 
 public enum FlatShadingParameter

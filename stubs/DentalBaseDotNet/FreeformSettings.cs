@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FreeformSettings: the freeform (drag/deform) mode the viewer applies to objects.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FreeformSettings: the freeform (drag/deform) mode the viewer applies to objects.
 using ModelAttachmentsDotNet;
 
 namespace DentalBaseDotNet;

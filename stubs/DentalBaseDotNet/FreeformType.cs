@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FreeformType: kinds of interactive free-form manipulation.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.FreeformType: kinds of interactive free-form manipulation.
 namespace DentalBaseDotNet;
 
 public enum FreeformType

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.GingivaMarginSplineDotNet: builds a closed spline along the
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.GingivaMarginSplineDotNet: builds a closed spline along the
 // border of a labelled vertex region of a tooth mesh (the gingiva margin).
 namespace DentalBaseDotNet;
 

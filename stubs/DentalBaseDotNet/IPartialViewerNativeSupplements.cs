@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IPartialViewerNativeSupplements: the viewer's members that take native kernel pointers.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IPartialViewerNativeSupplements: the viewer's members that take native kernel pointers.
 using DentalConfig.Config.Sydavia.XmlSetting;
 
 namespace DentalBaseDotNet;

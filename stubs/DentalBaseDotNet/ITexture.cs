@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ITexture: a texture held as a bitmap copy (no GPU upload).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ITexture: a texture held as a bitmap copy (no GPU upload).
 using System.Drawing;
 using System.Drawing.Imaging;
 

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IgnoreTypeInSerializationAttribute: marks classes the scene serialiser skips.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IgnoreTypeInSerializationAttribute: marks classes the scene serialiser skips.
 namespace DentalBaseDotNet;
 
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, Inherited = true)]

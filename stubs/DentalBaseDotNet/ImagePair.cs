@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ImagePair: the colour and the near-infrared image taken at one
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ImagePair: the colour and the near-infrared image taken at one
 // scanner position (either may be null). The image metadata objects are types of the calling assembly and are kept as dynamic here.
 namespace DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ImplantPlanningData: implant planning state of a jaw.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ImplantPlanningData: implant planning state of a jaw.
 // The jaw, DICOM scan, prosthesis info and curve objects are types of the calling assembly and are kept as object/dynamic here.
 using System.Runtime.CompilerServices;
 

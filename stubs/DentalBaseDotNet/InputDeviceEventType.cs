@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.InputDeviceEventType: input-device (3D mouse) button and reset events.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.InputDeviceEventType: input-device (3D mouse) button and reset events.
 namespace DentalBaseDotNet;
 
 public enum InputDeviceEventType

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.LineSegment: a segment from Start to End.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.LineSegment: a segment from Start to End.
 namespace DentalBaseDotNet;
 
 public partial class LineSegment

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Matrix4: a 4x4 double matrix.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Matrix4: a 4x4 double matrix.
 // Layout (the one src/ implies): row-vector convention, p' = [x y z 1] * M. Element _rc is row r, column c (0-based);
 // rows 0..2 hold the images of the X, Y, Z axes, row 3 the translation (_30, _31, _32). So a * b applies a first, then b.
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshCurveObjectDotNet: a polyline along a vertex path of a mesh,
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshCurveObjectDotNet: a polyline along a vertex path of a mesh,
 // placed like that mesh (points only, no triangles).
 namespace DentalBaseDotNet;
 

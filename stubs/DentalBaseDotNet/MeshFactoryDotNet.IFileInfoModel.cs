@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet+IFileInfoModel: a file as seen by the file system service.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet+IFileInfoModel: a file as seen by the file system service.
 namespace DentalBaseDotNet;
 
 public partial class MeshFactoryDotNet

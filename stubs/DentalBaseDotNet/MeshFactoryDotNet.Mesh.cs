@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet+Mesh: triangle mesh data the MeshFactoryDotNet operations work on (a copy of a ViewerObject's mesh, see MeshFactoryDotNet.GetMesh/SetMesh).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet+Mesh: triangle mesh data the MeshFactoryDotNet operations work on (a copy of a ViewerObject's mesh, see MeshFactoryDotNet.GetMesh/SetMesh).
 // Indexed triangle list: Vertices (local coordinates) + Triangles (3 vertex indices per triangle, counter-clockwise seen from outside).
 namespace DentalBaseDotNet;
 

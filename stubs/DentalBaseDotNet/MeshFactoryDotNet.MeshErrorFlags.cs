@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet+MeshErrorFlags: problems check_validity can report.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet+MeshErrorFlags: problems check_validity can report.
 namespace DentalBaseDotNet;
 
 public partial class MeshFactoryDotNet

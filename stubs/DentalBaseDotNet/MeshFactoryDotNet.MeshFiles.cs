@@ -1,4 +1,4 @@
-// Part A. Mesh file reading and writing for MeshFactoryDotNet (stand-in for the native importers/exporters):
+// Mesh file reading and writing for MeshFactoryDotNet (stand-in for the native importers/exporters):
 // STL binary and ASCII, OFF (also for EOFF, with vertex colours), PLY ASCII and binary little endian, OBJ.
 // The encrypted formats (PROTECTED_GEOM3, Iligquarry) are not available: reading/writing them is refused.
 using System.Globalization;

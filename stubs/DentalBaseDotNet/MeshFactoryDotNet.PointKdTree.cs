@@ -1,4 +1,4 @@
-// Part A. Part of the stand-in for the maker's DentalBaseDotNet assembly (helper): a 3-d tree for nearest-point queries (helper of MeshFactoryDotNet and Registration3D).
+// Part of the stand-in for the maker's DentalBaseDotNet assembly (helper): a 3-d tree for nearest-point queries (helper of MeshFactoryDotNet and Registration3D).
 namespace DentalBaseDotNet;
 
 public partial class MeshFactoryDotNet

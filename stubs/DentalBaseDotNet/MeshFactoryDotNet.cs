@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet: mesh operations of the native geometry kernel, computed here in C#.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet: mesh operations of the native geometry kernel, computed here in C#.
 //
 // NOTE FOR ViewerObject (part D) -- mesh data and load/save entry points:
 //  * The mesh lives in ViewerObject (local coordinates). The operations here work on a copy, MeshFactoryDotNet.Mesh

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFileFormat: mesh file formats (aliases share a value).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFileFormat: mesh file formats (aliases share a value).
 namespace DentalBaseDotNet;
 
 public enum MeshFileFormat

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshGeometryHashWithMatrix: SHA-256 of a mesh's geometry plus its
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshGeometryHashWithMatrix: SHA-256 of a mesh's geometry plus its
 // world matrix; equal values mean unchanged geometry and placement.
 using System.Security.Cryptography;
 

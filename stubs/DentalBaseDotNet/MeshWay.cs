@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshWay: an ordered vertex path on a mesh
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshWay: an ordered vertex path on a mesh
 // (typically a closed boundary loop), enumerable as Vertex handles.
 using System.Collections;
 

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MinMaxDouble: a closed interval [Min, Max].
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MinMaxDouble: a closed interval [Min, Max].
 namespace DentalBaseDotNet;
 
 [Serializable]

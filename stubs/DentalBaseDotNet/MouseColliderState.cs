@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MouseColliderState: how an object takes part in mouse picking (an enum: src uses it in [DefaultValue]).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MouseColliderState: how an object takes part in mouse picking (an enum: src uses it in [DefaultValue]).
 namespace DentalBaseDotNet;
 
 public enum MouseColliderState

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MouseColliderVisibilityHotkeyBehavior: how a mouse collider follows the visibility hotkey of its host.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MouseColliderVisibilityHotkeyBehavior: how a mouse collider follows the visibility hotkey of its host.
 namespace DentalBaseDotNet;
 
 public enum MouseColliderVisibilityHotkeyBehavior

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.OBox3: an oriented box, Center plus three
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.OBox3: an oriented box, Center plus three
 // half-axis vectors (direction times half length). default(OBox3) is the empty box.
 namespace DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.OBox3CenterAndAxisRepresentation: an OBox3 as plain
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.OBox3CenterAndAxisRepresentation: an OBox3 as plain
 // serialisable fields (centre and the three half-axis vectors).
 namespace DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ObjectPartInfo: a point found on an object's mesh (ray hit or nearest point).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ObjectPartInfo: a point found on an object's mesh (ray hit or nearest point).
 namespace DentalBaseDotNet;
 
 public partial class ObjectPartInfo

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.OnViewerDrawingViewChangedEvent (signature from src handlers and the Viewer stand-in that raises it).
+// Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.OnViewerDrawingViewChangedEvent (signature from src handlers and the Viewer stand-in that raises it).
 namespace DentalBaseDotNet;
 
 public delegate void OnViewerDrawingViewChangedEvent(Viewer viewer);

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Plane.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Plane.
 namespace DentalBaseDotNet;
 
 public partial class Plane

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.PolygonSelectionClick: one click of a polygon selection
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.PolygonSelectionClick: one click of a polygon selection
 // (the mouse ray it was made with).
 namespace DentalBaseDotNet;
 

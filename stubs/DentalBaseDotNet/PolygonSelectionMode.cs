@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.PolygonSelectionMode.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.PolygonSelectionMode.
 namespace DentalBaseDotNet;
 
 public enum PolygonSelectionMode

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ProstheticBaseAdaptToothPocketMode: how tooth pockets of a denture base are adapted.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ProstheticBaseAdaptToothPocketMode: how tooth pockets of a denture base are adapted.
 namespace DentalBaseDotNet;
 
 public enum ProstheticBaseAdaptToothPocketMode

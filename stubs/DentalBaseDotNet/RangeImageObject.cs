@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RangeImageObject: a height field (range image) shown as a mesh;
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RangeImageObject: a height field (range image) shown as a mesh;
 // saving by the user first asks listeners for the output matrix.
 namespace DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Ray: a half line Origin + t * Direction (t >= 0).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Ray: a half line Origin + t * Direction (t >= 0).
 namespace DentalBaseDotNet;
 
 public partial class Ray

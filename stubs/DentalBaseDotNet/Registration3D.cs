@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Registration3D: rigid best fit of meshes / point sets
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Registration3D: rigid best fit of meshes / point sets
 // (ICP with a closed-form Horn quaternion step), 2D point-pair registration, and marking of vertices near or above/below other meshes.
 // Matrices follow Matrix4's row-vector convention: the returned matrix is appended to the moving objects' MatrixToWorld.
 namespace DentalBaseDotNet;

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Registration3DSettings: parameters of the ICP best fit.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Registration3DSettings: parameters of the ICP best fit.
 namespace DentalBaseDotNet;
 
 [Serializable]

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderEffectSmileDesignTooth+Calibration: colour calibration of the smile design tooth render effect (kept as value).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderEffectSmileDesignTooth+Calibration: colour calibration of the smile design tooth render effect (kept as value).
 namespace DentalBaseDotNet;
 
 public partial class RenderEffectSmileDesignTooth

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderEffectSmileDesignTooth.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderEffectSmileDesignTooth.
 namespace DentalBaseDotNet;
 
 public partial class RenderEffectSmileDesignTooth

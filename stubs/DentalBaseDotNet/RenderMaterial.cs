@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderMaterial: the lighting material of a viewer object or light (a value type).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RenderMaterial: the lighting material of a viewer object or light (a value type).
 using System.Drawing;
 
 namespace DentalBaseDotNet;

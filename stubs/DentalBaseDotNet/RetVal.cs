@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RetVal: result codes of the geometry kernel (aliases share a value).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.RetVal: result codes of the geometry kernel (aliases share a value).
 namespace DentalBaseDotNet;
 
 public enum RetVal

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ScaleSettings: layout and colours of the millimetre scale and grid the viewer draws.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ScaleSettings: layout and colours of the millimetre scale and grid the viewer draws.
 using System.Drawing;
 
 namespace DentalBaseDotNet;

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SplineCurveDrawingInterface: an editable curve through control points
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SplineCurveDrawingInterface: an editable curve through control points
 // (Catmull-Rom for degree >= 2, a polyline for degree 1), sampled into render points and optionally snapped onto a target object's surface.
 using System.Drawing;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SurgicalGuideData+GuideTypes: how a surgical guide is supported.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SurgicalGuideData+GuideTypes: how a surgical guide is supported.
 namespace DentalBaseDotNet;
 
 public partial class SurgicalGuideData

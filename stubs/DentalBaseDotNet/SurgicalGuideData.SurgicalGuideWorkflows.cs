@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SurgicalGuideData+SurgicalGuideWorkflows: the workflow a guide is designed in.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SurgicalGuideData+SurgicalGuideWorkflows: the workflow a guide is designed in.
 namespace DentalBaseDotNet;
 
 public partial class SurgicalGuideData

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SurgicalGuideData: surgical guide data of a jaw,
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SurgicalGuideData: surgical guide data of a jaw,
 // holding the design information per jaw type. The jaw and design objects are types of the calling assembly, so they are kept as object/dynamic here.
 namespace DentalBaseDotNet;
 

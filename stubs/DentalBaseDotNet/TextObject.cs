@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.TextObject: a 3D text label; keeps text, font size, alignment,
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.TextObject: a 3D text label; keeps text, font size, alignment,
 // position and colour as set (nothing is drawn; its mesh is the text's layout rectangle).
 namespace DentalBaseDotNet;
 

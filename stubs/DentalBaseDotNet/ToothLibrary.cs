@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ToothLibrary: registry of tooth libraries (one folder of tooth
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ToothLibrary: registry of tooth libraries (one folder of tooth
 // model files per library under LibraryRootDirectories). Locked (licensed) libraries stay locked: this stand-in never unlocks one.
 namespace DentalBaseDotNet;
 

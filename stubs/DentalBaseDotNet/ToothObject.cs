@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ToothObject: mesh generators for production extras
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ToothObject: mesh generators for production extras
 // (denture oversize surfaces, enlarged meshes for shrinkage compensation).
 namespace DentalBaseDotNet;
 

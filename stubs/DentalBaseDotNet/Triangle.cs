@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Triangle: handle to one triangle of a ViewerObject's mesh.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Triangle: handle to one triangle of a ViewerObject's mesh.
 namespace DentalBaseDotNet;
 
 public partial class Triangle

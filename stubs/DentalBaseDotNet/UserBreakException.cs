@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.UserBreakException: thrown when the user cancels a long operation.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.UserBreakException: thrown when the user cancels a long operation.
 namespace DentalBaseDotNet;
 
 [Serializable]

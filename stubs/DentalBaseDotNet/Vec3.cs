@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Vec3: a 3D double vector (value type, public fields x, y, z).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Vec3: a 3D double vector (value type, public fields x, y, z).
 using System.Globalization;
 using Newtonsoft.Json;
 

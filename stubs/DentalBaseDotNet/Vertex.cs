@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Vertex: handle to one vertex of a ViewerObject's mesh.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Vertex: handle to one vertex of a ViewerObject's mesh.
 namespace DentalBaseDotNet;
 
 public partial class Vertex

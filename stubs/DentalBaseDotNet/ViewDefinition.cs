@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewDefinition: a stored camera (view matrix, centre, visible extent, zoom).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewDefinition: a stored camera (view matrix, centre, visible extent, zoom).
 namespace DentalBaseDotNet;
 
 [Serializable]

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+AnimateDisabledLock: while one is held, view changes are applied at once instead of animated.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+AnimateDisabledLock: while one is held, view changes are applied at once instead of animated.
 namespace DentalBaseDotNet;
 
 public partial class Viewer

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+LockMapIDToViewerObject: holds the viewer's ID-to-object map lock (re-entrant, per thread) until disposed.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+LockMapIDToViewerObject: holds the viewer's ID-to-object map lock (re-entrant, per thread) until disposed.
 namespace DentalBaseDotNet;
 
 public partial class Viewer

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnAnimationPlayerFrameDelegate.
+// Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnAnimationPlayerFrameDelegate.
 namespace DentalBaseDotNet;
 
 public partial class Viewer

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnSetRotationCenterBySimulatedMouseWheelDelegate.
+// Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnSetRotationCenterBySimulatedMouseWheelDelegate.
 namespace DentalBaseDotNet;
 
 public partial class Viewer

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnUpdatedContextMenusDisabledDelegate.
+// Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnUpdatedContextMenusDisabledDelegate.
 namespace DentalBaseDotNet;
 
 public partial class Viewer

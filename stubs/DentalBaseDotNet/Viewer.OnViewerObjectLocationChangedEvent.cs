@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnViewerObjectLocationChangedEvent (handler shape from src).
+// Stand-in for the maker's DentalBaseDotNet assembly, delegate DentalBaseDotNet.Viewer+OnViewerObjectLocationChangedEvent (handler shape from src).
 namespace DentalBaseDotNet;
 
 public partial class Viewer

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+PolygonSelectionDisabledLock: a using-token that raises the viewer's _polygonSelectionDisabledCounter counter until disposed.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+PolygonSelectionDisabledLock: a using-token that raises the viewer's _polygonSelectionDisabledCounter counter until disposed.
 namespace DentalBaseDotNet;
 
 public partial class Viewer

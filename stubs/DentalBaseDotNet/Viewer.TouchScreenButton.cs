@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+TouchScreenButton: renders a touch-screen button face (WPF); returns null where WPF is unavailable so callers use their fallback.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer+TouchScreenButton: renders a touch-screen button face (WPF); returns null where WPF is unavailable so callers use their fallback.
 namespace DentalBaseDotNet;
 
 public partial class Viewer

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer, part I: the control itself, its camera and view maths
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer, part I: the control itself, its camera and view maths
 // (orthographic or perspective, row-vector Matrix4 convention), view animation, render settings, overlay images and screenshots.
 // There is no 3D renderer: OnPaint fills BackColor and draws the overlay/underlay images. Part II (objects, input, events) is in Viewer.PartC.cs.
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerCamera: view mode and visible extent of a viewer's camera.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerCamera: view mode and visible extent of a viewer's camera.
 // (Not in the generated type list: Viewer.Camera returns it; src/SmileDesign/Helpers/Helper.cs and BeforeAfterSplitter.cs use it.)
 namespace DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerMouseButtons: mouse buttons (combinable) bound to viewer actions.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerMouseButtons: mouse buttons (combinable) bound to viewer actions.
 namespace DentalBaseDotNet;
 
 [Flags]

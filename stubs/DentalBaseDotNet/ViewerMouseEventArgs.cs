@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerMouseEventArgs: mouse event data plus the object part hit under the cursor.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerMouseEventArgs: mouse event data plus the object part hit under the cursor.
 using System.Windows.Forms;
 
 namespace DentalBaseDotNet;

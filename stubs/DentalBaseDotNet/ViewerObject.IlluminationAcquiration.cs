@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObject+IlluminationAcquiration: token restoring an object's illumination mode on Dispose.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObject+IlluminationAcquiration: token restoring an object's illumination mode on Dispose.
 namespace DentalBaseDotNet;
 
 public partial class ViewerObject

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObject+IsGenericLibraryDesignConstraintAttribute.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObject+IsGenericLibraryDesignConstraintAttribute.
 namespace DentalBaseDotNet;
 
 public partial class ViewerObject

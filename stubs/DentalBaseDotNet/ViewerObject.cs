@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObject: a scene object holding a triangle mesh in local coordinates
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObject: a scene object holding a triangle mesh in local coordinates
 // (vertices, triangles, normals, per-vertex labels/colours/surface types), its transformation, metadata, parent/child links and render state. Nothing is drawn.
 using System.ComponentModel;
 using System.Drawing;

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObjectType: kind of a scene object.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ViewerObjectType: kind of a scene object.
 namespace DentalBaseDotNet;
 
 public enum ViewerObjectType

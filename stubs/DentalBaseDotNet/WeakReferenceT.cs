@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.WeakReferenceT<T>: a typed weak reference.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.WeakReferenceT<T>: a typed weak reference.
 namespace DentalBaseDotNet;
 
 [Serializable]

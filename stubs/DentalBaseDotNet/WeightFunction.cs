@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.WeightFunction: a weight curve over [0, 1]
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.WeightFunction: a weight curve over [0, 1]
 // (used for stylus pressure): w(x) = scale * ((1 - influence) + influence * s(x)), s a smooth step from param1 to param2.
 namespace DentalBaseDotNet;
 

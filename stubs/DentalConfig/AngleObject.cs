@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.AngleObject: shows the angle between a reference direction and a test
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.AngleObject: shows the angle between a reference direction and a test
 // direction at Location: two arrows (mesh) and the angle text (kept in Text).
 using System.Drawing;
 using DentalBaseDotNet;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ApplicationMonitoring: tells how long the user has been idle.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ApplicationMonitoring: tells how long the user has been idle.
 namespace DentalConfig;
 
 public static partial class ApplicationMonitoring

@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ApplicationSettingsProviderBase: base of the program's
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ApplicationSettingsProviderBase: base of the program's
 // settings classes; reads them from and writes them to an XML settings file (XmlSerializer).
 using System.Reflection;
 using System.Xml;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ArrowTextObject: a text label placed at the tip of an arrow
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ArrowTextObject: a text label placed at the tip of an arrow
 // marker (nothing is drawn).
 using DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ArticulatorItemGrid.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ArticulatorItemGrid.
 namespace DentalConfig;
 
 public partial class ArticulatorItemGrid

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ArticulatorItemOpen.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ArticulatorItemOpen.
 namespace DentalConfig;
 
 public partial class ArticulatorItemOpen

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.AsyncAwaitHelperBase: runs work off the calling thread and counts the tasks still running;
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.AsyncAwaitHelperBase: runs work off the calling thread and counts the tasks still running;
 // AsyncTasksFinished is raised when the count drops to zero.
 namespace DentalConfig;
 

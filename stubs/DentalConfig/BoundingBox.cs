@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.BoundingBox: the axis-aligned bounding box of an object (an ABox3).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.BoundingBox: the axis-aligned bounding box of an object (an ABox3).
 using DentalBaseDotNet;
 
 namespace DentalConfig;

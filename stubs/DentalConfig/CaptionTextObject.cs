@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CaptionTextObject: a text label captioning another viewer
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.CaptionTextObject: a text label captioning another viewer
 // object (nothing is drawn).
 using DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ColorDefinition: a named colour with optional lighting override settings (HTML colour strings, factors 0..1).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ColorDefinition: a named colour with optional lighting override settings (HTML colour strings, factors 0..1).
 using System.Drawing;
 using System.Xml.Serialization;
 

@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalConfig assembly: ConfigBase's licence feature and access checks. They only hand on to the
+// Stand-in for the maker's DentalConfig assembly: ConfigBase's licence feature and access checks. They only hand on to the
 // delegates the host installs; with none installed every feature counts as not enabled and the access check fails.
 namespace DentalConfig;
 

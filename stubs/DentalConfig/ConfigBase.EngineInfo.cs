@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalConfig assembly: version information of the native engine (DentalBaseDotNet) as ConfigBase reports it.
+// Stand-in for the maker's DentalConfig assembly: version information of the native engine (DentalBaseDotNet) as ConfigBase reports it.
 namespace DentalConfig;
 
 public partial class ConfigBase

@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalConfig assembly: the queue of error messages the native engine reports, as ConfigBase exposes it.
+// Stand-in for the maker's DentalConfig assembly: the queue of error messages the native engine reports, as ConfigBase exposes it.
 namespace DentalConfig;
 
 public partial class ConfigBase

@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ConfigBase: the program-wide configuration holder
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ConfigBase: the program-wide configuration holder
 // (settings provider, colour provider, translation, icons, XML serializers) that the program's Config derives from.
 using System.Collections.Concurrent;
 using System.Xml.Serialization;

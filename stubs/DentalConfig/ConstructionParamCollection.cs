@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ConstructionParamCollection.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ConstructionParamCollection.
 // Holds construction parameters (values of the caller's ConstructionParam enum, kept boxed so that (int)item works).
 namespace DentalConfig;
 

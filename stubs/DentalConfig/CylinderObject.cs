@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CylinderObject: a closed cylinder from Start to End with Radius.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.CylinderObject: a closed cylinder from Start to End with Radius.
 using DentalBaseDotNet;
 
 namespace DentalConfig;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.DentalConfig (src calls DentalConfig.DentalConfig.I18nProvider.GetToothNumberForDisplay).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.DentalConfig (src calls DentalConfig.DentalConfig.I18nProvider.GetToothNumberForDisplay).
 namespace DentalConfig;
 
 public partial class DentalConfig

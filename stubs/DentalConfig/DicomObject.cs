@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.DicomObject: a DICOM volume in the scene. It holds the loaded
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.DicomObject: a DICOM volume in the scene. It holds the loaded
 // DicomSeries (voxels in patient coordinates, placed by MatrixToWorld), the visualisation parameters, and computes the density histogram
 // and the gradient magnitude map. Drawing (the volume renderer object, SetObject3D) is a plain stand-in: nothing is rendered.
 using DentalBaseDotNet;

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.DicomWindow: a grey value window given by centre and width.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.DicomWindow: a grey value window given by centre and width.
 namespace DentalConfig;
 
 [Serializable]

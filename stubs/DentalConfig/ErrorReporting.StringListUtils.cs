@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ErrorReporting+StringListUtils.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ErrorReporting+StringListUtils.
 using System.Text.RegularExpressions;
 
 namespace DentalConfig;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ErrorReporting: writes what it is handed (exceptions, session events, meta data) to Trace and the console.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ErrorReporting: writes what it is handed (exceptions, session events, meta data) to Trace and the console.
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;

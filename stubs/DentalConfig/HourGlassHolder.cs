@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.HourGlassHolder: shows the wait cursor while held (nested holders keep it until the last is disposed).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.HourGlassHolder: shows the wait cursor while held (nested holders keep it until the last is disposed).
 namespace DentalConfig;
 
 public partial class HourGlassHolder : IDisposable

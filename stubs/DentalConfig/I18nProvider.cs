@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.I18nProvider: the translation provider (returns the text it holds for a key, the key itself
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.I18nProvider: the translation provider (returns the text it holds for a key, the key itself
 // where it has none) and the dental-notation helpers (FDI, Universal, Palmer).
 using System.Collections.Concurrent;
 using System.Globalization;

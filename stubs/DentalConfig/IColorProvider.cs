@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.IColorProvider.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.IColorProvider.
 namespace DentalConfig;
 
 public partial interface IColorProvider

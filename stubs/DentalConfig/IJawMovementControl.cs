@@ -1,4 +1,4 @@
-// Part B. Stand-in for the maker's DentalConfig assembly, type DentalConfig.IJawMovementControl: the process-wide jaw-movement state (which control moves the jaw, and whether it is locked).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.IJawMovementControl: the process-wide jaw-movement state (which control moves the jaw, and whether it is locked).
 namespace DentalConfig;
 
 public partial class IJawMovementControl

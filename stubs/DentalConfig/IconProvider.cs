@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalConfig assembly: the icon set ConfigBase.Icon hands out (image files by name from an icon directory).
+// Stand-in for the maker's DentalConfig assembly: the icon set ConfigBase.Icon hands out (image files by name from an icon directory).
 using System.Windows.Media.Imaging;
 
 namespace DentalConfig;

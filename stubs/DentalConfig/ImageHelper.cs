@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ImageHelper: conversions between WPF and System.Drawing images and byte arrays, and rendering a WPF element to a bitmap.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ImageHelper: conversions between WPF and System.Drawing images and byte arrays, and rendering a WPF element to a bitmap.
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.IsNonPhysicalPartAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.IsNonPhysicalPartAttribute.
 namespace DentalConfig;
 
 // The mesh named by the member is no physical part (e.g. a support geometry); it needs no part info.

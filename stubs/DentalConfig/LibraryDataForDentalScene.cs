@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.LibraryDataForDentalScene.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.LibraryDataForDentalScene.
 namespace DentalConfig;
 
 public partial class LibraryDataForDentalScene

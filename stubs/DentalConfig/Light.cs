@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Light: a viewer light (direction and material).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Light: a viewer light (direction and material).
 using DentalBaseDotNet;
 
 namespace DentalConfig;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ListUtils.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ListUtils.
 namespace DentalConfig;
 
 public static partial class ListUtils

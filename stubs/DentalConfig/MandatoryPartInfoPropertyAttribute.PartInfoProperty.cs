@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MandatoryPartInfoPropertyAttribute+PartInfoProperty.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MandatoryPartInfoPropertyAttribute+PartInfoProperty.
 namespace DentalConfig;
 
 public partial class MandatoryPartInfoPropertyAttribute

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MandatoryPartInfoPropertyAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MandatoryPartInfoPropertyAttribute.
 namespace DentalConfig;
 
 // A property that the part info of the file named by the member must give (checked by the library validation).

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MeshFileIOExceptionDotNet: a mesh file could not be read or written.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MeshFileIOExceptionDotNet: a mesh file could not be read or written.
 namespace DentalConfig;
 
 public partial class MeshFileIOExceptionDotNet : IOException

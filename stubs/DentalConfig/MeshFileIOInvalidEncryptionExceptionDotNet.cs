@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MeshFileIOInvalidEncryptionExceptionDotNet: a mesh file is encrypted and cannot be opened.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MeshFileIOInvalidEncryptionExceptionDotNet: a mesh file is encrypted and cannot be opened.
 namespace DentalConfig;
 
 public partial class MeshFileIOInvalidEncryptionExceptionDotNet : MeshFileIOExceptionDotNet

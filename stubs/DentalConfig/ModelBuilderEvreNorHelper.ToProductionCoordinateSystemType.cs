@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ModelBuilderEvreNorHelper+ToProductionCoordinateSystemType.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ModelBuilderEvreNorHelper+ToProductionCoordinateSystemType.
 namespace DentalConfig;
 
 public partial class ModelBuilderEvreNorHelper

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ModelBuilderEvreNorHelper: the matrix that puts a model-builder part into production coordinates.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ModelBuilderEvreNorHelper: the matrix that puts a model-builder part into production coordinates.
 // The model base and original-scan frames live in the scene (src); the host sets MatrixResolver to supply them. Without it, scene coordinates (identity) are used.
 using DentalBaseDotNet;
 

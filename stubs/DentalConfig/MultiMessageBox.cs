@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBox: a WinForms dialog with one button per choice, returning the chosen index (-1 when closed);
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBox: a WinForms dialog with one button per choice, returning the chosen index (-1 when closed);
 // a caller or test sets AutomaticAnswer when no one is there to answer. Keys are translated through I18nProvider.Current.
 using System.Windows.Forms;
 using DentalConfig.Services.UI;

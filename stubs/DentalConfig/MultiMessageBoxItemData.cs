@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBoxItemData: one choice of a MultiMessageBox.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBoxItemData: one choice of a MultiMessageBox.
 using System.Windows.Media;
 
 namespace DentalConfig;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBoxOptionsSettings`1: the options a MultiMessageBoxWithOptions lists.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBoxOptionsSettings`1: the options a MultiMessageBoxWithOptions lists.
 using System.Windows;
 
 namespace DentalConfig;

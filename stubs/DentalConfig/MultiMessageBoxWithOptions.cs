@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBoxWithOptions: a MultiMessageBox that also lists options;
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MultiMessageBoxWithOptions: a MultiMessageBox that also lists options;
 // the answer is the index of the chosen selection (-1 when closed), or MultiMessageBox.AutomaticAnswer when set.
 namespace DentalConfig;
 

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.NameTableValue.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.NameTableValue.
 namespace DentalConfig;
 
 public partial class NameTableValue

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.NameTableValueNotNull.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.NameTableValueNotNull.
 namespace DentalConfig;
 
 public partial class NameTableValueNotNull

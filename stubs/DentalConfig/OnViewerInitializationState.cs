@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.OnViewerInitializationState.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.OnViewerInitializationState.
 namespace DentalConfig;
 
 public partial class OnViewerInitializationState

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.OpResult`1.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.OpResult`1.
 namespace DentalConfig;
 
 // Outcome of an operation that yields a result when it succeeds.

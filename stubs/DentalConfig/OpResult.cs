@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.OpResult.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.OpResult.
 namespace DentalConfig;
 
 // Outcome of an operation: success, or the exceptions that describe why it failed.

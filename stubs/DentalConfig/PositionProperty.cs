@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.PositionProperty: one sleeve position (offset to the implant bone level and the drill keywords it needs);
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.PositionProperty: one sleeve position (offset to the implant bone level and the drill keywords it needs);
 // positions sort by offset, those without one last.
 using System.Globalization;
 using System.Xml.Serialization;

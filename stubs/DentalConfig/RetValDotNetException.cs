@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.RetValDotNetException: a geometry-kernel call returned a failure code.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.RetValDotNetException: a geometry-kernel call returned a failure code.
 using DentalBaseDotNet;
 
 namespace DentalConfig;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.SolverenMessageBox: shows a WinForms message box; a caller or test sets AutomaticResult when no one is there to answer.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.SolverenMessageBox: shows a WinForms message box; a caller or test sets AutomaticResult when no one is there to answer.
 using System.Windows;
 using WinForms = System.Windows.Forms;
 

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.SphereObject: a sphere marker at Location with Radius (optionally sized
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.SphereObject: a sphere marker at Location with Radius (optionally sized
 // relative to the view, clamped between RadiusRelativeToViewMinimum/Maximum) and an optional caption; its mesh is a UV sphere.
 using DentalBaseDotNet;
 

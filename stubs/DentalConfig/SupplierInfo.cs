@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.SupplierInfo: shows who supplies a library (logo, name, description, signature state)
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.SupplierInfo: shows who supplies a library (logo, name, description, signature state)
 // as a small WPF window or tooltip.
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.SurfaceType: surface kind stored per vertex of a designed part.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.SurfaceType: surface kind stored per vertex of a designed part.
 namespace DentalConfig;
 
 public enum SurfaceType

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.TouchScreenButtonActivationStates.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.TouchScreenButtonActivationStates.
 namespace DentalConfig;
 
 public partial class TouchScreenButtonActivationStates

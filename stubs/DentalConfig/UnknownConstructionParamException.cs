@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.UnknownConstructionParamException.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.UnknownConstructionParamException.
 namespace DentalConfig;
 
 public partial class UnknownConstructionParamException : Exception

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.UserInputFloat: formats numbers for display.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.UserInputFloat: formats numbers for display.
 using System.Globalization;
 
 namespace DentalConfig;

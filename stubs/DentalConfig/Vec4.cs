@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Vec4.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Vec4.
 namespace DentalConfig;
 
 public partial class Vec4

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerLightFlags.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerLightFlags.
 namespace DentalConfig;
 
 public partial class ViewerLightFlags

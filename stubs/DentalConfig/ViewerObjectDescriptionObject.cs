@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerObjectDescriptionObject: a text label describing another object, placed at its centre.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerObjectDescriptionObject: a text label describing another object, placed at its centre.
 using DentalBaseDotNet;
 
 namespace DentalConfig;

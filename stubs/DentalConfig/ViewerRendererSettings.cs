@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerRendererSettings: renderer options a viewer is given (the renderer itself is a stand-in).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.ViewerRendererSettings: renderer options a viewer is given (the renderer itself is a stand-in).
 namespace DentalConfig;
 
 public partial class ViewerRendererSettings

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.VisualTreeConfigurator: lets WPF (and WinForms) process pending work so the screen is redrawn.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.VisualTreeConfigurator: lets WPF (and WinForms) process pending work so the screen is redrawn.
 using System.Windows.Threading;
 
 namespace DentalConfig;

@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.VoxelationObject+VisualizationMode: how a DICOM volume is shown.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.VoxelationObject+VisualizationMode: how a DICOM volume is shown.
 namespace DentalConfig;
 
 public partial class VoxelationObject

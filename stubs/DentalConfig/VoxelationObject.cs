@@ -1,4 +1,4 @@
-// Part D. Stand-in for the maker's DentalConfig assembly, type DentalConfig.VoxelationObject: the volume renderer object of a DICOM scan (nothing is rendered);
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.VoxelationObject: the volume renderer object of a DICOM scan (nothing is rendered);
 // it keeps the scan it shows, the visualisation mode and the scan's placement.
 using DentalBaseDotNet;
 

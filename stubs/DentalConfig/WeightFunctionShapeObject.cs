@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.WeightFunctionShapeObject: the handle showing where and in which
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.WeightFunctionShapeObject: the handle showing where and in which
 // direction a weight function (fall-off of a deformation) acts; keeps position and direction (nothing is drawn).
 using DentalBaseDotNet;
 

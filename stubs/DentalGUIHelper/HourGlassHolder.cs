@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.HourGlassHolder: shows the wait cursor while it is alive (using block).
+// Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.HourGlassHolder: shows the wait cursor while it is alive (using block).
 using System.Runtime.CompilerServices;
 
 namespace DentalGUIHelper;

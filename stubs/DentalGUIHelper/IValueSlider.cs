@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.IValueSlider: a slider control the viewer forwards mouse wheel input to.
+// Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.IValueSlider: a slider control the viewer forwards mouse wheel input to.
 using System.Windows.Input;
 
 namespace DentalGUIHelper;

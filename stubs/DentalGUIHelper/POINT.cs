@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.POINT: the Win32 POINT structure for P/Invoke.
+// Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.POINT: the Win32 POINT structure for P/Invoke.
 using System.Runtime.InteropServices;
 
 namespace DentalGUIHelper;

@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.SaveFileDialog: the program's save dialog (Windows Forms dialog, also on Mono, that remembers the last folder).
+// Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.SaveFileDialog: the program's save dialog (Windows Forms dialog, also on Mono, that remembers the last folder).
 namespace DentalGUIHelper;
 
 public partial class SaveFileDialog

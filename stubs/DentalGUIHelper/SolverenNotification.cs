@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.SolverenNotification: non-modal notifications in the
+// Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.SolverenNotification: non-modal notifications in the
 // lower right corner of the screen; notifications with the same consolidation key are merged into one.
 using System.Windows;
 using System.Windows.Controls;

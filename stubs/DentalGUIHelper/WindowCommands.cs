@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.WindowCommands: native window helpers.
+// Stand-in for the maker's DentalGUIHelper assembly, type DentalGUIHelper.WindowCommands: native window helpers.
 using System.Runtime.InteropServices;
 
 namespace DentalGUIHelper;

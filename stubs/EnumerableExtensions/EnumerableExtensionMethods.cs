@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's EnumerableExtensions assembly: extension methods of the namespace EnumerableExtensions.
+// Stand-in for the maker's EnumerableExtensions assembly: extension methods of the namespace EnumerableExtensions.
 namespace EnumerableExtensions;
 
 public static partial class EnumerableExtensionMethods

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's EnumerableExtensions assembly, type EnumerableExtensions.IJawMovementControl.
+// Stand-in for the maker's EnumerableExtensions assembly, type EnumerableExtensions.IJawMovementControl.
 // Reverting a jaw movement changes the jaw, which lives in the program itself: the program's jaw-movement control registers the
 // revert with RegisterRevertExistingJawMovement; without one, RevertExistingJawMovement throws (callers log that).
 namespace EnumerableExtensions;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's EnumerableExtensions assembly, type EnumerableExtensions.InterlockedInteger.
+// Stand-in for the maker's EnumerableExtensions assembly, type EnumerableExtensions.InterlockedInteger.
 namespace EnumerableExtensions;
 
 // A counter changed atomically; ++ and -- change it in place and give the object for the new value.

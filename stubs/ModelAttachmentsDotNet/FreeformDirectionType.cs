@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.FreeformDirectionType: how a freeform move may be directed.
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.FreeformDirectionType: how a freeform move may be directed.
 namespace ModelAttachmentsDotNet;
 
 public enum FreeformDirectionType

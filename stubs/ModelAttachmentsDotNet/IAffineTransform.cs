@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.IAffineTransform.
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.IAffineTransform.
 using DentalBaseDotNet;
 
 namespace ModelAttachmentsDotNet;

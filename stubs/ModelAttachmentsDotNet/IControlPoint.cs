@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.IControlPoint.
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.IControlPoint.
 using DentalBaseDotNet;
 
 namespace ModelAttachmentsDotNet;

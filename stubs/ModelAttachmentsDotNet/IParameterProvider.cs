@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.IParameterProvider: what an attachment's transforms and meshes read (parameters, control points, placement).
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.IParameterProvider: what an attachment's transforms and meshes read (parameters, control points, placement).
 using DentalBaseDotNet;
 
 namespace ModelAttachmentsDotNet;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.Layer: the layer an attachment component is forced into (0 = none forced).
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.Layer: the layer an attachment component is forced into (0 = none forced).
 namespace ModelAttachmentsDotNet;
 
 public enum Layer

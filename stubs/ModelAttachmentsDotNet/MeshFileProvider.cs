@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshFileProvider: a mesh read from a file of the library folder.
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshFileProvider: a mesh read from a file of the library folder.
 using DentalBaseDotNet;
 
 namespace ModelAttachmentsDotNet;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshPrismProvider: a prism over a 2D outline (shape 0 = the given points, 1 circle, 2 rectangle, 3 triangle).
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshPrismProvider: a prism over a 2D outline (shape 0 = the given points, 1 circle, 2 rectangle, 3 triangle).
 using DentalBaseDotNet;
 
 namespace ModelAttachmentsDotNet;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshProvider: describes one mesh of an attachment for the native mesh builder (a stand-in; the meshes are not built here):
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshProvider: describes one mesh of an attachment for the native mesh builder (a stand-in; the meshes are not built here):
 // the parameters it reads and the transforms applied to it, in order.
 namespace ModelAttachmentsDotNet;
 

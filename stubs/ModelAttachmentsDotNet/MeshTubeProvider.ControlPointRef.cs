@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshTubeProvider+ControlPointRef: a control point the tube passes, with the transforms applied to it.
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshTubeProvider+ControlPointRef: a control point the tube passes, with the transforms applied to it.
 namespace ModelAttachmentsDotNet;
 
 public partial class MeshTubeProvider

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshTubeProvider: a tube along control points.
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.MeshTubeProvider: a tube along control points.
 namespace ModelAttachmentsDotNet;
 
 public partial class MeshTubeProvider : MeshProvider

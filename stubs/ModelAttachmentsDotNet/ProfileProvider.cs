@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.ProfileProvider: an extruded profile (caps: 0 none, 1 flat, 2 round).
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.ProfileProvider: an extruded profile (caps: 0 none, 1 flat, 2 round).
 using DentalBaseDotNet;
 
 namespace ModelAttachmentsDotNet;

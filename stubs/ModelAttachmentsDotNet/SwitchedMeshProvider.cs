@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.SwitchedMeshProvider: picks one of several meshes by comparing a parameter with each case's value.
+// Stand-in for the maker's ModelAttachmentsDotNet assembly, type ModelAttachmentsDotNet.SwitchedMeshProvider: picks one of several meshes by comparing a parameter with each case's value.
 namespace ModelAttachmentsDotNet;
 
 public partial class SwitchedMeshProvider : MeshProvider

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's welnodor assembly, type welnodor.GenerateXmlSerializerIgnoreAttribute.
+// Stand-in for the maker's welnodor assembly, type welnodor.GenerateXmlSerializerIgnoreAttribute.
 namespace welnodor;
 
 // Keeps a type out of the ahead-prepared XmlSerializer set.

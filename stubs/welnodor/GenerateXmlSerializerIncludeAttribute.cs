@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's welnodor assembly, type welnodor.GenerateXmlSerializerIncludeAttribute.
+// Stand-in for the maker's welnodor assembly, type welnodor.GenerateXmlSerializerIncludeAttribute.
 namespace welnodor;
 
 // Marks a type for which an XmlSerializer is prepared ahead (the serializer set is built from the marked types).

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's welnodor assembly, type welnodor.ParameterType.
+// Stand-in for the maker's welnodor assembly, type welnodor.ParameterType.
 namespace welnodor;
 
 // Type of an articulator parameter; Undefined marks a parameter whose type was not given.

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's welnodor assembly, type welnodor.PlacementErrorException: a library part could not be placed consistently.
+// Stand-in for the maker's welnodor assembly, type welnodor.PlacementErrorException: a library part could not be placed consistently.
 namespace welnodor;
 
 public partial class PlacementErrorException : Exception

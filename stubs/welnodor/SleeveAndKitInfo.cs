@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's welnodor assembly, type welnodor.SleeveAndKitInfo.
+// Stand-in for the maker's welnodor assembly, type welnodor.SleeveAndKitInfo.
 namespace welnodor;
 
 public partial class SleeveAndKitInfo

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's welnodor assembly, type welnodor.StrategySelectionRule.
+// Stand-in for the maker's welnodor assembly, type welnodor.StrategySelectionRule.
 namespace welnodor;
 
 public partial class StrategySelectionRule

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's welnodor assembly, type welnodor.TypeUtils.
+// Stand-in for the maker's welnodor assembly, type welnodor.TypeUtils.
 using System.Linq.Expressions;
 
 namespace welnodor;

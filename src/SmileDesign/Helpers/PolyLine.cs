@@ -1,4 +1,4 @@
-// Part D. Missing class of this assembly: a helper polyline (points in the local coordinates of one viewer object placed at Location).
+// Missing class of this assembly: a helper polyline (points in the local coordinates of one viewer object placed at Location).
 using DentalBaseDotNet;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Part D. Missing class of this assembly: a marker for rotating around RotationCenter; its mesh is turned so that its X axis points away from the centre.
+// Missing class of this assembly: a marker for rotating around RotationCenter; its mesh is turned so that its X axis points away from the centre.
 using DentalBaseDotNet;
 
 namespace EvreNor.SmileDesign.Helpers;

@@ -1,4 +1,4 @@
-// Part D. Missing class of this assembly: a rotational marker that also scales (library rotation/scale mesh).
+// Missing class of this assembly: a rotational marker that also scales (library rotation/scale mesh).
 using DentalBaseDotNet;
 
 namespace EvreNor.SmileDesign.Helpers;

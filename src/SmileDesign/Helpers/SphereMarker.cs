@@ -1,4 +1,4 @@
-// Part D. Missing class of this assembly: a marker shown as the library sphere mesh.
+// Missing class of this assembly: a marker shown as the library sphere mesh.
 using DentalBaseDotNet;
 
 namespace EvreNor.SmileDesign.Helpers;

@@ -1,4 +1,4 @@
-// Part C. Stand-in for the maker's DentalBase assembly, type DentalBase.extensions.BarProfileCustomizationDisabledFlags (bit flags, tested with &).
+// Stand-in for the maker's DentalBase assembly, type DentalBase.extensions.BarProfileCustomizationDisabledFlags (bit flags, tested with &).
 namespace DentalBase.extensions;
 
 [Flags]

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.ADFile: content of an AD jaw movement recording
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.ADFile: content of an AD jaw movement recording
 // ([sections] with key: value pairs, calibration lines and position lines "index left.xyz right.xyz ant.xyz").
 namespace DentalBaseDotNet.IO;
 

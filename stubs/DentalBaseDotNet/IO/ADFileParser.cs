@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.ADFileParser: reads AD jaw movement files.
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.ADFileParser: reads AD jaw movement files.
 // Lines: "[name]" opens a section, "{" / "}" delimit blocks, "key: value" pairs, a csv header "time left.x ... ant.z", "calib" followed by
 // nine numbers, and position lines of an index followed by nine numbers (decimal point or comma).
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.JawMovementPath: a recorded track of one point (time stamped positions).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.JawMovementPath: a recorded track of one point (time stamped positions).
 namespace DentalBaseDotNet.IO;
 
 [Serializable]

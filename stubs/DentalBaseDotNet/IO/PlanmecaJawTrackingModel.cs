@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.PlanmecaJawTrackingModel: a Planmeca jaw tracking recording
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.PlanmecaJawTrackingModel: a Planmeca jaw tracking recording
 // (JSON, or XML converted to JSON): the document plus every array of {x, y, z[, t/time]} objects as a named track.
 using System.Globalization;
 using System.Xml.Linq;

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.dental_measurement: a measurement file of a study
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.dental_measurement: a measurement file of a study
 // ("projection.dent", XML): the document plus every element that carries a 3D point (x/y/z attributes or child elements).
 using System.Globalization;
 using System.Xml.Linq;

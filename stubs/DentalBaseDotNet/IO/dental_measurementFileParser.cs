@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.dental_measurementFileParser: reads a study's
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.IO.dental_measurementFileParser: reads a study's
 // measurement file ("projection.dent") into a dental_measurement.
 namespace DentalBaseDotNet.IO;
 

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly: registers the DentalConfig-level services (translation, UI messages, file system, error reporting, icons) for the start to build.
+// Stand-in for the maker's DentalConfig assembly: registers the DentalConfig-level services (translation, UI messages, file system, error reporting, icons) for the start to build.
 using DentalConfig.Services.FileSystem;
 using DentalConfig.Services.UI;
 using DentalConfig.Utils;

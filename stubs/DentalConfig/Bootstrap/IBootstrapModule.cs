@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Bootstrap.IBootstrapModule: a module registers its services into the collection the start builds.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Bootstrap.IBootstrapModule: a module registers its services into the collection the start builds.
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalConfig.Bootstrap;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.CloudStorageUploadRequest: what an upload request names.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.CloudStorageUploadRequest: what an upload request names.
 namespace DentalConfig.CloudStorage;
 
 public partial class CloudStorageUploadRequest

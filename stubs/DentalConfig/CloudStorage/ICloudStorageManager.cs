@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.ICloudStorageManager.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.ICloudStorageManager.
 namespace DentalConfig.CloudStorage;
 
 public partial interface ICloudStorageManager

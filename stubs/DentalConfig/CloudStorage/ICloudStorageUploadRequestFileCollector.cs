@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.ICloudStorageUploadRequestFileCollector.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.ICloudStorageUploadRequestFileCollector.
 namespace DentalConfig.CloudStorage;
 
 public partial interface ICloudStorageUploadRequestFileCollector

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.UploadRequestBasedCloudStorageTransferService:
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.UploadRequestBasedCloudStorageTransferService:
 // writes each upload request as a JSON file into the local folder it is given (a setting names it); the uploading server is not rebuilt.
 using Newtonsoft.Json;
 

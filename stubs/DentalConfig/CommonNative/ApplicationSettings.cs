@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's DentalConfig assembly, type DentalConfig.CommonNative.ApplicationSettings: settings shared with the native parts.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.CommonNative.ApplicationSettings: settings shared with the native parts.
 namespace DentalConfig.CommonNative;
 
 public static partial class ApplicationSettings

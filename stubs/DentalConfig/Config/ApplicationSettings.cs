@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Config.ApplicationSettings: the DentalConfig-level settings src reads (settable; defaults below).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Config.ApplicationSettings: the DentalConfig-level settings src reads (settable; defaults below).
 namespace DentalConfig.Config;
 
 public partial class ApplicationSettings

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Config.ColorParams: named colours and colour definitions of the DentalConfig level;
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Config.ColorParams: named colours and colour definitions of the DentalConfig level;
 // names it does not hold are asked of Fallback (the host may point it at its colour provider).
 using System.Collections.Concurrent;
 using System.Drawing;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Configuration.Benchmarks+BenchmarkToken: times the section between creation and Dispose.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Configuration.Benchmarks+BenchmarkToken: times the section between creation and Dispose.
 namespace DentalConfig.Configuration;
 
 public partial class Benchmarks

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Configuration.Benchmarks: timings of named code sections (recorded; traced when Enabled).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Configuration.Benchmarks: timings of named code sections (recorded; traced when Enabled).
 using System.Collections.Concurrent;
 using System.Globalization;
 

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Crypto.GenericInfoSignatureBase.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Crypto.GenericInfoSignatureBase.
 using System.Collections;
 using System.Globalization;
 using System.Reflection;

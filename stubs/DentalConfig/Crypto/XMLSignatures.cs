@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Crypto.XMLSignatures.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Crypto.XMLSignatures.
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Xml;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly: src imports the namespace DentalConfig.CustomerUserSettings; no type of it is used
+// Stand-in for the maker's DentalConfig assembly: src imports the namespace DentalConfig.CustomerUserSettings; no type of it is used
 // (ProductionBlankLibraryFavourites is src's ProjectFileXML.ProductionBlankLibraryFavourites).
 namespace DentalConfig.CustomerUserSettings
 {

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Extensions.StringExtension.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Extensions.StringExtension.
 namespace DentalConfig.Extensions;
 
 public static partial class StringExtension

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.BlacklistedLibraryException.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.BlacklistedLibraryException.
 namespace DentalConfig.GenericLibrary;
 
 // Thrown when a library whose signature has been recalled is about to be used.

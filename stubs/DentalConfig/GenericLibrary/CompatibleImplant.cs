@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.CompatibleImplant.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.CompatibleImplant.
 namespace DentalConfig.GenericLibrary;
 
 // An implant (by keyword or compatibility ID) that a sleeve's kit entry serves, with the drill diameter and the positions it allows.

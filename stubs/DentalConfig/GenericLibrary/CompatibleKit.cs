@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.CompatibleKit.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.CompatibleKit.
 namespace DentalConfig.GenericLibrary;
 
 // A surgical kit (by keyword) that a sleeve can be used with, and the implants it serves there.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.DisplayInformationAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.DisplayInformationAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // The member holds the display text of the given level of a library entry.

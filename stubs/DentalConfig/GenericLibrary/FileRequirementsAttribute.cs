@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.FileRequirementsAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.FileRequirementsAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // Requirements of a member that names a file; the check method is a public static method of the validator, called with the file, the entry and the parameters.

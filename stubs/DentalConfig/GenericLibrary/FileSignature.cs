@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.FileSignature.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.FileSignature.
 namespace DentalConfig.GenericLibrary;
 
 // The SHA-256 hash (hex) of a file named by a library entry, stored with the entry.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.FilteredLibraryBase`1.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.FilteredLibraryBase`1.
 namespace DentalConfig.GenericLibrary;
 
 // A filtered view on a library whose entries are chosen level by level (e.g. library, type, subtype).

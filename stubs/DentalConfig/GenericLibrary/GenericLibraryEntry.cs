@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.GenericLibraryEntry`1.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.GenericLibraryEntry`1.
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Xml;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IConfigWithPartInfo.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IConfigWithPartInfo.
 namespace DentalConfig.GenericLibrary;
 
 // A library configuration whose part infos are verified against its signatures and public key.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IEvaluateClassMembersByGenericInfoSignature.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IEvaluateClassMembersByGenericInfoSignature.
 namespace DentalConfig.GenericLibrary;
 
 // Marks a type whose members (those with IncludeInGenericSignature) are walked by the generic signature, instead of hashing its text.

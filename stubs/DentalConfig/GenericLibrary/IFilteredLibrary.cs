@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IFilteredLibrary.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IFilteredLibrary.
 namespace DentalConfig.GenericLibrary;
 
 // A view on a library that shows the entries passing the current filters and keeps a selection.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IGenericLibrary`1.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IGenericLibrary`1.
 namespace DentalConfig.GenericLibrary;
 
 // A library of entries of type T, loaded from library files and folders.

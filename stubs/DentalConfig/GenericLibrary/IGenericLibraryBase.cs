@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IGenericLibraryBase.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IGenericLibraryBase.
 namespace DentalConfig.GenericLibrary;
 
 // A loaded library that can look up one of its items by identifier (null when it has none).

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IInfoSignature.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IInfoSignature.
 namespace DentalConfig.GenericLibrary;
 
 // One version of the signature over the members of a library configuration.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ILibraryEntryWithSignature.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ILibraryEntryWithSignature.
 namespace DentalConfig.GenericLibrary;
 
 // A generic library entry that carries the info signatures (InfoSignature = version 1, InfoSignatureVn = version n) and file signatures of its library file.

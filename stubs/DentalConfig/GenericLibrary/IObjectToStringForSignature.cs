@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IObjectToStringForSignature.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IObjectToStringForSignature.
 namespace DentalConfig.GenericLibrary;
 
 // A type that gives the text the generic signature hashes for it.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IValidatable.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IValidatable.
 namespace DentalConfig.GenericLibrary;
 
 // A library entry that the library validators check; issues are reported against it.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IncludeInGenericFileSignaturesAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IncludeInGenericFileSignaturesAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // Marks a filename member whose file content is covered by the entry's file signatures.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IncludeInGenericSignatureAttribute+EvaluationMode.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IncludeInGenericSignatureAttribute+EvaluationMode.
 namespace DentalConfig.GenericLibrary;
 
 public partial class IncludeInGenericSignatureAttribute

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IncludeInGenericSignatureAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IncludeInGenericSignatureAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // Marks a member (or, on a class, the minimum generic signature version of a library type) as part of the generic info signature.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IsPreviewMeshAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.IsPreviewMeshAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // The member names the mesh shown as preview for entries of the given library type.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.KeywordAndDisplayInformation.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.KeywordAndDisplayInformation.
 namespace DentalConfig.GenericLibrary;
 
 // The keyword that identifies one level of a library entry, with the text shown for it.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.KeywordAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.KeywordAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // The member holds the keyword of the given level of a library entry.

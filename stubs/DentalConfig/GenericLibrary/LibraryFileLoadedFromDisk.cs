@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.LibraryFileLoadedFromDisk.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.LibraryFileLoadedFromDisk.
 using System.Security.Cryptography;
 using DentalConfig.TypeExtensions;
 

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.Limits.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.Limits.
 namespace DentalConfig.GenericLibrary;
 
 // Tolerances used by the library checks and detections.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.LoadableLibraryWithID.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.LoadableLibraryWithID.
 namespace DentalConfig.GenericLibrary;
 
 // A library that is loaded from one file and identified by an ID.

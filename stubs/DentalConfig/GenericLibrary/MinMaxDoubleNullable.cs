@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.MinMaxDoubleNullable.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.MinMaxDoubleNullable.
 namespace DentalConfig.GenericLibrary;
 
 // A range whose ends may be open (null).

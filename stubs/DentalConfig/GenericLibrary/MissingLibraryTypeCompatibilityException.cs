@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.MissingLibraryTypeCompatibilityException.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.MissingLibraryTypeCompatibilityException.
 namespace DentalConfig.GenericLibrary;
 
 // Thrown when a library entry needs compatible entries of library types that are not installed.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.NotEncryptedByDefaultAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.NotEncryptedByDefaultAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // The file named by the member does not have to be encrypted.

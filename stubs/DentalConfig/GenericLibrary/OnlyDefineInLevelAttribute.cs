@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.OnlyDefineInLevelAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.OnlyDefineInLevelAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // The member may only be given in the listed levels of a generic library file (0 = the top level).

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.RequirementsAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.RequirementsAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // Validation requirements of a library member, read by the library validators through reflection.

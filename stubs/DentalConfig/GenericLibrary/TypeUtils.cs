@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.TypeUtils.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.TypeUtils.
 using System.Linq.Expressions;
 
 namespace DentalConfig.GenericLibrary;

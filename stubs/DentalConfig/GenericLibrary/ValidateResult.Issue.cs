@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ValidateResult+Issue.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ValidateResult+Issue.
 namespace DentalConfig.GenericLibrary;
 
 public partial class ValidateResult

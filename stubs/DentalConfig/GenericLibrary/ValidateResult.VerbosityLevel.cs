@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ValidateResult+VerbosityLevel.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ValidateResult+VerbosityLevel.
 namespace DentalConfig.GenericLibrary;
 
 public partial class ValidateResult

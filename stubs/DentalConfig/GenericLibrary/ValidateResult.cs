@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ValidateResult.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ValidateResult.
 namespace DentalConfig.GenericLibrary;
 
 // Collects the issues that library validators find. Valid while no issue has severity Error.

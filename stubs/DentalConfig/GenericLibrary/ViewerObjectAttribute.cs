@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ViewerObjectAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ViewerObjectAttribute.
 using System.Collections;
 using System.Reflection;
 using DentalConfig.Utils;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ViewerObjectRequirementsAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.ViewerObjectRequirementsAttribute.
 namespace DentalConfig.GenericLibrary;
 
 // Requirements of a member that names a mesh which is loaded as a viewer object for validation.

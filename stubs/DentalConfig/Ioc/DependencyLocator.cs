@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.DependencyLocator: resolves from the IServiceProvider the start builds (static, settable).
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.DependencyLocator: resolves from the IServiceProvider the start builds (static, settable).
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalConfig.Ioc;

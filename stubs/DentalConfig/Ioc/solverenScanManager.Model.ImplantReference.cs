@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager+Model+ImplantReference.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager+Model+ImplantReference.
 namespace DentalConfig.Ioc;
 
 public partial class solverenScanManager

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager+Model.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager+Model.
 namespace DentalConfig.Ioc;
 
 public partial class solverenScanManager

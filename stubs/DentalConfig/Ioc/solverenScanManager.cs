@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Ioc.solverenScanManager.
 namespace DentalConfig.Ioc;
 
 public partial class solverenScanManager

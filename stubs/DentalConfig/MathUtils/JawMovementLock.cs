@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.JawMovementLock: a counted lock that freezes jaw movement while held
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.JawMovementLock: a counted lock that freezes jaw movement while held
 // (using (new JawMovementLock()) { ... }).
 namespace DentalConfig.MathUtils;
 

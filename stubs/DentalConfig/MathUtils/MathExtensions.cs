@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.MathExtensions: numeric helpers and extension methods.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.MathExtensions: numeric helpers and extension methods.
 namespace DentalConfig.MathUtils;
 
 public static partial class MathExtensions

@@ -1,4 +1,4 @@
-// Part A. Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.NaturalStringComparer: compares strings with embedded numbers by value ("a2" < "a10").
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.MathUtils.NaturalStringComparer: compares strings with embedded numbers by value ("a2" < "a10").
 namespace DentalConfig.MathUtils;
 
 public partial class NaturalStringComparer : IComparer<string>

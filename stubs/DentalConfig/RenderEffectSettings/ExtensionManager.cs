@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.RenderEffectSettings.ExtensionManager: the file extensions of mesh files.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.RenderEffectSettings.ExtensionManager: the file extensions of mesh files.
 namespace DentalConfig.RenderEffectSettings;
 
 public partial class ExtensionManager

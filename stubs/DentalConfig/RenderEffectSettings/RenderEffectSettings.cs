@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.RenderEffectSettings.RenderEffectSettings: a render effect file (.renderEffect, XML)
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.RenderEffectSettings.RenderEffectSettings: a render effect file (.renderEffect, XML)
 // with named colour parameters. The shading itself belongs to the renderer, which is a stand-in.
 using System.Drawing;
 using System.Xml.Serialization;

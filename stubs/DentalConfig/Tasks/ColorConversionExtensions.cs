@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.Tasks for colours.
+// Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.Tasks for colours.
 namespace DentalConfig.Tasks;
 
 public static partial class ColorConversionExtensions

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly: deep copy by reflection (extension methods of DentalConfig.TypeExtensions).
+// Stand-in for the maker's DentalConfig assembly: deep copy by reflection (extension methods of DentalConfig.TypeExtensions).
 using System.Collections;
 using System.Reflection;
 

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.GenericInfoSignatureBase`1.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.GenericInfoSignatureBase`1.
 // Callers that import DentalConfig.TypeExtensions without DentalConfig.Crypto reach the generic signature versions here; the work is done by DentalConfig.Crypto.GenericInfoSignatureBase<T>.
 namespace DentalConfig.TypeExtensions;
 

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.ICloneableDeep.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.ICloneableDeep.
 namespace DentalConfig.TypeExtensions;
 
 // An object that copies itself with all objects it owns.

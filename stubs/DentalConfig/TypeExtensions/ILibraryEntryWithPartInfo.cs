@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.ILibraryEntryWithPartInfo.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.ILibraryEntryWithPartInfo.
 using DentalConfig.GenericLibrary;
 
 namespace DentalConfig.TypeExtensions;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.NotEncryptedIfDummyAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.NotEncryptedIfDummyAttribute.
 namespace DentalConfig.TypeExtensions;
 
 // The file named by the member is a generated dummy, which stays unencrypted, when its name contains the given part.

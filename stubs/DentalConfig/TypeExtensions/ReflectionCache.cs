@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.ReflectionCache.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.ReflectionCache.
 using System.Collections.Concurrent;
 using System.Reflection;
 

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.RequirementsWitExtraValidationAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.TypeExtensions.RequirementsWitExtraValidationAttribute.
 using System.Reflection;
 using DentalConfig.GenericLibrary;
 

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.TypeExtensions.
+// Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.TypeExtensions.
 using System.Globalization;
 using System.Reflection;
 

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.CloseHoleType.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.CloseHoleType.
 namespace DentalConfig.Utils;
 
 // Which holes of a mesh a close-holes operation fills, and how.

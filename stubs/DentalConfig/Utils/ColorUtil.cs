@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ColorUtil.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ColorUtil.
 using System.Drawing;
 
 namespace DentalConfig.Utils;

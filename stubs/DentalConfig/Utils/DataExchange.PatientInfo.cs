@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.DataExchange+PatientInfo.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.DataExchange+PatientInfo.
 namespace DentalConfig.Utils;
 
 public static partial class DataExchange

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.DentalScannerHelper.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.DentalScannerHelper.
 namespace DentalConfig.Utils;
 
 public static partial class DentalScannerHelper

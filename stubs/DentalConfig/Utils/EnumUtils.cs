@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.EnumUtils.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.EnumUtils.
 namespace DentalConfig.Utils;
 
 public static partial class EnumUtils

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.Utils for exceptions.
+// Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.Utils for exceptions.
 namespace DentalConfig.Utils;
 
 public static partial class ExceptionExtensions

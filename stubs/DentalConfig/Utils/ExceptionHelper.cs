@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ExceptionHelper.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ExceptionHelper.
 namespace DentalConfig.Utils;
 
 public static partial class ExceptionHelper

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ExtensionManager: file extensions of meshes and pictures.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ExtensionManager: file extensions of meshes and pictures.
 namespace DentalConfig.Utils;
 
 public static partial class ExtensionManager

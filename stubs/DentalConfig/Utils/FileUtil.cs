@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtil.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtil.
 using System.Diagnostics;
 using System.Security.Cryptography;
 

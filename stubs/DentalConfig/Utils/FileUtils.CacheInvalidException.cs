@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtils+CacheInvalidException.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtils+CacheInvalidException.
 namespace DentalConfig.Utils;
 
 public static partial class FileUtils

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtils+FileContentInSubdirectoriesCache: reads the files of a folder tree whose names end in one of the given
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtils+FileContentInSubdirectoriesCache: reads the files of a folder tree whose names end in one of the given
 // endings (e.g. "\config.xml", ".partinfo") into memory and keeps them in a cache file, so the next start reads the one cache file instead of the tree.
 using System.Security.Cryptography;
 using System.Text;

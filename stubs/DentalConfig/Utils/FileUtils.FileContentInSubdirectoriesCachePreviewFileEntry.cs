@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtils+FileContentInSubdirectoriesCachePreviewFileEntry.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FileUtils+FileContentInSubdirectoriesCachePreviewFileEntry.
 using System.Windows.Media.Imaging;
 
 namespace DentalConfig.Utils;

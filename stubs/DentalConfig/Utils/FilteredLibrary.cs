@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FilteredLibrary`1.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.FilteredLibrary`1.
 using DentalConfig.GenericLibrary;
 
 namespace DentalConfig.Utils;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.IXmlConvertible.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.IXmlConvertible.
 namespace DentalConfig.Utils;
 
 // A setting value that writes itself as XML.

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.Utils for processes.
+// Stand-in for the maker's DentalConfig assembly: extension methods of DentalConfig.Utils for processes.
 using System.Diagnostics;
 
 namespace DentalConfig.Utils;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ReflectionHelper.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.ReflectionHelper.
 using System.Collections.Concurrent;
 using System.Reflection;
 

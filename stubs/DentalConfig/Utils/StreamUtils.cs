@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.StreamUtils.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.StreamUtils.
 namespace DentalConfig.Utils;
 
 public static partial class StreamUtils

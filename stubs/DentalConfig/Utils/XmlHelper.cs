@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.XmlHelper.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.XmlHelper.
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Xml;

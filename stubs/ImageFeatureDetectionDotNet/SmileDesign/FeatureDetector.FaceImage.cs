@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+FaceImage: a photo prepared for detection (keeps its own copy of the bitmap).
+// Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+FaceImage: a photo prepared for detection (keeps its own copy of the bitmap).
 using System.Drawing;
 
 namespace ImageFeatureDetectionDotNet.SmileDesign;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+Point: a pixel position in a face image.
+// Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector+Point: a pixel position in a face image.
 namespace ImageFeatureDetectionDotNet.SmileDesign;
 
 public partial class FeatureDetector

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector: the face-landmark detector is a native library that is not rebuilt;
+// Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.FeatureDetector: the face-landmark detector is a native library that is not rebuilt;
 // every detection throws ImageFeatureException ("no detector available"), which the callers already handle as "nothing found".
 using System.Drawing;
 

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.ImageFeatureException: a face feature could not be detected.
+// Stand-in for the maker's ImageFeatureDetectionDotNet assembly, type ImageFeatureDetectionDotNet.SmileDesign.ImageFeatureException: a face feature could not be detected.
 namespace ImageFeatureDetectionDotNet.SmileDesign;
 
 public partial class ImageFeatureException : Exception

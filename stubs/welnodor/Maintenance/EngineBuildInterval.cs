@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's welnodor assembly, type welnodor.Maintenance.EngineBuildInterval: the engine builds a library entry accepts
+// Stand-in for the maker's welnodor assembly, type welnodor.Maintenance.EngineBuildInterval: the engine builds a library entry accepts
 // (XML: MinEngineBuild/MaxEngineBuild, each optional).
 using System.Xml.Serialization;
 

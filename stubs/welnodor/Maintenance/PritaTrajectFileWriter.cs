@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's welnodor assembly, type welnodor.Maintenance.PritaTrajectFileWriter: content hashing used when writing output files.
+// Stand-in for the maker's welnodor assembly, type welnodor.Maintenance.PritaTrajectFileWriter: content hashing used when writing output files.
 using System.Security.Cryptography;
 
 namespace welnodor.Maintenance;

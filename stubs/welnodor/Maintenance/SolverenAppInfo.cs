@@ -1,4 +1,4 @@
-// Part H. Stand-in for the maker's welnodor assembly, type welnodor.Maintenance.SolverenAppInfo: local usage statistics of program features
+// Stand-in for the maker's welnodor assembly, type welnodor.Maintenance.SolverenAppInfo: local usage statistics of program features
 // (a counter and the last use per key, kept in the current user's registry; nothing is sent anywhere).
 namespace welnodor.Maintenance;
 

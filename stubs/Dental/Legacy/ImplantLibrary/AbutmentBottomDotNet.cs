@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's Dental assembly, type Dental.Legacy.ImplantLibrary.AbutmentBottomDotNet: the screw-channel cut and the minimum-thickness mesh are
+// Stand-in for the maker's Dental assembly, type Dental.Legacy.ImplantLibrary.AbutmentBottomDotNet: the screw-channel cut and the minimum-thickness mesh are
 // operations of the native geometry kernel, which is not rebuilt. Both report RetVal.NotPerformed (callers turn that into RetValDotNetException) and leave the mesh unchanged.
 using DentalBaseDotNet;
 

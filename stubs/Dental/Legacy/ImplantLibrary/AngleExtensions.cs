@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's Dental.Legacy assembly: extension methods of Dental.Legacy.ImplantLibrary for angles.
+// Stand-in for the maker's Dental.Legacy assembly: extension methods of Dental.Legacy.ImplantLibrary for angles.
 namespace Dental.Legacy.ImplantLibrary;
 
 public static partial class AngleExtensions

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.Validation.CollectionMinCountAttribute.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.GenericLibrary.Validation.CollectionMinCountAttribute.
 namespace DentalConfig.GenericLibrary.Validation;
 
 // The collection held by the member must have at least MinCount items.

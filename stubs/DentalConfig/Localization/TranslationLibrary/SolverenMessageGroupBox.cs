@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Localization.TranslationLibrary.SolverenMessageGroupBox: a message with a group heading,
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Localization.TranslationLibrary.SolverenMessageGroupBox: a message with a group heading,
 // shown through SolverenMessageBox (and its preset answer when no one is there).
 using System.Windows;
 using DentalConfig.Services.UI;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly: the IFileSystemService on the local file system.
+// Stand-in for the maker's DentalConfig assembly: the IFileSystemService on the local file system.
 using DentalBaseDotNet;
 
 namespace DentalConfig.Services.FileSystem;

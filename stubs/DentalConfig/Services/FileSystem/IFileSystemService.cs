@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.FileSystem.IFileSystemService.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.FileSystem.IFileSystemService.
 using DentalBaseDotNet;
 
 namespace DentalConfig.Services.FileSystem;

@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly: an IIconProvider reading "<key>.png" (or .ico/.bmp/.jpg) from a folder, cached; null where no file is.
+// Stand-in for the maker's DentalConfig assembly: an IIconProvider reading "<key>.png" (or .ico/.bmp/.jpg) from a folder, cached; null where no file is.
 using System.Collections.Concurrent;
 using System.Windows.Media.Imaging;
 

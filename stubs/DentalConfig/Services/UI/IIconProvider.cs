@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.UI.IIconProvider.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.UI.IIconProvider.
 using System.Windows.Media.Imaging;
 
 namespace DentalConfig.Services.UI;

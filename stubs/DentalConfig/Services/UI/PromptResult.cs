@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly: the answer to a prompt of IUIMessagingService (kept free of WPF types).
+// Stand-in for the maker's DentalConfig assembly: the answer to a prompt of IUIMessagingService (kept free of WPF types).
 namespace DentalConfig.Services.UI;
 
 public enum PromptResult

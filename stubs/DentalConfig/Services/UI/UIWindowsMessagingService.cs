@@ -1,4 +1,4 @@
-// Part E. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.UI.UIWindowsMessagingService: message boxes through SolverenMessageBox / MultiMessageBox
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Services.UI.UIWindowsMessagingService: message boxes through SolverenMessageBox / MultiMessageBox
 // (which take a preset answer when no one is there); notifications are traced and shown as a small non-modal window only when the application has an open form.
 using System.Diagnostics;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Part G. Where the scanner camera stood for one image (pose and calibration) and how well that position is known.
+// Where the scanner camera stood for one image (pose and calibration) and how well that position is known.
 using DentalBaseDotNet;
 using EvreNor.Scanning.Metadata._2D.Common;
 

@@ -1,4 +1,4 @@
-// Part G. Reads a briviNor scan image archive (.niri or .zip: a metadata JSON plus the images) and the transform between the
+// Reads a briviNor scan image archive (.niri or .zip: a metadata JSON plus the images) and the transform between the
 // JSON and mesh coordinates, and hands the metadata to the loader of its scanner type and file version.
 using System.IO.Compression;
 using System.Xml;

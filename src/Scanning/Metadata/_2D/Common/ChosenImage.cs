@@ -1,4 +1,4 @@
-// Part G. One chosen scanner image and how it is currently placed in the 3D scene.
+// One chosen scanner image and how it is currently placed in the 3D scene.
 using System.Windows.Media;
 using DentalBaseDotNet;
 

@@ -1,4 +1,4 @@
-// Part G. The images chosen together for one spot (e.g. the colour and the near-infrared image of one scanner position).
+// The images chosen together for one spot (e.g. the colour and the near-infrared image of one scanner position).
 namespace EvreNor.Scanning.Metadata._2D.Common;
 
 public partial class ChosenImageGroup

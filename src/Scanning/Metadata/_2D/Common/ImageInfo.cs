@@ -1,4 +1,4 @@
-// Part G. One scanner camera image: where it is read from, its kind, and the image itself (loaded on first use when lazy).
+// One scanner camera image: where it is read from, its kind, and the image itself (loaded on first use when lazy).
 using System.Drawing;
 using System.Windows.Media.Imaging;
 

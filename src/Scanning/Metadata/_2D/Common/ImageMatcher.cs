@@ -1,4 +1,4 @@
-// Part G. Base of the matchers that find the scanner images belonging to a jaw and to points on it.
+// Base of the matchers that find the scanner images belonging to a jaw and to points on it.
 using DentalBaseDotNet;
 
 namespace EvreNor.Scanning.Metadata._2D.Common;

@@ -1,4 +1,4 @@
-// Part F. Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.Threading.Tasks.Debouncer.
+// Stand-in for the maker's DentalConfig assembly, type DentalConfig.Utils.Threading.Tasks.Debouncer.
 namespace DentalConfig.Utils.Threading.Tasks;
 
 // Runs the action once the delay has passed after the last Fire; Flush runs a pending action at once on the calling thread.

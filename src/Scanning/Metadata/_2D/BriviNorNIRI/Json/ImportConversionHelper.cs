@@ -1,4 +1,4 @@
-// Part G. Parses the number lists and flattened matrices of briviNor scan metadata JSON into doubles and Matrix4.
+// Parses the number lists and flattened matrices of briviNor scan metadata JSON into doubles and Matrix4.
 using System.Globalization;
 using DentalBaseDotNet;
 
