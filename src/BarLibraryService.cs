@@ -1,9 +1,11 @@
 // Finds the attachment library entry (AttachmentLibrary XML beside the attachment file) that describes an attachment file.
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Security.Cryptography;
 using System.Xml;
 using System.Xml.Serialization;
 using BarProfileFileXML;
+using DentalConfig.Crypto;
 
 namespace EvreNor;
 
@@ -53,6 +55,7 @@ public class BarLibraryService : IBarLibraryService
                 foreach (var entry in library.Entries.Where(e => e != null && !string.IsNullOrWhiteSpace(e.Filename)))
                 {
                     entry.AttachmentLibrary = library;
+                    entry._SignatureValidationResult = VerifySignature(entry, Path.Combine(directory, entry.Filename));
                     library.EntriesDictionary[Path.GetFileName(entry.Filename)] = entry;
                 }
                 return library;
@@ -63,5 +66,22 @@ public class BarLibraryService : IBarLibraryService
             }
         }
         return null;
+    }
+
+    // The entry's signature must not be recalled and must verify over the attachment file (RSA, SHA-256, PKCS#1) with the maker's
+    // public key, looked up as the generic library signatures look up theirs; without that key no attachment counts as signed.
+    private static bool VerifySignature(AttachmentLibraryEntry entry, string attachmentFile)
+    {
+        if (string.IsNullOrEmpty(entry.Signature) || RecalledLibrarySignatureManager.IsRecalledLibrarySignature(entry.Signature, LibrarySignatureType.Attachment))
+            return false;
+        using var key = new GenericInfoSignatureV1<AttachmentLibraryEntry>(null, null).PublicKey;
+        try
+        {
+            return key != null && key.VerifyData(File.ReadAllBytes(attachmentFile), Convert.FromBase64String(entry.Signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        }
+        catch (Exception e) when (e is FormatException || e is CryptographicException || e is IOException || e is UnauthorizedAccessException)
+        {
+            return false;
+        }
     }
 }

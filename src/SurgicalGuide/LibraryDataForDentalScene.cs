@@ -805,9 +805,9 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
             throw new ArgumentNullException(nameof(t));
         if (Config.ApplicationSettings.AlwaysMarkImplantLibraryAsUseAnyWay)
             MarkAsUseAnyWay();
-        // An unsigned library the user did not accept is not loaded.
+        // An unsigned library the user did not accept is refused as a recalled one is.
         if (!SignatureCheck() && !UseAnyWay)
-            return null;
+            throw new BlacklistedLibraryException(this, "The unsigned library " + LibraryDisplayInformation + " was not accepted.");
 
         LibraryDataForDentalScene<T> source = this;
         if (!CheckCacheIsValid(out var reloaded) && reloaded is LibraryDataForDentalScene<T> reloadedEntry)

@@ -368,7 +368,7 @@ public class LibraryTests
     }
 
     [Fact]
-    public void UploadRequestIsWrittenToTheFolderTheSettingNames()
+    public void UploadRequestIsWrittenToTheFolderTheSettingNamesOnlyWhenSwitchedOn()
     {
         var settings = Config.ApplicationSettings;
         var (enabled, scanImport, path) = (settings.CloudStorageFeatureEnabled, settings.ScanImport01CloudStorageFeatureEnabled, settings.ScanImport01CloudStorageUploadRequestsPathRooted);
@@ -393,35 +393,19 @@ public class LibraryTests
             var written = Assert.Single(Directory.GetFiles(folder));
             Assert.StartsWith(request.RequestUuid.ToString("D"), Path.GetFileName(written));
             Assert.Contains("Case 4711", File.ReadAllText(written));
+
+            // Switched off as a whole or for the scan import, there is no upload service.
+            foreach (var (all, forScanImport) in new[] { (false, true), (true, false) })
+            {
+                (settings.CloudStorageFeatureEnabled, settings.ScanImport01CloudStorageFeatureEnabled) = (all, forScanImport);
+                manager = (EvreNor.Services.CloudStorageManager)Services().GetRequiredService<ICloudStorageManager>();
+                manager.Initialize();
+                Assert.Null(manager.ChooseTransferService("ScanImport01@4711"));
+            }
         }
         finally
         {
             (settings.CloudStorageFeatureEnabled, settings.ScanImport01CloudStorageFeatureEnabled, settings.ScanImport01CloudStorageUploadRequestsPathRooted) = (enabled, scanImport, path);
-        }
-    }
-
-    [Fact]
-    public void NoUploadServiceWhenCloudStorageIsSwitchedOff()
-    {
-        var settings = Config.ApplicationSettings;
-        var (enabled, scanImport) = (settings.CloudStorageFeatureEnabled, settings.ScanImport01CloudStorageFeatureEnabled);
-        try
-        {
-            settings.CloudStorageFeatureEnabled = false;
-            settings.ScanImport01CloudStorageFeatureEnabled = true;
-            var manager = (EvreNor.Services.CloudStorageManager)Services().GetRequiredService<ICloudStorageManager>();
-            manager.Initialize();
-            Assert.Null(manager.ChooseTransferService("ScanImport01@4711"));
-
-            settings.CloudStorageFeatureEnabled = true;
-            settings.ScanImport01CloudStorageFeatureEnabled = false;
-            manager = (EvreNor.Services.CloudStorageManager)Services().GetRequiredService<ICloudStorageManager>();
-            manager.Initialize();
-            Assert.Null(manager.ChooseTransferService("ScanImport01@4711"));
-        }
-        finally
-        {
-            (settings.CloudStorageFeatureEnabled, settings.ScanImport01CloudStorageFeatureEnabled) = (enabled, scanImport);
         }
     }
 }
