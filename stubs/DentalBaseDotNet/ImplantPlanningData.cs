@@ -1,7 +1,5 @@
 // Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ImplantPlanningData: implant planning state of a jaw.
 // The jaw, DICOM scan, prosthesis info and curve objects are types of the calling assembly and are kept as object/dynamic here.
-using System.Runtime.CompilerServices;
-
 namespace DentalBaseDotNet;
 
 [Serializable]
@@ -31,10 +29,17 @@ public partial class ImplantPlanningData
     public List<object> GeneralReferencePlaneObjects { get; } = new List<object>();
     public List<object> ReferenceDirectionObjects { get; } = new List<object>();
 
-    // Extracted gingiva surfaces registered per base part.
-    [NonSerialized] private ConditionalWeakTable<object, object> _extractedGingiva = new ConditionalWeakTable<object, object>();
+    // The gingiva surface of a base part: a live gingiva (or extracted prosthesis bottom) part of the jaw that shares a tooth with it; null when there is none.
     public dynamic GetExtractedGingivaSurfaceFromBasePartIfExisting(object basePart)
-        => basePart != null && _extractedGingiva != null && _extractedGingiva.TryGetValue(basePart, out var s) ? s : null;
+    {
+        if (basePart == null || Jaw == null) return null;
+        foreach (dynamic part in ((dynamic)Jaw).AllParts)
+        {
+            string type = part.PartType.ToString();
+            if ((type == "Gingiva" || type == "DualScanExtractedProsthesisBottom") && !ReferenceEquals(part, basePart) && !part.IsDisposedViewerObject && part.ToothSharedWith((dynamic)basePart) != null) return part;
+        }
+        return null;
+    }
 
     // Re-evaluates whether the jaw ridge curve can be used (it exists and has at least two control points).
     public void UpdateJawRidgeSplineCurveState()

@@ -1,5 +1,6 @@
 // Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.SplineCurveDrawingInterface: an editable curve through control points
-// (Catmull-Rom for degree >= 2, a polyline for degree 1), sampled into render points and optionally snapped onto a target object's surface.
+// (Catmull-Rom for degree >= 2, a polyline for degree 1), sampled into render points and optionally snapped onto a target object's surface
+// (nearest point, or along a direction). Its Location is the centre of the render points.
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -162,7 +163,7 @@ public partial class SplineCurveDrawingInterface : ViewerObject
         RecomputeRenderPoints();
     }
 
-    // Render points are snapped onto target; the direction is kept for the snapping of new points.
+    // Render points are cast onto target along the direction (see RecomputeRenderPoints).
     public void SetDirectionalProjectionToMeshSplineEvaluator(ViewerObject target, Vec3 direction)
     {
         CurrentClickTargetObjectSingle = target;
@@ -203,8 +204,20 @@ public partial class SplineCurveDrawingInterface : ViewerObject
                 if (hit != null && !hit.LocationGlobal.isNaN_Or_Infinity) pts[i] = hit.LocationGlobal;
             }
         }
+        else if (target != null && !_projectionDirection.isNaN_Or_Infinity)
+        {
+            // Directional projection: each render point goes to the nearest hit on the line through it along the direction.
+            for (int i = 0; i < pts.Count; i++)
+            {
+                ObjectPartInfo a = target.findRayIntersection(new Ray(pts[i], _projectionDirection)), b = target.findRayIntersection(new Ray(pts[i], -_projectionDirection));
+                var hit = b == null || a != null && a.DistanceToRayOriginIfApplicable <= b.DistanceToRayOriginIfApplicable ? a : b;
+                if (hit != null) pts[i] = hit.LocationGlobal;
+            }
+        }
         _renderPoints = pts;
         _renderPointSegment = seg;
+        // The curve's location is the centre of its render points.
+        if (pts.Count > 0) Location = RenderPointCenter;
     }
 
     // Centripetal Catmull-Rom between p1 and p2.

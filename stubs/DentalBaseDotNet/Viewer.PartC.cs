@@ -1095,8 +1095,6 @@ public partial class Viewer
         else LogPrintf((ErrorIndicator != 0 ? "[error " + ErrorIndicator + "] " : "") + msg);
     }
 
-    protected void RaiseOnAnimationPlayerFrame(int frameIndex) => OnAnimationPlayerFrame?.Invoke(this, frameIndex);
-
     public void SetFocusAnimation(Vec3 location, double radius, Color color, int duration) =>
         SphereAnimation(location, color, 0, duration, radius, 0.1);
 
@@ -1730,6 +1728,7 @@ public partial class Viewer
 
     public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
     {
+        SerializeViewState(info);
         info.AddValue("Viewer.MouseViewMove", (int)MouseViewMove);
         info.AddValue("Viewer.MouseViewRotate", (int)MouseViewRotate);
         info.AddValue("Viewer.MouseWheelZoom", MouseWheelZoom);

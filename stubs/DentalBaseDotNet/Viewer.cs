@@ -12,7 +12,8 @@ using DentalConfig.Config.Sydavia.XmlSetting;
 
 namespace DentalBaseDotNet;
 
-public partial class Viewer : UserControl
+[Serializable]
+public partial class Viewer : UserControl, ISerializable
 {
     public const int ViewAxisRotationArea_Never = 0;
 
@@ -131,18 +132,6 @@ public partial class Viewer : UserControl
         if (ClientSize.Width <= 0 || ClientSize.Height <= 0) return false;
         height = _cam.Fov > 0 ? 2 * distance * Math.Tan(_cam.Fov * Math.PI / 360) : _cam.H;
         width = height * Aspect;
-        return true;
-    }
-
-    // Ray through a pixel (x right, y down, pixel centres at +0.5): origin on the eye plane, unit direction.
-    internal bool ScreenPointToRay(PointF pixel, out Vec3 origin, out Vec3 direction)
-    {
-        var c = _cam;
-        double wpp = c.H / PixelHeight;
-        var onCenterPlane = c.C + c.R * ((pixel.X - PixelWidth / 2.0) * wpp) - c.U * ((pixel.Y - PixelHeight / 2.0) * wpp);
-        var eye = EyeOf(c);
-        if (c.Fov > 0) { origin = eye; direction = (onCenterPlane - eye).GetNormalized(); }
-        else { origin = onCenterPlane - c.D * EyeDistanceOf(c); direction = c.D; }
         return true;
     }
 
@@ -1127,7 +1116,7 @@ public partial class Viewer : UserControl
         RequestRedraw();
     }
 
-    // Writes the view (camera) into info; ViewerDeserializeCreateAndSetDataNow reads it back.
+    // Writes the view (camera) into info; ViewerDeserializeCreateAndSetDataNow reads it back with the input settings of GetObjectData.
     protected void SerializeViewState(SerializationInfo info)
     {
         _isSerializingRightNow = true;
@@ -1135,6 +1124,8 @@ public partial class Viewer : UserControl
         {
             info.AddValue("Viewer.ViewMatrix", ViewMatrix);
             info.AddValue("Viewer.ViewHeight", _cam.H);
+            info.AddValue("Viewer.EyeDistance", _cam.Dist);
+            info.AddValue("Viewer.ViewDepth", _cam.Depth);
             info.AddValue("Viewer.PerspectiveViewFOV", _cam.Fov);
             info.AddValue("Viewer.BackColor", BackColor.ToArgb());
         }
@@ -1151,7 +1142,19 @@ public partial class Viewer : UserControl
             {
                 case "Viewer.ViewHeight" when e.Value is double h && h > 0: c.H = h; break;
                 case "Viewer.PerspectiveViewFOV" when e.Value is double f: c.Fov = f; break;
+                case "Viewer.EyeDistance" when e.Value is double d && d > 0: c.Dist = d; break;
+                case "Viewer.ViewDepth" when e.Value is double d && d > 0: c.Depth = d; break;
                 case "Viewer.BackColor" when e.Value is int argb: BackColor = Color.FromArgb(argb); break;
+                case "Viewer.MouseViewMove" when e.Value is int b: MouseViewMove = (ViewerMouseButtons)b; break;
+                case "Viewer.MouseViewRotate" when e.Value is int b: MouseViewRotate = (ViewerMouseButtons)b; break;
+                case "Viewer.MouseWheelZoom" when e.Value is int z: MouseWheelZoom = z; break;
+                case "Viewer.MouseViewZoom" when e.Value is int z: MouseViewZoom = z; break;
+                case "Viewer.KeyboardViewMove" when e.Value is int k: KeyboardViewMove = k; break;
+                case "Viewer.KeyboardViewMoveSpeedFactor" when e.Value is float f: KeyboardViewMoveSpeedFactor = f; break;
+                case "Viewer.KeyboardViewRotateSpeedFactor" when e.Value is float f: KeyboardViewRotateSpeedFactor = f; break;
+                case "Viewer.FreeformButtons" when e.Value is int b: FreeformButtons = (ViewerMouseButtons)b; break;
+                case "Viewer.IlluminatePickableState" when e.Value is bool b: IlluminatePickableState = b; break;
+                case "Viewer.VisualizeSelectedDisabled" when e.Value is bool b: VisualizeSelectedDisabled = b; break;
             }
         }
         foreach (SerializationEntry e in info)
