@@ -1,5 +1,5 @@
 // Mesh file reading and writing for MeshFactoryDotNet (stand-in for the native importers/exporters):
-// STL binary and ASCII, OFF (also for EOFF, with vertex colours), PLY ASCII and binary little endian, OBJ.
+// STL binary and ASCII, OFF (also for EOFF, with vertex colours), PLY ASCII and binary little endian, OBJ; photos as textured quads.
 // The encrypted formats (PROTECTED_GEOM3, Iligquarry) are not available: reading/writing them is refused.
 using System.Globalization;
 using System.Text;
@@ -24,6 +24,22 @@ public partial class MeshFactoryDotNet
                 case ".obj": return MeshFileFormat.OBJ;
                 default: isKnownExtension = false; return MeshFileFormat.Undefined;
             }
+        }
+
+        // Photos (.jpg, .jpeg, .png, .bmp) load as a textured quad (ViewerObject.LoadFromTexture) of the image's size in pixels.
+        public static bool IsImage(string fileName) => new[] { ".jpg", ".jpeg", ".png", ".bmp" }.Contains((Path.GetExtension(fileName ?? "") ?? "").ToLowerInvariant());
+        public static RetVal LoadImage(ViewerObject vo, string fileName)
+        {
+            try
+            {
+                using var bitmap = new System.Drawing.Bitmap(fileName);
+                var texture = ITexture.CreateFromBitmap(vo.Viewer, bitmap, System.Drawing.Image.IsAlphaPixelFormat(bitmap.PixelFormat));
+                if (texture == null) return RetVal.COULDNT_LOAD_FILE;
+                texture.Name = Path.GetFileName(fileName);
+                vo.LoadFromTexture(texture, fileName, false);
+                return RetVal.OK;
+            }
+            catch (ArgumentException) { return RetVal.COULDNT_LOAD_FILE; }
         }
 
         public static RetVal Load(string fileName, out Mesh mesh, MeshFileFormat format = MeshFileFormat.Auto_Detect_By_Extension)

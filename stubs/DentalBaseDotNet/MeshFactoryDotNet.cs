@@ -369,7 +369,7 @@ public partial class MeshFactoryDotNet
         var a = new Matrix4(s1, su, sv, 0, su, suu, suv, 0, sv, suv, svv, 0, 0, 0, 0, 1).Inverse();
         if (a.isNaN_Or_Infinity) return OBox3.EmptyBox;
         Vec3 O = sp * a._00 + spu * a._01 + spv * a._02, R = sp * a._10 + spu * a._11 + spv * a._12, D = sp * a._20 + spu * a._21 + spv * a._22;
-        return new OBox3(O + (R + D) * 0.5, Vec3.Zero, D * 0.5, R * 0.5);
+        return new OBox3(O + (R + D) * 0.5, R * 0.5, D * 0.5, Vec3.Zero);
     }
 
     // ---------------- distances ----------------

@@ -70,13 +70,14 @@ public partial struct OBox3
             var r = new List<Vec3>(8);
             if (IsEmpty) return r;
             for (int i = 0; i < 8; i++)
-                r.Add(Center + ((i & 1) == 0 ? -Axis0 : Axis0) + ((i & 2) == 0 ? -Axis1 : Axis1) + ((i & 4) == 0 ? -Axis2 : Axis2));
+                r.Add(GetCorner(i));
             return r;
         }
     }
 
-    // Corner i: Center -/+ Axis0 (bit 0), -/+ Axis1 (bit 1), -/+ Axis2 (bit 2); same order as Corners.
-    public Vec3 GetCorner(int i) => Center + ((i & 1) == 0 ? -Axis0 : Axis0) + ((i & 2) == 0 ? -Axis1 : Axis1) + ((i & 4) == 0 ? -Axis2 : Axis2);
+    // Corner i: Center -/+ Axis0 (bit 2), -/+ Axis1 (bit 1), -/+ Axis2 (bit 0); same order as Corners. Corners 2k and 2k+1 differ along Axis2
+    // only (the view direction of GetBoundingBoxO_XY): 0, 2, 4, 6 are an image's top left, lower left, top right and lower right.
+    public Vec3 GetCorner(int i) => Center + ((i & 4) == 0 ? -Axis0 : Axis0) + ((i & 2) == 0 ? -Axis1 : Axis1) + ((i & 1) == 0 ? -Axis2 : Axis2);
 
     // Supporting plane of the box on the side 'direction' points to; its normal is 'direction'.
     public CPlane GetPlane(Vec3 direction)

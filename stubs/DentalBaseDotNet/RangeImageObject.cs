@@ -40,7 +40,7 @@ public partial class RangeImageObject : ViewerObject
 
     public override RetVal SaveToFileByUser(MeshFileFormat fmt, string fileName)
     {
-        bool cancel = false; var m = MatrixToWorld;
+        bool cancel = false; var m = Matrix4.Identity;
         OnSaveToFileByUserQueryMatrix?.Invoke(this, fmt, fileName, ref cancel, ref m);
         return cancel ? RetVal.Cancelled : SaveToFile(fmt, fileName, m);
     }

@@ -574,7 +574,7 @@ public partial class ViewerObject
     {
         if (string.IsNullOrEmpty(fileName)) return RetVal.INVALID_PARAMS;
         if (!File.Exists(fileName)) return RetVal.COULDNT_LOAD_FILE;
-        var rv = MeshFactoryDotNet.LoadMeshFromFile(this, fileName, fmt);
+        var rv = MeshFactoryDotNet.MeshFiles.IsImage(fileName) ? MeshFactoryDotNet.MeshFiles.LoadImage(this, fileName) : MeshFactoryDotNet.LoadMeshFromFile(this, fileName, fmt);
         if (rv != RetVal.OK) return rv;
         FileName = fileName;
         using (var sha = System.Security.Cryptography.SHA256.Create())
@@ -584,11 +584,12 @@ public partial class ViewerObject
         return RetVal.OK;
     }
 
-    // Builds a textured rectangle (4 vertices, 2 triangles) in the XY plane.
+    // Builds a textured rectangle (4 vertices, 2 triangles) in the XY plane: vertices top left, lower left, top right, lower right, the image's
+    // x along +X, its y (downwards) along +Y, seen along +Z.
     public void LoadFromTexture(ITexture texture, string fileName, bool centralize)
     {
         double w = texture != null && texture.Width > 0 ? texture.Width : 1, h = texture != null && texture.Height > 0 ? texture.Height : 1;
-        var verts = new[] { new Vec3(0, h, 0), new Vec3(0, 0, 0), new Vec3(w, h, 0), new Vec3(w, 0, 0) };
+        var verts = new[] { new Vec3(0, 0, 0), new Vec3(0, h, 0), new Vec3(w, 0, 0), new Vec3(w, h, 0) };
         SetMesh(verts, new[] { 0, 1, 2, 2, 1, 3 });
         MeshFactoryDotNet.SetTextureCoordinates(this, new[] { new Vec3(0, 0, 0), new Vec3(0, 1, 0), new Vec3(1, 0, 0), new Vec3(1, 1, 0) });
         if (texture != null) SetTexture(0, true, texture);
@@ -1076,14 +1077,16 @@ public partial class ViewerObject
     public static string DebugFileDirectory { get; set; }
 
     // Writes the mesh in world coordinates.
-    public RetVal SaveToFile(MeshFileFormat fmt, string fileName) => SaveToFile(fmt, fileName, _matrixToWorld);
-    // Writes the local mesh multiplied by transformationMatrix. Confidential meshes need an encrypted format, which this stand-in cannot write.
+    public RetVal SaveToFile(MeshFileFormat fmt, string fileName) => SaveToFile(fmt, fileName, Matrix4.Identity);
+    // Writes the mesh in world coordinates multiplied by transformationMatrix (a matrix acting on scene coordinates). A demo build
+    // (Viewer.CustomerDisableOutputWriting) writes nothing. Confidential meshes need an encrypted format, which this stand-in cannot write.
     public virtual RetVal SaveToFile(MeshFileFormat fmt, string fileName, Matrix4 transformationMatrix)
     {
+        if (Viewer.CustomerDisableOutputWriting) return RetVal.CUSTOMER_DISABLES_SAVING;
         if (string.IsNullOrEmpty(fileName)) return RetVal.INVALID_PARAMS;
         if (IsConfidential || SaveMeshToFileAllowCryptoOnly) return RetVal.LicenseError;
         if (fmt == MeshFileFormat.Default || fmt == MeshFileFormat.Undefined) fmt = MeshFileFormat.Auto_Detect_By_Extension;
-        return MeshFactoryDotNet.SaveMeshToFile(this, fileName, fmt, transformationMatrix);
+        return MeshFactoryDotNet.SaveMeshToFile(this, fileName, fmt, _matrixToWorld * transformationMatrix);
     }
     public virtual RetVal SaveToFileByUser(MeshFileFormat fmt, string fileName) => SaveToFile(fmt, fileName);
     public void __SaveToDebugFile(string fileName)
