@@ -432,8 +432,8 @@ public partial class ApplicationSettingsProviderCAD : ApplicationSettingsProvide
     public string RE_Default { get; set; }
     public bool RecalledLibrarySignatureManagerLogOutput { get; set; }
     public bool RecalledLibrarySignatureManagerLogToErrorReporting { get; set; }
-    public List<string> RegulatoryMarketComplianceRequired { get; set; }
-    public List<string> RegulatoryMarketComplianceRequiredForAbutmentCAD { get; set; }
+    public List<string> RegulatoryMarketComplianceRequired { get; set; } = new();
+    public List<string> RegulatoryMarketComplianceRequiredForAbutmentCAD { get; set; } = new();
     public bool RotateAbutmentsApplyToSingleTeethOnImplants { get; set; }
     public bool RotateAbutmentsToImplantLibrary { get; set; }
     public double RotateAbutmentsToImplantLibraryPostRotationAngleX { get; set; }
@@ -477,7 +477,7 @@ public partial class ApplicationSettingsProviderCAD : ApplicationSettingsProvide
     public double SavePartTriangleReductionMaxTrianglesOnBaseOfFullDenture { get; set; }
     public double SavePartTriangleReductionMaxTrianglesOnMonoblock { get; set; }
     public double SavePartTriangleReductionMaxTrianglesOnTeethAndBridgesOfFullDenture { get; set; }
-    public string SaveSceneScreenshotFormat { get; set; }
+    public string SaveSceneScreenshotFormat { get; set; } = "png";
     public bool SaveToFileDialogSuggestOldFilenameForNonCriticalObjects { get; set; }
     public bool SaveToFileForProductionAlsoOuterShellsOnImplants { get; set; }
     public int SaveToFileForProductionAlsoOuterShellsOnRemoveParam { get; set; }
@@ -505,8 +505,8 @@ public partial class ApplicationSettingsProviderCAD : ApplicationSettingsProvide
     public string ScanCameraImages_briviNorImagesData_AnonymizedNiriAndItrJsonFileNameSearchPattern { get; set; }
     public bool ScanCameraImages_briviNorImagesData_AttemptAngieRegionOfInterestFix { get; set; }
     public bool ScanCameraImages_briviNorImagesData_CheckNiriForGoodPositionWeight { get; set; }
-    public string ScanCameraImages_briviNorImagesData_ProgramVersionRegex_Angie { get; set; }
-    public string ScanCameraImages_briviNorImagesData_ProgramVersionRegex_briviNorRth { get; set; }
+    public string ScanCameraImages_briviNorImagesData_ProgramVersionRegex_Angie { get; set; } = "(?i)angie";
+    public string ScanCameraImages_briviNorImagesData_ProgramVersionRegex_briviNorRth { get; set; } = "(?i)^(?!.*angie).*brivinor";
     public bool ScanCameraImages_briviNorImagesData_UseDefaultMatricesInsteadOfRejectingCasesWhereTheyAreMissing { get; set; }
     public bool ScanDataAdditionalImageViewerAllow3DImageInScenes { get; set; }
     public double ScanDataAdditionalImageViewerBriviNorMinimumPositionWeight { get; set; }

@@ -43,7 +43,8 @@ public partial struct JawSceneHistoryToken
                 EngineBuild = EvreNor.BuildInfo.BuildNumberDay,
                 BuildInfo = buildString,
                 ProductName = settings?.VendorProductName,
-                IsModernUI = System.Windows.Application.Current?.MainWindow is DentalGUIHelper.ICADWindow,
+                // Without PresentationFramework in the process there is no WPF main window to ask.
+                IsModernUI = AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework") && MainWindowIsCADWindow(),
                 DevelopmentType = type.Success ? type.Groups[1].Value.Trim() : "",
                 DID = 0,
                 DateStart = DateTime.Now,
@@ -51,6 +52,10 @@ public partial struct JawSceneHistoryToken
             };
         }
     }
+
+    // Kept apart so that the runtime meets the WPF types only when this is called.
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool MainWindowIsCADWindow() => System.Windows.Application.Current?.MainWindow is DentalGUIHelper.ICADWindow;
 
     public override string ToString() =>
         "EngineBuild(" + EngineBuild + "),ModernUI(" + IsModernUI + "),DevType(" + DevelopmentTypeForDisplay + "),ProductName(" + ProductName + ")";

@@ -51,7 +51,7 @@ namespace EvreNor
         private static Dictionary<ToothPartType, double> m_RenderPriorities;
         private static Dictionary<ToothPartType, double> m_RenderOffsets;
         private ToothPartType m_PartType;
-        private static HashSet<System.Reflection.Assembly> _procasms;
+        private static HashSet<System.Reflection.Assembly> _procasms = new HashSet<System.Reflection.Assembly>();
         private Dictionary<Type, int> m_ProcessorsUsed;
         private EvreNor.LibraryPartInfoNS.LibraryPartInfo m_LibraryPartInfo;
 

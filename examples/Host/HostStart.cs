@@ -12,7 +12,7 @@ namespace Host;
 public static class HostStart
 {
     // Runs both bootstrap modules, adds what the host itself hands in (translation, messaging, file system),
-    // builds the provider and resolves every service the modules registered.
+    // builds the provider, sets up cloud storage and resolves every service the modules registered.
     public static IServiceProvider BuildServices(Action<string> log)
     {
         var services = new ServiceCollection();
@@ -27,6 +27,7 @@ public static class HostStart
         }
         var provider = DependencyLocator.Build(services);
         DentalConfig.ConfigBase.Translation = provider.GetRequiredService<DentalConfig.ITranslationProvider>();
+        provider.GetRequiredService<DentalConfig.CloudStorage.ICloudStorageManager>().Initialize();
         foreach (var descriptor in services.Skip(hostCount))
         {
             try

@@ -23,4 +23,12 @@ public class CloudStorageUploadRequestFileCollector : ICloudStorageUploadRequest
             }
         }
     }
+
+    public IReadOnlyCollection<string> TakeFilesOfProject(string projectName)
+    {
+        if (string.IsNullOrWhiteSpace(projectName) || !_filesByProject.TryRemove(projectName, out var set))
+            return Array.Empty<string>();
+        lock (set)
+            return set.ToArray();
+    }
 }

@@ -379,7 +379,6 @@ public class LibraryTests
             settings.ScanImport01CloudStorageFeatureEnabled = true;
             settings.ScanImport01CloudStorageUploadRequestsPathRooted = folder;
             var manager = (EvreNor.Services.CloudStorageManager)Services().GetRequiredService<ICloudStorageManager>();
-            Assert.Null(manager.ChooseTransferService("ScanImport01@4711"));
             manager.Initialize();
 
             var transfer = manager.ChooseTransferService("ScanImport01@4711");

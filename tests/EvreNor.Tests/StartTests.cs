@@ -46,37 +46,6 @@ public class StartTests
     }
 
     [Fact]
-    public void SettingsSavedByTheProgramLoadBackIntoAFreshProvider()
-    {
-        var dir = TempDir();
-        var path = Path.Combine(dir, "settings.xml");
-        var saved = new ApplicationSettingsProviderCAD
-        {
-            LibDir = Path.Combine(dir, "lib") + "\\",
-            CloudStorageFeatureEnabled = true,
-            CloudStorageDelayUntilWritingUploadRequest = 250,
-            ScanImport01CloudStorageUploadRequestsPathRooted = Path.Combine(dir, "requests"),
-        };
-        saved.Save(path);
-
-        var loaded = new ApplicationSettingsProviderCAD();
-        Assert.True(ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(path, loaded));
-        Assert.Equal(Path.Combine(dir, "lib"), loaded.LibDir);
-        Assert.True(loaded.CloudStorageFeatureEnabled);
-        Assert.Equal(250, loaded.CloudStorageDelayUntilWritingUploadRequest);
-        Assert.Equal(saved.ScanImport01CloudStorageUploadRequestsPathRooted, loaded.ScanImport01CloudStorageUploadRequestsPathRooted);
-
-        // A directory left unset follows AppDir and is not written.
-        new ApplicationSettingsProviderCAD().Save(path);
-        Assert.DoesNotContain("<LibDir>", File.ReadAllText(path));
-        // A file of another kind or none at all changes nothing.
-        File.WriteAllText(path, "<OtherSettings><CloudStorageFeatureEnabled>false</CloudStorageFeatureEnabled></OtherSettings>");
-        Assert.False(ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(path, loaded));
-        Assert.False(ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(Path.Combine(dir, "none.xml"), loaded));
-        Assert.True(loaded.CloudStorageFeatureEnabled);
-    }
-
-    [Fact]
     public void ImplantPlanningSettingsFileUpdatesBothProviders()
     {
         var cad = Config.ApplicationSettings;

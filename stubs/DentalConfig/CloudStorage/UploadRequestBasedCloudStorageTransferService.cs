@@ -1,5 +1,6 @@
 // Stand-in for the maker's DentalConfig assembly, type DentalConfig.CloudStorage.UploadRequestBasedCloudStorageTransferService:
-// writes each upload request as a JSON file into the local folder it is given (a setting names it); the uploading server is not rebuilt.
+// writes each upload request, with the files collected for its project, as a JSON file into the local folder it is given (a setting names it);
+// the uploading server is not rebuilt.
 using Newtonsoft.Json;
 
 namespace DentalConfig.CloudStorage;
@@ -41,6 +42,7 @@ public abstract partial class UploadRequestBasedCloudStorageTransferService : IC
                 request.ProjectGuid,
                 request.ProjectName,
                 request.ProjectDirectory,
+                Files = FileCollector?.TakeFilesOfProject(request.ProjectName),
                 CreatedUtc = DateTime.UtcNow,
             }, Formatting.Indented);
             var target = Path.Combine(UploadRequestsPath, request.RequestUuid.ToString("D") + RequestFileExtension);

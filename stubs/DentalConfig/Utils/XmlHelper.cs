@@ -44,7 +44,7 @@ public static partial class XmlHelper
     {
         if (value == null)
             return "";
-        var settings = new XmlWriterSettings { OmitXmlDeclaration = true, Indent = false, ConformanceLevel = ConformanceLevel.Fragment };
+        var settings = new XmlWriterSettings { OmitXmlDeclaration = true, Indent = false };
         var namespaces = new XmlSerializerNamespaces();
         namespaces.Add("", "");
         using (var text = new StringWriter(System.Globalization.CultureInfo.InvariantCulture))
