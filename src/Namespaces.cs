@@ -56,16 +56,35 @@ namespace EvreNor.Misc
 {
 }
 
+namespace EvreNor.NativeStructs
+{
+}
+
 namespace EvreNor.NerveTubeLibrary
 {
 }
 
+namespace EvreNor.Scanning.Dlls
+{
+}
+
+namespace EvreNor.Scanning.Gingiva
+{
+}
 
 namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI.Json._v1_x
 {
 }
 
 namespace EvreNor.Scanning.Metadata._2D.ImageHelpers
+{
+}
+
+namespace EvreNor.Scanning.Scanners
+{
+}
+
+namespace EvreNor.Scanning.Wand
 {
 }
 

@@ -3,6 +3,7 @@ using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
 using DentalBaseDotNet;
+using DentalConfig;
 using EvreNor.JawMovementFileFormats.AD;
 using EvreNor.Scanning.Metadata._2D.BriviNorNIRI;
 using EvreNor.Scanning.Metadata._2D.BriviNorNIRI.Fixes;
@@ -24,6 +25,8 @@ public class ImportTests : IDisposable
     public ImportTests()
     {
         Directory.CreateDirectory(_dir);
+        // The host hands in its translation provider at start; scanner image types and tags are named through it.
+        ConfigBase.Translation ??= I18nProvider.Current;
         _savedPatterns = (_settings.ScanCameraImages_briviNorImagesData_ProgramVersionRegex_briviNorRth, _settings.ScanCameraImages_briviNorImagesData_ProgramVersionRegex_Angie);
         // Settings the program reads from its settings file; the scanner patterns are the test's own.
         _settings.ScanCameraImages_briviNorImagesData_ProgramVersionRegex_briviNorRth = "^ImpScanR|^ImpScan ";
@@ -68,31 +71,31 @@ public class ImportTests : IDisposable
         Assert.DoesNotMatch(RegExUtils.keyValuePairExpr, "a:b:c");
     }
 
-    private string Archive(string metadataJson)
+    private string Archive(string metadataJson, string name = "case")
     {
         var content = Path.Combine(_dir, "content");
         Write(Path.Combine("content", "data", "scan.json"), metadataJson);
         Write(Path.Combine("content", "data", "img", "c0.jpg"), "jpeg");
-        var archive = Path.Combine(_dir, "case.niri");
+        var archive = Path.Combine(_dir, name + ".niri");
         ZipFile.CreateFromDirectory(content, archive);
         return archive;
     }
 
     [Fact]
-    public void ScanImageArchiveLoadsThroughTheLoaderOfItsVersion()
+    public void ScanImagesOfAJawLoadThroughTheFactoryIntoTheMatcher()
     {
-        var archive = Archive("{\"program version\":\"ImpScan 1.2.3.4\",\"file version\":\"1.0\",\"compatibility version\":\"1.0\",\"jaws\":{\"upper_jaw\":{\"images\":[]}}}");
+        var archive = Archive("{\"program version\":\"ImpScan 1.2.3.4\",\"file version\":\"1.0\",\"compatibility version\":\"1.0\",\"jaws\":{\"upper_jaw\":{\"images\":[{\"color\":" +
+                              "{\"position_weight\":1,\"timestamp\":0,\"local_to_world_tx\":\"1 0 0 0 0 1 0 0 0 0 1 0 0 0 0 1\",\"url\":\"img/c0.jpg\"}}]}}}");
+        var factory = new BriviNorFileOpenDialogImageMatcherFactory(archive, Write("transform.xml", "<m>1 0 0 0 0 1 0 0 0 0 1 0 0 0 0 1</m>"));
 
-        var (fileLoader, metadata) = ScanDataLoader.ReadDataArchive(archive);
-        var result = new ScanDataLoader(metadata, Matrix4.Identity, fileLoader).LoadData();
+        using var module = factory.CreateModule(null, Matrix4.Identity);
 
-        Assert.Equal(ScannerType.BriviNorRTH, result.ScannerProgramVersion.Type);
-        Assert.Equal(new Version(1, 2, 3, 4), result.ScannerProgramVersion.Version);
-        Assert.Empty(result.UpperJawImages);
-        Assert.Null(result.LowerJawImages);
-        Assert.Equal("jpeg", new StreamReader(fileLoader("img/c0.jpg")).ReadToEnd());
-        Assert.Throws<InvalidFileException>(() => fileLoader("img/missing.jpg"));
-        Assert.True(new BriviNorFileOpenDialogImageMatcherFactory(archive, "", null).IsDataAvailable(null, ImageMatcherAvailabilityCheckDepth.CheckMetadataReadability));
+        Assert.Same(factory, module.Origin);
+        var upper = module.ImageMatcher.GetAvailableImageTags()[0];
+        var image = Assert.Single(module.ImageMatcher.GetImagesForTag(upper, ScannerCameraImageType.Color));
+        Assert.Equal("img/c0.jpg", image.Path);
+        Assert.Equal(JawType.Upper, module.ImageJawMatcher.GetVisibleJawInImage(image));
+        Assert.Empty(module.ImageMatcher.GetImagesForTag(upper, ScannerCameraImageType.NearInfrared));
     }
 
     [Fact]
@@ -102,17 +105,16 @@ public class ImportTests : IDisposable
         Assert.Null(NiriFileVersion.FromString("01.2"));
         Assert.Null(NiriFileVersion.FromString("1.2.3"));
 
-        ScanDataLoadResult Load(string fileVersion, string compatibility) => new ScanDataLoader(
-            JObject.Parse($"{{\"program version\":\"ImpScan 1.0.0.0\",\"file version\":{fileVersion},\"compatibility version\":{compatibility}}}"),
-            Matrix4.Identity, _ => Stream.Null).LoadData();
-        Assert.Throws<InvalidFileException>(() => Load("\"2.0\"", "\"1.0\""));
-        Assert.Throws<InvalidFileException>(() => Load("\"1.0\"", "\"1.9\""));
-        Assert.Throws<InvalidFileException>(() => Load("null", "\"1.0\""));
+        void Refused(string name, string fileVersion, string compatibility) => Assert.Throws<InvalidFileException>(() => new BriviNorFileOpenDialogImageMatcherFactory(
+            Archive($"{{\"program version\":\"ImpScan 1.0.0.0\",\"file version\":{fileVersion},\"compatibility version\":{compatibility}}}", name), "").CreateModule(null, Matrix4.Identity));
+        Refused("major", "\"2.0\"", "\"1.0\"");
+        Refused("compatibility", "\"1.0\"", "\"1.9\"");
+        Refused("unversioned", "null", "\"1.0\"");
 
         var noMetadata = Path.Combine(_dir, "empty.zip");
         File.WriteAllText(noMetadata, "not a zip");
-        Assert.False(new BriviNorFileOpenDialogImageMatcherFactory(noMetadata, "", null).IsDataAvailable(null, ImageMatcherAvailabilityCheckDepth.CheckMetadataReadability));
-        Assert.False(new BriviNorFileOpenDialogImageMatcherFactory(Path.Combine(_dir, "none.niri"), "", null).IsDataAvailable(null, ImageMatcherAvailabilityCheckDepth.CheckMetadataExistence));
+        Assert.False(new BriviNorFileOpenDialogImageMatcherFactory(noMetadata, "").IsDataAvailable(null, ImageMatcherAvailabilityCheckDepth.CheckMetadataReadability));
+        Assert.False(new BriviNorFileOpenDialogImageMatcherFactory(Path.Combine(_dir, "none.niri"), "").IsDataAvailable(null, ImageMatcherAvailabilityCheckDepth.CheckMetadataExistence));
     }
 
     [Fact]

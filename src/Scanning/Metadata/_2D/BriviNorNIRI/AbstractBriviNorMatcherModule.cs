@@ -17,4 +17,14 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 		public IList<double> RadialDistortionCoefficients;
 		public IList<double> TangentialDistortionCoefficients;
 	}
+
+	/// <summary>
+	/// Images are split by jaw, and both lists share the same Matrices.
+	/// </summary>
+	public struct ScanDataLoadResult
+	{
+		public IList<ImagePair> UpperJawImages;
+		public IList<ImagePair> LowerJawImages;
+		public ScanDataMatrices Matrices;
+	}
 }

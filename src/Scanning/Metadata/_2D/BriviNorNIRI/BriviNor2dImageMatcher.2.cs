@@ -41,15 +41,23 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 
         private int ImageWidth; // In floating point pixels
         private int ImageHeight; // In floating point pixels
+        private Matrix4 CameraToPixel;
+        private Matrix4 PixelToCamera;
         private Vec3 ImageCenter; // In floating point pixels
-        private IReadOnlyList<double> RadialDistortionCoeffiecients;
-        private IReadOnlyList<double> TangentialDistortionCoefficients;
+        private IList<double> RadialDistortionCoeffiecients;
+        private IList<double> TangentialDistortionCoefficients;
+        private Matrix4 ROIAndRotation;
+        private Matrix4 MeshCoordinatesToJsonCoordinates;
 
         public BriviNor2dImageMatcher(IJaw jaw, ScanDataLoadResult data)
         {
             this.jaw = jaw;
-            RadialDistortionCoeffiecients = data.RadialDistortionCoefficients;
-            TangentialDistortionCoefficients = data.TangentialDistortionCoefficients;
+            MeshCoordinatesToJsonCoordinates = data.Matrices.MeshCoordinatesToJsonCoordinates;
+            CameraToPixel = data.Matrices.CameraToPixel;
+            PixelToCamera = CameraToPixel.Inverse();
+            ROIAndRotation = data.Matrices.RegionOfInterestAndRotation;
+            RadialDistortionCoeffiecients = data.Matrices.RadialDistortionCoefficients;
+            TangentialDistortionCoefficients = data.Matrices.TangentialDistortionCoefficients;
             upperJawPairs = data.UpperJawImages ?? new List<ImagePair>();
             lowerJawPairs = data.LowerJawImages ?? new List<ImagePair>();
             // ToDictionary throws on a duplicate key, so the same ImageInfo must never appear in
@@ -71,7 +79,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                 .ToDictionary(entry => entry.Item1, entry => entry.Item2);
             // An image can be listed here as well as under its jaw tag, so the good-position tag
             // returns images that are also reachable through the jaw tags.
-            goodPositionImages.AddRange(_allImagePairs.SelectMany(pair => new ImageMetadata[] { pair.Color, pair.Niri })
+            goodPositionImages.AddRange(_allImagePairs.SelectMany(pair => new[] { pair.Color, pair.Niri })
                                                       .Where(image => image != null && image.IsPositionInformationAccurate)
                                                       .ToList());
             // All images are assumed to share one size, so the first pair's color image (or its
@@ -161,7 +169,11 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
             ImagePair bestMatchImagePair = null;
             Vec3 bestMatchPointOnImage = new Vec3();
             Vec3 upDir = -scene.ViewDirection;
-            Matrix4 jawToMeshMatrix = jaw.TiltProjectMatrix.Inverse();
+            Matrix4 jawToJsonMatrix = jaw.TiltProjectMatrix;
+            // Converts the view's up direction into the frame that the image rotation vectors live
+            // in, so the dot product below compares like with like.
+            jawToJsonMatrix = jawToJsonMatrix.Inverse() * MeshCoordinatesToJsonCoordinates;
+            Vec3 upDirJawCoords = (jawToJsonMatrix.GetRotationMatrix3() * upDir).GetNormalized(out _);
 
             // Larger values make distance from the image center count less. Here 600 pixels
             // off-center costs as much as a 90 degree tilt (a dot product drop of 1).
@@ -174,10 +186,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                 ImageMetadata image = imagePair.ImageToUseMetadataOf;
                 if (image != null)
                 {
-                    Vec3 pointOnImage = CalculatePointOnImage(jawIntersectPosition, image.GetJawToCam(jawTiltProjectMatrix), image);
-                    // Converts the view's up direction into the frame that the image rotation vectors live
-                    // in, so the dot product below compares like with like.
-                    Vec3 upDirJawCoords = ((jawToMeshMatrix * image.MeshCoordinatesToJsonCoordinates).GetRotationMatrix3() * upDir).GetNormalized(out _);
+                    Vec3 pointOnImage = CalculatePointOnImage(jawIntersectPosition, image.GetJawToCam(jawTiltProjectMatrix));
 
                     double normalsAreAligned = image.RotationVector.Dot(upDirJawCoords);
                     double distanceInPixelsFromCenter = pointOnImage.distanceTo(ImageCenter);
@@ -206,7 +215,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                 // Checked once here because both closures below depend on it. A singular or
                 // non-finite matrix would give NaN angles and placements, so it is reported and no
                 // image is chosen.
-                Matrix4 imageToWorld = bestMatchImageMetadata.RegionOfInterestAndRotation.Inverse() * bestMatchImageMetadata.CameraToPixel.Inverse() * bestMatchImageMetadata.GetJawToCam(jawTiltProjectMatrix).Inverse();
+                Matrix4 imageToWorld = ROIAndRotation.Inverse() * CameraToPixel.Inverse() * bestMatchImageMetadata.GetJawToCam(jawTiltProjectMatrix).Inverse();
                 if (double.IsNaN(imageToWorld.Det3) ||
                     imageToWorld.isNaN_Or_Infinity ||
                     imageToWorld.isZero ||
@@ -278,7 +287,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                     // Moves the picked pixel to the origin so the image is rotated and placed
                     // around the point on the jaw.
                     Matrix4 centerOnPoint = Matrix4.Translation(-(pixelToViewer * pointOnImage));
-                    Matrix4 imageRotation = (bestMatchImageMetadata.RegionOfInterestAndRotation.Inverse() * bestMatchImageMetadata.CameraToPixel.Inverse() * jawToCam.Inverse()).GetRotationMatrix3();
+                    Matrix4 imageRotation = (ROIAndRotation.Inverse() * CameraToPixel.Inverse() * jawToCam.Inverse()).GetRotationMatrix3();
                     Matrix4 moveToIntersection = Matrix4.Translation(jawIntersectPosition);
                     Matrix4 placement = centerOnPoint * imageRotation * moveToIntersection;
 
@@ -301,9 +310,9 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
                     Vec3 pointX = intersection + stepX;
                     Vec3 pointY = intersection + stepY;
 
-                    Vec3 intersectionOnImage = CalculatePointOnImage(intersection, jawToCam, bestMatchImageMetadata);
-                    Vec3 pointXOnImage = CalculatePointOnImage(pointX, jawToCam, bestMatchImageMetadata);
-                    Vec3 pointYOnImage = CalculatePointOnImage(pointY, jawToCam, bestMatchImageMetadata);
+                    Vec3 intersectionOnImage = CalculatePointOnImage(intersection, jawToCam);
+                    Vec3 pointXOnImage = CalculatePointOnImage(pointX, jawToCam);
+                    Vec3 pointYOnImage = CalculatePointOnImage(pointY, jawToCam);
                     Vec3 intersectionInViewer = pixelToViewer * intersectionOnImage;
                     Vec3 pointXInViewer = pixelToViewer * pointXOnImage;
                     Vec3 pointYInViewer = pixelToViewer * pointYOnImage;
@@ -385,9 +394,8 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
         /// </summary>
         /// <param name="pointInWorld">The point in the world coordinate system</param>
         /// <param name="worldToCam">The transformation matrix for the image</param>
-        /// <param name="image">The image whose camera and region of interest matrices are used</param>
         /// <returns>The point in pixels</returns>
-        private Vec3 CalculatePointOnImage(Vec3 pointInWorld, Matrix4 worldToCam, ImageMetadata image)
+        private Vec3 CalculatePointOnImage(Vec3 pointInWorld, Matrix4 worldToCam)
         {
             //Transform the point from world space to camera space
             Vec3 pointInWorldOnCam = worldToCam * pointInWorld;
@@ -397,9 +405,9 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
             //Transform the point from undistorted normalized image to distorted normalized image
             Vec3 pointDistorted = ApplyDistortion(pointUndistorted);
             //Transform the point from distorted normalized image to image pixels
-            Vec3 pointInPixels = image.CameraToPixel * pointDistorted;
+            Vec3 pointInPixels = this.CameraToPixel * pointDistorted;
             //Transform the point from image pixels to the region of interest and rotation
-            return image.RegionOfInterestAndRotation * pointInPixels;
+            return this.ROIAndRotation * pointInPixels;
         }
 
         /// <summary>
@@ -447,11 +455,11 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 
             // Pixels are undone in reverse order of CalculatePointOnImage: region of interest and
             // rotation first, then camera intrinsics, then distortion.
-            ImageMetadata imageSettings = imgToPair[imageInfo].GetImageMetadataForType(imageInfo.ImageType);
-            pointOnImageInPixel = imageSettings.RegionOfInterestAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
+            pointOnImageInPixel = this.ROIAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
 
-            Vec3 pointOnImageNormalized = imageSettings.CameraToPixel.Inverse() * pointOnImageInPixel;
+            Vec3 pointOnImageNormalized = PixelToCamera * pointOnImageInPixel;
             Vec3 pointOnImageRemovedDistortion = RemoveDistortion(pointOnImageNormalized);
+            ImageMetadata imageSettings = imgToPair[imageInfo].GetImageMetadataForType(imageInfo.ImageType);
             // Any image not in an upper pair is treated as lower jaw, and only tooth parts of that
             // same jaw are accepted as hits.
             bool isUpperJaw = upperJawPairs.Contains(imgToPair[imageSettings.Img]);
@@ -494,12 +502,11 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
 
         public Ray GetRayForPixel(Vec3 pointOnImageInPixel, ImageInfo imageInfo)
         {
-            ImageMetadata imageSettings = imgToPair[imageInfo].GetImageMetadataForType(imageInfo.ImageType);
-            pointOnImageInPixel = imageSettings.RegionOfInterestAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
+            pointOnImageInPixel = this.ROIAndRotation.Inverse() * new Vec3(pointOnImageInPixel.x, pointOnImageInPixel.y, 0);
 
-            Vec3 pointOnImageNormalized = imageSettings.CameraToPixel.Inverse() * pointOnImageInPixel;
+            Vec3 pointOnImageNormalized = PixelToCamera * pointOnImageInPixel;
             Vec3 pointOnImageRemovedDistortion = RemoveDistortion(pointOnImageNormalized);
-            Matrix4 cameraToJaw = imageSettings.GetCamToJaw(jaw);
+            Matrix4 cameraToJaw = imgToPair[imageInfo].GetImageMetadataForType(imageInfo.ImageType).GetCamToJaw(jaw);
 
             Vec3 rayOrigin = cameraToJaw * new Vec3(0.0, 0.0, 0.0);
             Vec3 rayTarget = cameraToJaw * new Vec3(pointOnImageRemovedDistortion.x, pointOnImageRemovedDistortion.y, 1.0);
@@ -545,7 +552,7 @@ namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI
             ImageMetadata imageMetaData = GetMetadateForImage(image);
             if (imageMetaData != null)
             {
-                return CalculatePointOnImage(pointIn3D, imageMetaData.GetJawToCam(jaw), imageMetaData);
+                return CalculatePointOnImage(pointIn3D, imageMetaData.GetJawToCam(jaw));
             }
 
             return Vec3.NaN;

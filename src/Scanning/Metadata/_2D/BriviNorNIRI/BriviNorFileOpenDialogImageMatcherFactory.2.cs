@@ -67,7 +67,7 @@ public class BriviNorFileOpenDialogImageMatcherFactory : IImageMatcherFactory
         // loader receives the inverse of the full product.
         actualUsedTransform *= additionalMeshTransform;
 
-        return new BriviNorImageMatcherModule(jaw, this, new ScanDataLoader(brivinorImagesData, actualUsedTransform.Inverse(), brivinorOpenDataFile));
+        return new BriviNorImageMatcherModule(jaw, new ScanDataLoader(brivinorImagesData, actualUsedTransform.Inverse(), brivinorOpenDataFile));
     }
 
     public bool IsDataAvailable(IJaw jaw, ImageMatcherAvailabilityCheckDepth depth)
@@ -92,11 +92,6 @@ public class BriviNorFileOpenDialogImageMatcherFactory : IImageMatcherFactory
     public string GetProjectName()
     {
         return _projectName;
-    }
-
-    public void CopyData(IJaw jaw, IImageMatcherFactoryDataCopyTarget target)
-    {
-        ScanDataLoader.CopyProjectFiles(_archivePath, _actualUsedTransformPath, target);
     }
 
     private bool DoesMetadataExist()

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DentalBaseDotNet;
 
 namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI;
 

@@ -1,5 +1,3 @@
-// Reads a briviNor scan image archive (.niri or .zip: a metadata JSON plus the images) and the transform between the
-// JSON and mesh coordinates, and hands the metadata to the loader of its scanner type and file version.
 using System.IO.Compression;
 using System.Xml;
 using System.Xml.Serialization;
@@ -13,10 +11,17 @@ using Newtonsoft.Json.Linq;
 
 namespace EvreNor.Scanning.Metadata._2D.BriviNorNIRI;
 
+/// <summary>
+/// Reads a briviNor scan image archive (.niri or .zip: a metadata JSON plus the images) and the
+/// transform between the JSON and mesh coordinates, and hands the metadata to the loader of its
+/// scanner type and file version.
+/// </summary>
 public partial class ScanDataLoader
 {
-    // Folder of a project that holds the copied scan image archive and transform.
-    public const string ProjectSubDirectory = "ScanCameraImages";
+    /// <summary>
+    /// Folder of a project that holds the copied scan image archive and transform.
+    /// </summary>
+    private const string ProjectSubDirectory = "ScanCameraImages";
 
     private static readonly string[] ArchiveExtensions = { ".niri", ".zip" };
     private static readonly string[] TransformExtensions = { ".matrix4", ".xml" };
@@ -34,15 +39,13 @@ public partial class ScanDataLoader
         _orderIdSource = orderIdSource;
     }
 
-    public bool LazyLoadImages { get; set; } = true;
-
     public ScanDataLoadResult LoadData()
     {
         var fileVersion = NiriFileVersion.FromString((string)_metadataRoot["file version"])
                           ?? throw new InvalidFileException("The scan metadata has no valid \"file version\".");
         var programVersion = ScannerProgramVersion.FromString((string)_metadataRoot["program version"]);
         var compatibilityVersion = NiriFileVersion.FromString((string)_metadataRoot["compatibility version"]);
-        var properties = new ScanDataLoaderProperties(_metadataRoot, _meshCoordinatesToJsonCoordinates, _fileLoader, fileVersion, programVersion, LazyLoadImages);
+        var properties = new ScanDataLoaderProperties(_metadataRoot, _meshCoordinatesToJsonCoordinates, _fileLoader, fileVersion, programVersion, LazyLoadImages: true);
 
         var loaders = programVersion.Type == ScannerType.Angie ? AngieLoaders : RthLoaders;
         // The newest loader not newer than the file; the file may require a newer reader through its compatibility version.
@@ -52,9 +55,7 @@ public partial class ScanDataLoader
         if (compatibilityVersion.HasValue && compatibilityVersion.Value.CompareTo(loaders.Max(l => l.Version)) > 0)
             throw new InvalidFileException("The scan metadata needs a reader for version " + compatibilityVersion.Value.Major + "." + compatibilityVersion.Value.Minor + ".");
 
-        var result = loader.Load(properties, _orderIdSource);
-        result.ScannerProgramVersion = programVersion;
-        return result;
+        return loader.Load(properties, _orderIdSource);
     }
 
     private static readonly List<(NiriFileVersion Version, Func<ScanDataLoaderProperties, IOrderIdSource, ScanDataLoadResult> Load)> RthLoaders = new()
@@ -82,7 +83,10 @@ public partial class ScanDataLoader
 
     private static string NormalizeEntryName(string name) => name.Replace('\\', '/').TrimStart('/');
 
-    // Opens the archive; the loader opens the archive's files by their relative path (case-insensitive).
+    /// <summary>
+    /// Opens the archive; the loader opens the archive's files by their relative path
+    /// (case-insensitive).
+    /// </summary>
     public static (Func<string, Stream> FileLoader, JObject Metadata) ReadDataArchive(string archivePath)
     {
         if (string.IsNullOrWhiteSpace(archivePath) || !File.Exists(archivePath))
@@ -145,7 +149,10 @@ public partial class ScanDataLoader
 
     #region Transform
 
-    // Reads the JSON-to-mesh transform: a .matrix4 (XML Matrix4) or .xml file, or the first such file in an export folder or .zip.
+    /// <summary>
+    /// Reads the JSON-to-mesh transform: a .matrix4 (XML Matrix4) or .xml file, or the first such
+    /// file in an export folder or .zip.
+    /// </summary>
     public static Matrix4 OpenJsonCoordinatesToMeshCoordinatesFile(string path)
     {
         if (string.IsNullOrWhiteSpace(path))
@@ -238,7 +245,9 @@ public partial class ScanDataLoader
                ?? candidates.FirstOrDefault();
     }
 
-    // The transform stored beside the archive (file or export folder), or null for identity.
+    /// <summary>
+    /// The transform stored beside the archive (file or export folder), or null for identity.
+    /// </summary>
     private static string FindProjectTransform(string projectDirectory, string archivePath)
     {
         var dir = ProjectScanDirectory(projectDirectory);
@@ -281,7 +290,10 @@ public partial class ScanDataLoader
         return new ScanDataLoader(metadata, transform.Inverse(), loader, new AnonymizedCaseInfoJsonOrderIdSource(new DirectoryInfo(ProjectScanDirectory(jaw.ProjectDir))));
     }
 
-    // Copies the archive and the transform (file, or export folder with its content) into the project's scan folder.
+    /// <summary>
+    /// Copies the archive and the transform (file, or export folder with its content) into the
+    /// project's scan folder.
+    /// </summary>
     public static void CopyProjectFiles(string archivePath, string transformPath, IImageMatcherFactoryDataCopyTarget target)
     {
         if (target == null)
@@ -310,7 +322,9 @@ public partial class ScanDataLoader
         }
     }
 
-    // Copies the project's scan folder (as stored by the other overload) to the target.
+    /// <summary>
+    /// Copies the project's scan folder (as stored by the other overload) to the target.
+    /// </summary>
     public static void CopyProjectFiles(IJaw jaw, IImageMatcherFactoryDataCopyTarget target)
     {
         if (target == null)

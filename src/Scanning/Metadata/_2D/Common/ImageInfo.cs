@@ -1,21 +1,23 @@
-// One scanner camera image: where it is read from, its kind, and the image itself (loaded on first use when lazy).
 using System.Drawing;
-using System.Windows.Media.Imaging;
 
 namespace EvreNor.Scanning.Metadata._2D.Common;
 
+/// <summary>
+/// One scanner camera image: where it is read from, its kind, and the image itself (read on first
+/// use).
+/// </summary>
 public partial record ImageInfo(string FileUrl, ScannerCameraImageType ImageType, bool LazyLoad, bool IsInfrared, Size DesiredSize, Func<string, Stream> FileLoader) : IDisposable
 {
     private readonly object _lock = new object();
     private Bitmap _bitmap;
-    private BitmapSource _imageSource;
     private bool _loaded;
 
     public string Path => FileUrl;
 
-    // Near-infrared images are always shown gray.
-    public bool LoadAsGray => IsInfrared;
-
+    /// <summary>
+    /// The image at DesiredSize (its own size when empty); near-infrared images are gray. Null when
+    /// there is no file to read.
+    /// </summary>
     public Bitmap Bitmap
     {
         get
@@ -25,22 +27,7 @@ public partial record ImageInfo(string FileUrl, ScannerCameraImageType ImageType
         }
     }
 
-    public BitmapSource ImageSource
-    {
-        get
-        {
-            EnsureLoaded();
-            return _imageSource;
-        }
-    }
-
-    // Loads at once unless lazy.
-    public ImageInfo Initialize()
-    {
-        if (!LazyLoad)
-            EnsureLoaded();
-        return this;
-    }
+    public Size ImageSize => Bitmap?.Size ?? Size.Empty;
 
     private void EnsureLoaded()
     {
@@ -54,51 +41,31 @@ public partial record ImageInfo(string FileUrl, ScannerCameraImageType ImageType
             using var stream = FileLoader(FileUrl);
             if (stream == null)
                 return;
-            var bytes = new MemoryStream();
-            stream.CopyTo(bytes);
-            bytes.Position = 0;
-            using (var original = new Bitmap(bytes))
+            using var original = new Bitmap(stream);
+            var size = DesiredSize.IsEmpty ? original.Size : DesiredSize;
+            var bitmap = new Bitmap(size.Width, size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            using (var g = Graphics.FromImage(bitmap))
             {
-                var size = DesiredSize.IsEmpty ? original.Size : DesiredSize;
-                var bitmap = new Bitmap(size.Width, size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                using (var g = Graphics.FromImage(bitmap))
+                if (IsInfrared)
                 {
-                    if (LoadAsGray)
+                    var gray = new System.Drawing.Imaging.ColorMatrix(new[]
                     {
-                        var gray = new System.Drawing.Imaging.ColorMatrix(new[]
-                        {
-                            new[] { 0.299f, 0.299f, 0.299f, 0, 0 },
-                            new[] { 0.587f, 0.587f, 0.587f, 0, 0 },
-                            new[] { 0.114f, 0.114f, 0.114f, 0, 0 },
-                            new[] { 0f, 0, 0, 1, 0 },
-                            new[] { 0f, 0, 0, 0, 1 },
-                        });
-                        using var attributes = new System.Drawing.Imaging.ImageAttributes();
-                        attributes.SetColorMatrix(gray);
-                        g.DrawImage(original, new Rectangle(0, 0, size.Width, size.Height), 0, 0, original.Width, original.Height, GraphicsUnit.Pixel, attributes);
-                    }
-                    else
-                    {
-                        g.DrawImage(original, new Rectangle(0, 0, size.Width, size.Height));
-                    }
+                        new[] { 0.299f, 0.299f, 0.299f, 0, 0 },
+                        new[] { 0.587f, 0.587f, 0.587f, 0, 0 },
+                        new[] { 0.114f, 0.114f, 0.114f, 0, 0 },
+                        new[] { 0f, 0, 0, 1, 0 },
+                        new[] { 0f, 0, 0, 0, 1 },
+                    });
+                    using var attributes = new System.Drawing.Imaging.ImageAttributes();
+                    attributes.SetColorMatrix(gray);
+                    g.DrawImage(original, new Rectangle(0, 0, size.Width, size.Height), 0, 0, original.Width, original.Height, GraphicsUnit.Pixel, attributes);
                 }
-                _bitmap = bitmap;
+                else
+                {
+                    g.DrawImage(original, new Rectangle(0, 0, size.Width, size.Height));
+                }
             }
-            bytes.Position = 0;
-            var source = new BitmapImage();
-            source.BeginInit();
-            source.CacheOption = BitmapCacheOption.OnLoad;
-            source.StreamSource = bytes;
-            if (!DesiredSize.IsEmpty)
-            {
-                source.DecodePixelWidth = DesiredSize.Width;
-                source.DecodePixelHeight = DesiredSize.Height;
-            }
-            source.EndInit();
-            source.Freeze();
-            _imageSource = LoadAsGray ? new FormatConvertedBitmap(source, System.Windows.Media.PixelFormats.Gray8, null, 0) : source;
-            if (_imageSource.CanFreeze && !_imageSource.IsFrozen)
-                _imageSource.Freeze();
+            _bitmap = bitmap;
         }
     }
 
@@ -108,12 +75,13 @@ public partial record ImageInfo(string FileUrl, ScannerCameraImageType ImageType
         {
             _bitmap?.Dispose();
             _bitmap = null;
-            _imageSource = null;
             _loaded = false;
         }
     }
 
-    // Images are the same when they come from the same file.
+    /// <summary>
+    /// Images are the same when they come from the same file, so loading never changes equality.
+    /// </summary>
     public virtual bool Equals(ImageInfo other) => other is not null && string.Equals(FileUrl, other.FileUrl, StringComparison.Ordinal) && ImageType == other.ImageType;
 
     public override int GetHashCode() => ((FileUrl?.GetHashCode() ?? 0) * 397) ^ ImageType.GetHashCode();

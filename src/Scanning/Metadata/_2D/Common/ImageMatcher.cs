@@ -14,9 +14,9 @@ public abstract partial class ImageMatcher : IDisposable
 
     public abstract ChosenImageGroup GetBestImage(IScene scene, Vec3 jawIntersectPosition, ViewerObject jawIntersectObject, IEnumerable<ImageTag> tagsToInclude);
 
-    public abstract IList<ImageInfo> GetImagesForTag(ImageTag tag, ScannerCameraImageType type);
+    public abstract IReadOnlySet<ImageInfo> GetImagesForTag(ImageTag tag, ScannerCameraImageType type);
 
-    public abstract IList<ImageInfo> GetImagesAtSamePosition(ImageInfo img);
+    public abstract IReadOnlySet<ImageInfo> GetImagesAtSamePosition(ImageInfo img);
 
     public abstract string GetTagDescription();
 
