@@ -1,7 +1,9 @@
-// Missing class of this assembly: short access to the program's settings (Config.ApplicationSettings) for code that names them
-// as ApplicationSettings.X; every member reads and writes the current settings object.
 namespace EvreNor;
 
+/// <summary>
+/// Missing class of this assembly: short access to the program's settings (Config.ApplicationSettings) for code that names them
+/// as ApplicationSettings.X; every member reads and writes the current settings object.
+/// </summary>
 public static class ApplicationSettings
 {
     private static ApplicationSettingsProviderCAD S => Config.ApplicationSettings;

@@ -1,8 +1,10 @@
-// Bar profile whose outline is drawn by a plugin type (implementing BarProfilePluginInterface) named in the profile file.
 using System.Xml.Serialization;
 
 namespace EvreNor;
 
+/// <summary>
+/// Bar profile whose outline is drawn by a plugin type (implementing BarProfilePluginInterface) named in the profile file.
+/// </summary>
 [Serializable]
 public partial class BarProfilePlugin : BarProfileConfigurable
 {
@@ -16,7 +18,9 @@ public partial class BarProfilePlugin : BarProfileConfigurable
         PluginTypeName = pluginTypeName;
     }
 
-    // Assembly-qualified (or assembly-local) name of the type that draws the outline.
+    /// <summary>
+    /// Assembly-qualified (or assembly-local) name of the type that draws the outline.
+    /// </summary>
     [XmlAttribute]
     public string PluginTypeName { get; set; }
 

@@ -1,8 +1,10 @@
-// Times a scope (using block) and writes its duration to the trace when it ends.
 using System.Diagnostics;
 
 namespace EvreNor;
 
+/// <summary>
+/// Times a scope (using block) and writes its duration to the trace when it ends.
+/// </summary>
 public sealed partial class BenchmarkToken : IDisposable
 {
     private readonly Stopwatch _stopwatch;

@@ -1,8 +1,10 @@
-// Kind of library reported in a BlacklistedLibraryInformationItem.
 namespace EvreNor;
 
 public partial class BlacklistedLibraryInformationItem
 {
+    /// <summary>
+    /// Kind of library reported in a BlacklistedLibraryInformationItem.
+    /// </summary>
     public enum LibraryTypes
     {
         Abutment,

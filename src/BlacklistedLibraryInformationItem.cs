@@ -1,6 +1,8 @@
-// One blacklisted or unsigned library found in a scene: its display text, the teeth using it and its kind.
 namespace EvreNor;
 
+/// <summary>
+/// One blacklisted or unsigned library found in a scene: its display text, the teeth using it and its kind.
+/// </summary>
 public partial class BlacklistedLibraryInformationItem
 {
     public BlacklistedLibraryInformationItem() { }

@@ -1,6 +1,8 @@
-// Bits of BarProfileXY.CustomizationDisabledFlags (FixLeft 1, FixRight 2, FixTop 4, FixBottom 8).
 namespace EvreNor;
 
+/// <summary>
+/// Bits of BarProfileXY.CustomizationDisabledFlags (FixLeft 1, FixRight 2, FixTop 4, FixBottom 8).
+/// </summary>
 public static partial class CustomizationFlags
 {
     public const int Left = 1;

@@ -1,11 +1,13 @@
-// The implant library: every implant/abutment config.xml in the implant library folders, its signature and
-// blacklist state, and lookups into it.
 using System.Diagnostics;
 using DentalBaseDotNet;
 using DentalConfig;
 
 namespace EvreNor;
 
+/// <summary>
+/// The implant library: every implant/abutment config.xml in the implant library folders, its signature and
+/// blacklist state, and lookups into it.
+/// </summary>
 public static partial class ImplantLibrary
 {
     private static readonly object _lock = new object();
@@ -14,10 +16,14 @@ public static partial class ImplantLibrary
     private static Thread _updateThread;
     private static string _libDir;
 
-    // Keyword of the stand-in library used by the manual screw channel workflow.
+    /// <summary>
+    /// Keyword of the stand-in library used by the manual screw channel workflow.
+    /// </summary>
     public const string CAMDescriptorForImplantManual = "RotateToAxisImplantManual";
 
-    // When true, an unsigned library is only reported once instead of asking each time.
+    /// <summary>
+    /// When true, an unsigned library is only reported once instead of asking each time.
+    /// </summary>
     public static bool? OnlyShowNotificationForUnsignedLibraries { get; set; }
 
     public static string LibDir
@@ -26,10 +32,14 @@ public static partial class ImplantLibrary
         set => _libDir = value;
     }
 
-    // An optional second implant library folder.
+    /// <summary>
+    /// An optional second implant library folder.
+    /// </summary>
     public static string LibDir2 { get; set; }
 
-    // Library types kept in the surgical guide catalogues, not here.
+    /// <summary>
+    /// Library types kept in the surgical guide catalogues, not here.
+    /// </summary>
     private static readonly ImplantLibraryType[] GenericLibraryTypes = { ImplantLibraryType.Sleeve, ImplantLibraryType.SurgicalKit, ImplantLibraryType.DrillProtocol };
 
     public static List<ImplantLibraryEntry> Entries
@@ -88,7 +98,9 @@ public static partial class ImplantLibrary
         }
     }
 
-    // Reads one library config.xml; the entry's keyword becomes its folder name (the keyword in the file is kept).
+    /// <summary>
+    /// Reads one library config.xml; the entry's keyword becomes its folder name (the keyword in the file is kept).
+    /// </summary>
     public static ImplantLibraryEntry LoadConfigFile(string configFile)
     {
         ImplantLibraryEntry entry;
@@ -111,7 +123,9 @@ public static partial class ImplantLibrary
         return Entries.FirstOrDefault(e => e != null && e.Keyword == keyword);
     }
 
-    // Reloads the config files that changed (or appeared, or vanished) since they were read.
+    /// <summary>
+    /// Reloads the config files that changed (or appeared, or vanished) since they were read.
+    /// </summary>
     public static void CheckCachesAndReloadIfNecesarry(bool startNewThread)
     {
         lock (_lock)
@@ -183,7 +197,9 @@ public static partial class ImplantLibrary
             return _loadedFiles.TryGetValue(info.FullName, out var known) && info.Exists && known.WriteTimeUtc == info.LastWriteTimeUtc && known.Length == info.Length;
     }
 
-    // Signed: the signature the entry needs verifies, is not recalled, and the entry's software constraint fits this program.
+    /// <summary>
+    /// Signed: the signature the entry needs verifies, is not recalled, and the entry's software constraint fits this program.
+    /// </summary>
     public static bool IsSigned(ImplantLibraryEntry entry, bool ignoreSoftwareVersionConstraint)
     {
         if (entry == null)
@@ -196,13 +212,17 @@ public static partial class ImplantLibrary
         return required != null && required.VerifySignature();
     }
 
-    // Every signature version counts, as in ImplantDataQualityAnalysis.CheckSignaturesAndIntegrity.
+    /// <summary>
+    /// Every signature version counts, as in ImplantDataQualityAnalysis.CheckSignaturesAndIntegrity.
+    /// </summary>
     private static bool HasRecalledSignature(ImplantLibraryEntry entry) =>
         InfoSignatureBase.AllSignatureVersionsOrderedDescending.Select(t => entry.InfoSignatureByType(t)?.Signature)
             .Where(s => !string.IsNullOrEmpty(s))
             .Any(s => RecalledLibrarySignatureManager.IsRecalledLibrarySignature(s, LibrarySignatureType.Implant));
 
-    // Blacklisted: a signature of the selected library is recalled, or its software constraint excludes this program.
+    /// <summary>
+    /// Blacklisted: a signature of the selected library is recalled, or its software constraint excludes this program.
+    /// </summary>
     public static bool IsImplantLibraryBlacklisted(ImplantConfig implantConfig, EvreNorSoftwareVersionConstraint softwareVersionConstraint)
     {
         var entry = implantConfig?.SelectedLibraryEntry;
@@ -213,7 +233,9 @@ public static partial class ImplantLibrary
         return softwareVersionConstraint != null && softwareVersionConstraint.HasValue && !softwareVersionConstraint.IsMatch;
     }
 
-    // The installed selection equal to the given one (same library, type and subtype, and signature when asked), or null.
+    /// <summary>
+    /// The installed selection equal to the given one (same library, type and subtype, and signature when asked), or null.
+    /// </summary>
     public static ImplantConfig FindAvailableImplantConfig(ImplantConfig implantConfig, bool checkSignature)
     {
         if (implantConfig?.SelectedLibraryEntry == null)
@@ -226,8 +248,10 @@ public static partial class ImplantLibrary
         return installed.ConfigurationEquals(implantConfig, checkSignature) ? installed : null;
     }
 
-    // A point on the screw channel axis of the implant support's tooth (centre of its screw channel part) and its
-    // distance from the support; false when the tooth has no screw channel part.
+    /// <summary>
+    /// A point on the screw channel axis of the implant support's tooth (centre of its screw channel part) and its
+    /// distance from the support; false when the tooth has no screw channel part.
+    /// </summary>
     public static bool FindImplantScrewChannel(ToothPart support, out Vec3 screwChannelPosition, out double distanceFromSupport)
     {
         screwChannelPosition = Vec3.NaN;

@@ -1,8 +1,10 @@
-// Old and new implant planning data of a jaw's ImplantPlanningDataChanged event.
 using DentalBaseDotNet;
 
 namespace EvreNor;
 
+/// <summary>
+/// Old and new implant planning data of a jaw's ImplantPlanningDataChanged event.
+/// </summary>
 public partial class ImplantPlanningDataEventArgs : EventArgs
 {
     public ImplantPlanningDataEventArgs(ImplantPlanningData oldData, ImplantPlanningData newData)

@@ -1,8 +1,10 @@
-// A list of reconstruction types, plus the named groups of reconstruction types the program works with.
 using R = EvreNor.ReconstructionType;
 
 namespace EvreNor;
 
+/// <summary>
+/// A list of reconstruction types, plus the named groups of reconstruction types the program works with.
+/// </summary>
 [Serializable]
 public partial class ReconstructionTypeCollection : List<ReconstructionType>
 {
@@ -36,7 +38,9 @@ public partial class ReconstructionTypeCollection : List<ReconstructionType>
 
     private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, ReconstructionType[]> _groups = new System.Collections.Concurrent.ConcurrentDictionary<string, ReconstructionType[]>();
 
-    // Each group is worked out once; every read returns a fresh copy, so callers may change what they get.
+    /// <summary>
+    /// Each group is worked out once; every read returns a fresh copy, so callers may change what they get.
+    /// </summary>
     private static ReconstructionTypeCollection Cached(Func<ReconstructionTypeCollection> build, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
         => new ReconstructionTypeCollection(_groups.GetOrAdd(name, _ => build().ToArray()));
 
@@ -61,7 +65,9 @@ public partial class ReconstructionTypeCollection : List<ReconstructionType>
 
     public static ReconstructionTypeCollection Hybrid => Cached(() => C(R.HybridCrown, R.HybridPontic, R.HybridInlay));
 
-    // Types that can be joined to a neighbour by a connector.
+    /// <summary>
+    /// Types that can be joined to a neighbour by a connector.
+    /// </summary>
     public static ReconstructionTypeCollection ConnectorPossible => Cached(() => C(R.AnatomicCrown, R.Coping, R.OffsetCoping, R.AnatomicPontic, R.ReducedPontic, R.AnatomicInlay, R.ReducedInlay,
         R.AnatomicWaxup, R.ReducedWaxup, R.WaxupPontic, R.OverpressCrown, R.OverpressPontic, R.OverpressInlay, R.OffsetInlay, R.PrettauBridge, R.PreManufacturedCrown,
         R.PreManufacturedPontic, R.PreManufacturedCrownFramework, R.PreManufacturedPonticFramework, R.PreManufacturedBridge, R.HybridCrown, R.HybridPontic, R.HybridInlay,

@@ -6,9 +6,11 @@ namespace EvreNor;
 
 public abstract partial class SplineCurvePartInDicomData
 {
-    // The curve points of an annotation: the first array in it whose items are points, as objects with x, y and z
-    // (any letter case) or as arrays of three numbers (a guess: the tree does not show the layout). Throws when there is
-    // none, which fails the load.
+    /// <summary>
+    /// The curve points of an annotation: the first array in it whose items are points, as objects with x, y and z
+    /// (any letter case) or as arrays of three numbers (a guess: the tree does not show the layout). Throws when there is
+    /// none, which fails the load.
+    /// </summary>
     protected static List<Vec3> GetPointsFromAnnotation(JObject annotation)
     {
         foreach (JArray array in annotation.DescendantsAndSelf().OfType<JArray>().Where(a => a.Count > 0))

@@ -1,5 +1,3 @@
-// Finds the surgical guide libraries (sleeves, kit parts, drill protocols) used in a scene that are blacklisted, or
-// unsigned without being blacklisted, and reports each through the caller's updater.
 using DentalConfig.GenericLibrary;
 using DentalConfig.Ioc;
 using EvreNor.LibraryServices;
@@ -7,6 +5,10 @@ using EvreNor.SurgicalGuide;
 
 namespace EvreNor;
 
+/// <summary>
+/// Finds the surgical guide libraries (sleeves, kit parts, drill protocols) used in a scene that are blacklisted, or
+/// unsigned without being blacklisted, and reports each through the caller's updater.
+/// </summary>
 public static partial class SurgicalGuideHelper
 {
     private static IBlacklistedLibraryCheckService CheckService =>
@@ -20,7 +22,9 @@ public static partial class SurgicalGuideHelper
         Action<List<BlacklistedLibraryInformationItem>, string, List<Tooth>, BlacklistedLibraryInformationItem.LibraryTypes> updater)
         => Collect(jaw, updater, CheckService.IsUnsignedButNotBlacklisted);
 
-    // The library entries of a tooth's surgical guide configuration with the kind they are reported as.
+    /// <summary>
+    /// The library entries of a tooth's surgical guide configuration with the kind they are reported as.
+    /// </summary>
     private static IEnumerable<(ILibraryDataForDentalScene Entry, BlacklistedLibraryInformationItem.LibraryTypes Type)> LibrariesOf(SurgicalGuideConfiguration configuration)
     {
         if (configuration == null)

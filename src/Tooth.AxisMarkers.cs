@@ -12,7 +12,9 @@ public partial class Tooth
 {
     public bool IsAxisVisualizationTypeVisible(AxisVisualizationType type) => (AxisVisualization & type) != 0;
 
-    // Schedules one UpdateAxisVisualization on the dispatcher; while one is pending, a call only reschedules it at a higher priority.
+    /// <summary>
+    /// Schedules one UpdateAxisVisualization on the dispatcher; while one is pending, a call only reschedules it at a higher priority.
+    /// </summary>
     public void UpdateAxisVisualizationDeferred(DispatcherPriority priority = DispatcherPriority.Normal)
     {
         if (_updateAxisVisualizationDeferredPending && _updateAxisVisualizationDeferredPendingWithPriority >= priority)
@@ -22,7 +24,9 @@ public partial class Tooth
         Dispatcher.BeginInvoke(priority, new Action(UpdateAxisVisualizationDeferredInvoke));
     }
 
-    // The redraw that waited for running async tasks is scheduled once they have finished.
+    /// <summary>
+    /// The redraw that waited for running async tasks is scheduled once they have finished.
+    /// </summary>
     private void UpdateAxisVisualizationDeferred_AsyncAwaitHelperBase_AsyncTasksFinished(object sender, EventArgs e)
     {
         AsyncAwaitHelperBase.AsyncTasksFinished -= UpdateAxisVisualizationDeferred_AsyncAwaitHelperBase_AsyncTasksFinished;
@@ -32,12 +36,16 @@ public partial class Tooth
 
     internal void RaiseOnToothAxesChanged() => OnToothAxesChanged?.Invoke(this);
 
-    // Arrow shaft radius relative to the arrow length when the caller gives none.
+    /// <summary>
+    /// Arrow shaft radius relative to the arrow length when the caller gives none.
+    /// </summary>
     private const double DefaultAxisMarkerBodyRatio = 0.025;
 
     private Scene SceneOfParts => GetPartsOfTypes(ToothPartTypeCollection.All).Select(p => p?.Scene).FirstOrDefault(s => s != null) ?? Jaw?.SceneOfFirstPart;
 
-    // Centre of the tooth's non-marker parts, or NaN without any.
+    /// <summary>
+    /// Centre of the tooth's non-marker parts, or NaN without any.
+    /// </summary>
     private Vec3 CenterOfNonMarkerParts()
     {
         var parts = GetPartsOfTypes(ToothPartTypeCollection.All.Minus(ToothPartTypeCollection.Marker)).Where(p => p != null && p.TriangleCount > 0).ToList();
@@ -49,10 +57,12 @@ public partial class Tooth
         return sum * (1.0 / parts.Count);
     }
 
-    // Puts an arrow marker of the given type on the tooth (replacing one of that type). The arrow starts at markerPositionAbs
-    // (the centre of the tooth when NaN; the start used is written back) and points along direction; a negative length makes
-    // it end at markerPositionAbs instead. bodyRatio is the shaft radius relative to the length (NaN: default). Returns null
-    // (and removes the marker) for an invalid direction or length.
+    /// <summary>
+    /// Puts an arrow marker of the given type on the tooth (replacing one of that type). The arrow starts at markerPositionAbs
+    /// (the centre of the tooth when NaN; the start used is written back) and points along direction; a negative length makes
+    /// it end at markerPositionAbs instead. bodyRatio is the shaft radius relative to the length (NaN: default). Returns null
+    /// (and removes the marker) for an invalid direction or length.
+    /// </summary>
     public ToothPart CreateAxisMarker(Vec3 direction, ToothPartType partType, ref Vec3 markerPositionAbs, double length, double bodyRatio, string legendText)
     {
         var scene = SceneOfParts;
@@ -98,7 +108,9 @@ public partial class Tooth
         return marker;
     }
 
-    // A legend text at a point of the screw channel angle display.
+    /// <summary>
+    /// A legend text at a point of the screw channel angle display.
+    /// </summary>
     public LegendToothPart CreateAxisScrewChannelLegendMarker(AngleObject angleObject, Scene scene, Vec3 position, string text, System.Drawing.Color color)
     {
         if (scene == null || position.isNaN_Or_Infinity || string.IsNullOrEmpty(text) || !Config.ApplicationSettings.ShowAxisAllowLegendIn3D)
@@ -110,7 +122,9 @@ public partial class Tooth
         return legend;
     }
 
-    // Shaft (cylinder) plus head (cone) from start along dir.
+    /// <summary>
+    /// Shaft (cylinder) plus head (cone) from start along dir.
+    /// </summary>
     private static Mesh ArrowMesh(Vec3 start, Vec3 dir, double length, double radius)
     {
         const int slices = 16;
@@ -141,7 +155,9 @@ public partial class Tooth
         return mesh;
     }
 
-    // Re-runs the axis visualization (deferred) when a part the markers depend on is shown or hidden.
+    /// <summary>
+    /// Re-runs the axis visualization (deferred) when a part the markers depend on is shown or hidden.
+    /// </summary>
     public void TriggerAxisVisualizationFromVisibility(ViewerObject obj)
     {
         if (m_AxisVisualizationType == AxisVisualizationType.None)
@@ -149,7 +165,9 @@ public partial class Tooth
         UpdateAxisVisualizationDeferred(DispatcherPriority.Normal);
     }
 
-    // The insertion direction of the tooth (of its bridge when forBridge) and the part it belongs to.
+    /// <summary>
+    /// The insertion direction of the tooth (of its bridge when forBridge) and the part it belongs to.
+    /// </summary>
     public Vec3 GetInsertionDirection(out ToothPart partObjectForShow, bool forBridge)
     {
         partObjectForShow = GetPartByType(ToothPartTypeCollection.PreparationsOrAbutmentSupports)
@@ -161,8 +179,10 @@ public partial class Tooth
         return direction.isNaN_Or_Infinity || direction.isZeroVector ? Vec3.NaN : direction.GetNormalized();
     }
 
-    // The primary insertion direction of a part with a secondary insertion axis (telescope, hybrid or thimble crown bottom,
-    // attachment) and that part.
+    /// <summary>
+    /// The primary insertion direction of a part with a secondary insertion axis (telescope, hybrid or thimble crown bottom,
+    /// attachment) and that part.
+    /// </summary>
     public Vec3 GetPrimaryInsertionDirection(out ToothPart partObjectForShow)
     {
         partObjectForShow = GetPartByType(ToothPartTypeCollection.PartsWithSecondaryInsertionAxis);
@@ -185,7 +205,9 @@ public partial class Tooth
         return direction.isNaN_Or_Infinity || direction.isZeroVector ? Vec3.NaN : direction.GetNormalized();
     }
 
-    // Direction in which a virtual preparation is inserted: the tooth's insertion axis, else its occlusal axis.
+    /// <summary>
+    /// Direction in which a virtual preparation is inserted: the tooth's insertion axis, else its occlusal axis.
+    /// </summary>
     public Vec3 GetVirtualPreparationInsertionDirection(ToothPart virtualPreparation)
     {
         if (virtualPreparation == null)

@@ -15,7 +15,9 @@ public partial class ToothPart
     {
         private static bool Grxujr(string fileName, byte[] publicKey) => false;
 
-        // Follow-up of a failed check; nothing to do in the stand-in.
+        /// <summary>
+        /// Follow-up of a failed check; nothing to do in the stand-in.
+        /// </summary>
         private static void Hafm(string fileName)
         {
         }
@@ -23,19 +25,25 @@ public partial class ToothPart
 
     private static partial class ToothTester2
     {
-        // Hidden strings are not decoded here.
+        /// <summary>
+        /// Hidden strings are not decoded here.
+        /// </summary>
         private static string X(string encoded, int key) => null;
 
         private static bool Bmsmqxry(Akcsukswv4.Bnie.Yaqmg signedData, byte[] digest, HashAlgorithm hashAlgorithm, List<Akcsukswv4.Bltyz> certificates) => false;
 
         private static bool Jtmippp6(string issuer, byte[] serialNumber, Akcsukswv4.Certificate certificate) => false;
 
-        // Follow-up of a failed check; nothing to do in the stand-in.
+        /// <summary>
+        /// Follow-up of a failed check; nothing to do in the stand-in.
+        /// </summary>
         private static void Uismmczc(string fileName)
         {
         }
 
-        // Reads until length bytes are read or the stream ends; returns the count read.
+        /// <summary>
+        /// Reads until length bytes are read or the stream ends; returns the count read.
+        /// </summary>
         internal static int ReadBytes(Stream stream, byte[] buffer, int offset, int length)
         {
             int total = 0;
@@ -55,7 +63,9 @@ public partial class ToothPart
 
             internal Vjoui(Stream stream) => _stream = stream;
 
-            // No embedded signature is read.
+            /// <summary>
+            /// No embedded signature is read.
+            /// </summary>
             internal byte[] Cvkj() => null;
 
             internal byte[] Lmaoygyf9(HashAlgorithm hashAlgorithm) => null;
@@ -127,7 +137,9 @@ public partial class ToothPart
             {
                 private readonly ArrayList RF9476 = new ArrayList();
 
-                // Nothing is parsed: the node stays empty (tag 0, no content).
+                /// <summary>
+                /// Nothing is parsed: the node stays empty (tag 0, no content).
+                /// </summary>
                 internal Dimqyg(byte[] data)
                 {
                 }

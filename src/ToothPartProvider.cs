@@ -1,11 +1,13 @@
-// Missing class of this assembly (was guessed as DentalConfig.Localization.TranslationLibrary.ToothPartProvider; it works on ToothPart, so it lives here).
-// Hands out the scan files a project keeps next to its project file as tooth parts, named as ImportFromExternalSource writes them:
-// <project>-<tooth>-<name>.<ext> for one tooth, <project>-<name>.<ext> (<project>.<ext> for an empty name) for the whole project (the default location).
 using DentalBaseDotNet;
 using DentalConfig;
 
 namespace EvreNor;
 
+/// <summary>
+/// Missing class of this assembly (was guessed as DentalConfig.Localization.TranslationLibrary.ToothPartProvider; it works on ToothPart, so it lives here).
+/// Hands out the scan files a project keeps next to its project file as tooth parts, named as ImportFromExternalSource writes them:
+/// &lt;project&gt;-&lt;tooth&gt;-&lt;name&gt;.&lt;ext&gt; for one tooth, &lt;project&gt;-&lt;name&gt;.&lt;ext&gt; (&lt;project&gt;.&lt;ext&gt; for an empty name) for the whole project (the default location).
+/// </summary>
 public class ToothPartProvider
 {
     private static readonly string[] MeshExtensions = { ".ply", ".stl", ".obj", ".off", ".dcm", ".sdfa", ".csdfa", ".drmsdfa" };
@@ -13,7 +15,9 @@ public class ToothPartProvider
 
     private readonly Scene _scene;
     private readonly string _projectFileBase;
-    // Where the project-wide file of a name was found on disk (null: not there); ignoreDefaultLocationCache looks again.
+    /// <summary>
+    /// Where the project-wide file of a name was found on disk (null: not there); ignoreDefaultLocationCache looks again.
+    /// </summary>
     private readonly Dictionary<string, string> _defaultLocationCache = new(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, ToothPart> _loadedParts = new(StringComparer.OrdinalIgnoreCase);
 

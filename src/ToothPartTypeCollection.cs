@@ -1,9 +1,11 @@
-// A list of tooth part types, plus the named groups of part types the program works with.
 using System.Reflection;
 using T = EvreNor.ToothPartType;
 
 namespace EvreNor;
 
+/// <summary>
+/// A list of tooth part types, plus the named groups of part types the program works with.
+/// </summary>
 [Serializable]
 public partial class ToothPartTypeCollection : List<ToothPartType>
 {
@@ -13,10 +15,14 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
 
     public ToothPartTypeCollection(IEnumerable<ToothPartType> types) : base(types ?? Enumerable.Empty<ToothPartType>()) { }
 
-    // A single type where a collection is asked for.
+    /// <summary>
+    /// A single type where a collection is asked for.
+    /// </summary>
     public static implicit operator ToothPartTypeCollection(ToothPartType type) => new ToothPartTypeCollection(type);
 
-    // New collection: these types followed by the other's types not yet in it.
+    /// <summary>
+    /// New collection: these types followed by the other's types not yet in it.
+    /// </summary>
     public ToothPartTypeCollection Join(IEnumerable<ToothPartType> other)
     {
         var result = new ToothPartTypeCollection(this);
@@ -29,7 +35,9 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
 
     public ToothPartTypeCollection Join(params ToothPartType[] other) => Join((IEnumerable<ToothPartType>)other);
 
-    // New collection: these types without the other's.
+    /// <summary>
+    /// New collection: these types without the other's.
+    /// </summary>
     public ToothPartTypeCollection Minus(IEnumerable<ToothPartType> other)
     {
         if (other == null)
@@ -53,7 +61,9 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
     private static ToothPartTypeCollection Named(Func<string, bool> predicate) =>
         new ToothPartTypeCollection(AllDefined.Where(t => predicate(t.ToString())));
 
-    // Every named value once, in declaration order (aliases folded), without Invalid and Undefined.
+    /// <summary>
+    /// Every named value once, in declaration order (aliases folded), without Invalid and Undefined.
+    /// </summary>
     private static readonly ToothPartType[] AllDefined = typeof(ToothPartType)
         .GetFields(BindingFlags.Public | BindingFlags.Static)
         .Select(f => (ToothPartType)f.GetValue(null))
@@ -63,7 +73,9 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
 
     private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, ToothPartType[]> _groups = new System.Collections.Concurrent.ConcurrentDictionary<string, ToothPartType[]>();
 
-    // Each group is worked out once; every read returns a fresh copy, so callers may change what they get.
+    /// <summary>
+    /// Each group is worked out once; every read returns a fresh copy, so callers may change what they get.
+    /// </summary>
     private static ToothPartTypeCollection Cached(Func<ToothPartTypeCollection> build, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
         => new ToothPartTypeCollection(_groups.GetOrAdd(name, _ => build().ToArray()));
 
@@ -92,7 +104,9 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
 
     public static ToothPartTypeCollection Marker => Cached(() => Named(n => n.StartsWith("Marker_", StringComparison.Ordinal)));
 
-    // Markers that hold user or import data and are kept when a scene is read back; the others are rebuilt.
+    /// <summary>
+    /// Markers that hold user or import data and are kept when a scene is read back; the others are rebuilt.
+    /// </summary>
     public static ToothPartTypeCollection DeserializableMarker => Cached(() => C(T.Marker_PreparationMargin, T.Marker_PreparationDetection, T.Marker_ArticulatorVerticalPlane,
         T.Marker_ArticulatorAdditionalPlane, T.Marker_ArticulatorFrontPlane, T.Marker_ArticulatorOcclusionPlane, T.Marker_ArticulatorAdditionalPlaneFor2DImageBasedAlignment,
         T.Marker_SceneRegistration, T.Marker_CutOutMouthPart, T.Marker_ProductionBlankAllowedArea, T.Marker_AbutmentProductionBlankAllowedArea,

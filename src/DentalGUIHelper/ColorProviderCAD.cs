@@ -1,6 +1,3 @@
-// The host's colour provider for the CAD program (DentalGUIHelper.ColorProviderCAD), kept in this assembly because it implements
-// this assembly's IColorProviderCAD: colour definitions and render materials by type string (usually a ToothPartType name).
-// The table is filled by the host (SetColorDefinition / SetRenderMaterial / SetOpacity) or read from an XML file (Load).
 using System.Drawing;
 using System.Xml.Serialization;
 using DentalBaseDotNet;
@@ -9,12 +6,21 @@ using EvreNor;
 
 namespace DentalGUIHelper
 {
+    /// <summary>
+    /// The host's colour provider for the CAD program (DentalGUIHelper.ColorProviderCAD), kept in this assembly because it implements
+    /// this assembly's IColorProviderCAD: colour definitions and render materials by type string (usually a ToothPartType name).
+    /// The table is filled by the host (SetColorDefinition / SetRenderMaterial / SetOpacity) or read from an XML file (Load).
+    /// </summary>
     public class ColorProviderCAD : IColorProviderCAD
     {
-        // Suffixes of the keys that hold the selected and the freeform variant of a type.
+        /// <summary>
+        /// Suffixes of the keys that hold the selected and the freeform variant of a type.
+        /// </summary>
         public const string SelectedSuffix = ".Selected";
         public const string FreeformSuffix = ".Freeform";
-        // Key of the definition whose colour marks selection for types without their own selected variant.
+        /// <summary>
+        /// Key of the definition whose colour marks selection for types without their own selected variant.
+        /// </summary>
         public const string SelectedKey = "Selected";
 
         private readonly Dictionary<string, ColorDefinition> _definitions = new(StringComparer.OrdinalIgnoreCase);
@@ -22,7 +28,9 @@ namespace DentalGUIHelper
         private readonly Dictionary<string, float> _opacities = new(StringComparer.OrdinalIgnoreCase);
         private readonly object _lock = new();
 
-        // One entry of a colour file.
+        /// <summary>
+        /// One entry of a colour file.
+        /// </summary>
         public class Entry
         {
             [XmlAttribute] public string Type { get; set; }
@@ -37,7 +45,9 @@ namespace DentalGUIHelper
             [XmlElement("Entry")] public List<Entry> Entries { get; set; } = new();
         }
 
-        // Adds the entries of an XML colour file (root ColorDefinitions, elements Entry); existing entries of the same type are replaced.
+        /// <summary>
+        /// Adds the entries of an XML colour file (root ColorDefinitions, elements Entry); existing entries of the same type are replaced.
+        /// </summary>
         public void Load(string fileName)
         {
             EntryList list;
@@ -77,7 +87,9 @@ namespace DentalGUIHelper
                 _opacities[typeString] = opacity;
         }
 
-        // null when the type has no definition.
+        /// <summary>
+        /// null when the type has no definition.
+        /// </summary>
         public ColorDefinition GetColorDefinition(string typeString)
         {
             if (typeString == null)
@@ -95,7 +107,9 @@ namespace DentalGUIHelper
             return true;
         }
 
-        // Color.Empty when the type has no definition.
+        /// <summary>
+        /// Color.Empty when the type has no definition.
+        /// </summary>
         public Color GetColor(string typeString) => GetColor(typeString, Color.Empty);
 
         public Color GetColor(string typeString, Color defaultColor)
@@ -111,7 +125,9 @@ namespace DentalGUIHelper
             return System.Windows.Media.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
-        // The application's XAML resource of that key (a Color or SolidColorBrush) wins over the colour definition of the same key.
+        /// <summary>
+        /// The application's XAML resource of that key (a Color or SolidColorBrush) wins over the colour definition of the same key.
+        /// </summary>
         public Color GetColorFromXamlOrConfig(string key, Color defaultColor)
             => TryGetXamlColor(key, out var c) ? c : GetColor(key, defaultColor);
 
@@ -136,7 +152,9 @@ namespace DentalGUIHelper
             return true;
         }
 
-        // The opacity set for the type, else the alpha of its colour when that is not opaque; NaN when neither is set.
+        /// <summary>
+        /// The opacity set for the type, else the alpha of its colour when that is not opaque; NaN when neither is set.
+        /// </summary>
         private float GetDefinedOpacity(string typeString)
         {
             if (typeString == null)
@@ -168,7 +186,9 @@ namespace DentalGUIHelper
             return float.IsNaN(o) ? c : Color.FromArgb((int)Math.Round(Math.Max(0, Math.Min(1, o)) * 255), c.R, c.G, c.B);
         }
 
-        // Material of a colour: the default material with that colour as diffuse and a quarter of it as ambient.
+        /// <summary>
+        /// Material of a colour: the default material with that colour as diffuse and a quarter of it as ambient.
+        /// </summary>
         public RenderMaterial GetRenderMaterialForColor(Color color)
         {
             var m = RenderMaterial.Default;
@@ -209,7 +229,9 @@ namespace DentalGUIHelper
             return true;
         }
 
-        // The type's material; the default material when the type is unknown.
+        /// <summary>
+        /// The type's material; the default material when the type is unknown.
+        /// </summary>
         public RenderMaterial GetRenderMaterial(string typeString)
         {
             var rm = RenderMaterial.Default;
@@ -225,14 +247,18 @@ namespace DentalGUIHelper
             return GetRenderMaterial(typeString);
         }
 
-        // Colour of the type's selected variant, else of the general selection definition; null when neither exists.
+        /// <summary>
+        /// Colour of the type's selected variant, else of the general selection definition; null when neither exists.
+        /// </summary>
         public Color? GetSelectedRenderColor(string typeString)
         {
             var d = GetColorDefinition(typeString + SelectedSuffix) ?? GetColorDefinition(SelectedKey);
             return d?.TypeColor;
         }
 
-        // The type's selected variant when defined, else its material blended halfway to the selection colour, else its material.
+        /// <summary>
+        /// The type's selected variant when defined, else its material blended halfway to the selection colour, else its material.
+        /// </summary>
         public RenderMaterial GetSelectedRenderMaterial(string type)
         {
             var rm = RenderMaterial.Default;
@@ -247,7 +273,9 @@ namespace DentalGUIHelper
 
         public RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetFreeformRenderMaterial(type, null);
 
-        // The type's freeform variant when defined, else the current material, else the type's material.
+        /// <summary>
+        /// The type's freeform variant when defined, else the current material, else the type's material.
+        /// </summary>
         public RenderMaterial GetFreeformRenderMaterial(ToothPartType type, RenderMaterial? currentMaterialOrNull)
         {
             var rm = RenderMaterial.Default;
@@ -264,7 +292,9 @@ namespace DentalGUIHelper
 
 namespace EvreNor
 {
-    // Callers in this assembly use out where IColorProviderCAD has ref; these forward to the ref forms (unset values start at the default).
+    /// <summary>
+    /// Callers in this assembly use out where IColorProviderCAD has ref; these forward to the ref forms (unset values start at the default).
+    /// </summary>
     public static class ColorProviderCADOutExtensions
     {
         public static bool TryGetColor(this DentalGUIHelper.ColorProviderCAD provider, string typeString, out Color color)

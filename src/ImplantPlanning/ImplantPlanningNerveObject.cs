@@ -1,8 +1,10 @@
-// A mandibular nerve canal in implant planning: a tube mesh around a spline, coloured by the nerve rules.
 using DentalBaseDotNet;
 
 namespace EvreNor.ImplantPlanning;
 
+/// <summary>
+/// A mandibular nerve canal in implant planning: a tube mesh around a spline, coloured by the nerve rules.
+/// </summary>
 [Serializable]
 public partial class ImplantPlanningNerveObject : ImplantPlanningToothPart
 {
@@ -21,10 +23,14 @@ public partial class ImplantPlanningNerveObject : ImplantPlanningToothPart
 
     public bool IsLeftNerve => PartType == ToothPartType.MandibularNerveLeft;
 
-    // Tube radius around the spline (mm).
+    /// <summary>
+    /// Tube radius around the spline (mm).
+    /// </summary>
     public double Radius { get; set; }
 
-    // Whether the spline's line is shown together with the tube.
+    /// <summary>
+    /// Whether the spline's line is shown together with the tube.
+    /// </summary>
     public bool DrawSplineCurve
     {
         get => _drawSplineCurve;

@@ -1,4 +1,3 @@
-// Checks a library entry property marked [CollectionMinCount(n)] holds at least n items.
 using System.Collections;
 using System.Reflection;
 using DentalConfig;
@@ -7,6 +6,9 @@ using DentalConfig.GenericLibrary.Validation;
 
 namespace EvreNor.ImplantProperties;
 
+/// <summary>
+/// Checks a library entry property marked [CollectionMinCount(n)] holds at least n items.
+/// </summary>
 public static partial class CollectionMinCountValidationService
 {
     public static ValidateResult Validate(PropertyInfo propertyInfo, object libraryEntry)

@@ -1,10 +1,12 @@
-// One cached file validation: the file's state when checked and the issues found.
 using DentalConfig.GenericLibrary;
 
 namespace EvreNor.ImplantProperties;
 
 public partial class FileValidationCache
 {
+    /// <summary>
+    /// One cached file validation: the file's state when checked and the issues found.
+    /// </summary>
     public partial class FileValidationCacheEntry
     {
         public FileValidationCacheEntry(string filename, string filesFolder)

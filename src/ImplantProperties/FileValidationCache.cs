@@ -1,8 +1,10 @@
-// Remembers the validation result of library files, valid while the file's size and write time are unchanged.
 using System.Collections.Concurrent;
 
 namespace EvreNor.ImplantProperties;
 
+/// <summary>
+/// Remembers the validation result of library files, valid while the file's size and write time are unchanged.
+/// </summary>
 public partial class FileValidationCache
 {
     private readonly ConcurrentDictionary<string, FileValidationCacheEntry> _entries =

@@ -1,11 +1,15 @@
-// Reads which implant library type a library file holds (from its XML: the LibraryType of an implant or generic library).
 using System.Xml;
 
 namespace EvreNor.LibraryServices;
 
+/// <summary>
+/// Reads which implant library type a library file holds (from its XML: the LibraryType of an implant or generic library).
+/// </summary>
 public static partial class GenericLibrarySigner
 {
-    // Null when the file is no implant library file or names no known library type.
+    /// <summary>
+    /// Null when the file is no implant library file or names no known library type.
+    /// </summary>
     public static ImplantLibraryType? GetImplantLibraryTypeFromFile(string fullfilename)
     {
         if (string.IsNullOrWhiteSpace(fullfilename) || !File.Exists(fullfilename))

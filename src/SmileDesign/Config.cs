@@ -1,9 +1,13 @@
-// Missing class of this assembly: the smile design module's view of the program configuration.
 namespace EvreNor.SmileDesign;
 
+/// <summary>
+/// Missing class of this assembly: the smile design module's view of the program configuration.
+/// </summary>
 public class Config : EvreNor.Config
 {
-    // BeforeAfterSplitter calls Config.ConfigBase.Translation from this namespace.
+    /// <summary>
+    /// BeforeAfterSplitter calls Config.ConfigBase.Translation from this namespace.
+    /// </summary>
     public abstract class ConfigBase : DentalConfig.ConfigBase
     {
     }

@@ -1,5 +1,3 @@
-// A drilling protocol (library type DrillProtocol): for one kit, the compatible implants and sleeves, the sleeve offset
-// and the ordered steps with the kit parts used in each.
 using System.Xml.Serialization;
 using DentalBaseDotNet;
 using DentalConfig;
@@ -9,6 +7,10 @@ using DentalConfig.Utils;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// A drilling protocol (library type DrillProtocol): for one kit, the compatible implants and sleeves, the sleeve offset
+/// and the ordered steps with the kit parts used in each.
+/// </summary>
 [Serializable]
 public partial class DrillProtocol : LibraryDataForDentalScene<DrillProtocol>, ICloneableDeep
 {
@@ -55,21 +57,29 @@ public partial class DrillProtocol : LibraryDataForDentalScene<DrillProtocol>, I
     [XmlIgnore]
     public bool KitKeywordSpecified => !string.IsNullOrWhiteSpace(KitKeyword);
 
-    // The installed kit the protocol is made for.
+    /// <summary>
+    /// The installed kit the protocol is made for.
+    /// </summary>
     [XmlIgnore]
     public Kit Kit => KitKeywordSpecified ? Config.KitLibrary.Entries.FirstOrDefault(k => k != null && k.KitKeyword == KitKeyword) : null;
 
-    // Compatibility IDs (or implant IDs) of the implants the protocol is for.
+    /// <summary>
+    /// Compatibility IDs (or implant IDs) of the implants the protocol is for.
+    /// </summary>
     [XmlArray("CompatibleImplants"), XmlArrayItem("ImplantKeyword")]
     [IncludeInGenericSignature]
     public List<string> CompatibleImplants { get; set; } = new List<string>();
 
-    // CAM descriptors of the sleeves the protocol is for.
+    /// <summary>
+    /// CAM descriptors of the sleeves the protocol is for.
+    /// </summary>
     [XmlArray("CompatibleSleeves"), XmlArrayItem("SleeveIdentifier")]
     [IncludeInGenericSignature]
     public List<string> CompatibleSleeves { get; set; } = new List<string>();
 
-    // Offset from the sleeve reference to the implant bone level (mm).
+    /// <summary>
+    /// Offset from the sleeve reference to the implant bone level (mm).
+    /// </summary>
     [XmlIgnore]
     public float? SleeveOffset { get; set; }
 
@@ -94,7 +104,9 @@ public partial class DrillProtocol : LibraryDataForDentalScene<DrillProtocol>, I
     [NonSerialized]
     private ProtocolStep _currentProtocolStep;
 
-    // The step being shown; the first step until another is chosen.
+    /// <summary>
+    /// The step being shown; the first step until another is chosen.
+    /// </summary>
     [XmlIgnore]
     public ProtocolStep CurrentProtocolStep
     {
@@ -117,8 +129,10 @@ public partial class DrillProtocol : LibraryDataForDentalScene<DrillProtocol>, I
         return true;
     }
 
-    // The sleeve position this protocol gives for the kit, implant and sleeve: the length of its last drill, the handle of that
-    // step and the protocol's sleeve offset; null when the protocol does not apply.
+    /// <summary>
+    /// The sleeve position this protocol gives for the kit, implant and sleeve: the length of its last drill, the handle of that
+    /// step and the protocol's sleeve offset; null when the protocol does not apply.
+    /// </summary>
     public PositionProperty GetPositionProperty(string kitKeyword, ImplantConfig implantConfig, Sleeve sleeve)
     {
         if (!IsCompatible(kitKeyword, implantConfig, sleeve))

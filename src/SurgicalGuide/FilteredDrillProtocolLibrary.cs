@@ -1,8 +1,10 @@
-// Drill protocols offered on a single level: the protocol itself.
 using DentalConfig.GenericLibrary;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// Drill protocols offered on a single level: the protocol itself.
+/// </summary>
 public partial class FilteredDrillProtocolLibrary : FilteredLibraryBase<DrillProtocol>
 {
     public FilteredDrillProtocolLibrary(IGenericLibrary<DrillProtocol> libraryToFilter) : base(libraryToFilter)

@@ -1,8 +1,10 @@
-// Tissue punches offered level by level: kit, diameter, length.
 using DentalConfig.GenericLibrary;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// Tissue punches offered level by level: kit, diameter, length.
+/// </summary>
 public partial class FilteredTissuePunchLibrary : FilteredLibraryBase<TissuePunch>
 {
     public FilteredTissuePunchLibrary(IGenericLibrary<TissuePunch> libraryToFilter) : base(libraryToFilter, 2)

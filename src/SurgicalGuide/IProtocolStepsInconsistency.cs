@@ -1,6 +1,8 @@
-// Marker for one kind of drilling-protocol inconsistency (see ProtocolStepsInconsistencyBase<T>).
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// Marker for one kind of drilling-protocol inconsistency (see ProtocolStepsInconsistencyBase&lt;T&gt;).
+/// </summary>
 public partial interface IProtocolStepsInconsistency
 {
 }

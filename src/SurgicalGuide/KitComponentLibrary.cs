@@ -1,4 +1,3 @@
-// The entries of one kit component type (Drill, DrillHandle, TissuePunch) of all kits in the kit library, as a library of their own.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using DentalConfig.GenericLibrary;
@@ -6,6 +5,9 @@ using DentalConfig.Utils;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// The entries of one kit component type (Drill, DrillHandle, TissuePunch) of all kits in the kit library, as a library of their own.
+/// </summary>
 public abstract class KitComponentLibrary<T> : IGenericLibrary<T> where T : class, ILibraryDataForDentalScene
 {
     private readonly Func<Kit, List<T>> _partsOfKit;
@@ -28,7 +30,9 @@ public abstract class KitComponentLibrary<T> : IGenericLibrary<T> where T : clas
 
     public KeywordAndDisplayInformation LastLoaded => KitLibrary?.LastLoaded ?? default;
 
-    // Recomputed on every read; the generic kit has no parts.
+    /// <summary>
+    /// Recomputed on every read; the generic kit has no parts.
+    /// </summary>
     public IEnumerable<T> Entries => KitLibrary?.Entries?.Where(k => k != null && !k.IsGenericKit && _partsOfKit(k) != null).SelectMany(_partsOfKit).Where(e => e != null).ToList()
                                     ?? new List<T>();
 

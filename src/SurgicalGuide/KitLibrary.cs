@@ -1,5 +1,3 @@
-// The catalogue of surgical kits: the config.xml files of library type SurgicalKit hold the kits' drills, handles,
-// tissue punches and implant drivers; the parts are grouped into kits by their kit keyword. The generic kit is always offered.
 using System.Diagnostics;
 using System.Reflection;
 using DentalConfig;
@@ -8,13 +6,19 @@ using DentalConfig.TypeExtensions;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// The catalogue of surgical kits: the config.xml files of library type SurgicalKit hold the kits' drills, handles,
+/// tissue punches and implant drivers; the parts are grouped into kits by their kit keyword. The generic kit is always offered.
+/// </summary>
 public partial class KitLibrary : SurgicalGuideLibraryBase<Kit>, IGenericLibrary<Kit>
 {
     private readonly Kit _genericKit = Kit.CreateGenericKit();
 
     public KitLibrary() : base(ImplantLibraryType.SurgicalKit, "kit") { }
 
-    // The loaded kits followed by the generic kit.
+    /// <summary>
+    /// The loaded kits followed by the generic kit.
+    /// </summary>
     public IEnumerable<Kit> Entries
     {
         get
@@ -50,7 +54,9 @@ public partial class KitLibrary : SurgicalGuideLibraryBase<Kit>, IGenericLibrary
         return true;
     }
 
-    // The kits of one file; null when it cannot be read or repeats a kit already loaded.
+    /// <summary>
+    /// The kits of one file; null when it cannot be read or repeats a kit already loaded.
+    /// </summary>
     private static List<Kit> BuildKitsFromFile(string path, IEnumerable<string> kitKeywordsAlreadyLoaded)
     {
         var otherKits = new HashSet<string>(kitKeywordsAlreadyLoaded.Where(k => k != null));
@@ -104,7 +110,9 @@ public partial class KitLibrary : SurgicalGuideLibraryBase<Kit>, IGenericLibrary
         return (true, valid, failed.OfType<ISurgicalKitComponent>().ToList());
     }
 
-    // Reloads the file a kit part was loaded from and returns that part's new copy.
+    /// <summary>
+    /// Reloads the file a kit part was loaded from and returns that part's new copy.
+    /// </summary>
     public ILibraryDataForDentalScene ReLoadFromFile(ILibraryDataForDentalScene component)
     {
         var loadedFrom = component?.LoadedFromFileInfo?.Filename;
@@ -132,7 +140,9 @@ public partial class KitLibrary : SurgicalGuideLibraryBase<Kit>, IGenericLibrary
 
     public void CheckCachesAndReloadIfNecesarry(string path) => CheckCachesAndReloadIfNecesarry(path, true);
 
-    // A kit part's folder is passed for one kit; its library folder is scanned then.
+    /// <summary>
+    /// A kit part's folder is passed for one kit; its library folder is scanned then.
+    /// </summary>
     protected override string FolderToScan(string path) => File.Exists(Path.Combine(path ?? "", "config.xml")) ? Path.GetDirectoryName(path) : path;
 
     protected override void AddEntriesOfFiles(List<Kit> entries, IEnumerable<string> files)

@@ -1,4 +1,3 @@
-// One step of a drilling protocol: its place in the sequence and the kit parts (by identifier) used in it.
 using System.Reflection;
 using System.Xml.Serialization;
 using DentalConfig.GenericLibrary;
@@ -7,10 +6,15 @@ using EvreNor.LibraryServices;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// One step of a drilling protocol: its place in the sequence and the kit parts (by identifier) used in it.
+/// </summary>
 [Serializable]
 public partial class ProtocolStep
 {
-    // Place of the step in the protocol, counted from 1.
+    /// <summary>
+    /// Place of the step in the protocol, counted from 1.
+    /// </summary>
     [XmlIgnore]
     public uint StepPlaceInChronology { get; set; }
 
@@ -31,7 +35,9 @@ public partial class ProtocolStep
     [XmlIgnore]
     public bool StepPlaceInChronologyXmlSpecified => StepPlaceInChronologySpecified;
 
-    // Identifiers are the parts' CAM descriptors ("KIT:..."), so the kit keyword is the text before the first ':'.
+    /// <summary>
+    /// Identifiers are the parts' CAM descriptors ("KIT:..."), so the kit keyword is the text before the first ':'.
+    /// </summary>
     public string TissuePunchIdentifier { get; set; }
 
     [XmlIgnore]
@@ -60,7 +66,9 @@ public partial class ProtocolStep
         { typeof(ProtocolStep).GetProperty(nameof(ImplantDriverIdentifier)), typeof(ImplantDriver) },
     };
 
-    // The identifier properties with the kit part type each names.
+    /// <summary>
+    /// The identifier properties with the kit part type each names.
+    /// </summary>
     public static IReadOnlyDictionary<PropertyInfo, Type> StepPartTypesKeyedToIdentifierProperties => _stepPartTypes;
 
     public static IEnumerable<PropertyInfo> IdentifierProperties => _stepPartTypes.Keys;
@@ -87,7 +95,9 @@ public partial class ProtocolStep
     [XmlIgnore]
     public ImplantDriver ImplantDriver => Find<ImplantDriver>(ImplantDriverIdentifier);
 
-    // The installed kit parts the step uses.
+    /// <summary>
+    /// The installed kit parts the step uses.
+    /// </summary>
     [XmlIgnore]
     public IEnumerable<ISurgicalKitComponent> Parts =>
         new ISurgicalKitComponent[] { TissuePunch, Drill, DrillHandle, ImplantDriver }.Where(p => p != null).ToList();

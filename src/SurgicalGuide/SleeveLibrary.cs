@@ -1,4 +1,3 @@
-// The catalogue of sleeves: every config.xml of library type Sleeve in the library folder's subfolders.
 using System.Diagnostics;
 using System.Windows;
 using DentalConfig;
@@ -7,11 +6,16 @@ using DentalConfig.TypeExtensions;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// The catalogue of sleeves: every config.xml of library type Sleeve in the library folder's subfolders.
+/// </summary>
 public partial class SleeveLibrary : SurgicalGuideLibraryBase<Sleeve>, IGenericLibrary<Sleeve>
 {
     public SleeveLibrary() : base(ImplantLibraryType.Sleeve, "sleeve") { }
 
-    // The live list of loaded sleeves.
+    /// <summary>
+    /// The live list of loaded sleeves.
+    /// </summary>
     public IEnumerable<Sleeve> Entries
     {
         get
@@ -51,7 +55,9 @@ public partial class SleeveLibrary : SurgicalGuideLibraryBase<Sleeve>, IGenericL
     private static (HashSet<string> CamDescriptors, HashSet<string> Keywords) KeysOf(List<Sleeve> sleeves)
         => (new HashSet<string>(sleeves.Select(s => s.CAMDescriptorForSelected)), new HashSet<string>(sleeves.Select(s => s.Keywords.FirstOrDefault()).Where(k => k != null)));
 
-    // Null when the file cannot be read or holds duplicates of libraries already loaded.
+    /// <summary>
+    /// Null when the file cannot be read or holds duplicates of libraries already loaded.
+    /// </summary>
     private static List<Sleeve> BuildFromFile(string path, (HashSet<string> CamDescriptors, HashSet<string> Keywords) existing)
     {
         var entry = new GenericLibraryEntry<Sleeve>(Enum.GetName(typeof(ImplantLibraryType), ImplantLibraryType.Sleeve));
@@ -108,7 +114,9 @@ public partial class SleeveLibrary : SurgicalGuideLibraryBase<Sleeve>, IGenericL
     public object GetLibraryItemFromIdentifier(string identifier) => Entries.FirstOrDefault(e => e.CAMDescriptorForSelected == identifier);
 }
 
-// Finding and checking the config.xml files of the surgical guide library folder.
+/// <summary>
+/// Finding and checking the config.xml files of the surgical guide library folder.
+/// </summary>
 internal static class SurgicalGuideLibraryFiles
 {
     private static bool IsConfigOfType(string configPath, ImplantLibraryType libraryType)
@@ -117,7 +125,9 @@ internal static class SurgicalGuideLibraryFiles
         return type == typeof(ImplantLibraryEntry) && subType is ImplantLibraryType t && t == libraryType;
     }
 
-    // config.xml of the given type in path itself and in its direct subfolders.
+    /// <summary>
+    /// config.xml of the given type in path itself and in its direct subfolders.
+    /// </summary>
     public static List<string> ConfigFilesOfType(string path, ImplantLibraryType libraryType)
     {
         var result = new List<string>();
@@ -135,7 +145,9 @@ internal static class SurgicalGuideLibraryFiles
         return result;
     }
 
-    // Library files below path that are new, gone or differ from what was loaded.
+    /// <summary>
+    /// Library files below path that are new, gone or differ from what was loaded.
+    /// </summary>
     public static HashSet<string> ChangedFiles(string path, ImplantLibraryType libraryType, IEnumerable<LibraryFileLoadedFromDisk> loaded)
     {
         var changed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -156,7 +168,9 @@ internal static class SurgicalGuideLibraryFiles
         return changed;
     }
 
-    // The same library folder and file name inside the current surgical guide library folder.
+    /// <summary>
+    /// The same library folder and file name inside the current surgical guide library folder.
+    /// </summary>
     public static string FileInCurrentLibraryFolder(string loadedFrom)
     {
         if (string.IsNullOrEmpty(loadedFrom))

@@ -1,5 +1,3 @@
-// What the kit and sleeve libraries share: the loaded entries, loading a folder, and rebuilding the entries of changed library
-// files on a background thread, applied later by ApplyPendingLibraryUpdate.
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -11,6 +9,10 @@ using EvreNor.LibraryServices;
 
 namespace EvreNor.SurgicalGuide;
 
+/// <summary>
+/// What the kit and sleeve libraries share: the loaded entries, loading a folder, and rebuilding the entries of changed library
+/// files on a background thread, applied later by ApplyPendingLibraryUpdate.
+/// </summary>
 public abstract class SurgicalGuideLibraryBase<TEntry> : INotifyPropertyChanged where TEntry : class, ILibraryFileLoadedFromDisk
 {
     protected readonly List<TEntry> Loaded = new List<TEntry>();
@@ -31,21 +33,27 @@ public abstract class SurgicalGuideLibraryBase<TEntry> : INotifyPropertyChanged 
 
     protected ImplantLibraryType LibraryType { get; }
 
-    // The library's static event telling that ApplyPendingLibraryUpdate has entries to apply.
+    /// <summary>
+    /// The library's static event telling that ApplyPendingLibraryUpdate has entries to apply.
+    /// </summary>
     protected abstract EventHandler CanBeUpdated { get; }
 
     protected abstract KeywordAndDisplayInformation KeyOf(TEntry entry);
 
     public abstract bool LoadFromFile(string path);
 
-    // Builds the entries of the given (changed) library files and adds them to entries, checking duplicates against what is there.
+    /// <summary>
+    /// Builds the entries of the given (changed) library files and adds them to entries, checking duplicates against what is there.
+    /// </summary>
     protected abstract void AddEntriesOfFiles(List<TEntry> entries, IEnumerable<string> files);
 
     protected abstract void RegisterStatistics(TEntry entry);
 
     protected abstract void PersistStatistics();
 
-    // The folder scanned for changed library files when a check is asked for path.
+    /// <summary>
+    /// The folder scanned for changed library files when a check is asked for path.
+    /// </summary>
     protected virtual string FolderToScan(string path) => path;
 
     protected void RegisterStatistics(IEnumerable<TEntry> entries)
@@ -78,7 +86,9 @@ public abstract class SurgicalGuideLibraryBase<TEntry> : INotifyPropertyChanged 
 
     public Task LoadFolderAsync(string path) => Task.Run(() => LoadFolder(path));
 
-    // Puts the entries of one library file in place of those loaded from it before.
+    /// <summary>
+    /// Puts the entries of one library file in place of those loaded from it before.
+    /// </summary>
     protected void ReplaceEntriesOfFile(string file, List<TEntry> replacement)
     {
         lock (Loaded)
@@ -89,8 +99,10 @@ public abstract class SurgicalGuideLibraryBase<TEntry> : INotifyPropertyChanged 
         RegisterStatistics(replacement);
     }
 
-    // Rebuilds the entries of the library files below path that changed since they were loaded; the result waits for
-    // ApplyPendingLibraryUpdate.
+    /// <summary>
+    /// Rebuilds the entries of the library files below path that changed since they were loaded; the result waits for
+    /// ApplyPendingLibraryUpdate.
+    /// </summary>
     public void CheckCachesAndReloadIfNecesarry(string path, bool startNewThread)
     {
         lock (Loaded)

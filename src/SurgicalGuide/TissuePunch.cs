@@ -1,4 +1,3 @@
-// Tissue punch of a surgical kit (library entry of kit config files; loaded onto a tooth as SurgicalTissuePunch, placed in the sleeve like the implant driver).
 using System.Drawing;
 using System.Xml.Serialization;
 using DentalBaseDotNet;
@@ -12,9 +11,12 @@ using PartInfoProperty = DentalConfig.MandatoryPartInfoPropertyAttribute.PartInf
 
 namespace EvreNor.SurgicalGuide;
 
-// Members, XML names and attributes as the kit config files and the generic signatures expect them (the same shape as ImplantDriver).
-// The general data (icons, supplier, legal texts) is kept by the base class; the overrides here only add the level, signature and
-// requirement rules. Whitespace-only text counts as unspecified.
+/// <summary>
+/// Tissue punch of a surgical kit (library entry of kit config files; loaded onto a tooth as SurgicalTissuePunch, placed in the sleeve like the implant driver).
+/// Members, XML names and attributes as the kit config files and the generic signatures expect them (the same shape as ImplantDriver).
+/// The general data (icons, supplier, legal texts) is kept by the base class; the overrides here only add the level, signature and
+/// requirement rules. Whitespace-only text counts as unspecified.
+/// </summary>
 [Serializable]
 [IncludeInGenericSignature(6u, ConditionFlags.All, default(EvaluationMode))]
 [welnodor.GenerateXmlSerializerInclude]
@@ -77,7 +79,9 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
 
     [XmlIgnore] public bool TissuePunchLengthKeywordSpecified => Given(TissuePunchLengthKeyword);
 
-    // The colours are written as HTML colours (ReferenceColor / ReferenceColor2 elements); a null or empty colour is left out.
+    /// <summary>
+    /// The colours are written as HTML colours (ReferenceColor / ReferenceColor2 elements); a null or empty colour is left out.
+    /// </summary>
     [XmlIgnore]
     [IncludeInGenericSignature(3u, ConditionFlags.All, default(EvaluationMode))]
     public Color? ReferenceColor { get => _referenceColor; set => Set(ref _referenceColor, value); }
@@ -139,7 +143,9 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
 
     [XmlIgnore] public bool TagsSpecified => Given(Tags);
 
-    // Tags must be set; items are neither trimmed nor dropped when empty.
+    /// <summary>
+    /// Tags must be set; items are neither trimmed nor dropped when empty.
+    /// </summary>
     [XmlIgnore]
     public IEnumerable<string> TagList => Tags.Split(',', StringSplitOptions.None);
 
@@ -188,11 +194,15 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
 
     [XmlIgnore] public bool PartInfoPublicKeySpecified => PartInfoPublicKey != null;
 
-    // A value that is no PartInfoKeyValue is stored as null.
+    /// <summary>
+    /// A value that is no PartInfoKeyValue is stored as null.
+    /// </summary>
     [XmlIgnore]
     public override IPartInfoKeyValue PartInfoKeyInfo { get => PartInfoPublicKey; set => PartInfoPublicKey = value as PartInfoKeyValue; }
 
-    // The punch's frame is fixed: Z occlusal, Y asymmetric, the origin as reference point, no rotation marker; set values are dropped.
+    /// <summary>
+    /// The punch's frame is fixed: Z occlusal, Y asymmetric, the origin as reference point, no rotation marker; set values are dropped.
+    /// </summary>
     [XmlIgnore] public override Vec3? AxisOcclusal { get => Vec3.AxisZ; set { } }
 
     [XmlIgnore] public override Vec3? AxisAsymmetric { get => Vec3.AxisY; set { } }
@@ -205,7 +215,9 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
 
     [XmlIgnore] public override string CacheFilePrefix => "kitLibraryCache";
 
-    // Only kits with the same kit keyword are searched; when none matches and fast start skips the file scan, the file is read again.
+    /// <summary>
+    /// Only kits with the same kit keyword are searched; when none matches and fast start skips the file scan, the file is read again.
+    /// </summary>
     public override ILibraryEntryWithSignature FindInstalled(bool checkSignature, out List<Type> missingCompatibilities)
     {
         var installed = Config.KitLibrary.Entries
@@ -218,14 +230,18 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
 
     public override LibraryDataForDentalScene<TissuePunch> ReLoadFromFile() => Config.KitLibrary.ReLoadFromFile(this) as TissuePunch;
 
-    // Checks the caches of the whole folder of this entry's library file.
+    /// <summary>
+    /// Checks the caches of the whole folder of this entry's library file.
+    /// </summary>
     public override void CheckCachesAndReloadIfNecesarry() => Config.KitLibrary.CheckCachesAndReloadIfNecesarry(Path.GetDirectoryName(LoadedFromFileInfo.Filename), true);
 
     public ValidateResult Validate(object scene, ref HashSet<string> alreadyValidatedFiles, ref HashSet<string> alreadyValidatedKeywords)
         => ImplantDataQualityAnalysis.ValidateByReflection(this, scene as Viewer, Path.GetDirectoryName(LoadedFromFileInfo.Filename), ref alreadyValidatedFiles, ref alreadyValidatedKeywords)
            + ImplantDataQualityAnalysis.CheckRegulatoryClearance((ILibraryDataForDentalScene)this, true, false);
 
-    // Registers the loaded copy in the tooth's surgical guide configuration and places it in the sleeve.
+    /// <summary>
+    /// Registers the loaded copy in the tooth's surgical guide configuration and places it in the sleeve.
+    /// </summary>
     public override TissuePunch LoadToTooth(Tooth t, ToothPartTypeCollection onlyLoadThese = null, Scene scene = null)
     {
         var loaded = base.LoadToTooth(t, onlyLoadThese, scene);
@@ -244,12 +260,16 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
         base.RemoveFromTooth();
     }
 
-    // Only the punch part gets a placeholder cylinder.
+    /// <summary>
+    /// Only the punch part gets a placeholder cylinder.
+    /// </summary>
     public override ViewerObject CreateDummyObject(Viewer viewer, ToothPartType tpt)
         => tpt != ToothPartType.SurgicalTissuePunch ? null
             : MeshFactoryDotNet.CreateCylinder(viewer, Vec3.AxisZ * -5d, Vec3.AxisZ, 1f, 1f, 30, 5, 1, default(FeatureLabel), default(FeatureLabel), default(FeatureLabel));
 
-    // A punch on a tooth is only placed again; otherwise a signed (or accepted) punch replaces the backing one on the backup tooth.
+    /// <summary>
+    /// A punch on a tooth is only placed again; otherwise a signed (or accepted) punch replaces the backing one on the backup tooth.
+    /// </summary>
     public void UpdateComponent(ISurgicalKitComponent backingComponent, Tooth backupTooth)
     {
         if (Tooth != null)
@@ -264,8 +284,10 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
         }
     }
 
-    // Each punch part: undo its library matrix (stored as identity when missing), then the handle's depth offset, the sleeve part's
-    // library matrix and its world matrix, in this order.
+    /// <summary>
+    /// Each punch part: undo its library matrix (stored as identity when missing), then the handle's depth offset, the sleeve part's
+    /// library matrix and its world matrix, in this order.
+    /// </summary>
     public void PositionComponent()
     {
         if (Tooth == null)

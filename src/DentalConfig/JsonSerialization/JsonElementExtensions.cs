@@ -1,11 +1,15 @@
-// DentalConfig JSON helper (maker's DentalConfig assembly): turns a System.Text.Json element into plain .NET values; in src next to the Rx form model that needs it.
 using System.Text.Json;
 
 namespace DentalConfig.JsonSerialization;
 
+/// <summary>
+/// DentalConfig JSON helper (maker's DentalConfig assembly): turns a System.Text.Json element into plain .NET values; in src next to the Rx form model that needs it.
+/// </summary>
 public static class JsonElementExtensions
 {
-    // Objects become Dictionary<string, object>, arrays List<object>, whole numbers that fit long, other numbers double, strings string, true/false bool, null and undefined null.
+    /// <summary>
+    /// Objects become Dictionary&lt;string, object&gt;, arrays List&lt;object&gt;, whole numbers that fit long, other numbers double, strings string, true/false bool, null and undefined null.
+    /// </summary>
     public static object GetObject(this JsonElement element)
     {
         switch (element.ValueKind)

@@ -1,12 +1,16 @@
-// DentalConfig Rx form JSON reader (maker's DentalConfig assembly); in src with the model it reads.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace DentalConfig.RxForm;
 
+/// <summary>
+/// DentalConfig Rx form JSON reader (maker's DentalConfig assembly); in src with the model it reads.
+/// </summary>
 public static class OrthoRxFormJsonSerializer
 {
-    // Enums are read from their names or their numbers; member names match case-insensitively.
+    /// <summary>
+    /// Enums are read from their names or their numbers; member names match case-insensitively.
+    /// </summary>
     private static readonly JsonSerializerOptions Options = new()
     {
         PropertyNameCaseInsensitive = true,

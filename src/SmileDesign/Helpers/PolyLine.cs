@@ -1,9 +1,11 @@
-// Missing class of this assembly: a helper polyline (points in the local coordinates of one viewer object placed at Location).
 using DentalBaseDotNet;
 using System.Collections.Generic;
 
 namespace EvreNor.SmileDesign.Helpers;
 
+/// <summary>
+/// Missing class of this assembly: a helper polyline (points in the local coordinates of one viewer object placed at Location).
+/// </summary>
 public class PolyLine : IDisposable, IAllMyHelperViewerObjects
 {
     private readonly ViewerObject _object;
@@ -25,7 +27,9 @@ public class PolyLine : IDisposable, IAllMyHelperViewerObjects
     public List<ViewerObject> AllMyHelperViewerObjects => new() { _object };
 
     public void AddPoint(Vec3 p) { _points.Add(p); Rebuild(); }
-    // Sets point i; missing points up to i are added at the same position.
+    /// <summary>
+    /// Sets point i; missing points up to i are added at the same position.
+    /// </summary>
     public void SetPoint(int index, Vec3 p)
     {
         while (_points.Count <= index) _points.Add(p);

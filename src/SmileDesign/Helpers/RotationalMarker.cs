@@ -1,8 +1,10 @@
-// Missing class of this assembly: a marker for rotating around RotationCenter; its mesh is turned so that its X axis points away from the centre.
 using DentalBaseDotNet;
 
 namespace EvreNor.SmileDesign.Helpers;
 
+/// <summary>
+/// Missing class of this assembly: a marker for rotating around RotationCenter; its mesh is turned so that its X axis points away from the centre.
+/// </summary>
 public class RotationalMarker : MeshMarker
 {
     private Vec3 _rotationCenter;

@@ -1,9 +1,11 @@
-// DentalConfig Rx form JSON model (maker's DentalConfig assembly); in src because its members hold this assembly's enums.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace DentalConfig.RxForm.JsonSerialization.Model;
 
+/// <summary>
+/// DentalConfig Rx form JSON model (maker's DentalConfig assembly); in src because its members hold this assembly's enums.
+/// </summary>
 public class Lab : IJsonOnDeserialized
 {
     public string LaboratoryName { get; set; }

@@ -1,4 +1,3 @@
-// DentalConfig Rx form JSON model (maker's DentalConfig assembly); in src because its members hold this assembly's enums.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvreNor;
@@ -6,6 +5,9 @@ using EvreNor.SyriBex.Model;
 
 namespace DentalConfig.RxForm.JsonSerialization.Model;
 
+/// <summary>
+/// DentalConfig Rx form JSON model (maker's DentalConfig assembly); in src because its members hold this assembly's enums.
+/// </summary>
 public class RxGeneral : IJsonOnDeserialized
 {
     public string ScanId { get; set; }
