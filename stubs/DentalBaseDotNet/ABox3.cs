@@ -32,7 +32,6 @@ public partial class ABox3
     }
     public void ExtendBy(OBox3 box) { foreach (var c in box.Corners) ExtendBy(c); }
 
-    public bool Contains(Vec3 p) => !IsEmpty && p.x >= Min.x && p.y >= Min.y && p.z >= Min.z && p.x <= Max.x && p.y <= Max.y && p.z <= Max.z;
     public List<Vec3> Corners
     {
         get
@@ -43,6 +42,5 @@ public partial class ABox3
             return r;
         }
     }
-    public ABox3 GetTransformed(Matrix4 m) => IsEmpty ? new ABox3() : new ABox3(Corners.Select(m.Mult));
     public override string ToString() => IsEmpty ? "ABox3(empty)" : $"ABox3({Min} .. {Max})";
 }

@@ -10,7 +10,6 @@ public partial class ArticulatorSettingsXML
     [Serializable]
     public partial class articulator
     {
-        [XmlAttribute] public string name { get; set; }
         public side left { get; set; }
         public side right { get; set; }
 

@@ -7,12 +7,4 @@ namespace DentalBaseDotNet;
 [XmlRoot("articulators")]
 public partial class ArticulatorSettingsXML
 {
-    [XmlElement("articulator")]
-    public List<articulator> articulators { get; set; } = new List<articulator>();
-
-    public static ArticulatorSettingsXML Load(string fileName)
-    {
-        using var s = File.OpenRead(fileName);
-        return (ArticulatorSettingsXML)new XmlSerializer(typeof(ArticulatorSettingsXML)).Deserialize(s);
-    }
 }

@@ -6,11 +6,9 @@ public partial class AsyncOperationWatchDog
     private volatile bool _cancel;
 
     public AsyncOperationWatchDog() { }
-    public AsyncOperationWatchDog(CancellationToken token) { token.Register(Cancel); }
 
     public bool CancellationPending => _cancel;
     public void Cancel() => _cancel = true;
-    public void Reset() => _cancel = false;
 
     public double Progress { get; private set; }
     public string ProgressText { get; private set; }

@@ -21,8 +21,6 @@ public partial struct CPlane
     {
         _valid = _valid && !pointOnPlane.isNaN_Or_Infinity;
     }
-    // Plane through three points, normal by the right-hand rule (p1-p0) x (p2-p0).
-    public CPlane(Vec3 p0, Vec3 p1, Vec3 p2) : this((p1 - p0).Cross(p2 - p0), p0) { }
 
     // The same plane facing the other way (normal and distance negated).
     public static CPlane operator -(CPlane p) => new CPlane { _normal = -p._normal, _distance = -p._distance, _valid = p._valid };
@@ -85,16 +83,6 @@ public partial struct CPlane
         double det = n1.Dot(n2.Cross(n3));
         if (Math.Abs(det) < 1e-12) return false;
         point = (n2.Cross(n3) * d1 + n3.Cross(n1) * d2 + n1.Cross(n2) * d3) / det;
-        return true;
-    }
-    // Intersection line direction of two planes; false when parallel.
-    public bool intersect(CPlane b, ref Vec3 pointOnLine, ref Vec3 direction)
-    {
-        var dir = UnitNormal.Cross(b.UnitNormal);
-        if (dir.Length < 1e-12) return false;
-        var c = new CPlane(dir, Vec3.Zero);
-        if (!intersect(b, c, ref pointOnLine)) return false;
-        direction = dir.GetNormalized();
         return true;
     }
 

@@ -16,7 +16,6 @@ public partial class DicomInfo
             : File.Exists(folderOrFile) ? new[] { folderOrFile } : Enumerable.Empty<string>();
         AddFiles(files, watchDog);
     }
-    public DicomInfo(IEnumerable<string> files, AsyncOperationWatchDog watchDog = null) { AddFiles(files, watchDog); }
 
     private void AddFiles(IEnumerable<string> files, AsyncOperationWatchDog watchDog)
     {

@@ -11,7 +11,6 @@ public partial class DicomPatient
     {
         foreach (var kv in r.Tags) if (kv.Key.group == 0x0010) _tags[kv.Key] = kv.Value;
     }
-    public string PatientName => GetTag(0x0010, 0x0010)?.Value;
     public DicomTag GetTag(uint group, uint element) => _tags.TryGetValue(new DicomTagID(group, element), out var t) ? t : null;
     public DicomTag GetTag(DicomTagID id) => GetTag(id.group, id.element);
     public List<DicomTagID> GetListOfDefinedTagIDs() => _tags.Keys.ToList();

@@ -44,10 +44,6 @@ public partial class DicomSeries
     public double MaxValue { get; private set; }
 
     public DicomSeries() { }
-    public DicomSeries(IEnumerable<string> files)
-    {
-        foreach (var f in files) AddFile(f);
-    }
 
     // Adds a file of this series (its header is read now). False when it is no readable DICOM file.
     public bool AddFile(string fileName)

@@ -12,7 +12,6 @@ public partial class DicomStudy
         foreach (var kv in r.Tags)
             if (kv.Key.group == 0x0008 || kv.Key.group == 0x0020 || kv.Key.group == 0x0032) _tags[kv.Key] = kv.Value;
     }
-    public string Description => GetTag(0x0008, 0x1030)?.Value;
     public DicomTag GetTag(uint group, uint element) => _tags.TryGetValue(new DicomTagID(group, element), out var t) ? t : null;
     public DicomTag GetTag(DicomTagID id) => GetTag(id.group, id.element);
     public List<DicomTagID> GetListOfDefinedTagIDs() => _tags.Keys.ToList();

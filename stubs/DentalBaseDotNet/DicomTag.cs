@@ -10,10 +10,8 @@ public class DicomTag
     public byte[] Raw { get; }
     public string Value { get; }
     public string Description => DicomFileReader.NameOf(Group, Element);
-    public DicomTagID ID => new DicomTagID(Group, Element);
 
     public DicomTag(uint group, uint element, string vr, byte[] raw, string value) { Group = group; Element = element; VR = vr; Raw = raw; Value = value; }
 
-    public double[] Numbers => DicomFileReader.ParseNumbers(Value);
     public override string ToString() => $"({Group:x4},{Element:x4}) {VR} {Description}: {Value}";
 }

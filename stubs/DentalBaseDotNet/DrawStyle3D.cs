@@ -10,7 +10,6 @@ public sealed partial class DrawStyle3D : IEquatable<DrawStyle3D>
     public DrawStyle3D(Flags flags) { StyleFlags = flags; }
     public Flags StyleFlags { get; }
 
-    public static DrawStyle3D Solid => new(Flags.Solid | Flags.Edges);
     public static DrawStyle3D NoEdges => new(Flags.Solid);
     public static DrawStyle3D Wireframe => new(Flags.Wireframe);
     public static DrawStyle3D wireframe => Wireframe;

@@ -5,6 +5,4 @@ namespace DentalBaseDotNet;
 public partial class Exoception : Exception
 {
     public Exoception() { }
-    public Exoception(string message) : base(message) { }
-    public Exoception(string message, Exception inner) : base(message, inner) { }
 }

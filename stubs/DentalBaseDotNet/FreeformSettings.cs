@@ -21,5 +21,4 @@ public partial class FreeformSettings
         FixedToFirstObject = false,
     };
 
-    public FreeformSettings Clone() => (FreeformSettings)MemberwiseClone();
 }

@@ -9,9 +9,6 @@ public partial class LineSegment
     public LineSegment() { Start = Vec3.Zero; End = Vec3.Zero; }
     public LineSegment(Vec3 start, Vec3 end) { Start = start; End = end; }
 
-    public double Length => (End - Start).Length;
-    public Vec3 Direction => End - Start;
-
     // Nearest point on the infinite line (treatAsInfiniteLine) or on the segment.
     public Vec3 nearestPoint(Vec3 p, bool treatAsInfiniteLine)
     {
@@ -22,6 +19,5 @@ public partial class LineSegment
         if (!treatAsInfiniteLine) t = Math.Max(0, Math.Min(1, t));
         return Start + d * t;
     }
-    public Vec3 nearestPoint(Vec3 p) => nearestPoint(p, false);
     public double distanceTo(Vec3 p, bool treatAsInfiniteLine = false) => nearestPoint(p, treatAsInfiniteLine).distanceTo(p);
 }

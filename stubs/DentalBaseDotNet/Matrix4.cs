@@ -26,11 +26,6 @@ public partial struct Matrix4 : IEquatable<Matrix4>
         _30 = m30; _31 = m31; _32 = m32; _33 = m33;
     }
     public Matrix4(Matrix4 m) : this() { this = m; }
-    public Matrix4(double[] rowMajor16) : this()
-    {
-        if (rowMajor16 == null || rowMajor16.Length < 16) throw new ArgumentException("16 values expected", nameof(rowMajor16));
-        for (int i = 0; i < 16; i++) this[i / 4, i % 4] = rowMajor16[i];
-    }
 
     public double this[int row, int col]
     {
@@ -140,7 +135,6 @@ public partial struct Matrix4 : IEquatable<Matrix4>
         if (points == null) return;
         for (int i = 0; i < points.Count; i++) points[i] = Mult(points[i]);
     }
-    public void TransformPoints(Vec3[] points) => TransformPoints((IList<Vec3>)points);
 
     // The 3x3 part (translation and projective parts removed).
     public Matrix4 GetDirMatrix()

@@ -12,5 +12,4 @@ public partial class MeshCurveObjectDotNet : ViewerObject
         SetMesh(way?.Points ?? new List<Vec3>(), Array.Empty<int>());
     }
     public ViewerObject Owner { get; }
-    public List<Vec3> Points => GetVertexPositions().ToList();
 }

@@ -16,7 +16,6 @@ public partial class MeshFactoryDotNet
 
         public int VertexCount => Vertices.Count;
         public int TriangleCount => Triangles.Count / 3;
-        public bool IsEmpty => Triangles.Count == 0;
 
         public Mesh() { }
         public Mesh(IEnumerable<Vec3> vertices, IEnumerable<int> triangles)
@@ -40,11 +39,6 @@ public partial class MeshFactoryDotNet
         public Vec3 TriangleCross(int t) { var a = TriangleVertex(t, 0); return (TriangleVertex(t, 1) - a).Cross(TriangleVertex(t, 2) - a); }
         public Vec3 TriangleNormal(int t) => TriangleCross(t).GetNormalized();
         public double TriangleArea(int t) => TriangleCross(t).Length * 0.5;
-
-        public void Clear()
-        {
-            Vertices.Clear(); Triangles.Clear(); VertexColors = null; TextureCoordinates = null; VertexLabels = null;
-        }
 
         public Mesh Clone()
         {
@@ -146,17 +140,6 @@ public partial class MeshFactoryDotNet
                 }
             }
             return next;
-        }
-
-        public bool IsBoundaryEdge(int a, int b)
-        {
-            int n = 0;
-            for (int t = 0; t < TriangleCount; t++)
-            {
-                int i0 = Triangles[t * 3], i1 = Triangles[t * 3 + 1], i2 = Triangles[t * 3 + 2];
-                if ((i0 == a || i1 == a || i2 == a) && (i0 == b || i1 == b || i2 == b)) n++;
-            }
-            return n == 1;
         }
 
         // Closed boundary loops (vertex index lists, not repeating the first vertex), following the

@@ -14,7 +14,6 @@ public partial class MeshFactoryDotNet
             _idx = Enumerable.Range(0, _pts.Length).Where(i => !_pts[i].isNaN_Or_Infinity).ToArray();
             Build(0, _idx.Length, 0);
         }
-        public int Count => _idx.Length;
 
         private void Build(int lo, int hi, int depth)
         {

@@ -414,17 +414,6 @@ public partial class MeshFactoryDotNet
         return best;
     }
 
-    // ---------------- merging ----------------
-
-    // One mesh (in the local frame given by matrixFromWorld) of all objects' meshes placed in the world.
-    public static Mesh Merge(IEnumerable<ViewerObject> objects, Matrix4 matrixFromWorld)
-    {
-        var result = new Mesh();
-        foreach (var vo in objects ?? Enumerable.Empty<ViewerObject>())
-            if (vo != null) result.Append(GetMesh(vo), ToWorld(vo) * matrixFromWorld);
-        return result;
-    }
-
     // ---------------- booleans (approximate) ----------------
 
     // Approximate boolean: triangles are kept or dropped by whether their centre lies inside the other closed mesh (ray parity test).

@@ -69,7 +69,6 @@ public partial class MeshWay : IEnumerable<Vertex>
         var ways = mesh == null ? new List<MeshWay>() : mesh.BoundaryLoops().Select(l => new MeshWay(vo, l)).ToList();
         return sortForLongestFirst ? ways.OrderByDescending(w => w.Length).ToList() : ways;
     }
-    public static List<MeshWay> GetAllBoundaries(ViewerObject vo) => GetAllBoundaries(vo, false);
 
     // Longest open boundary (by length, or by vertex count when byGeometricLength is false); null when the mesh is closed.
     public static MeshWay GetLongestBoundary(ViewerObject vo, bool byGeometricLength)

@@ -11,9 +11,6 @@ public partial class MinMaxDouble
     public MinMaxDouble(double min, double max) { Min = min; Max = max; }
 
     public bool IsEmpty => !(Min <= Max);
-    public double Range => IsEmpty ? 0 : Max - Min;
-    public double Center => (Min + Max) * 0.5;
     public void ExtendBy(double v) { if (double.IsNaN(v)) return; Min = Math.Min(Min, v); Max = Math.Max(Max, v); }
-    public bool Contains(double v) => v >= Min && v <= Max;
     public override string ToString() => $"[{Min}, {Max}]";
 }

@@ -18,6 +18,5 @@ public partial class ObjectPartInfo
     public int TriangleIndex { get; set; } = -1;
     public double DistanceToRayOriginIfApplicable { get; set; } = double.NaN;
     public Vertex Vertex => ViewerObject != null && VertexIndex >= 0 ? new Vertex(ViewerObject, VertexIndex) : null;
-    public Triangle Triangle => ViewerObject != null && TriangleIndex >= 0 ? new Triangle(ViewerObject, TriangleIndex) : null;
     public override string ToString() => $"ObjectPartInfo({ViewerObject?.Name}, {LocationGlobal}, v={VertexIndex}, t={TriangleIndex})";
 }

@@ -9,5 +9,4 @@ public partial struct PolygonSelectionClick
     public Vec3 RayDirection;
 
     public PolygonSelectionClick(Ray ray) { RayOrigin = ray?.Origin ?? Vec3.NaN; RayDirection = ray?.Direction ?? Vec3.NaN; }
-    public Ray Ray => new Ray(RayOrigin, RayDirection);
 }

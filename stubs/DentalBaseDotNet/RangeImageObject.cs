@@ -7,8 +7,6 @@ public delegate void OnSaveToFileByUserQueryMatrixEvent(ViewerObject objThatShal
 public partial class RangeImageObject : ViewerObject
 {
     public RangeImageObject(Viewer viewer) : base(viewer) { }
-    // Builds the grid mesh of a range image: heights[row, col] (NaN = no data) with the given cell size, in the local XY plane.
-    public RangeImageObject(Viewer viewer, double[,] heights, double cellSize) : base(viewer) { SetImage(heights, cellSize); }
 
     [field: NonSerialized] public event OnSaveToFileByUserQueryMatrixEvent OnSaveToFileByUserQueryMatrix;
     public double[,] Heights { get; private set; }

@@ -39,12 +39,6 @@ public partial class ToothLibrary
             || (System.IO.Directory.Exists(directory) && System.IO.Directory.EnumerateFiles(directory).Any(DentalConfig.GenericLibrary.NotEncryptedByDefaultAttribute.IsConsideredEncrypted)));
     }
 
-    public static void Register(ToothLibrary library)
-    {
-        if (library == null) return;
-        lock (_lock) { _registered.RemoveAll(l => string.Equals(l.Name, library.Name, StringComparison.OrdinalIgnoreCase)); _registered.Add(library); }
-    }
-
     public static List<ToothLibrary> All
     {
         get

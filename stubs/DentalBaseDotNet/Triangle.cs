@@ -16,6 +16,4 @@ public partial class Triangle
     private (Vec3 a, Vec3 b, Vec3 c) Corners { get { var t = MeshFactoryDotNet.VO.Triangles(Owner); return (MeshFactoryDotNet.VO.Position(Owner, t[Index * 3]), MeshFactoryDotNet.VO.Position(Owner, t[Index * 3 + 1]), MeshFactoryDotNet.VO.Position(Owner, t[Index * 3 + 2])); } }
     // Local (mesh) coordinates.
     public Vec3 Center { get { var (a, b, c) = Corners; return (a + b + c) / 3.0; } }
-    public Vec3 Normal { get { var (a, b, c) = Corners; return (b - a).Cross(c - a).GetNormalized(); } }
-    public double Area { get { var (a, b, c) = Corners; return (b - a).Cross(c - a).Length * 0.5; } }
 }

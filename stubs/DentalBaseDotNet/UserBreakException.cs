@@ -5,6 +5,4 @@ namespace DentalBaseDotNet;
 public partial class UserBreakException : Exception
 {
     public UserBreakException() : base("Operation cancelled by the user.") { }
-    public UserBreakException(string message) : base(message) { }
-    public UserBreakException(string message, Exception inner) : base(message, inner) { }
 }

@@ -16,7 +16,6 @@ public partial struct Vec3 : IEquatable<Vec3>
     public double z;
 
     public Vec3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
-    public Vec3(Vec3 v) { x = v.x; y = v.y; z = v.z; }
 
     public static Vec3 Zero => new Vec3(0, 0, 0);
     public static Vec3 NaN => new Vec3(double.NaN, double.NaN, double.NaN);

@@ -16,7 +16,6 @@ public partial class Vertex
         set { if (Valid) MeshFactoryDotNet.VO.SetPosition(Owner, Index, value); }
     }
     public void ActivateFeatureLabel(FeatureLabel label) { if (Valid) MeshFactoryDotNet.VO.SetLabel(Owner, Index, MeshFactoryDotNet.VO.Label(Owner, Index) | label); }
-    public bool HasFeatureLabel(FeatureLabel label) => Valid && !EqualityComparer<FeatureLabel>.Default.Equals(label, default) && (MeshFactoryDotNet.VO.Label(Owner, Index) & label) == label;
 
     // True when the edge to 'other' belongs to exactly one triangle.
     public bool IsBoundaryEdge(Vertex other)

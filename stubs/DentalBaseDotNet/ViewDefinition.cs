@@ -14,5 +14,4 @@ public partial class ViewDefinition
     public double ZoomFactor { get; set; }
     public double PerspectiveViewFOV { get; set; }
 
-    public ViewDefinition Clone() => (ViewDefinition)MemberwiseClone();
 }

@@ -17,8 +17,6 @@ public partial class Viewer
             viewer.RaiseOnUpdatedContextMenusDisabled();
         }
 
-        public bool IsDisposed => _viewer == null;
-
         public void Dispose()
         {
             var viewer = Interlocked.Exchange(ref _viewer, null);

@@ -13,8 +13,6 @@ public partial class Viewer
             Interlocked.Increment(ref viewer._suppressDrawCounter);
         }
 
-        public bool IsDisposed => _viewer == null;
-
         public void Dispose()
         {
             var viewer = Interlocked.Exchange(ref _viewer, null);

@@ -17,9 +17,6 @@ public class ViewerMouseEventArgs : MouseEventArgs
         ViewerObject = viewerObject;
     }
 
-    public ViewerMouseEventArgs(MouseEventArgs e, ObjectPartInfo objectPartInfo)
-        : this(e?.Button ?? MouseButtons.None, e?.Clicks ?? 0, e?.X ?? 0, e?.Y ?? 0, e?.Delta ?? 0, objectPartInfo) { }
-
     public ObjectPartInfo ObjectPartInfo { get; set; }
     public ViewerObject ViewerObject { get; set; }
     public bool IgnoreFurtherEvents { get; set; }

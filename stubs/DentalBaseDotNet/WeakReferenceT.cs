@@ -13,6 +13,5 @@ public partial class WeakReferenceT<T> where T : class
         get => _ref != null && _ref.TryGetTarget(out var t) ? t : null;
         set => _ref = new WeakReference<T>(value);
     }
-    public bool IsAlive => Target != null;
     public static explicit operator T(WeakReferenceT<T> reference) => reference?.Target;
 }

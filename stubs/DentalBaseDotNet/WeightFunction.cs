@@ -13,12 +13,4 @@ public partial struct WeightFunction
     public static WeightFunction smoothDistribution(double scale, double influence, double param1, double param2)
         => new WeightFunction { Scale = scale, Influence = Math.Max(0, Math.Min(1, influence)), Param1 = param1, Param2 = param2 };
 
-    public double Evaluate(double x)
-    {
-        double lo = Param1, hi = Param2;
-        if (!(hi > lo)) { lo = 0; hi = 1; }
-        double t = Math.Max(0, Math.Min(1, (x - lo) / (hi - lo)));
-        double s = t * t * t * (t * (t * 6 - 15) + 10);
-        return Scale * ((1 - Influence) + Influence * s);
-    }
 }

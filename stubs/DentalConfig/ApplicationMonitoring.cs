@@ -9,8 +9,6 @@ public static partial class ApplicationMonitoring
 
         public DateTime LastUserActivityUtc => new DateTime(Interlocked.Read(ref _lastActivityTicks), DateTimeKind.Utc);
 
-        public TimeSpan IdleTime => DateTime.UtcNow - LastUserActivityUtc;
-
         public void ForceUserUnidleNow() => Interlocked.Exchange(ref _lastActivityTicks, DateTime.UtcNow.Ticks);
     }
 

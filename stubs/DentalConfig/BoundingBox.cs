@@ -7,6 +7,5 @@ namespace DentalConfig;
 public partial class BoundingBox : ABox3
 {
     public BoundingBox() { }
-    public BoundingBox(Vec3 min, Vec3 max) : base(min, max) { }
     public BoundingBox(IEnumerable<Vec3> points) : base(points) { }
 }

@@ -10,9 +10,6 @@ public partial class CylinderObject : ViewerObject
     {
         Type = ViewerObjectType.Cylinder; _start = start; _end = end; _radius = radius; Rebuild();
     }
-    public Vec3 Start { get => _start; set { _start = value; Rebuild(); } }
-    public Vec3 End { get => _end; set { _end = value; Rebuild(); } }
-    public double Radius { get => _radius; set { _radius = value; Rebuild(); } }
     private void Rebuild()
     {
         var d = _end - _start;

@@ -24,20 +24,6 @@ public partial class ErrorReporting
 
     public static bool WriteToConsole { get; set; } = true;
 
-    public static IReadOnlyDictionary<string, string> MetaData
-    {
-        get { lock (_lock) return new Dictionary<string, string>(_metaData); }
-    }
-
-    public static void Clear()
-    {
-        lock (_lock)
-        {
-            _metaData.Clear();
-            _namesToAnonymize.Clear();
-        }
-    }
-
     public static string AddSessionEvent(string sessionEvent)
     {
         var line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + " " + Anonymize(sessionEvent ?? string.Empty);

@@ -18,13 +18,6 @@ public partial class I18nProvider : ITranslationProvider
 
     public I18nProvider() { }
 
-    public I18nProvider(IDictionary<string, string> texts)
-    {
-        if (texts != null)
-            foreach (var kv in texts)
-                Set(kv.Key, kv.Value);
-    }
-
     public static ITranslationProvider Current { get; set; } = new I18nProvider();
 
     public static DentalNotation UsedDentalNotation { get; set; } = DentalNotation.FDI;
@@ -53,8 +46,6 @@ public partial class I18nProvider : ITranslationProvider
         if (key != null)
             _texts[key] = text;
     }
-
-    public bool Remove(string key) => key != null && _texts.TryRemove(key, out _);
 
     public bool TryTranslate(string key, ref string translation)
     {

@@ -68,17 +68,4 @@ public class IconProvider
         return new System.Drawing.Bitmap(loaded);
     }
 
-    // Copy of a WPF image as a GDI+ bitmap (32 bpp with alpha); null for null.
-    public static System.Drawing.Bitmap BitmapWPFToBitmap(BitmapSource source)
-    {
-        if (source == null)
-            return null;
-        var encoder = new PngBitmapEncoder();
-        encoder.Frames.Add(BitmapFrame.Create(source));
-        using var stream = new MemoryStream();
-        encoder.Save(stream);
-        stream.Position = 0;
-        using var decoded = new System.Drawing.Bitmap(stream);
-        return new System.Drawing.Bitmap(decoded);
-    }
 }

@@ -28,5 +28,4 @@ public partial class OpResult
     public static OpResult<T> FromSuccess<T>(T result) => new OpResult<T>(true, result, null);
     public static OpResult<T> FromError<T>(Exception error) => new OpResult<T>(false, default, new[] { error ?? new Exception() });
     public static OpResult<T> FromError<T>(IEnumerable<Exception> errors) => new OpResult<T>(false, default, errors);
-    public static OpResult<T> FromError<T>(string message) => FromError<T>(new Exception(message));
 }

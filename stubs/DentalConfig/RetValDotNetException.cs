@@ -10,10 +10,5 @@ public partial class RetValDotNetException : Exception
         RetVal = retVal;
     }
 
-    public RetValDotNetException(RetVal retVal, string message) : base(message)
-    {
-        RetVal = retVal;
-    }
-
     public RetVal RetVal { get; }
 }

@@ -3,10 +3,6 @@ namespace DentalConfig;
 
 public partial class SE_ExceptionDotNet : Exception
 {
-    public SE_ExceptionDotNet(uint code, string message = null) : base(message ?? "Structured exception 0x" + code.ToString("X8"))
-    {
-        Code = code;
-    }
 
     public uint Code { get; }
 }

@@ -11,7 +11,4 @@ public partial class UnknownConstructionParamException : Exception
     {
     }
 
-    public UnknownConstructionParamException(string message, Exception innerException) : base(message, innerException)
-    {
-    }
 }

@@ -23,5 +23,4 @@ public partial class ViewerRendererSettings
     public int TransparencyMode { get; set; }
     public bool RangeImageGPURendererSupported { get; set; }
 
-    public ViewerRendererSettings Clone() => (ViewerRendererSettings)MemberwiseClone();
 }

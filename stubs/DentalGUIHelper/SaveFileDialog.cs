@@ -12,12 +12,6 @@ public partial class SaveFileDialog
 
     public string DefaultExt { get => _dialog.DefaultExt; set => _dialog.DefaultExt = value; }
 
-    public string Filter { get => _dialog.Filter; set => _dialog.Filter = value; }
-
-    public string Title { get => _dialog.Title; set => _dialog.Title = value; }
-
-    public string InitialDirectory { get => _dialog.InitialDirectory; set => _dialog.InitialDirectory = value; }
-
     public void AddCustomPlace(string directory)
     {
         if (string.IsNullOrWhiteSpace(directory))

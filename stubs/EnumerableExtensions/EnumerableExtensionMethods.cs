@@ -11,15 +11,6 @@ public static partial class EnumerableExtensionMethods
             action(item);
     }
 
-    // For method groups that return a value, e.g. set.Add.
-    public static void ForEach<T, TResult>(this IEnumerable<T> source, Func<T, TResult> action)
-    {
-        if (source == null || action == null)
-            return;
-        foreach (var item in source.ToList())
-            action(item);
-    }
-
     public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
     {
         if (source == null)

@@ -15,7 +15,6 @@ public partial class InterlockedInteger
 
     public int Increment() => System.Threading.Interlocked.Increment(ref _value);
     public int Decrement() => System.Threading.Interlocked.Decrement(ref _value);
-    public int Exchange(int value) => System.Threading.Interlocked.Exchange(ref _value, value);
 
     public static InterlockedInteger operator ++(InterlockedInteger counter)
     {

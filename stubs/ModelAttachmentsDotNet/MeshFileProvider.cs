@@ -33,7 +33,6 @@ public partial class MeshFileProvider : MeshProvider
 
     public string Directory { get; }
     public string FileName { get; }
-    public string FullFileName => string.IsNullOrEmpty(Directory) ? FileName : Path.Combine(Directory, FileName ?? string.Empty);
     public bool Retriangulate { get; }
     public double RetriangulateEdgeLength { get; }
     public double RetriangulateNormalThreshold { get; }

@@ -8,5 +8,4 @@ public static partial class TypeUtils
 {
     public static string GetPropertyName<T>(Expression<Func<T>> expression) => DentalConfig.GenericLibrary.TypeUtils.GetPropertyName(expression);
 
-    public static string GetPropertyName<TSource, T>(Expression<Func<TSource, T>> expression) => DentalConfig.GenericLibrary.TypeUtils.GetPropertyName(expression);
 }

@@ -203,12 +203,12 @@ public sealed class GeometryTests : IDisposable
         var upright = Reload(new CPlane(Vec3.AxisX, 0.0));
         var result = upright.Validate(_dir);
         Assert.Equal(2, upright.Teeth.Count);
-        Assert.Contains(result.IssuesOf(upright.Teeth[0]), i => i.Severity == DentalConfig.GenericLibrary.ValidateResult.Severity.Error);
-        Assert.DoesNotContain(result.IssuesOf(upright.Teeth[1]), i => i.Severity == DentalConfig.GenericLibrary.ValidateResult.Severity.Error);
+        Assert.Contains(result.Issues, i => Equals(i.Entry, upright.Teeth[0]) && i.Severity == DentalConfig.GenericLibrary.ValidateResult.Severity.Error);
+        Assert.DoesNotContain(result.Issues, i => Equals(i.Entry, upright.Teeth[1]) && i.Severity == DentalConfig.GenericLibrary.ValidateResult.Severity.Error);
 
         // A raphe plane that does not stand on the occlusal plane adds one error.
         var tilted = Reload(new CPlane(new Vec3(1, 0, 1), 0.0));
-        Assert.Equal(result.Errors.Count() + 1, tilted.Validate(_dir).Errors.Count());
+        Assert.Equal(result.Issues.Count(i => i.Severity == DentalConfig.GenericLibrary.ValidateResult.Severity.Error) + 1, tilted.Validate(_dir).Issues.Count(i => i.Severity == DentalConfig.GenericLibrary.ValidateResult.Severity.Error));
 
         var noIdentifier = Path.Combine(_dir, "no-id.xml");
         File.WriteAllText(noIdentifier, "<ProstheticToothPreset><UniqueIdentifier></UniqueIdentifier><Name>x</Name></ProstheticToothPreset>");

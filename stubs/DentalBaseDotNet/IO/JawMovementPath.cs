@@ -12,5 +12,4 @@ public partial class JawMovementPath
     public JawMovementPath(string name) { Name = name; }
     public void Add(double time, Vec3 p) { Times.Add(time); Points.Add(p); }
     public int Count => Points.Count;
-    public double Length { get { double l = 0; for (int i = 1; i < Points.Count; i++) l += Points[i].distanceTo(Points[i - 1]); return l; } }
 }

@@ -13,8 +13,6 @@ public partial class ColorParams
     public static Func<string, Color?> ColorFallback { get; set; }
     public static Func<string, ColorDefinition> ColorDefinitionFallback { get; set; }
 
-    public static void SetColorDefinition(string name, ColorDefinition definition) => _definitions[name] = definition;
-
     // Color.Empty (or the given default) when the name is unknown.
     public static Color GetColor(string name, Color? defaultColor = null)
     {
@@ -23,11 +21,4 @@ public partial class ColorParams
         return (name != null ? ColorFallback?.Invoke(name) : null) ?? defaultColor ?? Color.Empty;
     }
 
-    // Null when the name is unknown.
-    public static ColorDefinition GetColorDefinition(string name)
-    {
-        if (name != null && _definitions.TryGetValue(name, out var definition))
-            return definition;
-        return name != null ? ColorDefinitionFallback?.Invoke(name) : null;
-    }
 }

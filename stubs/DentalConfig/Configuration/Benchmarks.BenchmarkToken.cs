@@ -15,8 +15,6 @@ public partial class Benchmarks
 
         public string Name { get; }
 
-        public TimeSpan Elapsed => _watch.Elapsed;
-
         public void Dispose()
         {
             if (_disposed)

@@ -24,8 +24,6 @@ public partial class Benchmarks
 
     public static int MaxKeptMeasurements { get; set; } = 10000;
 
-    public static IReadOnlyList<Measurement> Measurements => _measurements.ToArray();
-
     internal static void Record(string name, TimeSpan duration)
     {
         if (!Enabled)

@@ -67,8 +67,6 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
         return Convert.ToBase64String(signature);
     }
 
-    public void Sign(RSA privateKey) => Signature = CreateSignature(privateKey);
-
     public bool VerifySignature() => VerifySignature(PublicKey);
 
     public bool VerifySignature(RSA publicKey)

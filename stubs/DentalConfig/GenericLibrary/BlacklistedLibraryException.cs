@@ -8,10 +8,6 @@ public partial class BlacklistedLibraryException : Exception
     {
     }
 
-    public BlacklistedLibraryException(string message) : base(message)
-    {
-    }
-
     public BlacklistedLibraryException(object libraryEntry, string message = null) : base(message ?? "Blacklisted library: " + libraryEntry)
     {
         LibraryEntry = libraryEntry;

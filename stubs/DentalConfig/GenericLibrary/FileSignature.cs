@@ -15,11 +15,6 @@ public partial class FileSignature
         Signature = signature;
     }
 
-    public FileSignature(LibraryFileLoadedFromDisk file)
-        : this(Path.GetFileName(file.Filename), file.Hash)
-    {
-    }
-
     public string Filename { get; set; } = "";
     public string Signature { get; set; } = "";
 

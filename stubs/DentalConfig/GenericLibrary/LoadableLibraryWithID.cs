@@ -4,6 +4,5 @@ namespace DentalConfig.GenericLibrary;
 // A library that is loaded from one file and identified by an ID.
 public abstract partial class LoadableLibraryWithID : ILibraryFileLoadedFromDisk
 {
-    public string ID { get; set; }
     public LibraryFileLoadedFromDisk LoadedFromFileInfo { get; set; }
 }

@@ -14,8 +14,6 @@ public partial struct MinMaxDoubleNullable
     public double? Min { get; set; }
     public double? Max { get; set; }
 
-    public bool Contains(double value) => (!Min.HasValue || value >= Min.Value) && (!Max.HasValue || value <= Max.Value);
-
     public override string ToString()
         => (Min?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "") + ".." + (Max?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "");
 }

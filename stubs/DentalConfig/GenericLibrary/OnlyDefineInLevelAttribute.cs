@@ -11,7 +11,6 @@ public partial class OnlyDefineInLevelAttribute : Attribute
     }
 
     public int[] Levels { get; }
-    public int Level => Levels.Length > 0 ? Levels[0] : 0;
 
     public bool AllowsLevel(int level) => Array.IndexOf(Levels, level) >= 0;
 }

@@ -18,31 +18,9 @@ public partial class ValidateResult
 
     public bool IsValid => !HasErrors;
     public bool HasErrors => Issues.Any(i => i.Severity == Severity.Error);
-    public IEnumerable<Issue> Errors => Issues.Where(i => i.Severity == Severity.Error);
-
-    public void Add(Issue issue)
-    {
-        if (issue != null)
-            Issues.Add(issue);
-    }
-
-    public void Add(ValidateResult other)
-    {
-        if (other != null && !ReferenceEquals(other, this))
-            Issues.AddRange(other.Issues);
-    }
 
     // Issues that are shown at the given verbosity: an issue shows once the level reaches its own verbosity.
     public IEnumerable<Issue> IssuesUpToVerbosity(VerbosityLevel level) => Issues.Where(i => i.Verbosity <= level);
-
-    public IEnumerable<Issue> IssuesOf(object entry) => Issues.Where(i => ReferenceEquals(i.Entry, entry) || Equals(i.Entry, entry));
-
-    public bool Contains(Severity severity) => Issues.Any(i => i.Severity == severity);
-
-    public ValidateResult Filter(VerbosityLevel maxVerbosity, Severity? severity = null)
-        => new ValidateResult(Issues.Where(i => i.Verbosity <= maxVerbosity && (severity == null || i.Severity == severity.Value)));
-
-    public string ToString(VerbosityLevel maxVerbosity) => string.Join(Environment.NewLine, IssuesUpToVerbosity(maxVerbosity).Select(i => i.ToString()));
 
     public override string ToString() => string.Join(Environment.NewLine, Issues.Select(i => i.ToString()));
 

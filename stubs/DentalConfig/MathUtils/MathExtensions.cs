@@ -9,7 +9,6 @@ public static partial class MathExtensions
 
     public static bool IsAlmostZero(this double value, double epsilon) => Math.Abs(value) <= epsilon;
     public static bool IsAlmostZero(this double value) => IsAlmostZero(value, DEpsilon);
-    public static bool IsAlmostZero(this int value, double epsilon) => Math.Abs(value) <= epsilon;
     public static double Lerp(double a, double b, double t) => a + (b - a) * t;
     public static double Clamp(this double value, double min, double max) => value < min ? min : value > max ? max : value;
 }

@@ -25,10 +25,6 @@ public partial class RenderEffectSettings
         }
     }
 
-    public string Name { get; set; }
-
-    public string EffectName { get; set; }
-
     [XmlArrayItem("ColorParameter")]
     public List<ColorParameter> ColorParameters { get; set; } = new();
 
@@ -58,10 +54,4 @@ public partial class RenderEffectSettings
         }
     }
 
-    public void Save(string fileName)
-    {
-        using var stream = File.Create(fileName);
-        new XmlSerializer(typeof(RenderEffectSettings)).Serialize(stream, this);
-        FileName = fileName;
-    }
 }

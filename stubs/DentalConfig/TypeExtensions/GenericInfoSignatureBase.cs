@@ -5,5 +5,4 @@ namespace DentalConfig.TypeExtensions;
 public static partial class GenericInfoSignatureBase<T>
 {
     public static List<Type> AllSignatureVersionsOrderedDescending => global::DentalConfig.Crypto.GenericInfoSignatureBase<T>.AllSignatureVersionsOrderedDescending;
-    public static List<uint> AllSignatureVersionNumbersOrderedDescending => global::DentalConfig.Crypto.GenericInfoSignatureBase<T>.AllSignatureVersionNumbersOrderedDescending;
 }

@@ -28,24 +28,12 @@ public partial class ReflectionCache
             .OrderBy(p => Depth(k.Item1, p.DeclaringType)).FirstOrDefault());
     }
 
-    public FieldInfo GetField(Type type, string name, BindingFlags flags = BindingFlags.Public | BindingFlags.Instance)
-        => type == null || name == null ? null : _field.GetOrAdd((type, name, flags), k => k.Item1.GetField(k.Item2, k.Item3));
-
     public MethodInfo GetMethod(Type type, string name, BindingFlags flags = BindingFlags.Public | BindingFlags.Instance)
     {
         if (type == null || name == null)
             return null;
         return _method.GetOrAdd((type, name, flags), k => k.Item1.GetMethods(k.Item3).Where(m => m.Name == k.Item2)
             .OrderBy(m => Depth(k.Item1, m.DeclaringType)).FirstOrDefault());
-    }
-
-    public void Clear()
-    {
-        _properties.Clear();
-        _fields.Clear();
-        _property.Clear();
-        _field.Clear();
-        _method.Clear();
     }
 
     private static int Depth(Type type, Type declaringType)

@@ -14,8 +14,6 @@ public static partial class TypeExtensionMethods
     public static string ToStringRoundDecimals(this double value, int decimals)
         => Math.Round(value, decimals, MidpointRounding.AwayFromZero).ToString("0." + new string('#', Math.Max(0, decimals)), CultureInfo.CurrentCulture);
 
-    public static string ToStringRoundDecimals(this float value, int decimals) => ToStringRoundDecimals((double)value, decimals);
-
     // An int read from storage as an enum value.
     public static TEnum Cast<TEnum>(this int value) where TEnum : struct, Enum => (TEnum)Enum.ToObject(typeof(TEnum), value);
 }

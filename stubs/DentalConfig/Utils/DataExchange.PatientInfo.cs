@@ -10,7 +10,5 @@ public static partial class DataExchange
     {
         public string FirstName { get; set; }
         public string LastName { get; set; }
-        public string PatientId { get; set; }
-        public string DateOfBirth { get; set; }
     }
 }

@@ -14,10 +14,6 @@ public static partial class FileUtils
         {
         }
 
-        public CacheInvalidException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-
         public CacheInvalidException(object reloadedEntry) : this()
         {
             ReloadedEntry = reloadedEntry;

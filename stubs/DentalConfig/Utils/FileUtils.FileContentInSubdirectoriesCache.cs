@@ -23,7 +23,6 @@ public static partial class FileUtils
         public sealed class CachedDirectory
         {
             public string FullName { get; set; }
-            public string Name => Path.GetFileName(FullName.TrimEnd('\\', '/'));
             public List<CachedFile> Files { get; } = new();
         }
 

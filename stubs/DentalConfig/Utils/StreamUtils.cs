@@ -19,18 +19,4 @@ public static partial class StreamUtils
         return total;
     }
 
-    public static int ReadAtLeast(TextReader reader, char[] buffer, int offset, int count)
-    {
-        if (reader == null)
-            throw new ArgumentNullException(nameof(reader));
-        int total = 0;
-        while (total < count)
-        {
-            int read = reader.Read(buffer, offset + total, count - total);
-            if (read <= 0)
-                break;
-            total += read;
-        }
-        return total;
-    }
 }

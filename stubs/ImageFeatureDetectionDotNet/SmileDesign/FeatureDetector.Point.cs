@@ -5,11 +5,6 @@ public partial class FeatureDetector
 {
     public partial class Point
     {
-        public Point(int x, int y)
-        {
-            this.x = x;
-            this.y = y;
-        }
 
         public int x { get; }
         public int y { get; }

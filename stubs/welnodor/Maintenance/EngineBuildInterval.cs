@@ -23,14 +23,6 @@ public partial struct EngineBuildInterval
     [XmlIgnore]
     public bool HasMax => MaxEngineBuildSpecified;
 
-    public EngineBuildInterval(int? minEngineBuild, int? maxEngineBuild)
-    {
-        MinEngineBuild = minEngineBuild.GetValueOrDefault();
-        MinEngineBuildSpecified = minEngineBuild.HasValue;
-        MaxEngineBuild = maxEngineBuild.GetValueOrDefault();
-        MaxEngineBuildSpecified = maxEngineBuild.HasValue;
-    }
-
     // null when the interval has no bound; otherwise whether engineBuild lies within the bounds (both inclusive).
     public bool? IsEngineBuild(int engineBuild)
     {

@@ -5,5 +5,4 @@ public static partial class AngleExtensions
 {
     public static double DegToRad(this double degrees) => degrees * Math.PI / 180.0;
 
-    public static double RadToDeg(this double radians) => radians * 180.0 / Math.PI;
 }

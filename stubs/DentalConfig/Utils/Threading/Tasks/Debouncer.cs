@@ -20,10 +20,6 @@ public partial class Debouncer : IDisposable
     {
     }
 
-    public Debouncer(double delayMilliseconds, Action action) : this(TimeSpan.FromMilliseconds(delayMilliseconds), action)
-    {
-    }
-
     public TimeSpan Delay { get; }
 
     public void Fire()
@@ -45,15 +41,6 @@ public partial class Debouncer : IDisposable
             _pending = false;
         }
         _action();
-    }
-
-    public void Cancel()
-    {
-        lock (_lock)
-        {
-            _pending = false;
-            _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-        }
     }
 
     private void Elapsed()
