@@ -8,7 +8,6 @@ public partial class ABox3
     public Vec3 Max { get; set; } = Vec3.NegativeInfinity;
 
     public ABox3() { }
-    public ABox3(Vec3 min, Vec3 max) { Min = min; Max = max; }
     public ABox3(IEnumerable<Vec3> points) { foreach (var p in points) ExtendBy(p); }
 
     public static ABox3 EmptyBox => new ABox3();

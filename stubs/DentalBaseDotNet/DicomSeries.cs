@@ -45,14 +45,6 @@ public partial class DicomSeries
 
     public DicomSeries() { }
 
-    // Adds a file of this series (its header is read now). False when it is no readable DICOM file.
-    public bool AddFile(string fileName)
-    {
-        var r = DicomFileReader.Read(fileName, headersOnly: true);
-        if (r == null) { RecoverableErrors |= RecoverableErrorFlags.UnreadableFilesSkipped; return false; }
-        AddFile(r);
-        return true;
-    }
     internal void AddFile(DicomFileReader r)
     {
         if (!r.HasFileMetaInformation) RecoverableErrors |= RecoverableErrorFlags.WrongDicomReadTypeFileMetaInfoAttribute;

@@ -20,5 +20,4 @@ public partial class FreeformSettings
         MoveRotateScaleAll = true,
         FixedToFirstObject = false,
     };
-
 }

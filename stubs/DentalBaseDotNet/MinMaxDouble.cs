@@ -10,7 +10,6 @@ public partial class MinMaxDouble
     public MinMaxDouble() { }
     public MinMaxDouble(double min, double max) { Min = min; Max = max; }
 
-    public bool IsEmpty => !(Min <= Max);
     public void ExtendBy(double v) { if (double.IsNaN(v)) return; Min = Math.Min(Min, v); Max = Math.Max(Max, v); }
     public override string ToString() => $"[{Min}, {Max}]";
 }

@@ -20,7 +20,6 @@ public partial class SurgicalGuideData
             if (jawType == null) throw new ArgumentNullException(nameof(jawType));
             if (designInformation == null) _byJaw.Remove(jawType.ToString()); else _byJaw[jawType.ToString()] = designInformation;
         }
-        public dynamic this[object jawType] { get => GetForJaw(jawType); set => SetForJaw(jawType, (object)value); }
     }
 
     public static class SurgicalGuideLayerInformation

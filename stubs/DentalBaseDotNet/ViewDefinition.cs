@@ -13,5 +13,4 @@ public partial class ViewDefinition
     // Pixels per world unit; 0 means: fit ViewWidth and ViewHeight into the viewer.
     public double ZoomFactor { get; set; }
     public double PerspectiveViewFOV { get; set; }
-
 }

@@ -12,5 +12,4 @@ public partial struct WeightFunction
 
     public static WeightFunction smoothDistribution(double scale, double influence, double param1, double param2)
         => new WeightFunction { Scale = scale, Influence = Math.Max(0, Math.Min(1, influence)), Param1 = param1, Param2 = param2 };
-
 }

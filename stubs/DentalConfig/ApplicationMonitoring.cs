@@ -7,8 +7,6 @@ public static partial class ApplicationMonitoring
     {
         private long _lastActivityTicks = DateTime.UtcNow.Ticks;
 
-        public DateTime LastUserActivityUtc => new DateTime(Interlocked.Read(ref _lastActivityTicks), DateTimeKind.Utc);
-
         public void ForceUserUnidleNow() => Interlocked.Exchange(ref _lastActivityTicks, DateTime.UtcNow.Ticks);
     }
 

@@ -8,12 +8,9 @@ namespace DentalConfig;
 public partial class ColorDefinition
 {
     public ColorDefinition() { }
-    public ColorDefinition(Color typeColor) { TypeColor = typeColor; }
 
     [XmlIgnore] public Color TypeColor { get; set; }
     [XmlAttribute("Color")] public string TypeColorHtml { get => ColorTranslator.ToHtml(TypeColor); set => TypeColor = string.IsNullOrEmpty(value) ? Color.Empty : ColorTranslator.FromHtml(value); }
-    public Color ColorDiffuse { get => TypeColor; set => TypeColor = value; }
-    public Color ColorSpecular { get; set; }
     // 0: no override, 1: override for textured/2D coloured meshes only, 2: always.
     public int LigthingOverrideMode { get; set; }
     public string LightingOverrideColorDiffuse { get; set; }

@@ -67,5 +67,4 @@ public class IconProvider
         using var loaded = System.Drawing.Image.FromFile(file);
         return new System.Drawing.Bitmap(loaded);
     }
-
 }

@@ -3,6 +3,4 @@ namespace DentalConfig;
 
 public partial class SE_ExceptionDotNet : Exception
 {
-
-    public uint Code { get; }
 }

@@ -10,5 +10,4 @@ public partial class UnknownConstructionParamException : Exception
     public UnknownConstructionParamException(string message) : base(message)
     {
     }
-
 }

@@ -22,5 +22,4 @@ public partial class ViewerRendererSettings
     public int ShaderSupport { get; set; }
     public int TransparencyMode { get; set; }
     public bool RangeImageGPURendererSupported { get; set; }
-
 }

@@ -7,5 +7,4 @@ namespace welnodor;
 public static partial class TypeUtils
 {
     public static string GetPropertyName<T>(Expression<Func<T>> expression) => DentalConfig.GenericLibrary.TypeUtils.GetPropertyName(expression);
-
 }

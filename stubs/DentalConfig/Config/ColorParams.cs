@@ -11,7 +11,6 @@ public partial class ColorParams
     private static readonly ConcurrentDictionary<string, ColorDefinition> _definitions = new(StringComparer.OrdinalIgnoreCase);
 
     public static Func<string, Color?> ColorFallback { get; set; }
-    public static Func<string, ColorDefinition> ColorDefinitionFallback { get; set; }
 
     // Color.Empty (or the given default) when the name is unknown.
     public static Color GetColor(string name, Color? defaultColor = null)
@@ -20,5 +19,4 @@ public partial class ColorParams
             return color;
         return (name != null ? ColorFallback?.Invoke(name) : null) ?? defaultColor ?? Color.Empty;
     }
-
 }

@@ -58,15 +58,6 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
 
     public byte[] CreateHashCached() => _hashCache ??= CreateHash();
 
-    // Signs with the given private key and stores the signature; the maker's keys are not part of this program.
-    public string CreateSignature(RSA privateKey)
-    {
-        if (privateKey == null)
-            throw new ArgumentNullException(nameof(privateKey));
-        var signature = privateKey.SignHash(CreateHash(), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        return Convert.ToBase64String(signature);
-    }
-
     public bool VerifySignature() => VerifySignature(PublicKey);
 
     public bool VerifySignature(RSA publicKey)

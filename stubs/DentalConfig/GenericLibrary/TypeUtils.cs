@@ -8,8 +8,6 @@ public static partial class TypeUtils
 {
     public static string GetPropertyName<T>(Expression<Func<T>> expression) => GetMemberName(expression?.Body);
 
-    public static string GetPropertyName<TSource, T>(Expression<Func<TSource, T>> expression) => GetMemberName(expression?.Body);
-
     internal static string GetMemberName(Expression body)
     {
         if (body is UnaryExpression unary && (unary.NodeType == ExpressionType.Convert || unary.NodeType == ExpressionType.ConvertChecked))

@@ -19,9 +19,6 @@ public partial class ValidateResult
     public bool IsValid => !HasErrors;
     public bool HasErrors => Issues.Any(i => i.Severity == Severity.Error);
 
-    // Issues that are shown at the given verbosity: an issue shows once the level reaches its own verbosity.
-    public IEnumerable<Issue> IssuesUpToVerbosity(VerbosityLevel level) => Issues.Where(i => i.Verbosity <= level);
-
     public override string ToString() => string.Join(Environment.NewLine, Issues.Select(i => i.ToString()));
 
     // Merges both sides into a new result; neither operand changes.

@@ -53,5 +53,4 @@ public partial class RenderEffectSettings
             return null;
         }
     }
-
 }

@@ -6,16 +6,4 @@ namespace DentalConfig.RenderEffectSettings;
 [XmlRoot("TranslationContainer")]
 public partial class TranslationContainer
 {
-    public class Entry
-    {
-        [XmlAttribute]
-        public string Key { get; set; }
-
-        [XmlText]
-        public string Text { get; set; }
-    }
-
-    [XmlElement("Entry")]
-    public List<Entry> Entries { get; set; } = new();
-
 }

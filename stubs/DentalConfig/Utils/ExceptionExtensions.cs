@@ -4,5 +4,4 @@ namespace DentalConfig.Utils;
 public static partial class ExceptionExtensions
 {
     public static string GetExceptionMessageIncludingInnerExceptions(this Exception exception) => ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exception);
-
 }

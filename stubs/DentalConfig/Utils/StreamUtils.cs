@@ -18,5 +18,4 @@ public static partial class StreamUtils
         }
         return total;
     }
-
 }

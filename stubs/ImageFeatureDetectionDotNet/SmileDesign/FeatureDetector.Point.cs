@@ -5,7 +5,6 @@ public partial class FeatureDetector
 {
     public partial class Point
     {
-
         public int x { get; }
         public int y { get; }
     }

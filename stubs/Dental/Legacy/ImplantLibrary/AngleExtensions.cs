@@ -4,5 +4,4 @@ namespace Dental.Legacy.ImplantLibrary;
 public static partial class AngleExtensions
 {
     public static double DegToRad(this double degrees) => degrees * Math.PI / 180.0;
-
 }
