@@ -10,9 +10,9 @@ public partial class AsyncOperationWatchDog
     public bool CancellationPending => _cancel;
     public void Cancel() => _cancel = true;
 
-    public double Progress { get; private set; }
-    public string ProgressText { get; private set; }
-    public event Action<double, string> ProgressChanged;
+    private double Progress { get; set; }
+    private string ProgressText { get; set; }
+    private event Action<double, string> ProgressChanged;
     public void ReportProgress(double fraction, string text = null)
     {
         Progress = fraction; ProgressText = text;

@@ -12,7 +12,7 @@ public partial class CanvasObject : ViewerObject
     private readonly List<CanvasBall> _balls = new();
     public CanvasObject(Viewer viewer) : base(viewer) { Type = ViewerObjectType.Canvas; }
 
-    public bool DrawZTop { get; private set; }
+    private bool DrawZTop { get; set; }
     public void AddLine(Vec3 from, Vec3 to, Color color, double thickness) => _lines.Add(new CanvasLine { From = from, To = to, Color = color, Thickness = thickness });
     public void AddBall(Vec3 center, double radius, Color color) => _balls.Add(new CanvasBall { Center = center, Radius = radius, Color = color });
     public void Clear() { _lines.Clear(); _balls.Clear(); }

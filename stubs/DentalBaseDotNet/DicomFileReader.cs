@@ -7,12 +7,12 @@ namespace DentalBaseDotNet;
 
 public sealed class DicomFileReader
 {
-    public const string ImplicitVRLittleEndian = "1.2.840.10008.1.2";
-    public const string ExplicitVRLittleEndian = "1.2.840.10008.1.2.1";
-    public const string ExplicitVRBigEndian = "1.2.840.10008.1.2.2";
+    private const string ImplicitVRLittleEndian = "1.2.840.10008.1.2";
+    private const string ExplicitVRLittleEndian = "1.2.840.10008.1.2.1";
+    private const string ExplicitVRBigEndian = "1.2.840.10008.1.2.2";
 
     public string FileName { get; }
-    public string TransferSyntax { get; private set; } = ImplicitVRLittleEndian;
+    private string TransferSyntax { get; set; } = ImplicitVRLittleEndian;
     public bool HasFileMetaInformation { get; private set; }
     public bool PixelDataIsNative { get; private set; }
     public SortedDictionary<DicomTagID, DicomTag> Tags { get; } = new SortedDictionary<DicomTagID, DicomTag>();
@@ -132,7 +132,7 @@ public sealed class DicomFileReader
         return true;
     }
 
-    public static string ValueToString(string vr, byte[] raw)
+    private static string ValueToString(string vr, byte[] raw)
     {
         if (raw == null) return "";
         string Join<T>(int size, Func<int, T> get) => string.Join("\\", Enumerable.Range(0, raw.Length / size).Select(i => Convert.ToString(get(i * size), CultureInfo.InvariantCulture)));
@@ -151,7 +151,7 @@ public sealed class DicomFileReader
         return $"<binary {raw.Length} bytes>";
     }
 
-    public static double[] ParseNumbers(string value)
+    private static double[] ParseNumbers(string value)
     {
         if (string.IsNullOrWhiteSpace(value)) return new double[0];
         return value.Split('\\').Select(s => double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : double.NaN).ToArray();

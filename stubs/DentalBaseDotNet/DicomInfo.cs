@@ -5,9 +5,9 @@ namespace DentalBaseDotNet;
 [Serializable]
 public partial class DicomInfo
 {
-    public string Source { get; }
+    private string Source { get; }
     public List<DicomPatient> Patients { get; } = new List<DicomPatient>();
-    public int SkippedFiles { get; private set; }
+    private int SkippedFiles { get; set; }
 
     public DicomInfo(string folderOrFile, AsyncOperationWatchDog watchDog = null)
     {

@@ -14,7 +14,7 @@ public partial class DicomSeries
     public int ImageCount => Images.Count;
     public RecoverableErrorFlags RecoverableErrors { get; set; }
 
-    public string SeriesInstanceUID => Get(0x0020, 0x000E);
+    private string SeriesInstanceUID => Get(0x0020, 0x000E);
     public string Description => Get(0x0008, 0x103E) ?? Get(0x0008, 0x1030) ?? SeriesInstanceUID;
     public string Modality => Get(0x0008, 0x0060) ?? "";
     public string ImageType => Get(0x0008, 0x0008) ?? "";
@@ -35,10 +35,10 @@ public partial class DicomSeries
     public double Intercept { get; private set; }
     public Vec3 Spacing { get; private set; } = new Vec3(1, 1, 1);
     // Patient coordinates of voxel (0,0,0) and the directions of increasing x (columns), y (rows), z (slices).
-    public Vec3 Origin { get; private set; }
-    public Vec3 AxisX { get; private set; } = Vec3.AxisX;
-    public Vec3 AxisY { get; private set; } = Vec3.AxisY;
-    public Vec3 AxisZ { get; private set; } = Vec3.AxisZ;
+    private Vec3 Origin { get; set; }
+    private Vec3 AxisX { get; set; } = Vec3.AxisX;
+    private Vec3 AxisY { get; set; } = Vec3.AxisY;
+    private Vec3 AxisZ { get; set; } = Vec3.AxisZ;
     public double MaxSlicePositioningError { get; private set; }
     public double MinValue { get; private set; }
     public double MaxValue { get; private set; }

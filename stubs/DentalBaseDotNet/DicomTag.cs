@@ -4,10 +4,10 @@ namespace DentalBaseDotNet;
 [Serializable]
 public class DicomTag
 {
-    public uint Group { get; }
-    public uint Element { get; }
-    public string VR { get; }
-    public byte[] Raw { get; }
+    private uint Group { get; }
+    private uint Element { get; }
+    private string VR { get; }
+    private byte[] Raw { get; }
     public string Value { get; }
     public string Description => DicomFileReader.NameOf(Group, Element);
 

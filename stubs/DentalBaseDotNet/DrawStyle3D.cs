@@ -7,8 +7,8 @@ public sealed partial class DrawStyle3D : IEquatable<DrawStyle3D>
     [Flags]
     public enum Flags { Solid = 1, Wireframe = 2, Edges = 4, ColorInterpolation = 8, BoundingBox = 16, Transparent = 32 }
 
-    public DrawStyle3D(Flags flags) { StyleFlags = flags; }
-    public Flags StyleFlags { get; }
+    private DrawStyle3D(Flags flags) { StyleFlags = flags; }
+    private Flags StyleFlags { get; }
 
     public static DrawStyle3D NoEdges => new(Flags.Solid);
     public static DrawStyle3D Wireframe => new(Flags.Wireframe);

@@ -10,7 +10,7 @@ public partial class FeatureLabelBackup : IDisposable
     private readonly FeatureLabel _restoreMask;
 
     public FeatureLabelBackup(ViewerObject obj, bool alsoRestorePositions, int restoreMask) : this(obj, alsoRestorePositions, (FeatureLabel)(ulong)(uint)restoreMask | (restoreMask < 0 ? (FeatureLabel)0xFFFFFFFF00000000UL : 0)) { }
-    public FeatureLabelBackup(ViewerObject obj, bool alsoRestorePositions, FeatureLabel restoreMask)
+    private FeatureLabelBackup(ViewerObject obj, bool alsoRestorePositions, FeatureLabel restoreMask)
     {
         _obj = obj; _restoreMask = restoreMask;
         if (obj == null) return;

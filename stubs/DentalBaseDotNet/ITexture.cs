@@ -9,19 +9,19 @@ public partial class ITexture : IDisposable
 {
     private Bitmap _bitmap;
 
-    protected ITexture(Bitmap bitmap, bool useAlpha)
+    private ITexture(Bitmap bitmap, bool useAlpha)
     {
         _bitmap = bitmap;
         UseAlpha = useAlpha;
     }
 
     public string Name { get; set; }
-    public bool UseAlpha { get; }
-    public bool GenerateMipmaps { get; private set; }
+    private bool UseAlpha { get; }
+    private bool GenerateMipmaps { get; set; }
     public bool SerializeTexture { get; set; } = true;
-    public TextureFilterMode MinFilter { get; private set; } = TextureFilterMode.Linear;
-    public TextureFilterMode MagFilter { get; private set; } = TextureFilterMode.Linear;
-    public Viewer Viewer { get; private set; }
+    private TextureFilterMode MinFilter { get; set; } = TextureFilterMode.Linear;
+    private TextureFilterMode MagFilter { get; set; } = TextureFilterMode.Linear;
+    private Viewer Viewer { get; set; }
 
     public bool IsNull => _bitmap == null;
     public int Width => _bitmap?.Width ?? 0;

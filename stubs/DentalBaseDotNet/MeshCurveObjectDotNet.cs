@@ -11,5 +11,5 @@ public partial class MeshCurveObjectDotNet : ViewerObject
         if (owner != null) MatrixToWorld = owner.MatrixToWorld;
         SetMesh(way?.Points ?? new List<Vec3>(), Array.Empty<int>());
     }
-    public ViewerObject Owner { get; }
+    private ViewerObject Owner { get; }
 }

@@ -132,7 +132,7 @@ public partial class MeshFactoryDotNet
         errorFlags = (int)found;
         return found == MeshErrorFlags.None;
     }
-    public static MeshErrorFlags CheckMesh(Mesh m, MeshErrorFlags check = MeshErrorFlags.All)
+    private static MeshErrorFlags CheckMesh(Mesh m, MeshErrorFlags check = MeshErrorFlags.All)
     {
         var f = MeshErrorFlags.None;
         if (m.Triangles.Any(i => i < 0 || i >= m.VertexCount)) return (MeshErrorFlags.InvalidIndices & check);
@@ -172,7 +172,7 @@ public partial class MeshFactoryDotNet
         if (closed > 0) SetMesh(vo, m);
         return closed;
     }
-    public static int CloseHolesByFans(Mesh m, int maxNumberOfBoundaryVertices = int.MaxValue, double maxHoleDiameter = double.MaxValue, FeatureLabel labelForNewVertices = default, bool useCentroidVertex = true)
+    private static int CloseHolesByFans(Mesh m, int maxNumberOfBoundaryVertices = int.MaxValue, double maxHoleDiameter = double.MaxValue, FeatureLabel labelForNewVertices = default, bool useCentroidVertex = true)
     {
         int closed = 0;
         foreach (var loop in m.BoundaryLoops())
@@ -302,7 +302,7 @@ public partial class MeshFactoryDotNet
         var m = GetMesh(vo);
         if (SubdivideLongEdges(m, maxEdgeLength) > 0) SetMesh(vo, m);
     }
-    public static int SubdivideLongEdges(Mesh m, double maxEdgeLength, int maxIterations = 20)
+    private static int SubdivideLongEdges(Mesh m, double maxEdgeLength, int maxIterations = 20)
     {
         if (!(maxEdgeLength > 0)) return 0;
         int total = 0;
@@ -442,7 +442,7 @@ public partial class MeshFactoryDotNet
         return r;
     }
     // Point-in-closed-mesh test: majority vote of ray parities along three skewed directions.
-    public static bool IsInside(Mesh m, Vec3 p)
+    private static bool IsInside(Mesh m, Vec3 p)
     {
         if (m.TriangleCount == 0) return false;
         var dirs = new[] { new Vec3(1, 0.0123, 0.0071), new Vec3(-0.0093, 1, 0.0137), new Vec3(0.0111, -0.0077, -1) };

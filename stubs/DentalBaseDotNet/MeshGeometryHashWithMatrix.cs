@@ -11,7 +11,7 @@ public partial class MeshGeometryHashWithMatrix : IEquatable<MeshGeometryHashWit
     public Matrix4 Matrix { get; set; }
 
     public MeshGeometryHashWithMatrix() { }
-    public MeshGeometryHashWithMatrix(string geometryHash, Matrix4 matrix) { GeometryHash = geometryHash; Matrix = matrix; }
+    private MeshGeometryHashWithMatrix(string geometryHash, Matrix4 matrix) { GeometryHash = geometryHash; Matrix = matrix; }
 
     public static MeshGeometryHashWithMatrix FromMesh(MeshFactoryDotNet.Mesh mesh, Matrix4 matrixToWorld)
     {

@@ -11,7 +11,7 @@ public partial class MeshWay : IEnumerable<Vertex>
     public bool IsClosed { get; set; } = true;
 
     public MeshWay() { }
-    public MeshWay(ViewerObject owner, IEnumerable<int> vertexIndices, bool closed = true)
+    private MeshWay(ViewerObject owner, IEnumerable<int> vertexIndices, bool closed = true)
     {
         Owner = owner; VertexIndices.AddRange(vertexIndices); IsClosed = closed;
     }

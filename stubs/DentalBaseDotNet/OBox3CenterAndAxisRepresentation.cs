@@ -14,6 +14,6 @@ public partial struct OBox3CenterAndAxisRepresentation
     {
         Center = box.IsEmpty ? Vec3.NaN : box.Center; Axis0 = box.Axis0; Axis1 = box.Axis1; Axis2 = box.Axis2;
     }
-    public OBox3 ToOBox3() => Center.isNaN_Or_Infinity ? OBox3.EmptyBox : new OBox3(Center, Axis0, Axis1, Axis2);
+    private OBox3 ToOBox3() => Center.isNaN_Or_Infinity ? OBox3.EmptyBox : new OBox3(Center, Axis0, Axis1, Axis2);
     public static implicit operator OBox3(OBox3CenterAndAxisRepresentation r) => r.ToOBox3();
 }

@@ -9,7 +9,7 @@ public partial class RangeImageObject : ViewerObject
     public RangeImageObject(Viewer viewer) : base(viewer) { }
 
     [field: NonSerialized] public event OnSaveToFileByUserQueryMatrixEvent OnSaveToFileByUserQueryMatrix;
-    public double[,] Heights { get; private set; }
+    private double[,] Heights { get; set; }
     public double CellSize { get; private set; }
     public bool HasImage => Heights != null && TriangleCount > 0;
 

@@ -23,7 +23,7 @@ public static partial class Registration3D
         return rms;
     }
 
-    public static double IterativeClosestPoint(IReadOnlyList<Vec3> target, IReadOnlyList<Vec3> source, ref Matrix4 matrix, Registration3DSettings settings, AsyncOperationWatchDog watchDog = null)
+    private static double IterativeClosestPoint(IReadOnlyList<Vec3> target, IReadOnlyList<Vec3> source, ref Matrix4 matrix, Registration3DSettings settings, AsyncOperationWatchDog watchDog = null)
     {
         if (target.Count < 3 || source.Count < 3) return double.NaN;
         var tree = new MeshFactoryDotNet.PointKdTree(target);
@@ -73,7 +73,7 @@ public static partial class Registration3D
     }
 
     // Least-squares rigid transform (rotation + translation) mapping src[i] onto dst[i] (Horn 1987, unit quaternion).
-    public static Matrix4 RigidTransform(IReadOnlyList<Vec3> src, IReadOnlyList<Vec3> dst)
+    private static Matrix4 RigidTransform(IReadOnlyList<Vec3> src, IReadOnlyList<Vec3> dst)
     {
         int n = Math.Min(src.Count, dst.Count);
         if (n == 0) return Matrix4.Identity;

@@ -18,7 +18,7 @@ public partial class ToothLibrary
     // Locked when the library folder holds a ".locked" marker or protected (encrypted) model files; such a library is never unlocked here.
     public bool IsLocked { get; set; }
     public bool? IsUnlocked => IsLocked ? false : (bool?)true;
-    public bool IsComplete => ToothModelFiles.Count > 0;
+    private bool IsComplete => ToothModelFiles.Count > 0;
     public bool CanBeUsedAsDefault => IsComplete && IsUnlocked == true;
 
     public List<string> ToothModelFiles
@@ -32,7 +32,7 @@ public partial class ToothLibrary
     }
 
     public ToothLibrary() { }
-    public ToothLibrary(string name, string directory)
+    private ToothLibrary(string name, string directory)
     {
         Name = name; Directory = directory;
         IsLocked = !string.IsNullOrEmpty(directory) && (File.Exists(Path.Combine(directory, ".locked"))

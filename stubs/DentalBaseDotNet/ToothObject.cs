@@ -53,7 +53,7 @@ public partial class ToothObject
     }
 
     // Geodesic (edge path) distance of every vertex to the nearest open border vertex; infinity on closed meshes.
-    internal static double[] BorderDistances(ViewerObject o)
+    private static double[] BorderDistances(ViewerObject o)
     {
         var mesh = MeshFactoryDotNet.GetMesh(o);
         var d = Enumerable.Repeat(double.PositiveInfinity, o.VertexCount).ToArray();

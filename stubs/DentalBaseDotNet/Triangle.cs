@@ -3,8 +3,8 @@ namespace DentalBaseDotNet;
 
 public partial class Triangle
 {
-    public ViewerObject Owner { get; }
-    public int Index { get; }
+    private ViewerObject Owner { get; }
+    private int Index { get; }
 
     public Triangle(ViewerObject owner, int index) { Owner = owner; Index = index; }
 

@@ -131,7 +131,7 @@ public partial struct Vec3 : IEquatable<Vec3>
 
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:R}; {1:R}; {2:R})", x, y, z);
     public static Vec3 FromString(string s, Vec3 defaultValue) => TryParse(s, out var v) ? v : defaultValue;
-    public static bool TryParse(string s, out Vec3 v)
+    private static bool TryParse(string s, out Vec3 v)
     {
         v = NaN;
         if (string.IsNullOrWhiteSpace(s)) return false;

@@ -3,8 +3,8 @@ namespace DentalBaseDotNet;
 
 public partial class Vertex
 {
-    public ViewerObject Owner { get; }
-    public int Index { get; }
+    private ViewerObject Owner { get; }
+    private int Index { get; }
 
     public Vertex(ViewerObject owner, int index) { Owner = owner; Index = index; }
 

@@ -8,7 +8,7 @@ public partial class ViewerCamera
 
     public ViewerCamera(Viewer viewer) { Viewer = viewer; }
 
-    public Viewer Viewer { get; }
+    private Viewer Viewer { get; }
 
     public ViewMode GetViewMode() => Viewer != null && Viewer.PerspectiveViewFOV > 0 ? ViewMode.Perspective : ViewMode.Orthogonal;
 

@@ -5,7 +5,7 @@ namespace DentalBaseDotNet;
 
 public class ViewerMouseEventArgs : MouseEventArgs
 {
-    public ViewerMouseEventArgs(MouseButtons button, int clicks, int x, int y, int delta, ObjectPartInfo objectPartInfo)
+    private ViewerMouseEventArgs(MouseButtons button, int clicks, int x, int y, int delta, ObjectPartInfo objectPartInfo)
         : base(button, clicks, x, y, delta)
     {
         ObjectPartInfo = objectPartInfo;

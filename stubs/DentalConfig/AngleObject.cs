@@ -25,9 +25,9 @@ public partial class AngleObject : ViewerObject
     public int _AngleDrawMode { get; set; }
     public double LengthArrow1 => _ArrowLength;
     public double LengthArrowTest => _ArrowLength;
-    public double AngleInDegree { get; private set; } = double.NaN;
-    public string Text { get; private set; } = "";
-    public Color TextColor { get; private set; }
+    private double AngleInDegree { get; set; } = double.NaN;
+    private string Text { get; set; } = "";
+    private Color TextColor { get; set; }
 
     // Reference direction and the in-plane axis used for signed angles.
     public void SetOrientation(Vec3 direction, Vec3 planeAxis) { _direction = direction.GetNormalizedOrDefault(Vec3.AxisZ); _planeAxis = planeAxis.GetNormalizedOrDefault(Vec3.AxisX); }

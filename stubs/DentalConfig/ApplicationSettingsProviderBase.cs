@@ -89,7 +89,7 @@ public partial class ApplicationSettingsProviderBase
         return UpdateFromXml(doc.Root, target, extraTypes, overrides, rootAliases, reportUnknownSettings);
     }
 
-    public static bool UpdateFromXml(XElement root, ApplicationSettingsProviderBase target, Type[] extraTypes = null,
+    private static bool UpdateFromXml(XElement root, ApplicationSettingsProviderBase target, Type[] extraTypes = null,
         XmlAttributeOverrides overrides = null, HashSet<string> rootAliases = null, bool reportUnknownSettings = true)
     {
         var type = target.GetType();

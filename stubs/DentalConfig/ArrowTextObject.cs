@@ -13,5 +13,5 @@ public partial class ArrowTextObject : TextObject
             Location = arrow.End;
     }
 
-    public ArrowObject Arrow { get; }
+    private ArrowObject Arrow { get; }
 }

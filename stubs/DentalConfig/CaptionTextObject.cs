@@ -12,5 +12,5 @@ public partial class CaptionTextObject : TextObject
     }
 
     // The object this text captions.
-    public ViewerObject CaptionObject { get; }
+    private ViewerObject CaptionObject { get; }
 }

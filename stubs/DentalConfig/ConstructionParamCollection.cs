@@ -9,7 +9,7 @@ public partial class ConstructionParamCollection : System.Collections.ObjectMode
     {
     }
 
-    public ConstructionParamCollection(IEnumerable<object> items)
+    private ConstructionParamCollection(IEnumerable<object> items)
     {
         if (items != null)
             foreach (var item in items)

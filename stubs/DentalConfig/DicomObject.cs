@@ -34,7 +34,7 @@ public partial class DicomObject : ViewerObject
     public virtual bool StippleAlpha { get; set; }
 
     // The render object of this volume (kept only; this stand-in draws nothing).
-    public VoxelationObject Object3D { get; private set; }
+    private VoxelationObject Object3D { get; set; }
     public void SetObject3D(VoxelationObject object3D) => Object3D = object3D;
 
     // Takes over the series (its volume is loaded first if needed). False when the volume cannot be read.
@@ -72,7 +72,7 @@ public partial class DicomObject : ViewerObject
 
     // ---- density histogram ----
     [NonSerialized] private int[] _histogram;
-    public const int DensityHistogramBins = 256;
+    private const int DensityHistogramBins = 256;
 
     // Histogram of the grey values over XRayRange (recomputed when forced or missing).
     public bool InitDensityMap(bool force, AsyncOperationWatchDog watchDog)

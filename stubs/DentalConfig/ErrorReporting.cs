@@ -86,7 +86,7 @@ public partial class ErrorReporting
         }
     }
 
-    public static string Anonymize(string text)
+    private static string Anonymize(string text)
     {
         if (string.IsNullOrEmpty(text))
             return text;

@@ -104,13 +104,13 @@ public partial class I18nProvider : ITranslationProvider
         return toothNumber;
     }
 
-    public static bool IsFDI(int toothNumber)
+    private static bool IsFDI(int toothNumber)
     {
         int quadrant = toothNumber / 10, position = toothNumber % 10;
         return quadrant >= 1 && quadrant <= 4 && position >= 1 && position <= 8;
     }
 
-    public static int FDIToUniversal(int fdi)
+    private static int FDIToUniversal(int fdi)
     {
         int quadrant = fdi / 10, position = fdi % 10;
         return quadrant switch
@@ -122,7 +122,7 @@ public partial class I18nProvider : ITranslationProvider
         };
     }
 
-    public static int UniversalToFDI(int universal)
+    private static int UniversalToFDI(int universal)
     {
         if (universal <= 8) return 10 + (9 - universal);
         if (universal <= 16) return 20 + (universal - 8);

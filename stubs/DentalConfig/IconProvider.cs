@@ -17,7 +17,7 @@ public class IconProvider
         set { _directory = value; lock (_cache) _cache.Clear(); }
     }
 
-    public string GetFileName(string name)
+    private string GetFileName(string name)
     {
         if (string.IsNullOrEmpty(name))
             return null;

@@ -8,5 +8,5 @@ public partial class MeshFileIOExceptionDotNet : IOException
         FileName = fileName;
     }
 
-    public string FileName { get; }
+    private string FileName { get; }
 }

@@ -15,7 +15,7 @@ public partial class MultiMessageBoxItemData
 
     public string Title { get; }
     public string Description { get; }
-    public ImageSource Icon { get; }
+    private ImageSource Icon { get; }
     public bool IsDisabled { get; }
 
     public override string ToString() => Title;

@@ -15,10 +15,10 @@ public partial class MultiMessageBoxOptionsSettings<T>
     }
 
     public string Title { get; }
-    public DataTemplate ItemTemplate { get; }
+    private DataTemplate ItemTemplate { get; }
     public List<T> Options { get; }
     public List<int> SelectedIndices { get; }
-    public T DefaultOption { get; }
+    private T DefaultOption { get; }
     public bool PresentationOnly { get; set; }
     public Style ItemContainerStyle { get; set; }
 }

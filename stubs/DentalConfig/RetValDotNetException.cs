@@ -10,5 +10,5 @@ public partial class RetValDotNetException : Exception
         RetVal = retVal;
     }
 
-    public RetVal RetVal { get; }
+    private RetVal RetVal { get; }
 }

@@ -17,7 +17,7 @@ public partial class SolverenMessageBox
         return FromWinForms(result);
     }
 
-    internal static WinForms.MessageBoxButtons ToWinForms(MessageBoxButton button) => button switch
+    private static WinForms.MessageBoxButtons ToWinForms(MessageBoxButton button) => button switch
     {
         MessageBoxButton.OKCancel => WinForms.MessageBoxButtons.OKCancel,
         MessageBoxButton.YesNo => WinForms.MessageBoxButtons.YesNo,
@@ -25,7 +25,7 @@ public partial class SolverenMessageBox
         _ => WinForms.MessageBoxButtons.OK,
     };
 
-    internal static WinForms.MessageBoxIcon ToWinForms(MessageBoxImage icon) => icon switch
+    private static WinForms.MessageBoxIcon ToWinForms(MessageBoxImage icon) => icon switch
     {
         MessageBoxImage.Error => WinForms.MessageBoxIcon.Error,
         MessageBoxImage.Warning => WinForms.MessageBoxIcon.Warning,
@@ -34,7 +34,7 @@ public partial class SolverenMessageBox
         _ => WinForms.MessageBoxIcon.None,
     };
 
-    internal static MessageBoxResult FromWinForms(WinForms.DialogResult result) => result switch
+    private static MessageBoxResult FromWinForms(WinForms.DialogResult result) => result switch
     {
         WinForms.DialogResult.OK => MessageBoxResult.OK,
         WinForms.DialogResult.Cancel => MessageBoxResult.Cancel,

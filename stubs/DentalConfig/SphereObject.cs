@@ -30,7 +30,7 @@ public partial class SphereObject : ViewerObject
     }
 
     // UV sphere around the origin (outward winding).
-    public static (List<Vec3> vertices, List<int> triangles) SphereMesh(double radius, int stacks, int slices)
+    private static (List<Vec3> vertices, List<int> triangles) SphereMesh(double radius, int stacks, int slices)
     {
         var v = new List<Vec3> { new Vec3(0, 0, radius) }; var t = new List<int>();
         for (int i = 1; i < stacks; i++)

@@ -10,7 +10,7 @@ public partial class ViewerObjectDescriptionObject : TextObject
         DescribedObject = describedObject; Title = title; Description = description;
         if (describedObject != null) Location = describedObject.GetCenter();
     }
-    public ViewerObject DescribedObject { get; }
-    public string Title { get; }
-    public string Description { get; }
+    private ViewerObject DescribedObject { get; }
+    private string Title { get; }
+    private string Description { get; }
 }

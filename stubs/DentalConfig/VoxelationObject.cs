@@ -12,7 +12,7 @@ public partial class VoxelationObject : ViewerObject
         Type = ViewerObjectType.Volume;
         if (dicom != null) { MatrixToWorld = dicom.MatrixToWorld; Mode = dicom.VisualizationType; }
     }
-    public DicomObject Dicom { get; }
+    private DicomObject Dicom { get; }
     public VisualizationMode Mode { get; set; }
     // Shaded iso surfaces and gradient based volume rendering need the gradient magnitude map of the volume.
     public static bool VisualizationModeRequiresGradientMap(VisualizationMode mode) =>

@@ -31,7 +31,7 @@ public partial class SolverenNotification
     public static TimeSpan DisplayDuration { get; set; } = TimeSpan.FromSeconds(8);
 
     // Every notification shown, for hosts without a UI (and for logs): caption, text.
-    public static event Action<string, string> NotificationShown;
+    private static event Action<string, string> NotificationShown;
 
     public static void Show(string text, string caption, MessageBoxImage image, bool keepOpenUntilClosed = false)
         => ShowCore(null, text, caption, image.ToString(), keepOpenUntilClosed);

@@ -11,10 +11,10 @@ public partial class InterlockedInteger
         _value = value;
     }
 
-    public int Value => System.Threading.Volatile.Read(ref _value);
+    private int Value => System.Threading.Volatile.Read(ref _value);
 
-    public int Increment() => System.Threading.Interlocked.Increment(ref _value);
-    public int Decrement() => System.Threading.Interlocked.Decrement(ref _value);
+    private int Increment() => System.Threading.Interlocked.Increment(ref _value);
+    private int Decrement() => System.Threading.Interlocked.Decrement(ref _value);
 
     public static InterlockedInteger operator ++(InterlockedInteger counter)
     {

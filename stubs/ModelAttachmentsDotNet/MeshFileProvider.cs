@@ -15,8 +15,8 @@ public partial class MeshFileProvider : MeshProvider
         }
 
         public List<IAffineTransform> Transforms { get; }
-        public FeatureLabel Label { get; }
-        public bool Invert { get; }
+        private FeatureLabel Label { get; }
+        private bool Invert { get; }
     }
 
     public MeshFileProvider(IParameterProvider parameters, string directory, string fileName, IEnumerable<IAffineTransform> transforms,
@@ -31,12 +31,12 @@ public partial class MeshFileProvider : MeshProvider
         RetriangulateAssignLabels = retriangulateAssignLabels;
     }
 
-    public string Directory { get; }
-    public string FileName { get; }
-    public bool Retriangulate { get; }
-    public double RetriangulateEdgeLength { get; }
-    public double RetriangulateNormalThreshold { get; }
-    public bool RetriangulateAssignLabels { get; }
+    private string Directory { get; }
+    private string FileName { get; }
+    private bool Retriangulate { get; }
+    private double RetriangulateEdgeLength { get; }
+    private double RetriangulateNormalThreshold { get; }
+    private bool RetriangulateAssignLabels { get; }
 
     public bool ZOriginMaxUpper { get; set; }
     public bool ZOriginCenterUpper { get; set; }

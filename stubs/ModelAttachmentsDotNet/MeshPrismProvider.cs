@@ -12,9 +12,9 @@ public partial class MeshPrismProvider : MeshProvider
         Shape = shape;
     }
 
-    public Vec3[] Points { get; }
-    public bool Mirror { get; }
-    public int Shape { get; }
+    private Vec3[] Points { get; }
+    private bool Mirror { get; }
+    private int Shape { get; }
     public string Length { get; set; }
     public string BallRadius { get; set; }
     public string BallColor { get; set; }

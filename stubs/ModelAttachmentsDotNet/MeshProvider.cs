@@ -10,6 +10,6 @@ public abstract partial class MeshProvider
         Transforms = transforms?.Where(t => t != null).ToList() ?? new List<IAffineTransform>();
     }
 
-    public IParameterProvider Parameters { get; }
+    private IParameterProvider Parameters { get; }
     public List<IAffineTransform> Transforms { get; }
 }

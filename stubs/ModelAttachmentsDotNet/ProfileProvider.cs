@@ -11,8 +11,8 @@ public partial class ProfileProvider : MeshProvider
         Mirror = mirror;
     }
 
-    public Vec3[] Points { get; }
-    public bool Mirror { get; }
+    private Vec3[] Points { get; }
+    private bool Mirror { get; }
     public float FrontExtrusion { get; set; }
     public string FrontExtendTo { get; set; }
     public int FrontCap { get; set; }

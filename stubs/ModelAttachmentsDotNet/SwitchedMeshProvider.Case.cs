@@ -12,8 +12,8 @@ public partial class SwitchedMeshProvider
             Mesh = mesh;
         }
 
-        public RelationType Relation { get; }
-        public double Value { get; }
-        public MeshProvider Mesh { get; }
+        private RelationType Relation { get; }
+        private double Value { get; }
+        private MeshProvider Mesh { get; }
     }
 }

@@ -9,6 +9,6 @@ public partial class SwitchedMeshProvider : MeshProvider
         Cases = cases ?? new Case[0];
     }
 
-    public string ParameterName { get; }
-    public Case[] Cases { get; }
+    private string ParameterName { get; }
+    private Case[] Cases { get; }
 }

@@ -8,5 +8,5 @@ public partial class PlacementErrorException : Exception
         LibraryEntry = libraryEntry;
     }
 
-    public object LibraryEntry { get; }
+    private object LibraryEntry { get; }
 }

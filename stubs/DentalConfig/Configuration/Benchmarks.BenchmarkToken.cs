@@ -13,7 +13,7 @@ public partial class Benchmarks
             Name = name;
         }
 
-        public string Name { get; }
+        private string Name { get; }
 
         public void Dispose()
         {

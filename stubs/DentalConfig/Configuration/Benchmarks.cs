@@ -14,8 +14,8 @@ public partial class Benchmarks
             Duration = duration;
         }
 
-        public string Name { get; }
-        public TimeSpan Duration { get; }
+        private string Name { get; }
+        private TimeSpan Duration { get; }
     }
 
     private static readonly ConcurrentQueue<Measurement> _measurements = new();
@@ -24,7 +24,7 @@ public partial class Benchmarks
 
     public static int MaxKeptMeasurements { get; set; } = 10000;
 
-    internal static void Record(string name, TimeSpan duration)
+    private static void Record(string name, TimeSpan duration)
     {
         if (!Enabled)
             return;

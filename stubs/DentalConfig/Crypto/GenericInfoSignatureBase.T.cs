@@ -7,7 +7,7 @@ namespace DentalConfig.Crypto;
 // (see GenericInfoSignatureBase.SignatureMemberName). A class attribute IncludeInGenericSignature(n) on T makes n the lowest version used.
 public abstract partial class GenericInfoSignatureBase<T> : GenericInfoSignatureBase
 {
-    public const uint HighestKnownVersion = 7;
+    private const uint HighestKnownVersion = 7;
 
     protected GenericInfoSignatureBase(Func<IEnumerable<object>> entriesToHash, object signatureHolder)
         : base(entriesToHash, signatureHolder)

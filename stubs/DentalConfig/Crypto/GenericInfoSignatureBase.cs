@@ -24,10 +24,10 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
 
     public abstract uint Version { get; }
 
-    protected Func<IEnumerable<object>> EntriesToHash { get; }
+    private Func<IEnumerable<object>> EntriesToHash { get; }
 
     // The entry whose signature member holds this version's signature text.
-    public object SignatureHolder { get; }
+    private object SignatureHolder { get; }
 
     public static string SignatureMemberName(uint version) => version <= 1 ? "InfoSignature" : "InfoSignatureV" + version.ToString(CultureInfo.InvariantCulture);
 
@@ -60,7 +60,7 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
 
     public bool VerifySignature() => VerifySignature(PublicKey);
 
-    public bool VerifySignature(RSA publicKey)
+    private bool VerifySignature(RSA publicKey)
     {
         var signature = Signature;
         if (publicKey == null || string.IsNullOrEmpty(signature))
@@ -79,7 +79,7 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
         }
     }
 
-    public string PublicKeyResourceName => "GenericInfoSignatureV" + Version.ToString(CultureInfo.InvariantCulture) + "Public.xml";
+    private string PublicKeyResourceName => "GenericInfoSignatureV" + Version.ToString(CultureInfo.InvariantCulture) + "Public.xml";
 
     // The public key of this version, from the maker's assemblies; null when none of them embeds it.
     public RSA PublicKey
@@ -121,7 +121,7 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
     }
 
     // Members marked for this version or an older one, ordered by name; signature members never sign themselves.
-    protected void AppendMembers(System.Text.StringBuilder text, object instance, int depth)
+    private void AppendMembers(System.Text.StringBuilder text, object instance, int depth)
     {
         if (instance == null || depth > 32)
             return;
@@ -185,7 +185,7 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
     }
 
     // Culture-independent text of a simple value: floats with 7 and doubles with 15 significant digits, "-0" as "0".
-    public static string ObjectToString(object value)
+    private static string ObjectToString(object value)
     {
         switch (value)
         {

@@ -13,5 +13,5 @@ public partial class BlacklistedLibraryException : Exception
         LibraryEntry = libraryEntry;
     }
 
-    public object LibraryEntry { get; }
+    private object LibraryEntry { get; }
 }

@@ -19,7 +19,7 @@ public abstract partial class FilteredLibraryBase<T> : FilteredLibraryCore<T> wh
     protected abstract KeywordAndDisplayInformation? DisplayInformationOfLevel(T entry, int level);
 
     // Values offered at a level: those of the filtered entries that match the selection of all levels above.
-    public IEnumerable<KeywordAndDisplayInformation> ValuesOfLevel(int level)
+    private IEnumerable<KeywordAndDisplayInformation> ValuesOfLevel(int level)
     {
         if (level < 0 || level >= NumberOfLevels)
             return Enumerable.Empty<KeywordAndDisplayInformation>();
@@ -33,7 +33,7 @@ public abstract partial class FilteredLibraryBase<T> : FilteredLibraryCore<T> wh
             .ToList();
     }
 
-    public IEnumerable<KeywordAndDisplayInformation> CurrentLibraries => ValuesOfLevel(0);
+    private IEnumerable<KeywordAndDisplayInformation> CurrentLibraries => ValuesOfLevel(0);
     public IEnumerable<KeywordAndDisplayInformation> CurrentTypes => ValuesOfLevel(1);
     public IEnumerable<KeywordAndDisplayInformation> CurrentSubtypes => ValuesOfLevel(2);
 
@@ -55,7 +55,7 @@ public abstract partial class FilteredLibraryBase<T> : FilteredLibraryCore<T> wh
         set => SetSelectedValue(value, 2);
     }
 
-    public KeywordAndDisplayInformation? GetSelectedValue(int level) => level >= 0 && level < NumberOfLevels ? _selected[level] : null;
+    private KeywordAndDisplayInformation? GetSelectedValue(int level) => level >= 0 && level < NumberOfLevels ? _selected[level] : null;
 
     protected override IEnumerable<T> CurrentSelection => SelectedObjects;
 
@@ -100,7 +100,7 @@ public abstract partial class FilteredLibraryBase<T> : FilteredLibraryCore<T> wh
     }
 
     // Sets one level; a deeper level with a single choice is selected at once.
-    protected void SetSelectedValue(KeywordAndDisplayInformation? value, int level)
+    private void SetSelectedValue(KeywordAndDisplayInformation? value, int level)
     {
         if (level < 0 || level >= NumberOfLevels)
             return;
@@ -119,7 +119,7 @@ public abstract partial class FilteredLibraryBase<T> : FilteredLibraryCore<T> wh
         RaiseSelectionChanged();
     }
 
-    protected bool MatchesSelection(T entry, int levelsToCompare)
+    private bool MatchesSelection(T entry, int levelsToCompare)
     {
         for (int level = 0; level < Math.Min(levelsToCompare, NumberOfLevels); level++)
         {

@@ -35,26 +35,26 @@ public partial class GenericLibraryEntry<T> : IConfigWithPartInfo where T : clas
         LibraryTypeString = root.LibraryTypeString;
     }
 
-    public string LibraryTypeString { get; }
+    private string LibraryTypeString { get; }
 
     // The configuration of the whole file.
-    public GenericLibraryEntry<T> Root => _root ?? this;
+    private GenericLibraryEntry<T> Root => _root ?? this;
 
     // The built entry this configuration belongs to; null for the file itself.
-    public T Entry { get; private set; }
+    private T Entry { get; set; }
 
-    public LibraryFileLoadedFromDisk LoadedFromFileInfo => Root._loadedFromFileInfo;
+    private LibraryFileLoadedFromDisk LoadedFromFileInfo => Root._loadedFromFileInfo;
     private LibraryFileLoadedFromDisk _loadedFromFileInfo;
 
-    public XDocument Document => Root._document;
+    private XDocument Document => Root._document;
     private XDocument _document;
 
-    public bool IsLoaded => Document != null;
+    private bool IsLoaded => Document != null;
 
     // Why the last load failed, or the issues found while building (values given in a level they are not allowed in).
     public string LoadError => Root._loadError;
     private string _loadError;
-    public ValidateResult BuildIssues { get; } = new ValidateResult();
+    private ValidateResult BuildIssues { get; } = new ValidateResult();
 
     public static string EntryElementName
     {
@@ -80,7 +80,7 @@ public partial class GenericLibraryEntry<T> : IConfigWithPartInfo where T : clas
     public bool LoadFromCachedMemory(string filename, byte[] content)
         => content == null ? LoadFromFile(filename) : LoadFromMemory(new LibraryFileLoadedFromDisk(filename, content, true));
 
-    public bool LoadFromMemory(LibraryFileLoadedFromDisk file)
+    private bool LoadFromMemory(LibraryFileLoadedFromDisk file)
     {
         if (_root != null)
             return _root.LoadFromMemory(file);

@@ -26,9 +26,9 @@ public partial class IncludeInGenericSignatureAttribute : Attribute
     public uint SignatureVersion { get; }
     public ConditionFlags Flags { get; }
     public EvaluationMode Mode { get; }
-    public bool GenerateSignatureForExport { get; }
-    public bool ConditionsAreGeneralizable { get; }
-    public Includes IncludedParts { get; }
+    private bool GenerateSignatureForExport { get; }
+    private bool ConditionsAreGeneralizable { get; }
+    private Includes IncludedParts { get; }
 
     // Lowest signature version that takes the member: members marked 0 or 1 belong to every version.
     public uint EffectiveVersion => SignatureVersion == 0 ? 1u : SignatureVersion;

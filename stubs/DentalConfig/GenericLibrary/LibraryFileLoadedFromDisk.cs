@@ -53,7 +53,7 @@ public partial class LibraryFileLoadedFromDisk : ICloneableDeep
         Content = keepContent ? bytes : null;
     }
 
-    public static string ComputeHash(byte[] bytes)
+    private static string ComputeHash(byte[] bytes)
     {
         using (var sha256 = SHA256.Create())
             return string.Concat(sha256.ComputeHash(bytes).Select(b => b.ToString("x2")));

@@ -11,6 +11,6 @@ public partial class MissingLibraryTypeCompatibilityException : Exception
         MissingCompatibleLibraryTypes = (missingCompatibleLibraryTypes ?? new Type[0]).Where(t => t != null).ToList();
     }
 
-    public object LibraryEntry { get; }
+    private object LibraryEntry { get; }
     public List<Type> MissingCompatibleLibraryTypes { get; }
 }

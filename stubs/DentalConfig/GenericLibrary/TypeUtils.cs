@@ -8,7 +8,7 @@ public static partial class TypeUtils
 {
     public static string GetPropertyName<T>(Expression<Func<T>> expression) => GetMemberName(expression?.Body);
 
-    internal static string GetMemberName(Expression body)
+    private static string GetMemberName(Expression body)
     {
         if (body is UnaryExpression unary && (unary.NodeType == ExpressionType.Convert || unary.NodeType == ExpressionType.ConvertChecked))
             body = unary.Operand;

@@ -16,8 +16,8 @@ public partial class ValidateResult
 
     public List<Issue> Issues { get; }
 
-    public bool IsValid => !HasErrors;
-    public bool HasErrors => Issues.Any(i => i.Severity == Severity.Error);
+    private bool IsValid => !HasErrors;
+    private bool HasErrors => Issues.Any(i => i.Severity == Severity.Error);
 
     public override string ToString() => string.Join(Environment.NewLine, Issues.Select(i => i.ToString()));
 

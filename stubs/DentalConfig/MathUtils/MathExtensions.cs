@@ -5,7 +5,7 @@ public static partial class MathExtensions
 {
     // Single precision epsilon used for "almost equal" checks on float data.
     public static double FEpsilon => 1e-6;
-    public static double DEpsilon => 1e-12;
+    private static double DEpsilon => 1e-12;
 
     public static bool IsAlmostZero(this double value, double epsilon) => Math.Abs(value) <= epsilon;
     public static bool IsAlmostZero(this double value) => IsAlmostZero(value, DEpsilon);

@@ -10,7 +10,7 @@ public partial class NotEncryptedIfDummyAttribute : Attribute
         FilenamePartToIdentifyDummies = filenamePartToIdentifyDummies;
     }
 
-    public string FilenamePartToIdentifyDummies { get; }
+    private string FilenamePartToIdentifyDummies { get; }
 
     // Compares the file name (not the folders), ignoring case.
     public bool IsFilenameConsideredDummy(string filename)

@@ -17,8 +17,8 @@ public partial class RequirementsWitExtraValidationAttribute : RequirementsAttri
         ExtraValidationIsGeneralizable = extraValidationIsGeneralizable;
     }
 
-    public string ExtraValidationFullyQualifiedClassName { get; }
-    public bool ExtraValidationIsGeneralizable { get; }
+    private string ExtraValidationFullyQualifiedClassName { get; }
+    private bool ExtraValidationIsGeneralizable { get; }
 
     public virtual void ValidateAnnotatedProperty(PropertyInfo property, object source, Type validatorType, ReflectionCache rcache, ref ValidateResult result)
     {

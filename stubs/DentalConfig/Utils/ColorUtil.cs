@@ -6,7 +6,7 @@ namespace DentalConfig.Utils;
 public static partial class ColorUtil
 {
     // WCAG relative luminance of an sRGB colour.
-    public static double RelativeLuminance(Color color)
+    private static double RelativeLuminance(Color color)
     {
         static double Channel(int c)
         {
@@ -16,7 +16,7 @@ public static partial class ColorUtil
         return 0.2126 * Channel(color.R) + 0.7152 * Channel(color.G) + 0.0722 * Channel(color.B);
     }
 
-    public static double ContrastRatio(Color a, Color b)
+    private static double ContrastRatio(Color a, Color b)
     {
         var la = RelativeLuminance(a);
         var lb = RelativeLuminance(b);

@@ -3,7 +3,7 @@ namespace DentalConfig.Utils;
 
 public static partial class DentalScannerHelper
 {
-    public const char ImportPrefixSeparator = ':';
+    private const char ImportPrefixSeparator = ':';
 
     // Imported order IDs are stored as "<import source>:<order id>"; gives the order id and the import source (empty without one).
     public static string ParseImportedOrderIdWithoutImportPrefix(string importedOrderId, out string importPrefix)

@@ -4,7 +4,7 @@ namespace DentalConfig.Utils;
 public static partial class EnumUtils
 {
     // A defined value, or for [Flags] enums a combination of defined bits.
-    public static bool IsValidEnumValue(Type enumType, long value)
+    private static bool IsValidEnumValue(Type enumType, long value)
     {
         if (enumType == null || !enumType.IsEnum)
             throw new ArgumentException("Not an enum type.", nameof(enumType));

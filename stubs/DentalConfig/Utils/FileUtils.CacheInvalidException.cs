@@ -19,6 +19,6 @@ public static partial class FileUtils
             ReloadedEntry = reloadedEntry;
         }
 
-        public object ReloadedEntry { get; }
+        private object ReloadedEntry { get; }
     }
 }

@@ -26,10 +26,10 @@ public static partial class FileUtils
             public List<CachedFile> Files { get; } = new();
         }
 
-        public string RootDirectory { get; private set; }
-        public string CacheFileName { get; private set; }
-        public string[] FileEndings { get; private set; } = new string[0];
-        public int Depth { get; private set; }
+        private string RootDirectory { get; set; }
+        private string CacheFileName { get; set; }
+        private string[] FileEndings { get; set; } = new string[0];
+        private int Depth { get; set; }
         public bool JustRefreshed { get; private set; }
         public List<CachedDirectory> Directories { get; private set; } = new();
 

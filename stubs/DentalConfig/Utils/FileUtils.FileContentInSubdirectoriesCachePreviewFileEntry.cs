@@ -23,11 +23,11 @@ public static partial class FileUtils
                 FileContent = File.ReadAllBytes(info.FullName);
         }
 
-        public string FullFilename { get; }
-        public int DecodePixelWidth { get; }
-        public byte[] FileContent { get; private set; }
-        public DateTime? LastWriteTimeUtc { get; }
-        public long? Length { get; }
+        private string FullFilename { get; }
+        private int DecodePixelWidth { get; }
+        private byte[] FileContent { get; set; }
+        private DateTime? LastWriteTimeUtc { get; }
+        private long? Length { get; }
 
         // Null when the file is missing or no picture.
         public BitmapSource FileContentAsBitmapSource

@@ -12,7 +12,7 @@ public partial class FeatureDetector
             Bitmap = bitmap == null ? null : new Bitmap(bitmap);
         }
 
-        public Bitmap Bitmap { get; private set; }
+        private Bitmap Bitmap { get; set; }
 
         public void Dispose()
         {

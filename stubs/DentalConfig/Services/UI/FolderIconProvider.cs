@@ -15,7 +15,7 @@ public class FolderIconProvider : IIconProvider
         IconDirectory = iconDirectory;
     }
 
-    public string IconDirectory { get; }
+    private string IconDirectory { get; }
 
     public BitmapSource this[string key]
     {

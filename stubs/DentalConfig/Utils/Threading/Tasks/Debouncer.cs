@@ -9,7 +9,7 @@ public partial class Debouncer : IDisposable
     private readonly System.Threading.Timer _timer;
     private bool _pending;
 
-    public Debouncer(TimeSpan delay, Action action)
+    private Debouncer(TimeSpan delay, Action action)
     {
         Delay = delay;
         _action = action ?? throw new ArgumentNullException(nameof(action));
@@ -20,7 +20,7 @@ public partial class Debouncer : IDisposable
     {
     }
 
-    public TimeSpan Delay { get; }
+    private TimeSpan Delay { get; }
 
     public void Fire()
     {
