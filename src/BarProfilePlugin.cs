@@ -13,11 +13,6 @@ public partial class BarProfilePlugin : BarProfileConfigurable
 
     protected BarProfilePlugin() { }
 
-    public BarProfilePlugin(string displayName, string pluginTypeName) : base(displayName)
-    {
-        PluginTypeName = pluginTypeName;
-    }
-
     /// <summary>
     /// Assembly-qualified (or assembly-local) name of the type that draws the outline.
     /// </summary>

@@ -18,8 +18,6 @@ public sealed partial class BenchmarkToken : IDisposable
 
     public string Name { get; }
 
-    public TimeSpan Elapsed => _stopwatch.Elapsed;
-
     public void Dispose()
     {
         if (_disposed)

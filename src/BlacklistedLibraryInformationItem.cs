@@ -7,13 +7,6 @@ public partial class BlacklistedLibraryInformationItem
 {
     public BlacklistedLibraryInformationItem() { }
 
-    public BlacklistedLibraryInformationItem(string libraryDisplayInformation, List<Tooth> teeth, LibraryTypes libraryType)
-    {
-        LibraryDisplayInformation = libraryDisplayInformation;
-        Teeth = teeth ?? new List<Tooth>();
-        LibraryType = libraryType;
-    }
-
     public string LibraryDisplayInformation { get; set; }
 
     public List<Tooth> Teeth { get; set; } = new List<Tooth>();

@@ -26,12 +26,6 @@ public partial class ReconstructionTypeCollection : List<ReconstructionType>
 
     public ReconstructionTypeCollection Join(params ReconstructionType[] other) => Join((IEnumerable<ReconstructionType>)other);
 
-    public ReconstructionTypeCollection Minus(IEnumerable<ReconstructionType> other)
-    {
-        var remove = new HashSet<ReconstructionType>(other ?? Enumerable.Empty<ReconstructionType>());
-        return new ReconstructionTypeCollection(this.Where(t => !remove.Contains(t)));
-    }
-
     public override string ToString() => string.Join(", ", this);
 
     private static ReconstructionTypeCollection C(params ReconstructionType[] types) => new ReconstructionTypeCollection(types.Distinct());

@@ -46,14 +46,6 @@ public partial class ToothPartTypeCollection : List<ToothPartType>
         return new ToothPartTypeCollection(this.Where(t => !remove.Contains(t)));
     }
 
-    public ToothPartTypeCollection Minus(params ToothPartType[] other) => Minus((IEnumerable<ToothPartType>)other);
-
-    public ToothPartTypeCollection Intersect(IEnumerable<ToothPartType> other)
-    {
-        var keep = new HashSet<ToothPartType>(other ?? Enumerable.Empty<ToothPartType>());
-        return new ToothPartTypeCollection(this.Where(keep.Contains));
-    }
-
     public override string ToString() => string.Join(", ", this);
 
     private static ToothPartTypeCollection C(params ToothPartType[] types) => new ToothPartTypeCollection(types.Distinct());

@@ -19,8 +19,6 @@ public partial class ImplantPlanningNerveObject : ImplantPlanningToothPart
         DrawSplineCurve = drawSplineCurve;
     }
 
-    public SplineCurveDrawingInterface Spline => _spline;
-
     public bool IsLeftNerve => PartType == ToothPartType.MandibularNerveLeft;
 
     /// <summary>

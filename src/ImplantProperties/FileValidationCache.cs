@@ -36,7 +36,4 @@ public partial class FileValidationCache
         _entries[Key(entry.Filename, entry.FilesFolder)] = entry;
     }
 
-    public void Clear() => _entries.Clear();
-
-    public int Count => _entries.Count;
 }

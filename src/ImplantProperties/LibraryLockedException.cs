@@ -7,7 +7,4 @@ public partial class LibraryLockedException : Exception
 {
     public LibraryLockedException() { }
 
-    public LibraryLockedException(string message) : base(message) { }
-
-    public LibraryLockedException(string message, Exception innerException) : base(message, innerException) { }
 }

@@ -5,10 +5,4 @@ namespace EvreNor.SmileDesign;
 /// </summary>
 public class Config : EvreNor.Config
 {
-    /// <summary>
-    /// BeforeAfterSplitter calls Config.ConfigBase.Translation from this namespace.
-    /// </summary>
-    public abstract class ConfigBase : DentalConfig.ConfigBase
-    {
-    }
 }

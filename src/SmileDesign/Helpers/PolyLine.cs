@@ -23,7 +23,6 @@ public class PolyLine : IDisposable, IAllMyHelperViewerObjects
     }
 
     public bool Closed { get; }
-    public IReadOnlyList<Vec3> Points => _points;
     public List<ViewerObject> AllMyHelperViewerObjects => new() { _object };
 
     public void AddPoint(Vec3 p) { _points.Add(p); Rebuild(); }

@@ -9,7 +9,6 @@ namespace DentalConfig.RxForm.JsonSerialization.Model;
 public class BelriRexRxForm : IJsonOnDeserialized
 {
     public string Version { get; set; }
-    public DateTimeOffset? Created { get; set; }
     public RxGeneral General { get; set; } = new();
     public Doctor Doctor { get; set; } = new();
     public Lab Lab { get; set; } = new();
