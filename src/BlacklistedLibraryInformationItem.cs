@@ -1,16 +1,11 @@
-// One blacklisted or unsigned library found in a scene: its display text, the teeth using it and its kind.
 namespace EvreNor;
 
+/// <summary>
+/// One blacklisted or unsigned library found in a scene: its display text, the teeth using it and its kind.
+/// </summary>
 public partial class BlacklistedLibraryInformationItem
 {
     public BlacklistedLibraryInformationItem() { }
-
-    public BlacklistedLibraryInformationItem(string libraryDisplayInformation, List<Tooth> teeth, LibraryTypes libraryType)
-    {
-        LibraryDisplayInformation = libraryDisplayInformation;
-        Teeth = teeth ?? new List<Tooth>();
-        LibraryType = libraryType;
-    }
 
     public string LibraryDisplayInformation { get; set; }
 

@@ -1,8 +1,10 @@
-// Remembers the validation result of library files, valid while the file's size and write time are unchanged.
 using System.Collections.Concurrent;
 
 namespace EvreNor.ImplantProperties;
 
+/// <summary>
+/// Remembers the validation result of library files, valid while the file's size and write time are unchanged.
+/// </summary>
 public partial class FileValidationCache
 {
     private readonly ConcurrentDictionary<string, FileValidationCacheEntry> _entries =
@@ -34,7 +36,4 @@ public partial class FileValidationCache
         _entries[Key(entry.Filename, entry.FilesFolder)] = entry;
     }
 
-    public void Clear() => _entries.Clear();
-
-    public int Count => _entries.Count;
 }

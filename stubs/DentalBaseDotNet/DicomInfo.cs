@@ -5,9 +5,9 @@ namespace DentalBaseDotNet;
 [Serializable]
 public partial class DicomInfo
 {
-    public string Source { get; }
+    private string Source { get; }
     public List<DicomPatient> Patients { get; } = new List<DicomPatient>();
-    public int SkippedFiles { get; private set; }
+    private int SkippedFiles { get; set; }
 
     public DicomInfo(string folderOrFile, AsyncOperationWatchDog watchDog = null)
     {
@@ -16,7 +16,6 @@ public partial class DicomInfo
             : File.Exists(folderOrFile) ? new[] { folderOrFile } : Enumerable.Empty<string>();
         AddFiles(files, watchDog);
     }
-    public DicomInfo(IEnumerable<string> files, AsyncOperationWatchDog watchDog = null) { AddFiles(files, watchDog); }
 
     private void AddFiles(IEnumerable<string> files, AsyncOperationWatchDog watchDog)
     {

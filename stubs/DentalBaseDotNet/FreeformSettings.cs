@@ -20,6 +20,4 @@ public partial class FreeformSettings
         MoveRotateScaleAll = true,
         FixedToFirstObject = false,
     };
-
-    public FreeformSettings Clone() => (FreeformSettings)MemberwiseClone();
 }

@@ -11,7 +11,7 @@ public partial class MeshWay : IEnumerable<Vertex>
     public bool IsClosed { get; set; } = true;
 
     public MeshWay() { }
-    public MeshWay(ViewerObject owner, IEnumerable<int> vertexIndices, bool closed = true)
+    private MeshWay(ViewerObject owner, IEnumerable<int> vertexIndices, bool closed = true)
     {
         Owner = owner; VertexIndices.AddRange(vertexIndices); IsClosed = closed;
     }
@@ -69,7 +69,6 @@ public partial class MeshWay : IEnumerable<Vertex>
         var ways = mesh == null ? new List<MeshWay>() : mesh.BoundaryLoops().Select(l => new MeshWay(vo, l)).ToList();
         return sortForLongestFirst ? ways.OrderByDescending(w => w.Length).ToList() : ways;
     }
-    public static List<MeshWay> GetAllBoundaries(ViewerObject vo) => GetAllBoundaries(vo, false);
 
     // Longest open boundary (by length, or by vertex count when byGeometricLength is false); null when the mesh is closed.
     public static MeshWay GetLongestBoundary(ViewerObject vo, bool byGeometricLength)

@@ -16,7 +16,6 @@ public partial struct Vec3 : IEquatable<Vec3>
     public double z;
 
     public Vec3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
-    public Vec3(Vec3 v) { x = v.x; y = v.y; z = v.z; }
 
     public static Vec3 Zero => new Vec3(0, 0, 0);
     public static Vec3 NaN => new Vec3(double.NaN, double.NaN, double.NaN);
@@ -132,7 +131,7 @@ public partial struct Vec3 : IEquatable<Vec3>
 
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:R}; {1:R}; {2:R})", x, y, z);
     public static Vec3 FromString(string s, Vec3 defaultValue) => TryParse(s, out var v) ? v : defaultValue;
-    public static bool TryParse(string s, out Vec3 v)
+    private static bool TryParse(string s, out Vec3 v)
     {
         v = NaN;
         if (string.IsNullOrWhiteSpace(s)) return false;

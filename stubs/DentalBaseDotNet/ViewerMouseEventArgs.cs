@@ -5,7 +5,7 @@ namespace DentalBaseDotNet;
 
 public class ViewerMouseEventArgs : MouseEventArgs
 {
-    public ViewerMouseEventArgs(MouseButtons button, int clicks, int x, int y, int delta, ObjectPartInfo objectPartInfo)
+    private ViewerMouseEventArgs(MouseButtons button, int clicks, int x, int y, int delta, ObjectPartInfo objectPartInfo)
         : base(button, clicks, x, y, delta)
     {
         ObjectPartInfo = objectPartInfo;
@@ -16,9 +16,6 @@ public class ViewerMouseEventArgs : MouseEventArgs
     {
         ViewerObject = viewerObject;
     }
-
-    public ViewerMouseEventArgs(MouseEventArgs e, ObjectPartInfo objectPartInfo)
-        : this(e?.Button ?? MouseButtons.None, e?.Clicks ?? 0, e?.X ?? 0, e?.Y ?? 0, e?.Delta ?? 0, objectPartInfo) { }
 
     public ObjectPartInfo ObjectPartInfo { get; set; }
     public ViewerObject ViewerObject { get; set; }

@@ -18,13 +18,6 @@ public partial class I18nProvider : ITranslationProvider
 
     public I18nProvider() { }
 
-    public I18nProvider(IDictionary<string, string> texts)
-    {
-        if (texts != null)
-            foreach (var kv in texts)
-                Set(kv.Key, kv.Value);
-    }
-
     public static ITranslationProvider Current { get; set; } = new I18nProvider();
 
     public static DentalNotation UsedDentalNotation { get; set; } = DentalNotation.FDI;
@@ -53,8 +46,6 @@ public partial class I18nProvider : ITranslationProvider
         if (key != null)
             _texts[key] = text;
     }
-
-    public bool Remove(string key) => key != null && _texts.TryRemove(key, out _);
 
     public bool TryTranslate(string key, ref string translation)
     {
@@ -113,13 +104,13 @@ public partial class I18nProvider : ITranslationProvider
         return toothNumber;
     }
 
-    public static bool IsFDI(int toothNumber)
+    private static bool IsFDI(int toothNumber)
     {
         int quadrant = toothNumber / 10, position = toothNumber % 10;
         return quadrant >= 1 && quadrant <= 4 && position >= 1 && position <= 8;
     }
 
-    public static int FDIToUniversal(int fdi)
+    private static int FDIToUniversal(int fdi)
     {
         int quadrant = fdi / 10, position = fdi % 10;
         return quadrant switch
@@ -131,7 +122,7 @@ public partial class I18nProvider : ITranslationProvider
         };
     }
 
-    public static int UniversalToFDI(int universal)
+    private static int UniversalToFDI(int universal)
     {
         if (universal <= 8) return 10 + (9 - universal);
         if (universal <= 16) return 20 + (universal - 8);

@@ -17,7 +17,7 @@ public class IconProvider
         set { _directory = value; lock (_cache) _cache.Clear(); }
     }
 
-    public string GetFileName(string name)
+    private string GetFileName(string name)
     {
         if (string.IsNullOrEmpty(name))
             return null;
@@ -66,19 +66,5 @@ public class IconProvider
             return null;
         using var loaded = System.Drawing.Image.FromFile(file);
         return new System.Drawing.Bitmap(loaded);
-    }
-
-    // Copy of a WPF image as a GDI+ bitmap (32 bpp with alpha); null for null.
-    public static System.Drawing.Bitmap BitmapWPFToBitmap(BitmapSource source)
-    {
-        if (source == null)
-            return null;
-        var encoder = new PngBitmapEncoder();
-        encoder.Frames.Add(BitmapFrame.Create(source));
-        using var stream = new MemoryStream();
-        encoder.Save(stream);
-        stream.Position = 0;
-        using var decoded = new System.Drawing.Bitmap(stream);
-        return new System.Drawing.Bitmap(decoded);
     }
 }

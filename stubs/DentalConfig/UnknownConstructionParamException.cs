@@ -10,8 +10,4 @@ public partial class UnknownConstructionParamException : Exception
     public UnknownConstructionParamException(string message) : base(message)
     {
     }
-
-    public UnknownConstructionParamException(string message, Exception innerException) : base(message, innerException)
-    {
-    }
 }

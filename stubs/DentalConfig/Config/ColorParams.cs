@@ -11,9 +11,6 @@ public partial class ColorParams
     private static readonly ConcurrentDictionary<string, ColorDefinition> _definitions = new(StringComparer.OrdinalIgnoreCase);
 
     public static Func<string, Color?> ColorFallback { get; set; }
-    public static Func<string, ColorDefinition> ColorDefinitionFallback { get; set; }
-
-    public static void SetColorDefinition(string name, ColorDefinition definition) => _definitions[name] = definition;
 
     // Color.Empty (or the given default) when the name is unknown.
     public static Color GetColor(string name, Color? defaultColor = null)
@@ -21,13 +18,5 @@ public partial class ColorParams
         if (name != null && _colors.TryGetValue(name, out var color))
             return color;
         return (name != null ? ColorFallback?.Invoke(name) : null) ?? defaultColor ?? Color.Empty;
-    }
-
-    // Null when the name is unknown.
-    public static ColorDefinition GetColorDefinition(string name)
-    {
-        if (name != null && _definitions.TryGetValue(name, out var definition))
-            return definition;
-        return name != null ? ColorDefinitionFallback?.Invoke(name) : null;
     }
 }

@@ -13,9 +13,7 @@ public partial class Benchmarks
             Name = name;
         }
 
-        public string Name { get; }
-
-        public TimeSpan Elapsed => _watch.Elapsed;
+        private string Name { get; }
 
         public void Dispose()
         {

@@ -24,10 +24,10 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
 
     public abstract uint Version { get; }
 
-    protected Func<IEnumerable<object>> EntriesToHash { get; }
+    private Func<IEnumerable<object>> EntriesToHash { get; }
 
     // The entry whose signature member holds this version's signature text.
-    public object SignatureHolder { get; }
+    private object SignatureHolder { get; }
 
     public static string SignatureMemberName(uint version) => version <= 1 ? "InfoSignature" : "InfoSignatureV" + version.ToString(CultureInfo.InvariantCulture);
 
@@ -58,20 +58,9 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
 
     public byte[] CreateHashCached() => _hashCache ??= CreateHash();
 
-    // Signs with the given private key and stores the signature; the maker's keys are not part of this program.
-    public string CreateSignature(RSA privateKey)
-    {
-        if (privateKey == null)
-            throw new ArgumentNullException(nameof(privateKey));
-        var signature = privateKey.SignHash(CreateHash(), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        return Convert.ToBase64String(signature);
-    }
-
-    public void Sign(RSA privateKey) => Signature = CreateSignature(privateKey);
-
     public bool VerifySignature() => VerifySignature(PublicKey);
 
-    public bool VerifySignature(RSA publicKey)
+    private bool VerifySignature(RSA publicKey)
     {
         var signature = Signature;
         if (publicKey == null || string.IsNullOrEmpty(signature))
@@ -90,7 +79,7 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
         }
     }
 
-    public string PublicKeyResourceName => "GenericInfoSignatureV" + Version.ToString(CultureInfo.InvariantCulture) + "Public.xml";
+    private string PublicKeyResourceName => "GenericInfoSignatureV" + Version.ToString(CultureInfo.InvariantCulture) + "Public.xml";
 
     // The public key of this version, from the maker's assemblies; null when none of them embeds it.
     public RSA PublicKey
@@ -132,7 +121,7 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
     }
 
     // Members marked for this version or an older one, ordered by name; signature members never sign themselves.
-    protected void AppendMembers(System.Text.StringBuilder text, object instance, int depth)
+    private void AppendMembers(System.Text.StringBuilder text, object instance, int depth)
     {
         if (instance == null || depth > 32)
             return;
@@ -196,7 +185,7 @@ public abstract partial class GenericInfoSignatureBase : IInfoSignature, ICompar
     }
 
     // Culture-independent text of a simple value: floats with 7 and doubles with 15 significant digits, "-0" as "0".
-    public static string ObjectToString(object value)
+    private static string ObjectToString(object value)
     {
         switch (value)
         {

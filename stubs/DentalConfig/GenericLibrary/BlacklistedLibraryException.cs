@@ -8,14 +8,10 @@ public partial class BlacklistedLibraryException : Exception
     {
     }
 
-    public BlacklistedLibraryException(string message) : base(message)
-    {
-    }
-
     public BlacklistedLibraryException(object libraryEntry, string message = null) : base(message ?? "Blacklisted library: " + libraryEntry)
     {
         LibraryEntry = libraryEntry;
     }
 
-    public object LibraryEntry { get; }
+    private object LibraryEntry { get; }
 }

@@ -25,10 +25,6 @@ public partial class RenderEffectSettings
         }
     }
 
-    public string Name { get; set; }
-
-    public string EffectName { get; set; }
-
     [XmlArrayItem("ColorParameter")]
     public List<ColorParameter> ColorParameters { get; set; } = new();
 
@@ -56,12 +52,5 @@ public partial class RenderEffectSettings
             ErrorReporting.AddSessionEvent("RenderEffectSettings.LoadFailed(FileName=" + fileName + ", Exception=" + ex.Message + ")");
             return null;
         }
-    }
-
-    public void Save(string fileName)
-    {
-        using var stream = File.Create(fileName);
-        new XmlSerializer(typeof(RenderEffectSettings)).Serialize(stream, this);
-        FileName = fileName;
     }
 }

@@ -14,15 +14,11 @@ public static partial class FileUtils
         {
         }
 
-        public CacheInvalidException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-
         public CacheInvalidException(object reloadedEntry) : this()
         {
             ReloadedEntry = reloadedEntry;
         }
 
-        public object ReloadedEntry { get; }
+        private object ReloadedEntry { get; }
     }
 }

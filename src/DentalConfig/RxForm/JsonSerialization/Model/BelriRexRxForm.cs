@@ -1,13 +1,14 @@
-// DentalConfig Rx form JSON model (maker's DentalConfig assembly); in src because its members hold this assembly's enums.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace DentalConfig.RxForm.JsonSerialization.Model;
 
+/// <summary>
+/// DentalConfig Rx form JSON model (maker's DentalConfig assembly); in src because its members hold this assembly's enums.
+/// </summary>
 public class BelriRexRxForm : IJsonOnDeserialized
 {
     public string Version { get; set; }
-    public DateTimeOffset? Created { get; set; }
     public RxGeneral General { get; set; } = new();
     public Doctor Doctor { get; set; } = new();
     public Lab Lab { get; set; } = new();

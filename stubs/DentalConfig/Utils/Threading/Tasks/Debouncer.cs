@@ -9,7 +9,7 @@ public partial class Debouncer : IDisposable
     private readonly System.Threading.Timer _timer;
     private bool _pending;
 
-    public Debouncer(TimeSpan delay, Action action)
+    private Debouncer(TimeSpan delay, Action action)
     {
         Delay = delay;
         _action = action ?? throw new ArgumentNullException(nameof(action));
@@ -20,11 +20,7 @@ public partial class Debouncer : IDisposable
     {
     }
 
-    public Debouncer(double delayMilliseconds, Action action) : this(TimeSpan.FromMilliseconds(delayMilliseconds), action)
-    {
-    }
-
-    public TimeSpan Delay { get; }
+    private TimeSpan Delay { get; }
 
     public void Fire()
     {
@@ -45,15 +41,6 @@ public partial class Debouncer : IDisposable
             _pending = false;
         }
         _action();
-    }
-
-    public void Cancel()
-    {
-        lock (_lock)
-        {
-            _pending = false;
-            _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-        }
     }
 
     private void Elapsed()
