@@ -322,8 +322,8 @@ namespace EvreNor
                 var type = libraryDataWithSig.GetType();
                 var minSignatureVersion = _libraryReflectionCache.GetMinGenericInfoSignature(type);
                 var allSigVersions = _libraryReflectionCache.GetAllGenericInfoSignatureVersions(type)
-                                         .Select(sigType => libraryDataWithSig.GenericLibraryEntrySource?.InfoSignatureByType(sigType))
-                                         .Where(s => s != null && !s.VerifySignature()).ToList();
+                                         .Select(sigType => minSignatureVersion(sigType, libraryDataWithSig))
+                                         .Where(s => !s.VerifySignature()).ToList();
                 foreach (var sig in allSigVersions)
                 {
                     result.Issues.Add(new Issue(libraryDataWithSig, ConfigBase.Translation.StringFormat("ValidateResult.InvalidInfoSignatureV", sig.Version), Severity.Info, VerbosityLevel.Level2, true));

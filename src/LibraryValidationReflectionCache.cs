@@ -107,10 +107,16 @@ namespace EvreNor
             return _genericInfoSignatureVersionsCache[libraryType];
         }
 
-        public UInt32 GetMinGenericInfoSignature(Type libraryType)
+        /// <summary>
+        /// Gives, for a signature version type of the library type and a library object, that
+        /// version's signature: the one of the object's library entry, or without one a signature
+        /// over the object itself, so a missing signature never verifies.
+        /// </summary>
+        public Func<Type, ILibraryEntryWithSignature, IInfoSignature> GetMinGenericInfoSignature(Type libraryType)
         {
             CheckGenericSignatureVersionsCachesAndAddEntryIfNecessary(libraryType);
-            return _minGenericSignatureVersionsCache[libraryType];
+            return (sigType, entry) => entry.GenericLibraryEntrySource?.InfoSignatureByType(sigType)
+                ?? (IInfoSignature)Activator.CreateInstance(sigType, (Func<IEnumerable<object>>)(() => new object[] { entry }), entry);
         }
     }
 }

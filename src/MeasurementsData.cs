@@ -112,6 +112,6 @@ namespace EvreNor
         /// Decimal places come from the 3D ruler setting, and " mm" is appended after the formatted
         /// value.
         /// </summary>
-        public override String MeasureAndUnits => UserInputFloat.ToString(Distance, Config.ApplicationSettings.SpaceRulerDisplayDecimals3D, true) + " mm";
+        public override String MeasureAndUnits => UserInputFloat.ToString(Distance, Config.ApplicationSettings.SpaceRulerDisplayDecimals3D, withUnits: true) + " mm";
     }
 }

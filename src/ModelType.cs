@@ -636,7 +636,7 @@ namespace EvreNor
 
 			public MeshResource(ModelBuilderLibraryEntry.VisualizationMesh legacy, Translation[] translations_upper, Translation[] translations_lower)
 			{
-				this.PartType = legacy.SpatiallyBounding.GetValueOrDefault(false) ? ToothPartType.ModelSpatialBounds : (legacy.BaseShapeDefining.GetValueOrDefault(false) ? ToothPartType.ModelBaseShape : ToothPartType.GenericVisualization);
+				this.PartType = legacy.SpatiallyBounding.GetValueOrDefault(false) ? ToothPartType.BoundingRegion : (legacy.BaseShapeDefining.GetValueOrDefault(false) ? ToothPartType.ModelBasePlateDesign : ToothPartType.GenericVisualization);
 				this.FileName = legacy.FileName;
 				this.TextureFileName = legacy.TextureFileName;
 				this.Material = legacy.Material;

@@ -478,6 +478,19 @@ public enum ToothPartType
     /// Last member, value 376. New members go after it so no existing number moves.
     /// </summary>
     MasterGuideClearance,
+
+    /// <summary>
+    /// Virtual preparation outcomes and their insertion markers, then the bounding and base plate
+    /// meshes of legacy model builder libraries: 377 to 384.
+    /// </summary>
+    VirtualCrownPreparationTopOutcomeScanResult,
+    VirtualVeneerPreparationTopOutcomeScanResult,
+    VirtualCrownPreparationTopOutcome,
+    VirtualVeneerPreparationTopOutcome,
+    Marker_InsertionVirtualCrownPreparationMarker,
+    Marker_InsertionVirtualVeneerPreparationMarker,
+    BoundingRegion,
+    ModelBasePlateDesign,
 }
 }
 

@@ -1145,9 +1145,9 @@ namespace EvreNor
                 // preferred over the plain outcome.
                 foreach (AxisVisualizationType areaShow in new AxisVisualizationType[] { AxisVisualizationType.InsertionVirtualPreparationForCrown, AxisVisualizationType.InsertionVirtualPreparationForVeneer })
                 {
-                    ToothPartType partTypeVP = areaShow == AxisVisualizationType.InsertionVirtualPreparationForCrown ? ToothPartType.VirtualPreparationReducedToothForCrown : ToothPartType.VirtualPreparationReducedToothForVeneer;
-                    ToothPartType partTypeVPOrg = areaShow == AxisVisualizationType.InsertionVirtualPreparationForCrown ? ToothPartType.VirtualPreparationForCrown : ToothPartType.VirtualPreparationForVeneer;
-                    ToothPartType partTypeMarker = areaShow == AxisVisualizationType.InsertionVirtualPreparationForCrown ? ToothPartType.Marker_AxisInsertionVirtualPreparationForCrown : ToothPartType.Marker_AxisInsertionVirtualPreparationForVeneer;
+                    ToothPartType partTypeVP = areaShow == AxisVisualizationType.InsertionVirtualPreparationForCrown ? ToothPartType.VirtualCrownPreparationTopOutcomeScanResult : ToothPartType.VirtualVeneerPreparationTopOutcomeScanResult;
+                    ToothPartType partTypeVPOrg = areaShow == AxisVisualizationType.InsertionVirtualPreparationForCrown ? ToothPartType.VirtualCrownPreparationTopOutcome : ToothPartType.VirtualVeneerPreparationTopOutcome;
+                    ToothPartType partTypeMarker = areaShow == AxisVisualizationType.InsertionVirtualPreparationForCrown ? ToothPartType.Marker_InsertionVirtualCrownPreparationMarker : ToothPartType.Marker_InsertionVirtualVeneerPreparationMarker;
                     if ((typeToShow.HasFlag(areaShow) == false) || (this[partTypeVP] == null && this[partTypeVPOrg] == null))
                     {
                         this.RemoveMarkerParts(new ToothPartTypeCollection(partTypeMarker));

@@ -10,7 +10,7 @@ public partial class ConfigBase
 
         public int BuildNumberDay { get; set; } = StandInBuildNumberDay;
 
-        // 0 is the generic (not customer specific) engine build.
-        public int CustomerID { get; set; }
+        // 1 is a customer build, as Viewer.CustomerID; 0 would be the maker's internal build.
+        public int CustomerID { get; set; } = 1;
     }
 }

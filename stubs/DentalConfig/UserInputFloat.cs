@@ -5,7 +5,8 @@ namespace DentalConfig;
 
 public partial class UserInputFloat
 {
-    public static string ToString(double value, int decimalPrecision, bool addThousandsSeparatorIfPositiveAndGreaterThan4Digits = false)
+    // withUnits: the caller shows the text followed by its unit, which it appends itself (" mm", "°"), so no unit is added here.
+    public static string ToString(double value, int decimalPrecision, bool addThousandsSeparatorIfPositiveAndGreaterThan4Digits = false, bool withUnits = false)
     {
         if (double.IsNaN(value) || double.IsInfinity(value))
             return value.ToString(CultureInfo.CurrentCulture);

@@ -3,8 +3,10 @@ using System;
 
 namespace EvreNor.SmileDesign.Helpers
 {
-	// Named HelperColors, not Color: as Color this unused helper hid System.Drawing.Color from every file of this namespace.
-	class HelperColors
+	/// <summary>
+	/// File-local, so that Color in the other files of this namespace stays System.Drawing.Color.
+	/// </summary>
+	file class Color
 	{
 		protected static double currentColor;
 		public static ColorHSL NextColor(double saturation = 1, double lightness = 0.5)

@@ -1,0 +1,17 @@
+using DentalBaseDotNet;
+using DentalConfig;
+using DentalConfig.Services.UI;
+using Xunit;
+
+namespace EvreNor.Tests;
+
+public class RestoredCallsTests
+{
+    [Fact]
+    public void ProgramStartsAsTheCustomerBuildTheViewerReports()
+    {
+        _ = Config.ApplicationSettings;
+        Assert.Equal(Viewer.CustomerID, AsyncAwaitHelperBase.CustomerID);
+        Assert.False(UIWindowsMessagingService.TraceAssertEnabled);
+    }
+}
