@@ -99,8 +99,8 @@ namespace EvreNor
                 var isPreviewMeshAttributes = property.GetCustomAttributes<IsPreviewMeshAttribute>().Where(att => att.IsDefaultPreviewMesh);
                 foreach (var isPreviewMeshAttribute in isPreviewMeshAttributes)
                 {
-                    if (!_previewMeshToothPartTypes.ContainsKey((ImplantLibraryType)isPreviewMeshAttribute.LibraryType))
-                        _previewMeshToothPartTypes.Add((ImplantLibraryType)isPreviewMeshAttribute.LibraryType, toothPartTypeAttribute.ToothPartType);
+                    if (!_previewMeshToothPartTypes.ContainsKey(isPreviewMeshAttribute.LibraryType))
+                        _previewMeshToothPartTypes.Add(isPreviewMeshAttribute.LibraryType, toothPartTypeAttribute.ToothPartType);
                 }
             }
 
@@ -447,7 +447,7 @@ namespace EvreNor
 
             var filename = SelectedFileNameForToothpartType(PreviewToothPartType.Value);
             // Only the first part in the part info list is used.
-            if (SelectedLibraryEntry?.GetLibraryPartInfoForFileName(filename, false, true)?.Parts is ObservableCollection<Part> parts)
+            if (SelectedLibraryEntry?.GetLibraryPartInfoForFileName(filename)?.Parts is ObservableCollection<Part> parts)
                 return parts.FirstOrDefault()?.GetTranslatedPartInfo();
 
             return null;

@@ -532,6 +532,14 @@ namespace EvreNor
 		}
 
 		/// <summary>
+		/// Returns the highest InfoSignature version whose signature is set, or null.
+		/// </summary>
+		public InfoSignatureBase HighestSpecifiedInfoSignatureVersion()
+		{
+			return InfoSignatureBase.HighestSpecifiedInfoSignatureVersion(this);
+		}
+
+		/// <summary>
 		/// Returns the InfoSignature of the given type
 		/// </summary>
 		public InfoSignatureBase InfoSignatureByType(Type infoSignatureType)
@@ -824,7 +832,7 @@ namespace EvreNor
 								result.Add(partInfoName + ": ERROR: is unsigned and can't be signed due to unknown private key! File will be skipped.");
 								continue;
 							}
-							var keyPair = isDefaultKey ? new PartInfoKeyValue(LibraryPartInfo.DefaultPartInfoPrivateKey, true).RSA : nonDefaultPrivateKeysForPartInfoSigning.Where((pk) => { return pk.RSA.ToXmlString(false) == selectedPartInfoPublicKey; }).First().RSA;
+							var keyPair = isDefaultKey ? new PartInfoKeyValue(LibraryPartInfo.DefaultPartInfoPrivateKey).RSA : nonDefaultPrivateKeysForPartInfoSigning.Where((pk) => { return pk.RSA.ToXmlString(false) == selectedPartInfoPublicKey; }).First().RSA;
 
 							// Clearing lets the save write only the current signatures; when
 							// keeping them, any recalled entry left over blocks re-signing this
@@ -1038,6 +1046,14 @@ namespace EvreNor
 	public LibraryPartInfo GetLibraryPartInfoForFileName(string fname, bool fnameIsFullPath, bool checkSignature, byte[] preloadedContent = null)
 	{
 		return GetLibraryPartInfoForFileNameInternal(fname, fnameIsFullPath, this, checkSignature, preloadedContent);
+	}
+
+	/// <summary>
+	/// The part info of a file named relative to this library, with its signature checked.
+	/// </summary>
+	public LibraryPartInfo GetLibraryPartInfoForFileName(string fname)
+	{
+		return GetLibraryPartInfoForFileName(fname, false, true);
 	}
 	}
 }

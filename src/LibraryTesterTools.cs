@@ -515,7 +515,7 @@ namespace EvreNor
                 // The protocol's SleeveOffset overrides the sleeve's own offset. It is null when
                 // no protocol is set.
                 var sleeveOffsetOverride = primaryTooth.SurgicalGuideConfiguration.DrillProtocol?.SleeveOffset;
-                primaryTooth.SurgicalGuideConfiguration.Sleeve.LoadSleeveToTooth(primaryTooth, null, sleeveOffsetOverride, null, scene: scene);
+                primaryTooth.SurgicalGuideConfiguration.Sleeve.LoadSleeveToTooth(primaryTooth, sleeveOffsetOverride: sleeveOffsetOverride, scene: scene);
             }
             // The kit falls back to the cloned protocol's Kit, not the library kit matched by
             // keyword during pairing.

@@ -1146,6 +1146,14 @@ namespace EvreNor
             }
 
             /// <summary>
+            /// Loads the sleeve without a position; <paramref name="sleeveOffsetOverride"/>, when given, replaces the initial placement offset.
+            /// </summary>
+            public Sleeve LoadSleeveToTooth(Tooth t, float? sleeveOffsetOverride = null, Scene scene = null)
+            {
+                return LoadSleeveToTooth(t, null, sleeveOffsetOverride, null, scene: scene);
+            }
+
+            /// <summary>
             /// Loads the sleeve into the <paramref name="t"/> or replaces an already loaded sleeve for this tooth. Items that are not in <paramref name="onlyLoadThese"/> are not loaded! If onlyLoadThese is null or empty, all parts defined in the config are loaded
             /// </summary>
             /// <param name="t"></param>

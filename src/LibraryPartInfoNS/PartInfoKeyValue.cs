@@ -76,6 +76,13 @@ namespace EvreNor.LibraryPartInfoNS
         {
             this.Parameters = key.ExportParameters(includePrivateParameters);
         }
+
+        /// <summary>
+        /// The key as the XML holds it: with its private part only when the XML has one.
+        /// </summary>
+        public PartInfoKeyValue(string xml) : this(xml, xml.Contains("<D>"))
+        {
+        }
         #endregion
 
         #region Overrides

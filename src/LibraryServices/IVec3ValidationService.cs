@@ -41,5 +41,6 @@ public enum Vec3ValidationResult
     /// Direction failures are split between a near-zero length and a nonzero length other than one.
     /// </summary>
     AlmostZeroDirection,
-    NonUnitaryDirection
+    NonUnitaryDirection,
+    Valid = ValidVec3
 }

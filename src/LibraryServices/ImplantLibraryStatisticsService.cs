@@ -146,7 +146,7 @@ namespace EvreNor.LibraryServices
             #endregion
 
             // Null when no signature version is specified; the entry is still registered.
-            var signature = InfoSignatureBase.HighestSpecifiedInfoSignatureVersion(entry)?.Signature;
+            var signature = entry.HighestSpecifiedInfoSignatureVersion()?.Signature;
 
             // The type key is always "implant"; the entry's own library type goes in the second
             // field.

@@ -163,7 +163,7 @@ public class LibraryMeshService : ILibraryMeshService
 	private void ThrowIfInvalidOcclusalAxis(ToothPart connectionGeometryWithoutScrewChannelHole)
 	{
 		Vec3 occlusalAxis = connectionGeometryWithoutScrewChannelHole.AxisOcclusal;
-		if (_vec3ValidationService.ValidateAsDirection(occlusalAxis) != Vec3ValidationResult.ValidVec3)
+		if (_vec3ValidationService.ValidateAsDirection(occlusalAxis) != Vec3ValidationResult.Valid)
 		{
 			throw new ArgumentException("The occlusal axis of the passed tooth part is not a valid direction",
 										nameof(connectionGeometryWithoutScrewChannelHole));

@@ -283,7 +283,7 @@ namespace EvreNor.Midas
             // All points on one side means the line doesn't go around the tooth.
             if (!indices.Any())
             {
-                throw new LatNotAroundToothException(tooth.Tooth?.ToothNumber ?? 0);
+                throw new LatNotAroundToothException(tooth);
             }
 
             // One change at k gives [0,k) and [k,end). With more changes, only the first two

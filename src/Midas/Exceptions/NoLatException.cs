@@ -12,6 +12,10 @@ namespace EvreNor.Midas.Exceptions
         public LatNotAroundToothException(int toothNumber, string message = null)
             : base(toothNumber, message ?? $"LAT of tooth {toothNumber} is not around the tooth")
         { }
+
+        public LatNotAroundToothException(ToothPart toothPart, string message = null)
+            : base(toothPart, message ?? $"LAT of tooth {toothPart.Tooth?.ToothNumber ?? FallbackToothNumber} is not around the tooth")
+        { }
     }
 
     public class NoLatException : ToothException
