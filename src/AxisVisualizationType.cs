@@ -10,6 +10,13 @@ public enum AxisVisualizationType
 {
     None = 0,
 
+    /// <summary>
+    /// Other names of None.
+    /// </summary>
+    NONE = None,
+
+    Disabled = None,
+
     Mesial = 1,
 
     Buccal = 2,

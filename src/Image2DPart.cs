@@ -116,6 +116,14 @@ namespace EvreNor
 		}
 
 		/// <summary>
+		/// Loads the image in the default way.
+		/// </summary>
+		public Image2DPart(ToothPartType type, Scene scene, string fileName)
+			: this(type, scene, fileName, MeshFileFormat.Default)
+		{
+		}
+
+		/// <summary>
 		/// Copy constructor
 		/// </summary>
 		/// <param name="scene"> Scene to render clones part </param>

@@ -1039,5 +1039,13 @@ namespace EvreNor
 	{
 		return GetLibraryPartInfoForFileNameInternal(fname, fnameIsFullPath, this, checkSignature, preloadedContent);
 	}
+
+	/// <summary>
+	/// The part info of a file named relative to the entry's directory, with its signature checked.
+	/// </summary>
+	public LibraryPartInfo GetLibraryPartInfoForFileName(string fname)
+	{
+		return GetLibraryPartInfoForFileName(fname, false, true);
+	}
 	}
 }

@@ -115,11 +115,11 @@ namespace EvreNor
 			{
 				foreach (var visualizationMesh in entry.VisualizationMeshes)
 				{
-					// A missing SaveModelInMeshResourceCoordinates counts as false.
-					if (visualizationMesh.SaveModelInMeshResourceCoordinates.GetValueOrDefault(false) &&
+					// A missing SaveModelInVisualizationMeshCoordinates counts as false.
+					if (visualizationMesh.SaveModelInVisualizationMeshCoordinates.GetValueOrDefault(false) &&
 						visualizationMesh.RelativeToJaw == ModelBuilderLibraryEntry.JawReferences.Both)
 					{
-						throw new Exception("Invalid model plate config file: Using SaveModelInMeshResourceCoordinates = true together with RelativeToJaw = Both is not supported!");
+						throw new Exception("Invalid model plate config file: Using SaveModelInVisualizationMeshCoordinates = true together with RelativeToJaw = Both is not supported!");
 					}
 				}
 			}

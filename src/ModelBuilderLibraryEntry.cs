@@ -395,6 +395,12 @@ namespace EvreNor
             public bool? SaveModelInMeshResourceCoordinates;
 
             /// <summary>
+            /// The same flag under the name the library check reports.
+            /// </summary>
+            [XmlIgnore]
+            public bool? SaveModelInVisualizationMeshCoordinates => SaveModelInMeshResourceCoordinates;
+
+            /// <summary>
             /// Indicates if the Mesh should be rendered flat shaded
             /// </summary>
             public bool? UseFlatShading=false;

@@ -108,7 +108,7 @@ public class PartInfoService : IPartInfoService
     private static PartInfo? GetPartInfo(ImplantConfig config, ToothPartType toothPartType)
     {
         var selectedFileName = config.SelectedFileNameForToothpartType(toothPartType);
-        return GetPartInfo(config.SelectedLibraryEntry?.GetLibraryPartInfoForFileName(selectedFileName, false, true));
+        return GetPartInfo(config.SelectedLibraryEntry?.GetLibraryPartInfoForFileName(selectedFileName));
     }
 
     /// <summary>

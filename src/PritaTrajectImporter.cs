@@ -933,7 +933,7 @@ public class PritaTrajectImporter
         // The treatment color is also set under its own keyword whenever it is not blank or only
         // dashes.
         if (!string.IsNullOrWhiteSpace(treatment.ToothColor) && (treatment.ToothColor != "-") && (treatment.ToothColor.Trim('-') != ""))
-            dt.SetToothColorByKeyword("ToothColorFromTreatment", treatment.ToothColor, false);
+            dt.SetToothColorByKeyword("ToothColorFromTreatment", treatment.ToothColor);
         //this has to be done after TryParseColorFromMaterialAndStripFromMaterial so that the colors are processed (old structure only)
         if (string.IsNullOrWhiteSpace(pt.ColorProstheticTooth) && !string.IsNullOrWhiteSpace(pt.ColorPartialTooth))
             pt.ColorProstheticTooth = pt.ColorPartialTooth;
@@ -942,13 +942,13 @@ public class PritaTrajectImporter
             pt.ColorProstheticGingiva = pt.ColorPartialGingiva;
 
         if (!string.IsNullOrWhiteSpace(pt.ColorPartialFramework))
-            dt.SetToothColorByKeyword("PartialFramework", pt.ColorPartialFramework, false);
+            dt.SetToothColorByKeyword("PartialFramework", pt.ColorPartialFramework);
 
         if (string.IsNullOrWhiteSpace(pt.ColorProstheticTooth))
             TryParseColorFromMaterialAndStripFromMaterial(ref dt.MaterialProstheticTooth, ref pt.ColorProstheticTooth);
         if (!string.IsNullOrWhiteSpace(pt.ColorProstheticTooth))
         {
-            dt.SetToothColorByKeyword("ProstheticTooth", pt.ColorProstheticTooth, false);
+            dt.SetToothColorByKeyword("ProstheticTooth", pt.ColorProstheticTooth);
             // The prosthetic tooth color replaces ToothColor when ToothColor is blank. For
             // ProstheticTooth reconstructions it also replaces a ToothColor made only of '-', '_'
             // or spaces.
@@ -959,17 +959,17 @@ public class PritaTrajectImporter
         if (string.IsNullOrWhiteSpace(pt.ColorProstheticGingiva))
             TryParseColorFromMaterialAndStripFromMaterial(ref dt.MaterialProstheticGingiva, ref pt.ColorProstheticGingiva);
         // Unlike the other keywords, ProstheticGingiva is set even when its color is blank.
-        dt.SetToothColorByKeyword("ProstheticGingiva", pt.ColorProstheticGingiva, false);
+        dt.SetToothColorByKeyword("ProstheticGingiva", pt.ColorProstheticGingiva);
 
         if (string.IsNullOrWhiteSpace(pt.ColorProstheticMonoblock))
             TryParseColorFromMaterialAndStripFromMaterial(ref dt.MaterialProstheticMonoblock, ref pt.ColorProstheticMonoblock);
-        dt.SetToothColorByKeyword("ProstheticMonoblock", pt.ColorProstheticMonoblock, false);
+        dt.SetToothColorByKeyword("ProstheticMonoblock", pt.ColorProstheticMonoblock);
 
         if (!string.IsNullOrWhiteSpace(dt.MaterialProstheticBaseWithTeeth) && string.IsNullOrWhiteSpace(pt.ColorProstheticBaseWithTeeth))
             TryParseColorFromMaterialAndStripFromMaterial(ref dt.MaterialProstheticBaseWithTeeth, ref pt.ColorProstheticBaseWithTeeth);
         if (!string.IsNullOrWhiteSpace(pt.ColorProstheticBaseWithTeeth))
         {
-            dt.SetToothColorByKeyword("ProstheticBaseWithTeeth", pt.ColorProstheticBaseWithTeeth, false);
+            dt.SetToothColorByKeyword("ProstheticBaseWithTeeth", pt.ColorProstheticBaseWithTeeth);
             // The same rule applies here, checked against the value the prosthetic tooth color may
             // already have set.
             if ((string.IsNullOrWhiteSpace(dt.ToothColor)) || ((pt.ReconstructionType == ReconstructionType.ProstheticTooth) && (dt.ToothColor.Trim('-', '_', ' ').Length == 0)))
@@ -977,7 +977,7 @@ public class PritaTrajectImporter
         }
 
         if (!string.IsNullOrWhiteSpace(pt.ColorAbutment))
-            dt.SetToothColorByKeyword("Abutment", pt.ColorAbutment, false);
+            dt.SetToothColorByKeyword("Abutment", pt.ColorAbutment);
 
         dt.ImplantLibraryRestrictionRegex = pt.ForceImplantLibrary;
         dt.ImplantLibraryRestrictionRegexAbutment = pt.ForceImplantLibraryAbutment;
@@ -1776,14 +1776,14 @@ public class PritaTrajectImporter
         foreach (var t in jaw.Teeth)
             if (t.ReconstructionType == ReconstructionType.HealthyTooth)
             {
-                var n = t.ConnectToMesialNeighbor ? t.GetNextInMesialDir(null) : null;
+                var n = t.ConnectToMesialNeighbor ? t.GetNextInMesialDir() : null;
                 if (n != null)
                     if (ReconstructionTypeCollection.TeethWithReconstructions.Contains(n.ReconstructionType))
                     {
                         Trace.WriteLine("Warning: DisableConnectorFromHealthyToReconstructionFlags disabled Mesial connector from " + t.ToothNumber.ToString() + " to " + n.ToothNumber.ToString() + " because it would connect Healthy teeth to non-Healthy teeth");
                         t.ConnectToMesialNeighbor = false;
                     }
-                n = t.ConnectToDistalNeighbor ? t.GetNextInDistalDir(null) : null;
+                n = t.ConnectToDistalNeighbor ? t.GetNextInDistalDir() : null;
                 if (n != null)
                     if (ReconstructionTypeCollection.TeethWithReconstructions.Contains(n.ReconstructionType))
                     {

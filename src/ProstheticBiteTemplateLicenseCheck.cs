@@ -16,11 +16,11 @@ namespace EvreNor
     {
         public bool isIVGothicArchTracerAllowedByLicense()
         {
-            return ProstheticToothPreset.ProductionBlankAlignment.IsProductionBlankAlignmentAllowedByLicense(false).GetValueOrDefault(false);
+            return ProstheticToothPreset.ProductionBlankAlignment.IsProductionBlankAlignmentAllowedByLicense().GetValueOrDefault(false);
         }
         public bool isIVOcclusalPlaneRegistrationDeviceAllowedByLicense()
         {
-            return ProstheticToothPreset.ProductionBlankAlignment.IsProductionBlankAlignmentAllowedByLicense(false).GetValueOrDefault(false);
+            return ProstheticToothPreset.ProductionBlankAlignment.IsProductionBlankAlignmentAllowedByLicense().GetValueOrDefault(false);
         }
     }
 }

@@ -356,6 +356,14 @@ namespace EvreNor
             }
 
             /// <summary>
+            /// The same license check without a notification to the user.
+            /// </summary>
+            public static bool? IsProductionBlankAlignmentAllowedByLicense()
+            {
+                return IsProductionBlankAlignmentAllowedByLicense(false);
+            }
+
+            /// <summary>
             /// Returns true when blank files must stay locked to the library. It returns false and
             /// sets the out flag for builds with CustomerID 0 and BuildNumberDay 0 (unless a debug
             /// switch is given) and for a system-integrator license.

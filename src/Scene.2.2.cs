@@ -495,7 +495,7 @@ namespace EvreNor
         {
             try
             {
-                Image2DPart image2DPart = new Image2DPart(type, this, filename, MeshFileFormat.Default);
+                Image2DPart image2DPart = new Image2DPart(type, this, filename);
 
                 // A file that loads without error but gives no vertices or texture is reported,
                 // disposed and returned as null. Real exceptions are reported and then rethrown.

@@ -1468,7 +1468,7 @@ namespace EvreNor
                         // The implant's occlusal axis is kept so the final sleeve axis can be
                         // checked against it. Every later rotation turns about the sleeve's own Z
                         // axis, so that axis must not change.
-                        oldOcc = imp.AxisOcclusalFromLibrary(iConf, false);
+                        oldOcc = imp.AxisOcclusalFromLibrary(iConf);
                     }
 
                     Vec3 axisZ = tp.MatrixToWorld.MultDirMatrix(Vec3.AxisZ);

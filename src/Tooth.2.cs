@@ -377,7 +377,7 @@ namespace EvreNor
         /// <returns>A RaiseOnChangedEventLock (is an IDisposable) to wrap a using</returns>
         public RaiseOnChangedEventLock GetRaiseOnChangedEventLock()
         {
-            return new RaiseOnChangedEventLock(new[] { this });
+            return new RaiseOnChangedEventLock(this);
         }
 
         /// <summary>
@@ -436,6 +436,14 @@ namespace EvreNor
             }
             var pArgs = new ChangedEventArgs(wasAdded, part, Reasons, pAffectedElements);
             RaiseOnChanged(pArgs);
+        }
+
+        /// <summary>
+        /// A change that neither adds nor removes the part.
+        /// </summary>
+        public void RaiseOnChanged(ToothPart? part, ToothChangedReason reason)
+        {
+            RaiseOnChanged(part, null, reason);
         }
 
         /// <summary>

@@ -149,7 +149,7 @@ namespace EvreNor
             part.IsSelected = this.Selected;
             part.AddTooth(this);
 
-            if (this.AxisVisualization != AxisVisualizationType.None)
+            if (this.AxisVisualization != AxisVisualizationType.NONE)
             {
                 if (Config.ApplicationSettings.ShowAxisAutoHideByToothPartVisibility || Config.ApplicationSettings.ShowAxisAutoRemoveToothNumberByToothPartVisibility)
                 {
@@ -248,7 +248,7 @@ namespace EvreNor
                     part.Dispose();
             }
 
-            if (this.AxisVisualization != AxisVisualizationType.None)
+            if (this.AxisVisualization != AxisVisualizationType.NONE)
             {
                 if (Config.ApplicationSettings.ShowAxisAutoHideByToothPartVisibility || Config.ApplicationSettings.ShowAxisAutoRemoveToothNumberByToothPartVisibility)
                 {
@@ -994,6 +994,11 @@ namespace EvreNor
         }
 
         /// <summary>
+        /// The mesial neighbour; no reconstruction type is skipped.
+        /// </summary>
+        public Tooth GetNextInMesialDir() => GetNextInMesialDir(null);
+
+        /// <summary>
         /// Walks mesially by lowering the position until position 1, then crosses the midline once
         /// into the paired quadrant (1↔2, 3↔4) and walks distally there. From 12 with 11 and 21
         /// skipped, the numbers tried are 11, 21, 22. The out value is the last valid number tried,
@@ -1085,6 +1090,11 @@ namespace EvreNor
             int dummy = -1;
             return GetNextInDistalDirOrItsPossibleNumber(ignoreThese, out dummy);
         }
+
+        /// <summary>
+        /// The distal neighbour; no reconstruction type is skipped.
+        /// </summary>
+        public Tooth GetNextInDistalDir() => GetNextInDistalDir(null);
 
         /// <summary>
         /// This walk only raises the position and never leaves this tooth's quadrant, so 11 with 12

@@ -174,6 +174,10 @@ namespace EvreNor
                 }
             }
 
+            public RaiseOnChangedEventLock(Tooth tooth) : this(new[] { tooth })
+            {
+            }
+
             public void Dispose()
             {
                 DestroyAndRaiseOnChangedEventQueue();

@@ -185,7 +185,7 @@ namespace EvreNor
 
 		#region Axis visualization
 
-		AxisVisualizationType m_AxisVisualizationType = AxisVisualizationType.None;
+		AxisVisualizationType m_AxisVisualizationType = AxisVisualizationType.Disabled;
 
 		/// <summary>
 		/// this delegate is used to draw a aritificial hook of a custom marker shape into the AXIS
@@ -574,6 +574,14 @@ namespace EvreNor
 					_ToothColorByKeyword[keyword] = color;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Sets the stored colour, not a user selection in CAD.
+		/// </summary>
+		public void SetToothColorByKeyword(string keyword, string color)
+		{
+			SetToothColorByKeyword(keyword, color, false);
 		}
 
 		/// <summary>

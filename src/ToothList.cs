@@ -480,6 +480,9 @@ namespace EvreNor {
                 return a.Except(b).Count() == 0 && b.Except(a).Count() == 0;
             }
         }
+        public static bool AreEqual(List<Tooth> a, IReadOnlyList<Tooth> b, bool ignoreOrderOfTeeth) {
+            return ToothList.AreEqual(a, b?.ToList(), ignoreOrderOfTeeth);
+        }
         public bool AreEqual(List<Tooth> b, bool ignoreOrderOfTeeth) {
             return ToothList.AreEqual(this, b, ignoreOrderOfTeeth);
         }

@@ -357,7 +357,7 @@ namespace EvreNor
                     FeatureLabel fl2 = FeatureLabel.NONE;
                     // Telescope labels are included only when the option is on and the part has a
                     // merged-in primary telescope source.
-                    if (hasTelescopePrimaryTopPart && Config.ApplicationSettings.SaveToFileForProductionExportTelescopeGeometryFeatureLabelsToSTL && this.MergedPartSourceToothPartsGetByType(ToothPartType.PrimaryTelescope, false).Count > 0)
+                    if (hasTelescopePrimaryTopPart && Config.ApplicationSettings.SaveToFileForProductionExportTelescopeGeometryFeatureLabelsToSTL && this.MergedPartSourceToothPartsGetByType(ToothPartType.PrimaryTelescope).Count > 0)
                     {
                         fl2 = FeatureLabel.PT_PRIMARY_TOP_REFINE_EXTAGLIO | FeatureLabel.PT_PRIMARY_TOP_REFINE_INTAGLIO;
                     }

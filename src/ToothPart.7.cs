@@ -204,7 +204,7 @@ namespace EvreNor
             {
                 return Teeth.IsNullOrEmpty();
             }
-            return ToothList.AreEqual(Teeth, teethOther.ToList(), ignoreOrderOfTeeth);
+            return ToothList.AreEqual(Teeth, teethOther, ignoreOrderOfTeeth);
         }
         public bool TeethAreEqual(ToothPart tpOther, bool ignoreOrderOfTeeth)
         {

@@ -68,7 +68,7 @@ namespace EvreNor
             // held.
             foreach (var t in Teeth)
             {
-                t.RaiseOnChanged(this, null, ToothChangedReason.ProcessorUsedChanged);
+                t.RaiseOnChanged(this, reason: ToothChangedReason.ProcessorUsedChanged);
             }
         }
         public void ClearProcessorsUsed()
@@ -84,7 +84,7 @@ namespace EvreNor
 
             foreach (var t in Teeth)
             {
-                t.RaiseOnChanged(this, null, ToothChangedReason.ProcessorUsedChanged);
+                t.RaiseOnChanged(this, reason: ToothChangedReason.ProcessorUsedChanged);
             }
         }
         /// <summary>

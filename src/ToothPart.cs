@@ -243,6 +243,14 @@ namespace EvreNor
             return false;
         }
 
+        /// <summary>
+        /// The merged-in sources of the given types, without looking into their own sources.
+        /// </summary>
+        public List<KeyValuePair<ToothPartType, WeakReference>> MergedPartSourceToothPartsGetByType(ToothPartTypeCollection tpt)
+        {
+            return MergedPartSourceToothPartsGetByType(tpt, false);
+        }
+
         public List<KeyValuePair<ToothPartType, WeakReference>> MergedPartSourceToothPartsGetByType(ToothPartTypeCollection tpt, bool recursively)
         {
             List<KeyValuePair<ToothPartType, WeakReference>> retvals = new List<KeyValuePair<ToothPartType, WeakReference>>();

@@ -289,6 +289,14 @@ namespace EvreNor
             }
         }
 
+        /// <summary>
+        /// The occlusal axis of the primary connection.
+        /// </summary>
+        public Vec3? AxisOcclusalFromLibrary(ImplantConfig configThisToothPartWasLoadedFrom)
+        {
+            return AxisOcclusalFromLibrary(configThisToothPartWasLoadedFrom, false);
+        }
+
         public Vec3? AxisOcclusalFromLibrary(ImplantConfig configThisToothPartWasLoadedFrom, bool isAxisForSecondaryConnectionRequested)
         {
             if (configThisToothPartWasLoadedFrom == null)

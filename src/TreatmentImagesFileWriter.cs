@@ -893,7 +893,7 @@ namespace EvreNor
             if (File.Exists(image.Filename))
             {
                 // Check for image file content change
-                var vectorObject = new Image2DPart(ToothPartType.Image2D, scene, image.Filename, MeshFileFormat.Default);
+                var vectorObject = new Image2DPart(ToothPartType.Image2D, scene, image.Filename);
                 var textureToBeTested = vectorObject.GetTexture(0);
                 var textureToBeTestedHash = GetImageHash(ITexture.SaveToBitmap(textureToBeTested));
                 scene.RemoveObject(vectorObject);

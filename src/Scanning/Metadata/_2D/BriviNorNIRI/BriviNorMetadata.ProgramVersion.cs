@@ -42,10 +42,10 @@ public record struct ScannerProgramVersion(ScannerType Type, Version Version)
 			try
 			{
 				res.Version = new Version(
-					int.Parse(matchVersion.Groups[1].Value, NumberStyles.None),
-					int.Parse(matchVersion.Groups[2].Value, NumberStyles.None),
-					int.Parse(matchVersion.Groups[3].Value, NumberStyles.None),
-					int.Parse(matchVersion.Groups[4].Value, NumberStyles.None)
+					int.Parse(matchVersion.Groups[1].ValueSpan, NumberStyles.None),
+					int.Parse(matchVersion.Groups[2].ValueSpan, NumberStyles.None),
+					int.Parse(matchVersion.Groups[3].ValueSpan, NumberStyles.None),
+					int.Parse(matchVersion.Groups[4].ValueSpan, NumberStyles.None)
 				);
 			}
 			catch (Exception ex)

@@ -20,7 +20,7 @@ public record struct NiriFileVersion(int Major, int Minor) : IComparable<NiriFil
 		{
 			return null;
 		}
-		return new NiriFileVersion(int.Parse(match.Groups["major"].Value, NumberStyles.None), int.Parse(match.Groups["minor"].Value, NumberStyles.None));
+		return new NiriFileVersion(int.Parse(match.Groups["major"].ValueSpan, NumberStyles.None), int.Parse(match.Groups["minor"].ValueSpan, NumberStyles.None));
 	}
 
 	/// <summary>

@@ -16,4 +16,13 @@ public struct ScanDataLoadResult
     public IList<ImagePair> LowerJawImages;
     public IReadOnlyList<double> RadialDistortionCoefficients;
     public IReadOnlyList<double> TangentialDistortionCoefficients;
+
+    public ScanDataLoadResult(ScannerProgramVersion ScannerProgramVersion, IList<ImagePair> UpperJawImages, IList<ImagePair> LowerJawImages, IReadOnlyList<double> RadialDistortionCoefficients, IReadOnlyList<double> TangentialDistortionCoefficients)
+    {
+        this.ScannerProgramVersion = ScannerProgramVersion;
+        this.UpperJawImages = UpperJawImages;
+        this.LowerJawImages = LowerJawImages;
+        this.RadialDistortionCoefficients = RadialDistortionCoefficients;
+        this.TangentialDistortionCoefficients = TangentialDistortionCoefficients;
+    }
 }

@@ -25,14 +25,12 @@ internal class ScanDataLoaderAngieV1_6
         // ImageInfo.
         var allImageInfos = LoadImageInfo(loaderProperties, jsonTree);
         
-        return new ScanDataLoadResult
-        {
-            ScannerProgramVersion = loaderProperties.ScannerProgramVersion,
-            LowerJawImages = jsonTree.Jaws?.LowerJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
-            UpperJawImages = jsonTree.Jaws?.UpperJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
-            RadialDistortionCoefficients = null,
-            TangentialDistortionCoefficients = null
-        };
+        return new ScanDataLoadResult(
+            ScannerProgramVersion: loaderProperties.ScannerProgramVersion,
+            LowerJawImages: jsonTree.Jaws?.LowerJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
+            UpperJawImages: jsonTree.Jaws?.UpperJaw?.Images.Select(imagePair => LoadImagePair(loaderProperties, imagePair, cameraToMatrices, allImageInfos)).ToList(),
+            RadialDistortionCoefficients: null,
+            TangentialDistortionCoefficients: null);
     }
 
     /// <summary>
