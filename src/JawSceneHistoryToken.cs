@@ -28,8 +28,6 @@ public partial struct JawSceneHistoryToken
 
     public DateTime DateLastSceneSave { get; set; }
 
-    public bool IsDefault => BuildInfo == null && EngineBuild == 0;
-
     // A token for the running program, started now.
     public static JawSceneHistoryToken NewToken
     {

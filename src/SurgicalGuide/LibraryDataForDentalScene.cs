@@ -101,8 +101,6 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
 
     private static LibraryFileLoadedFromDisk _lastSelectedLibrary;
 
-    public static LibraryFileLoadedFromDisk LastSelectedLibrary => _lastSelectedLibrary;
-
     public static void SetAsLastSelectedLibrary(LibraryFileLoadedFromDisk library) => _lastSelectedLibrary = library;
 
     // Asks whether an unsigned library may be used; a yes sets useAnyWay. The library's own decision stands once made.
@@ -480,8 +478,6 @@ public abstract partial class LibraryDataForDentalScene<T> : ILibraryDataForDent
         }
         return null;
     }
-
-    public bool IsInstalled(bool signatureCheck, out List<Type> missingCompatibilities) => FindInstalled(signatureCheck, out missingCompatibilities) != null;
 
     public virtual LibraryDataForDentalScene<T> ReLoadFromFile() => null;
 

@@ -61,7 +61,6 @@ public partial struct OBox3
     }
     // Half lengths along Axis0, Axis1, Axis2 (x, y, z; also by index 0..2).
     public Vec3 AxisLengths => new Vec3(Axis0.Length, Axis1.Length, Axis2.Length);
-    public Vec3 Size => new Vec3(Axis0.Length * 2, Axis1.Length * 2, Axis2.Length * 2);
 
     public List<Vec3> Corners
     {
@@ -107,7 +106,6 @@ public partial struct OBox3
     }
 
     // Grows the box to hold 'p', keeping its orientation (world axes when still empty).
-    public void ExtendBy(Vec3 p) => ExtendBy(p, false);
     public void ExtendBy(Vec3 p, bool unused)
     {
         if (p.isNaN_Or_Infinity) return;

@@ -1117,7 +1117,7 @@ public partial class Viewer : UserControl, ISerializable
     }
 
     // Writes the view (camera) into info; ViewerDeserializeCreateAndSetDataNow reads it back with the input settings of GetObjectData.
-    protected void SerializeViewState(SerializationInfo info)
+    private void SerializeViewState(SerializationInfo info)
     {
         _isSerializingRightNow = true;
         try

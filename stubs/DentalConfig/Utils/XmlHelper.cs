@@ -26,19 +26,6 @@ public static partial class XmlHelper
         }
     }
 
-    public static OpResult<T> DeserializeFromXmlString<T>(string xml)
-    {
-        try
-        {
-            using (var reader = new StringReader(xml))
-                return OpResult.FromSuccess((T)SerializerFor(typeof(T)).Deserialize(reader));
-        }
-        catch (Exception ex) when (ex is InvalidOperationException || ex is XmlException || ex is ArgumentException)
-        {
-            return OpResult.FromError<T>(ex);
-        }
-    }
-
     // The object's XML element alone: no declaration, no namespace declarations.
     public static string SerializeToPlainXmlStringWithoutAnyHeader(object value)
     {

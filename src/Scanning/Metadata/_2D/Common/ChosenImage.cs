@@ -9,8 +9,6 @@ public partial class ChosenImage
     public enum Chooser
     {
         HoverIn3D,
-        SelectedInList,
-        SelectedIn2D,
     }
 
     private readonly Func<ScanDataAdditionalImageIn3D, Matrix4> _getCurrentTransformation;
