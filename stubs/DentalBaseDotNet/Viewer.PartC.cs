@@ -1133,12 +1133,12 @@ public partial class Viewer
 
     #region suppress and disable locks
 
-    internal int _suppressDrawCounter;
-    internal int _suppressUserInputCounter;
-    internal int _suppressUserZoomCounter;
-    internal int _polygonSelectionDisabledCounter;
-    internal int _contextMenusDisabledCounter;
-    internal int _expertWizardButtonDisabledCounter;
+    private int _suppressDrawCounter;
+    private int _suppressUserInputCounter;
+    private int _suppressUserZoomCounter;
+    private int _polygonSelectionDisabledCounter;
+    private int _contextMenusDisabledCounter;
+    private int _expertWizardButtonDisabledCounter;
 
     public bool SuppressDraw => Volatile.Read(ref _suppressDrawCounter) > 0;
     public bool SuppressUserInput => Volatile.Read(ref _suppressUserInputCounter) > 0;
@@ -1156,7 +1156,7 @@ public partial class Viewer
         return new SuppressDrawLock(this);
     }
 
-    internal void OnSuppressDrawLockReleased()
+    private void OnSuppressDrawLockReleased()
     {
         if (!SuppressDraw) EnforceDrawSoon();
     }
@@ -1169,7 +1169,7 @@ public partial class Viewer
 
     private Color? _backColorBeforeContextMenusDisabled;
 
-    internal void RaiseOnUpdatedContextMenusDisabled()
+    private void RaiseOnUpdatedContextMenusDisabled()
     {
         if (BackColorWhenContextMenuDisabled is Color c)
         {

@@ -703,8 +703,6 @@ public partial class Viewer : UserControl, ISerializable
     }
 
     public void SetMainWindowHandle(IntPtr handle) => s_mainWindowHandle = handle;
-    // IScene lists the control's window procedure as public.
-    public new void DefWndProc(ref Message m) => base.DefWndProc(ref m);
 
     private unsafe DentalBase.Viewer* _nativeViewer;
     public int ViewerIdentifierBySetViewerNativeCallNumber { get; private set; }

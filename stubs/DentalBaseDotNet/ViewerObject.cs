@@ -12,13 +12,13 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     public enum IlluminationAcquirationType { Default, TransparantChrominance, TransparantChrominanceLabelBased }
 
     // ---- mesh (local coordinates) ----
-    protected readonly List<Vec3> _vertices = new();
-    protected readonly List<int> _triangles = new();
-    protected readonly List<FeatureLabel> _vertexLabels = new();
-    protected readonly List<SurfaceType> _vertexSurfaceTypes = new();
-    protected readonly List<int> _triangleFeatures = new();
-    protected List<Color> _vertexColors;
-    protected Vec3[] _normalsCache;
+    private readonly List<Vec3> _vertices = new();
+    private readonly List<int> _triangles = new();
+    private readonly List<FeatureLabel> _vertexLabels = new();
+    private readonly List<SurfaceType> _vertexSurfaceTypes = new();
+    private readonly List<int> _triangleFeatures = new();
+    private List<Color> _vertexColors;
+    private Vec3[] _normalsCache;
 
     private Matrix4 _matrixToWorld = Matrix4.Identity;
     private readonly Dictionary<string, object> _meshData = new();
@@ -60,7 +60,7 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     public string Name { get => _name ?? _nameShort ?? FileName ?? GetType().Name; set { _name = value; OnPropertyChanged(nameof(Name)); } }
     public string NameShort { get => _nameShort ?? (FileName != null ? Path.GetFileNameWithoutExtension(FileName) : _name); set { _nameShort = value; OnPropertyChanged(nameof(NameShort)); } }
     public string FileName { get; set; }
-    public string HashFromFileOnLoad { get; protected set; }
+    private string HashFromFileOnLoad { get; set; }
     public virtual bool SerializationDisabled { get; set; }
     public bool DontCreateContextMenuEntry { get; set; }
     public string VisibilityGroupName { get; set; }
@@ -95,7 +95,7 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     public virtual void InvokeOnTextureChannelConfigurationChanged(int textureChannelId, int textureDimensionIfKnown, bool validTextureAvailable, bool onOff) { }
     // Tells the object and its listeners that its mesh was replaced or edited from outside.
     public void MeshWasUpdated() => InvokeOnMeshChanged(false, true, true);
-    protected void InvokeOnMeshChanged(bool transformationChanged, bool positionsChanged, bool indicesChanged)
+    private void InvokeOnMeshChanged(bool transformationChanged, bool positionsChanged, bool indicesChanged)
     {
         if (positionsChanged || indicesChanged) _normalsCache = null;
         int id = Interlocked.Increment(ref _meshChangeId);
@@ -265,7 +265,7 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
         _matrixToWorld = relative;
         InvokeOnMeshChanged(true, true, false);
     }
-    protected void TransformMeshLocal(Matrix4 bake)
+    private void TransformMeshLocal(Matrix4 bake)
     {
         for (int i = 0; i < _vertices.Count; i++) _vertices[i] = bake.Mult(_vertices[i]);
         if (bake.Det3 < 0) FlipTriangleWinding();
@@ -288,7 +288,7 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     }
     public void InvertMeshOrientation() { FlipTriangleWinding(); InvokeOnMeshChanged(false, false, true); }
     // Moves the mesh centre to the local origin and compensates in the matrix.
-    public void Centralize()
+    private void Centralize()
     {
         var c = LocalBox().Center;
         if (c.isNaN_Or_Infinity || c.isZeroVector) return;
@@ -351,12 +351,12 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
 
     // Area-weighted vertex normals (local).
     public Vec3 GetVertexNormal(int index) => Normals()[index];
-    public Vec3 GetTriangleNormal(int t)
+    private Vec3 GetTriangleNormal(int t)
     {
         var (a, b, c) = GetTriangleIndices(t);
         return (_vertices[b] - _vertices[a]).Cross(_vertices[c] - _vertices[a]).GetNormalizedOrDefault(Vec3.Zero);
     }
-    protected Vec3[] Normals()
+    private Vec3[] Normals()
     {
         var cache = _normalsCache;
         if (cache != null && cache.Length == _vertices.Count) return cache;
@@ -386,7 +386,7 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
     }
 
     // ---- bounding boxes ----
-    protected ABox3 LocalBox() => new ABox3(_vertices);
+    private ABox3 LocalBox() => new ABox3(_vertices);
     public BoundingBox BoundingBox => _vertices.Count == 0 ? new BoundingBox() : new BoundingBox(_vertices.Select(_matrixToWorld.Mult));
     public OBox3 BoundingBoxO => _vertices.Count == 0 ? OBox3.EmptyBox : new OBox3(LocalBox()).GetTransformed(_matrixToWorld);
     public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => GetBoundingBoxO_XY(axisZ, PerpendicularTo(axisZ));
@@ -769,7 +769,7 @@ public partial class ViewerObject
 // ---- confidentiality (meshes from protected library files) ----
 public partial class ViewerObject
 {
-    protected bool IsConfidentialFlag { get; set; }
+    private bool IsConfidentialFlag { get; set; }
     public bool IsConfidential => IsConfidentialFlag;
     // Marks the mesh as confidential; it cannot be unmarked.
     public void IsConfidentialActivateNow() => IsConfidentialFlag = true;
@@ -864,7 +864,7 @@ public partial class ViewerObject
         InvokeOnMeshChanged(false, true, true);
         return removed;
     }
-    protected void RemoveUnusedVertices()
+    private void RemoveUnusedVertices()
     {
         var used = new bool[_vertices.Count];
         foreach (var i in _triangles) used[i] = true;
@@ -1074,7 +1074,7 @@ public partial class ViewerObject
 public partial class ViewerObject
 {
     // Directory for __SaveToDebugFile dumps; null (default) disables them.
-    public static string DebugFileDirectory { get; set; }
+    private static string DebugFileDirectory { get; set; }
 
     // Writes the mesh in world coordinates.
     public RetVal SaveToFile(MeshFileFormat fmt, string fileName) => SaveToFile(fmt, fileName, Matrix4.Identity);
@@ -1107,9 +1107,9 @@ public partial class ViewerObject
     }
     private readonly List<BackupEntry> _backups = new();
     private static ulong s_lastBackupTime;
-    public const int MaxBackupsPerObject = 32;
+    private const int MaxBackupsPerObject = 32;
     public AdditionalVertexDataFlags Backup_AdditionalVertexDataFlagsToStore { get; set; }
-    public Matrix4 Backup_RelativeMatrix { get; private set; } = Matrix4.Identity;
+    private Matrix4 Backup_RelativeMatrix { get; set; } = Matrix4.Identity;
 
     private static ulong NextBackupTime(ulong atLeast)
     {
@@ -1155,7 +1155,7 @@ public partial class ViewerObject
     public bool DeformableModeActive { get; set; }
     public void DisableDeformableModeNow() => DeformableModeActive = false;
 
-    public IlluminationAcquirationType? ActiveIllumination { get; private set; }
+    private IlluminationAcquirationType? ActiveIllumination { get; set; }
     // Switches the object into a special illumination mode until the returned token is disposed.
     public IlluminationAcquiration AcquireIllumination(IlluminationAcquirationType type)
     {
