@@ -8,8 +8,8 @@ public partial class ImplantPlanningData
     public ImplantPlanningData(object jaw) { Jaw = jaw; }
     public ImplantPlanningData(object patientDicomScan, object jaw) { Jaw = jaw; PatientDicomScan = patientDicomScan; }
 
-    public object Jaw { get; set; }
-    public dynamic PatientDicomScan { get; set; }
+    private object Jaw { get; set; }
+    private dynamic PatientDicomScan { get; set; }
 
     // Dual scan (prosthesis) DICOM information for the static and the moving jaw; null when there is none.
     public dynamic ProsthesisDICOMInfoForStaticJaw { get; set; }
@@ -24,7 +24,7 @@ public partial class ImplantPlanningData
 
     public Vec3 JawAxisFront { get; set; } = Vec3.AxisY;
     public dynamic ImplantJawRidgeSplineCurve { get; set; }
-    public bool JawRidgeSplineCurveIsUsable { get; private set; }
+    private bool JawRidgeSplineCurveIsUsable { get; set; }
 
     public List<object> GeneralReferencePlaneObjects { get; } = new List<object>();
     public List<object> ReferenceDirectionObjects { get; } = new List<object>();

@@ -134,7 +134,7 @@ public partial class MeshFactoryDotNet
         }
 
         // ---- STL ----
-        public static Mesh ReadStl(byte[] data)
+        private static Mesh ReadStl(byte[] data)
         {
             bool binary = data.Length >= 84 && 84 + 50L * BitConverter.ToUInt32(data, 80) == data.Length;
             if (!binary && !(data.Length >= 5 && Encoding.ASCII.GetString(data, 0, 5).Equals("solid", StringComparison.OrdinalIgnoreCase)))
@@ -169,7 +169,7 @@ public partial class MeshFactoryDotNet
             return mesh;
         }
 
-        public static byte[] WriteStlBinary(Mesh m)
+        private static byte[] WriteStlBinary(Mesh m)
         {
             using var ms = new MemoryStream(84 + 50 * m.TriangleCount);
             using var w = new BinaryWriter(ms);
@@ -189,7 +189,7 @@ public partial class MeshFactoryDotNet
             return ms.ToArray();
         }
 
-        public static string WriteStlAscii(Mesh m, string name)
+        private static string WriteStlAscii(Mesh m, string name)
         {
             var sb = new StringBuilder();
             sb.Append("solid ").Append(name).Append('\n');
@@ -206,7 +206,7 @@ public partial class MeshFactoryDotNet
         }
 
         // ---- OFF ----
-        public static Mesh ReadOff(string text)
+        private static Mesh ReadOff(string text)
         {
             var lines = text.Split('\n').Select(l => { int h = l.IndexOf('#'); return (h >= 0 ? l.Substring(0, h) : l).Trim(); }).Where(l => l.Length > 0).ToList();
             int li = 0;
@@ -246,7 +246,7 @@ public partial class MeshFactoryDotNet
             int C(double v) => Math.Max(0, Math.Min(255, (int)Math.Round(unit ? v * 255 : v)));
             return System.Drawing.Color.FromArgb(C(a), C(r), C(g), C(b));
         }
-        public static string WriteOff(Mesh m, bool withColors)
+        private static string WriteOff(Mesh m, bool withColors)
         {
             bool c = withColors && m.VertexColors != null;
             var sb = new StringBuilder();
@@ -263,7 +263,7 @@ public partial class MeshFactoryDotNet
         }
 
         // ---- OBJ ----
-        public static Mesh ReadObj(string text)
+        private static Mesh ReadObj(string text)
         {
             var mesh = new Mesh();
             foreach (var raw in text.Split('\n'))
@@ -279,7 +279,7 @@ public partial class MeshFactoryDotNet
             }
             return mesh;
         }
-        public static string WriteObj(Mesh m)
+        private static string WriteObj(Mesh m)
         {
             var sb = new StringBuilder();
             foreach (var v in m.Vertices) sb.Append("v ").Append(v.x.ToString("R", Inv)).Append(' ').Append(v.y.ToString("R", Inv)).Append(' ').Append(v.z.ToString("R", Inv)).Append('\n');
@@ -288,7 +288,7 @@ public partial class MeshFactoryDotNet
         }
 
         // ---- PLY ----
-        public static Mesh ReadPly(byte[] data)
+        private static Mesh ReadPly(byte[] data)
         {
             int pos = 0;
             string ReadLine() { int s = pos; while (pos < data.Length && data[pos] != '\n') pos++; var l = Encoding.ASCII.GetString(data, s, pos - s).TrimEnd('\r'); pos++; return l; }
@@ -370,7 +370,7 @@ public partial class MeshFactoryDotNet
             return mesh;
         }
 
-        public static byte[] WritePly(Mesh m, bool binary)
+        private static byte[] WritePly(Mesh m, bool binary)
         {
             bool c = m.VertexColors != null;
             var head = new StringBuilder();

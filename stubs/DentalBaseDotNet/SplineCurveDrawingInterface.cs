@@ -32,8 +32,8 @@ public partial class SplineCurveDrawingInterface : ViewerObject
     public event ChangedControlPointEventHandler OnSplineCurveDrawingInterfaceChangedControlPoint;
     public event AddControlPointEventHandler OnSplineCurveDrawingInterfaceAddControlPoint;
 
-    public int Degree { get; }
-    public bool Selectable { get; }
+    private int Degree { get; }
+    private bool Selectable { get; }
     public bool IsActive { get; set; } = true;
     public bool HideControlPoints { get; set; }
     public bool AllowAddingPointsAfterLast { get; set; } = true;

@@ -7,7 +7,7 @@ namespace DentalConfig.CloudStorage;
 
 public abstract partial class UploadRequestBasedCloudStorageTransferService : ICloudStorageTransferService
 {
-    public const string RequestFileExtension = ".uploadrequest.json";
+    private const string RequestFileExtension = ".uploadrequest.json";
 
     protected UploadRequestBasedCloudStorageTransferService(ICloudStorageUploadRequestFileCollector fileCollector, string providerName, string uploadRequestsPath)
     {
@@ -16,11 +16,11 @@ public abstract partial class UploadRequestBasedCloudStorageTransferService : IC
         UploadRequestsPath = uploadRequestsPath;
     }
 
-    protected ICloudStorageUploadRequestFileCollector FileCollector { get; }
+    private ICloudStorageUploadRequestFileCollector FileCollector { get; }
 
     public string ProviderName { get; }
 
-    public string UploadRequestsPath { get; }
+    private string UploadRequestsPath { get; }
 
     public virtual bool IsOrderEligibleForUpload(string importedOrderId) => !string.IsNullOrWhiteSpace(importedOrderId);
 
