@@ -3,12 +3,10 @@ namespace DentalBaseDotNet;
 
 public partial class AsyncOperationWatchDog
 {
-    private volatile bool _cancel;
-
     public AsyncOperationWatchDog() { }
 
-    public bool CancellationPending => _cancel;
-    public void Cancel() => _cancel = true;
+    // Nothing in this tree asks for a cancel (the host's cancel button is not part of it).
+    public bool CancellationPending => false;
 
     private double Progress { get; set; }
     private string ProgressText { get; set; }

@@ -175,7 +175,6 @@ public partial struct Matrix4 : IEquatable<Matrix4>
     }
 
     public static Matrix4 Translation(Vec3 t) { var m = Identity; m._30 = t.x; m._31 = t.y; m._32 = t.z; return m; }
-    public static Matrix4 Translation(double x, double y, double z) => Translation(new Vec3(x, y, z));
     public static Matrix4 Scaling(double s) => Scaling(new Vec3(s, s, s));
     public static Matrix4 Scaling(Vec3 s) { var m = Identity; m._00 = s.x; m._11 = s.y; m._22 = s.z; return m; }
     public static Matrix4 Scaling(double s, Vec3 center) => Scaling(new Vec3(s, s, s), center);

@@ -1,5 +1,5 @@
 // Stand-in for the maker's DentalConfig assembly, type DentalConfig.ApplicationSettingsProviderBase: base of the program's
-// settings classes; reads them from and writes them to an XML settings file (XmlSerializer).
+// settings classes; reads them from an XML settings file (XmlSerializer).
 using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
@@ -118,21 +118,6 @@ public partial class ApplicationSettingsProviderBase
                 ((PropertyInfo)member).SetValue(target, value);
         }
         return true;
-    }
-
-    // Writes all settings of this provider to path (replacing the file).
-    public virtual void Save(string path, Type[] extraTypes = null)
-    {
-        var dir = Path.GetDirectoryName(Path.GetFullPath(path));
-        if (!string.IsNullOrEmpty(dir))
-            Directory.CreateDirectory(dir);
-        var serializer = ConfigBase.GetXmlSerializer(GetType(), extraTypes);
-        var tmp = path + ".tmp";
-        using (var writer = XmlWriter.Create(tmp, new XmlWriterSettings { Indent = true }))
-            serializer.Serialize(writer, this);
-        if (File.Exists(path))
-            File.Delete(path);
-        File.Move(tmp, path);
     }
 
     private static string GetRootName(Type type) => type.GetCustomAttribute<XmlRootAttribute>()?.ElementName is { Length: > 0 } n ? n : type.Name;

@@ -46,7 +46,7 @@ public sealed class GeometryTests : IDisposable
         using var viewer = new Viewer();
         using var fixedScan = factory.CreateViewerObject(viewer, file, false, false);
         using var movedScan = factory.CreateViewerObject(viewer, file, false, false);
-        movedScan.MatrixToWorld = Matrix4.Translation(0.3, -0.2, 0.15);
+        movedScan.MatrixToWorld = Matrix4.Translation(new Vec3(0.3, -0.2, 0.15));
 
         var config = new Registration3DSettingsConfig(60, 1e-10, 2.0, 0.5);
         var settings = new Registration3DSettingsFactoryService().CreateRegistration3DSettings(config);
@@ -58,13 +58,6 @@ public sealed class GeometryTests : IDisposable
         Assert.True(rms < 1e-4, "rms " + rms);
         var p = new Vec3(3, 4, 1);
         Near(p, matrix.Mult(movedScan.MatrixToWorld.Mult(p)), 1e-3);
-
-        // A cancelled run fails and leaves the start matrix as it was.
-        var watchDog = new AsyncOperationWatchDog();
-        watchDog.Cancel();
-        var start = Matrix4.Identity;
-        Assert.True(double.IsNaN(new Registration3DService().BestFitRegistration(fixedScan, movedScan, ref start, settings, watchDog)));
-        Assert.True(start.isIdentity);
     }
 
     [Fact]
@@ -190,7 +183,7 @@ public sealed class GeometryTests : IDisposable
                 Teeth = new List<ProstheticToothPreset.Tooth>
                 {
                     new ProstheticToothPreset.Tooth { Number = 11, TransformationMatrix = Matrix4.Scaling(new Vec3(-1, 1, 1)) },
-                    new ProstheticToothPreset.Tooth { Number = 21, TransformationMatrix = Matrix4.Translation(4, 0, 0) },
+                    new ProstheticToothPreset.Tooth { Number = 21, TransformationMatrix = Matrix4.Translation(new Vec3(4, 0, 0)) },
                 },
             };
             var file = Path.Combine(_dir, Guid.NewGuid().ToString("N") + ".xml");

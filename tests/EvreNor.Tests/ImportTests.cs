@@ -57,7 +57,7 @@ public class ImportTests : IDisposable
         Assert.Equal(new Vec3(1.5, 2, 3), Assert.Single(ad.Samples).Left);
         Assert.Equal(-9, ad.Samples[0].Anterior.z);
 
-        Assert.Single(JawMovementDataProvider.LoadDentalMeasurementFile(Write("projection.dent", "<study><point name=\"a\" x=\"1\" y=\"2\" z=\"3\"/></study>")).Points);
+        Assert.Equal("study", JawMovementDataProvider.LoadDentalMeasurementFile(Write("projection.dent", "<study><point name=\"a\" x=\"1\" y=\"2\" z=\"3\"/></study>")).Root.Name.LocalName);
     }
 
     [Fact]

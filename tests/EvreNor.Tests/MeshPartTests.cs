@@ -30,8 +30,8 @@ public sealed class MeshPartTests : IDisposable
     {
         using var viewer = new Viewer();
         var part = Triangle(viewer);
-        part.MatrixToWorld = Matrix4.Rotation(Vec3.AxisZ, Math.PI / 2) * Matrix4.Translation(5, 0, 0);
-        var toBlank = Matrix4.Translation(0, 0, -2) * Matrix4.Rotation(Vec3.AxisX, Math.PI / 2);
+        part.MatrixToWorld = Matrix4.Rotation(Vec3.AxisZ, Math.PI / 2) * Matrix4.Translation(new Vec3(5, 0, 0));
+        var toBlank = Matrix4.Translation(new Vec3(0, 0, -2)) * Matrix4.Rotation(Vec3.AxisX, Math.PI / 2);
         var file = Path.Combine(_dir, "blank.stl");
 
         Assert.Equal(RetVal.OK, part.SaveToFile(MeshFileFormat.Stl, file, toBlank));
