@@ -703,8 +703,6 @@ public partial class Viewer : UserControl, ISerializable
     }
 
     public void SetMainWindowHandle(IntPtr handle) => s_mainWindowHandle = handle;
-    // IScene lists the control's window procedure as public.
-    public new void DefWndProc(ref Message m) => base.DefWndProc(ref m);
 
     private unsafe DentalBase.Viewer* _nativeViewer;
     public int ViewerIdentifierBySetViewerNativeCallNumber { get; private set; }
@@ -1117,7 +1115,7 @@ public partial class Viewer : UserControl, ISerializable
     }
 
     // Writes the view (camera) into info; ViewerDeserializeCreateAndSetDataNow reads it back with the input settings of GetObjectData.
-    protected void SerializeViewState(SerializationInfo info)
+    private void SerializeViewState(SerializationInfo info)
     {
         _isSerializingRightNow = true;
         try
