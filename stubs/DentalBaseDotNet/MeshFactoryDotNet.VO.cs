@@ -1,4 +1,4 @@
-// Part of the stand-in for the maker's DentalBaseDotNet assembly (helper of MeshFactoryDotNet): the one place where MeshFactoryDotNet, Vertex, Triangle, MeshWay and Registration3D reach into ViewerObject (part D) for its mesh.
+// Part of the stand-in for the maker's DentalBaseDotNet assembly (helper of MeshFactoryDotNet): the one place where MeshFactoryDotNet, Vertex, Triangle, MeshWay and Registration3D reach into ViewerObject for its mesh.
 namespace DentalBaseDotNet;
 
 public partial class MeshFactoryDotNet

@@ -1,6 +1,6 @@
 // Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.MeshFactoryDotNet: mesh operations of the native geometry kernel, computed here in C#.
 //
-// NOTE FOR ViewerObject (part D) -- mesh data and load/save entry points:
+// Mesh data and the load/save entry points, as ViewerObject uses them:
 //  * The mesh lives in ViewerObject (local coordinates). The operations here work on a copy, MeshFactoryDotNet.Mesh
 //    (file MeshFactoryDotNet.Mesh.cs: List<Vec3> Vertices, List<int> Triangles (3 per triangle, counter-clockwise = outward),
 //    optional VertexLabels / VertexColors / TextureCoordinates, helpers Clone/Append/Transform/BoundaryLoops/...):

@@ -1,4 +1,4 @@
-// Stand-in for the maker's DentalBaseDotNet.Viewer control (part C members): object list, picking, selection, mouse/keyboard/touch/3D-mouse input, context menus, locks and events. No renderer: rays come from the camera members, hits from ViewerObject.findRayIntersection.
+// Stand-in for the maker's DentalBaseDotNet.Viewer control, its objects and input: object list, picking, selection, mouse/keyboard/touch/3D-mouse input, context menus, locks and events. No renderer: rays come from the camera members, hits from ViewerObject.findRayIntersection.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Drawing;
