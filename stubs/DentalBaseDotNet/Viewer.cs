@@ -1,6 +1,6 @@
 // Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.Viewer, part I: the control itself, its camera and view maths
 // (orthographic or perspective, row-vector Matrix4 convention), view animation, render settings, overlay images and screenshots.
-// There is no 3D renderer: OnPaint fills BackColor and draws the overlay/underlay images. Part II (objects, input, events) is in Viewer.PartC.cs.
+// There is no 3D renderer: OnPaint fills BackColor and draws the overlay/underlay images. Objects, input and events are in Viewer.Objects.cs.
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
