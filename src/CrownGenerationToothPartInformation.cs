@@ -1,3 +1,6 @@
+// Plain stand-in: the lock state of generated crowns comes with the crowns that crown generation delivers (encrypted meshes),
+// which this tree does not hold, so IsLockedCrown always answers null (unknown). ToothPart's save and production-export checks
+// read null as not locked (`?? false`); the interface is only registered in EvreNorBootstrapModule, no member is called through it.
 using DentalConfig.Bootstrap;
 
 namespace EvreNor;
