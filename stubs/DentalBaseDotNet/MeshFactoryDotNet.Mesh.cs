@@ -13,6 +13,8 @@ public partial class MeshFactoryDotNet
         public List<Vec3> TextureCoordinates;
         // Per-vertex feature labels (flags), null when none are set.
         public List<FeatureLabel> VertexLabels;
+        // Per-triangle output flags (one entry per triangle, the binary STL attribute word), null when absent.
+        public List<int> TriangleFlags;
 
         public int VertexCount => Vertices.Count;
         public int TriangleCount => Triangles.Count / 3;
@@ -48,6 +50,7 @@ public partial class MeshFactoryDotNet
             if (VertexColors != null) m.VertexColors = new List<System.Drawing.Color>(VertexColors);
             if (TextureCoordinates != null) m.TextureCoordinates = new List<Vec3>(TextureCoordinates);
             if (VertexLabels != null) m.VertexLabels = new List<FeatureLabel>(VertexLabels);
+            if (TriangleFlags != null) m.TriangleFlags = new List<int>(TriangleFlags);
             return m;
         }
 

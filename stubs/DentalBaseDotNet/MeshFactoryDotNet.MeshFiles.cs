@@ -183,7 +183,7 @@ public partial class MeshFactoryDotNet
                 if (n.isNaN_Or_Infinity) n = Vec3.Zero;
                 w.Write((float)n.x); w.Write((float)n.y); w.Write((float)n.z);
                 for (int k = 0; k < 3; k++) { var v = m.TriangleVertex(t, k); w.Write((float)v.x); w.Write((float)v.y); w.Write((float)v.z); }
-                w.Write((ushort)0);
+                w.Write((ushort)(m.TriangleFlags?[t] ?? 0));
             }
             w.Flush();
             return ms.ToArray();

@@ -11,6 +11,7 @@ public partial class MeshFactoryDotNet
         public static Vec3 Position(ViewerObject vo, int i) => vo.GetVertexPosition(i);
         public static void SetPosition(ViewerObject vo, int i, Vec3 p) => vo.SetVertexPosition(i, p);
         public static FeatureLabel Label(ViewerObject vo, int i) => vo.GetVertexFeatureLabel(i);
+        public static IReadOnlyList<int> TriangleFeatures(ViewerObject vo) => vo.TriangleFeatures;
         public static void SetLabel(ViewerObject vo, int i, FeatureLabel l) => vo.SetVertexFeatureLabel(i, l);
         public static bool UsesVertexColors(ViewerObject vo) => vo.UseVertexColoring;
         public static System.Drawing.Color Color(ViewerObject vo, int i) => vo.GetVertexColor(i);

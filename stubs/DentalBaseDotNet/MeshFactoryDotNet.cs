@@ -3,14 +3,15 @@
 // Mesh data and the load/save entry points, as ViewerObject uses them:
 //  * The mesh lives in ViewerObject (local coordinates). The operations here work on a copy, MeshFactoryDotNet.Mesh
 //    (file MeshFactoryDotNet.Mesh.cs: List<Vec3> Vertices, List<int> Triangles (3 per triangle, counter-clockwise = outward),
-//    optional VertexLabels / VertexColors / TextureCoordinates, helpers Clone/Append/Transform/BoundaryLoops/...):
+//    optional VertexLabels / VertexColors / TextureCoordinates / TriangleFlags, helpers Clone/Append/Transform/BoundaryLoops/...):
 //    MeshFactoryDotNet.GetMesh(vo) copies vo's mesh out (GetVertexPositions, GetTriangleIndices, GetVertexFeatureLabel,
 //    GetVertexColor when UseVertexColoring), MeshFactoryDotNet.SetMesh(vo, mesh) writes it back with vo.SetMesh(...).
 //    Texture coordinates (ViewerObject keeps none) are kept here per object: GetTextureCoordinates(vo) / SetTextureCoordinates(vo, list).
 //  * Load: MeshFactoryDotNet.MeshFiles.Load(fileName, out Mesh mesh, format = MeshFileFormat.Auto_Detect_By_Extension) -> RetVal,
 //    or MeshFactoryDotNet.LoadMeshFromFile(vo, fileName, format) which also puts the mesh into vo.
 //  * Save: MeshFactoryDotNet.MeshFiles.Save(mesh, fileName, format, Matrix4? transform = null) -> RetVal writes the vertices
-//    multiplied by 'transform'; MeshFactoryDotNet.SaveMeshToFile(vo, fileName, format, transform) does it for vo's mesh.
+//    multiplied by 'transform'; MeshFactoryDotNet.SaveMeshToFile(vo, fileName, format, transform) does it for vo's mesh, with its per-triangle output flags
+//    (SetTriangleFeaturesByVertexFeatureLabels) in binary STL's attribute word (low 16 bits).
 //    Formats: Stl/STLBinary/Default (binary STL), StlAscii, PLY (binary), POLYGON_VERTEX_FORMATTED_FILE_FORMAT_ASCII (ASCII PLY),
 //    OFF/EOFF, OBJ; the encrypted formats return RetVal.UNKNOWN_FEATURE.
 //  * Handles: new Vertex(vo, index), new Triangle(vo, index), MeshWay (vertex index loop of vo); positions are local coordinates.
@@ -70,7 +71,12 @@ public partial class MeshFactoryDotNet
         return rv;
     }
     public static RetVal SaveMeshToFile(ViewerObject vo, string fileName, MeshFileFormat format, Matrix4? transform = null)
-        => vo == null ? RetVal.INVALID_PARAMS : MeshFiles.Save(GetMesh(vo), fileName, format, transform);
+    {
+        if (vo == null) return RetVal.INVALID_PARAMS;
+        var m = GetMesh(vo);
+        m.TriangleFlags = new List<int>(VO.TriangleFeatures(vo));
+        return MeshFiles.Save(m, fileName, format, transform);
+    }
 
     private static Matrix4 ToWorld(ViewerObject vo) => VO.MatrixToWorld(vo);
     private static Matrix4 FromWorld(ViewerObject vo) => VO.MatrixToWorld(vo).Inverse();

@@ -882,6 +882,7 @@ public partial class ViewerObject
         for (int i = 0; i < _triangles.Count; i++) _triangles[i] = map[_triangles[i]];
         _normalsCache = null;
     }
+    internal IReadOnlyList<int> TriangleFeatures => _triangleFeatures;
     // Per-triangle output flags (written to the STL attribute word): triangles with at least minA corners having labelA and at least minB corners
     // having one of labelsB (any triangle when labelsB is NONE) get (flags & ~mask) | (value & mask). Returns the number of triangles set.
     public int SetTriangleFeaturesByVertexFeatureLabels(int value, int mask, FeatureLabel labelA, int minA, FeatureLabel labelsB, int minB)
