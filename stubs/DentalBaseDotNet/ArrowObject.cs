@@ -1,6 +1,7 @@
 // Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ArrowObject: an arrow from Start to End (world); its mesh is a shaft cylinder and a head cone.
 namespace DentalBaseDotNet;
 
+[Serializable]
 public partial class ArrowObject : ViewerObject
 {
     private Vec3 _start, _end;

@@ -3,10 +3,11 @@ using System.Drawing;
 
 namespace DentalBaseDotNet;
 
+[Serializable]
 public partial class CanvasObject : ViewerObject
 {
-    public sealed class CanvasLine { public Vec3 From, To; public Color Color; public double Thickness; }
-    public sealed class CanvasBall { public Vec3 Center; public double Radius; public Color Color; }
+    [Serializable] public sealed class CanvasLine { public Vec3 From, To; public Color Color; public double Thickness; }
+    [Serializable] public sealed class CanvasBall { public Vec3 Center; public double Radius; public Color Color; }
 
     private readonly List<CanvasLine> _lines = new();
     private readonly List<CanvasBall> _balls = new();

@@ -4,6 +4,7 @@ namespace DentalBaseDotNet;
 
 public delegate void OnSaveToFileByUserQueryMatrixEvent(ViewerObject objThatShallBeSavedByUser, MeshFileFormat fmt, string targetFileName, ref bool out_cancel, ref Matrix4 outputMatrix);
 
+[Serializable]
 public partial class RangeImageObject : ViewerObject
 {
     public RangeImageObject(Viewer viewer) : base(viewer) { }

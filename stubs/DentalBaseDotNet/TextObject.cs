@@ -2,6 +2,7 @@
 // position and colour as set (nothing is drawn; its mesh is the text's layout rectangle).
 namespace DentalBaseDotNet;
 
+[Serializable]
 public partial class TextObject : ViewerObject
 {
     private string _text = "";

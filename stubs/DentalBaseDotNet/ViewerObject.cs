@@ -439,8 +439,8 @@ public partial class ViewerObject : IDisposable, INotifyPropertyChanged
 // ---- metadata ("mesh data"): values kept in local coordinates follow the mesh when a transformation is baked ----
 public partial class ViewerObject
 {
-    private readonly record struct MeshDataPoint(Vec3 Value);
-    private readonly record struct MeshDataDirection(Vec3 Value);
+    [Serializable] private readonly record struct MeshDataPoint(Vec3 Value);
+    [Serializable] private readonly record struct MeshDataDirection(Vec3 Value);
 
     public List<string> GetMeshDataKeys() { lock (_meshData) return _meshData.Keys.ToList(); }
     public void ClearMeshData() { lock (_meshData) _meshData.Clear(); }
@@ -1101,6 +1101,7 @@ public partial class ViewerObject
 // ---- undo backups, deformable mode, illumination tokens ----
 public partial class ViewerObject
 {
+    [Serializable]
     private sealed class BackupEntry
     {
         public ulong Time; public Matrix4 Matrix; public Vec3[] Vertices; public int[] Triangles; public FeatureLabel[] Labels;

@@ -12,6 +12,7 @@ public enum DentalNotation
     Palmer,
 }
 
+[Serializable]
 public partial class I18nProvider : ITranslationProvider
 {
     private readonly ConcurrentDictionary<string, string> _texts = new(StringComparer.Ordinal);

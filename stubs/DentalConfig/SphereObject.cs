@@ -4,6 +4,7 @@ using DentalBaseDotNet;
 
 namespace DentalConfig;
 
+[Serializable]
 public partial class SphereObject : ViewerObject
 {
     private double _radius;

@@ -3,6 +3,7 @@ using DentalBaseDotNet;
 
 namespace DentalConfig;
 
+[Serializable]
 public partial class ViewerObjectDescriptionObject : TextObject
 {
     public ViewerObjectDescriptionObject(Viewer viewer, ViewerObject describedObject, string title, string description) : base(viewer, title, 2)

@@ -4,6 +4,7 @@ using DentalBaseDotNet;
 
 namespace DentalConfig;
 
+[Serializable]
 public partial class VoxelationObject : ViewerObject
 {
     public VoxelationObject(Viewer viewer, DicomObject dicom) : base(viewer)

@@ -5,6 +5,7 @@ public partial class solverenScanManager
 {
     public partial class Model
     {
+        [Serializable]
         public partial class ImplantReference
         {
         }
