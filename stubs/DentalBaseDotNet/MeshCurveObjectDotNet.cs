@@ -2,6 +2,7 @@
 // placed like that mesh (points only, no triangles).
 namespace DentalBaseDotNet;
 
+[Serializable]
 public partial class MeshCurveObjectDotNet : ViewerObject
 {
     public MeshCurveObjectDotNet(ViewerObject owner, MeshWay way) : base(owner?.Viewer)

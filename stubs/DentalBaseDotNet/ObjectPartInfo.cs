@@ -1,6 +1,7 @@
 // Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.ObjectPartInfo: a point found on an object's mesh (ray hit or nearest point).
 namespace DentalBaseDotNet;
 
+[Serializable]
 public partial class ObjectPartInfo
 {
     public ObjectPartInfo() { }

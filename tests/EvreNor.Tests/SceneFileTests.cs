@@ -1,8 +1,19 @@
 using System.Runtime.Serialization.Formatters.Binary;
 using DentalBaseDotNet;
 using Xunit;
+using Xunit.Abstractions;
+
+// Mono can't load the surgical-guide library types (they hold WPF images); once a test has tried, every type declaring them fails
+// too, the tooth's guide configuration among them, and a jaw can no longer be written. So the scene-file test runs first.
+[assembly: TestCollectionOrderer("EvreNor.Tests.SceneFileTestsFirst", "EvreNor.Tests")]
 
 namespace EvreNor.Tests;
+
+public class SceneFileTestsFirst : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+        collections.OrderBy(c => c.DisplayName.EndsWith("." + nameof(SceneFileTests)) ? 0 : 1);
+}
 
 public class SceneFileTests
 {
