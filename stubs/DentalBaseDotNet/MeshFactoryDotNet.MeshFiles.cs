@@ -1,5 +1,5 @@
 // Mesh file reading and writing for MeshFactoryDotNet (stand-in for the native importers/exporters):
-// STL binary and ASCII, OFF (also for EOFF, with vertex colours, unless the file name names another format), PLY ASCII and binary little endian, OBJ; photos as textured quads.
+// STL binary and ASCII, OFF (also for EOFF, with vertex colours, except for .stl names: binary STL), PLY ASCII and binary little endian, OBJ; photos as textured quads.
 // The encrypted formats (PROTECTED_GEOM3, Iligquarry) are not available: reading/writing them is refused.
 using System.Globalization;
 using System.Text;
@@ -74,8 +74,8 @@ public partial class MeshFactoryDotNet
             if (format == MeshFileFormat.Auto_Detect_By_Extension || format == MeshFileFormat.Undefined)
                 format = FormatFromExtension(fileName, out _);
             if (format == MeshFileFormat.Default) format = MeshFileFormat.Stl;
-            // EOFF (as the production exports ask for it) writes the format a known file extension other than .off names, e.g. binary STL for .stl.
-            if (format == MeshFileFormat.EOFF && FormatFromExtension(fileName, out bool known) is var byName && known && byName != MeshFileFormat.OFF) format = byName;
+            // The production exports ask for EOFF with .stl names: those are written as binary STL.
+            if (format == MeshFileFormat.EOFF && FormatFromExtension(fileName, out _) == MeshFileFormat.Stl) format = MeshFileFormat.Stl;
             var m = mesh;
             if (transform.HasValue && !transform.Value.isIdentity) { m = mesh.Clone(); m.Transform(transform.Value); }
             try
