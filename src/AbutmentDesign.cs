@@ -379,8 +379,8 @@ namespace EvreNor
         }
 
 	    /// <summary>
-	    /// Only these five members are taken. Parameters and ToothTypes are the same list objects,
-	    /// so a clone shares parameter objects with its source.
+	    /// Only these five members are taken. Parameters and ToothTypes are copied into new lists
+	    /// of new objects, so a clone does not share parameter objects with its source.
 	    /// </summary>
 	    public AbutmentDesign (AbutmentDesign copyFrom)
         {
@@ -388,9 +388,31 @@ namespace EvreNor
 			    this.DisplayName = copyFrom .DisplayName;
 			    this.DisplayGroupName = copyFrom .DisplayGroupName;
 			    this.DisplayIndex = copyFrom .DisplayIndex;
-			    this.Parameters = copyFrom .Parameters;
-			    this.ToothTypes = copyFrom .ToothTypes;
+			    this.Parameters = CopyParameters(copyFrom .Parameters);
+			    this.ToothTypes = copyFrom .ToothTypes == null ? null : copyFrom .ToothTypes.Select(t => t == null ? null : new ToothTypeEntry
+			    {
+				    Parameters = CopyParameters(t.Parameters),
+				    InitialProfilePoints = t.InitialProfilePoints == null ? null : t.InitialProfilePoints.Select(pp => pp == null ? null : new ProfilePoint(pp.Angle, pp.HeightOffset)).ToList()
+			    }).ToList();
             }
+        }
+
+        private static List<AbutmentDesignParameter> CopyParameters(List<AbutmentDesignParameter> source)
+        {
+            if (source == null)
+            {
+                return null;
+            }
+            return source.Select(p => p == null ? null : new AbutmentDesignParameter
+            {
+                Name = p.Name,
+                Visible = p.Visible,
+                Configurable = p.Configurable,
+                Min = p.Min,
+                Max = p.Max,
+                Decimals = p.Decimals,
+                Value = p.Value
+            }).ToList();
         }
 
         public object Clone()
