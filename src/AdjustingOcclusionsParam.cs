@@ -48,6 +48,10 @@ namespace EvreNor
             {
                 throw new Exception("Config file " + xmlFile + " has invalid format.");
             }
+            finally
+            {
+                s.Dispose();
+            }
             foreach (AdjustingOcclusionsParam param in list)
             {
                 // Copied field by field so stored entries are separate objects from the
