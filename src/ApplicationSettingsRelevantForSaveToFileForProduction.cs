@@ -290,8 +290,8 @@ namespace EvreNor
                 }
 
                 // Denture orientation settings apply only to merged full denture parts. These
-                // checks are skipped when tp is null.
-                if (tp != null && ToothPartTypeCollection.MergedFullDentureParts.Contains(tp.PartType))
+                // checks also run when tp is null.
+                if (tp == null || ToothPartTypeCollection.MergedFullDentureParts.Contains(tp.PartType))
                 {
                     if (old.RotateDentureTeethToZAxisDisabled.HasValue)
                     {
@@ -384,9 +384,9 @@ namespace EvreNor
                     return true;
                 }
 
-                // The surgical guide output orientation is checked only for merged surgical and
-                // fixation guides, and the comparison includes null.
-                if (tp != null && (tp.PartType == ToothPartType.MergedSurgicalGuide || tp.PartType == ToothPartType.MergedFixationGuide))
+                // The surgical guide output orientation is checked for merged surgical and
+                // fixation guides and when tp is null, and the comparison includes null.
+                if (tp == null || tp.PartType == ToothPartType.MergedSurgicalGuide || tp.PartType == ToothPartType.MergedFixationGuide)
                 {
                     bool? flag = old.SurgicalGuideRotateOutputToZAxis;
                     bool? flag2 = SurgicalGuideRotateOutputToZAxis;
