@@ -182,8 +182,8 @@ namespace EvreNor
             Jaw jaw = tryTeeth.First(t => t != null && t.Jaw != null).Jaw;
             HasUpperOrLowerResults(jaw, out bool hasUpperResult, out bool hasLowerResult);
 
-            bool hasUpper = tryTeeth.Any(t => t.IsUpper.HasValue && t.IsUpper.Value);
-            bool hasLower = tryTeeth.Any(t => t.IsUpper.HasValue && !t.IsUpper.Value);
+            bool hasUpper = tryTeeth.Any(t => t != null && t.IsUpper.HasValue && t.IsUpper.Value);
+            bool hasLower = tryTeeth.Any(t => t != null && t.IsUpper.HasValue && !t.IsUpper.Value);
             return (hasUpper && hasLowerResult) || (hasLower && hasUpperResult);
         }
 
