@@ -374,6 +374,11 @@ namespace EvreNor
             ShowLaterotrusionLeft = settings.ShowLaterotrusionLeft;
             ShowLaterotrusionRight = settings.ShowLaterotrusionRight;
 
+            UseProtrusion = settings.UseProtrusion;
+            UseRetrusion = settings.UseRetrusion;
+            UseLaterotrusionLeft = settings.UseLaterotrusionLeft;
+            UseLaterotrusionRight = settings.UseLaterotrusionRight;
+
             MovementregisterToArticulatorTransformation = settings.MovementregisterToArticulatorTransformation;
 
 
