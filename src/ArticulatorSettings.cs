@@ -491,6 +491,10 @@ namespace EvreNor
             ShowRetrusion = settings.ShowRetrusion;
             ShowLaterotrusionLeft = settings.ShowLaterotrusionLeft;
             ShowLaterotrusionRight = settings.ShowLaterotrusionRight;
+            UseProtrusion = settings.UseProtrusion;
+            UseRetrusion = settings.UseRetrusion;
+            UseLaterotrusionLeft = settings.UseLaterotrusionLeft;
+            UseLaterotrusionRight = settings.UseLaterotrusionRight;
             MovementregisterToArticulatorTransformation = settings.MovementregisterToArticulatorTransformation;
             FullDentureParamOverride = settings.FullDentureParamOverride?.DeepCopy();
             FullDentureSingleArchParamOverride = settings.FullDentureSingleArchParamOverride?.DeepCopy();
