@@ -436,15 +436,15 @@ namespace EvreNor
 
         /// <summary>
         /// Maps a bridge index to a hue. Example with bridgeCount 4 and bridgeID 2: normalized =
-        /// 2/3 ≈ 0.667; adding 0.319 gives 0.986, mod 1 is still 0.986; the hue is lerp(0.0833,
-        /// 0.7222, 0.986) ≈ 0.713. An out-of-range ID or a count of 1 or less uses normalized 1, so
+        /// 2/4 = 0.5; adding 0.319 gives 0.819, mod 1 is still 0.819; the hue is lerp(0.0833,
+        /// 0.7222, 0.819) ≈ 0.607. An out-of-range ID or a count of 1 or less uses normalized 1, so
         /// 1.319 mod 1 = 0.319 and the hue is ≈ 0.287.
         /// </summary>
         public static ColorHSL DetermineAxisColor(int bridgeID, int bridgeCount)
         {
-            // Dividing by bridgeCount - 1 spreads the indices over 0..1 inclusive; the bridgeCount
-            // > 1 guard stops a division by zero.
-            float normalized = (bridgeID >= 0 && bridgeCount > 1 && bridgeID < bridgeCount) ? (float) bridgeID/(bridgeCount - 1) : 1f;
+            // Dividing by bridgeCount spreads the indices over 0..1 with 1 excluded, so no two
+            // indices wrap to the same value; a count of 1 or less uses normalized 1.
+            float normalized = (bridgeID >= 0 && bridgeCount > 1 && bridgeID < bridgeCount) ? (float) bridgeID/bridgeCount : 1f;
             // The mod 1 after the shift wraps the value back into 0..1, so every bridge keeps a
             // hue inside the Min/Max band.
             return new ColorHSL(0, 0.8f, 0.8f) {
