@@ -606,13 +606,15 @@ namespace EvreNor
         }
 
         /// <summary>
-        /// The name must exist, or the call throws; the new value is clamped to the parameter's
-        /// range.
+        /// An unknown name is ignored; the new value is clamped to the parameter's range.
         /// </summary>
         public void SetParameterValue(string name, double value)
         {
-            this.GetParameter(name);
-            this.GetParameter(name).Value = value;
+            AbutmentDesignParameter par = this.GetParameter(name);
+            if (par != null)
+            {
+                par.Value = value;
+            }
         }
 
         public double? GetParameterValue(string name)

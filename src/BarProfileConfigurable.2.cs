@@ -114,10 +114,10 @@ namespace EvreNor
         /// <param name="value"></param>
         public void SetParameterValue(string name, double value)
         {
-            // An unknown name throws a NullReferenceException on the second lookup instead of
-            // being ignored.
-            GetParameter(name);
-            GetParameter(name).Value = value;
+            // An unknown name is ignored.
+            BarProfileParameter p = GetParameter(name);
+            if (p != null)
+                p.Value = value;
         }
 
         /// <summary>
