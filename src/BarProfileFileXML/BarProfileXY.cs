@@ -134,6 +134,8 @@ namespace BarProfileFileXML
 			    this.CustomizationDisabledFlags = copyFrom.CustomizationDisabledFlags;
                 this.MinHeight = copyFrom.MinHeight;
                 this.MinWidth = copyFrom.MinWidth;
+                this.MinWidthBelowFixedPart = copyFrom.MinWidthBelowFixedPart;
+                this.ProfileType = copyFrom.ProfileType;
                 if (copyFrom.Points != null) {
 				    this.Points = new List<P> (copyFrom.Points );
 			    }
@@ -599,8 +601,13 @@ namespace BarProfileFileXML
             }
             set
             {
-                // Bottom is always cleared, so assigning true gives flags 7 and false gives 0.
-                FixBottom = false;
+                // Bottom is cleared, so assigning true gives flags 7 and false gives 0. Flags 15
+                // are written as FixAll followed by FixSurface, so true assigned while all four
+                // bits are set keeps the bottom bit.
+                if (!value || !FixAll)
+                {
+                    FixBottom = false;
+                }
                 FixTop = value;
                 FixLeft = value;
                 FixRight = value;
@@ -640,6 +647,17 @@ namespace BarProfileFileXML
 
             for (int figureIndex = 0; figureIndex < flattened.Figures.Count; figureIndex++)
             {
+                // Only a closed figure's start point belongs to the outline; an open figure built
+                // from segments alone keeps the default start (0,0), which is skipped.
+                if (flattened.Figures[figureIndex].IsClosed)
+                {
+                    Point figureStart = flattened.Figures[figureIndex].StartPoint;
+                    P startPoint = new P(figureStart.X, figureStart.Y, 0);
+                    if (Points.Count == 0 || Points[Points.Count - 1].GetDistance(startPoint) >= 0.001)
+                    {
+                        Points.Add(startPoint);
+                    }
+                }
                 foreach (System.Windows.Media.PathSegment segment in flattened.Figures[figureIndex].Segments)
                 {
                     System.Windows.Media.PolyLineSegment polyLine = segment as System.Windows.Media.PolyLineSegment;
