@@ -331,7 +331,7 @@ namespace EvreNor
                     pg.AddGeometry(new EllipseGeometry(new Point(0, 0), dR, dR));
                     break;
                 case BarProfileStandardType.Ellipsoidal:
-                    pg.AddGeometry(new EllipseGeometry(new Point(0, 0), dW, dH));
+                    pg.AddGeometry(new EllipseGeometry(new Point(0, 0), dW * 0.5, dH * 0.5));
                     break;
 
                 case BarProfileStandardType.Simple:
