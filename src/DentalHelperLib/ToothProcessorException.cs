@@ -415,7 +415,8 @@ namespace DentalHelperLib
                         s = s.Replace("( " + exc.Message + " )", "");
                         s = s.Replace("(" + exc.Message + " )", "");
                         s = s.Replace("(" + exc.Message + ")", "");
-                        s = s.Replace(exc.Message, "");
+                        if (!string.IsNullOrEmpty(exc.Message))
+                            s = s.Replace(exc.Message, "");
                         s = s.Replace(exc.ToString(), "");
 
                         ClearEmptyReason(ref s);
