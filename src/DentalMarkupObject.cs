@@ -737,6 +737,12 @@ namespace EvreNor
                     this._arrow.Dispose();
                     this._arrow = null;
                 }
+                Viewer viewer = this.Viewer;
+                if (viewer != null)
+                {
+                    viewer.MouseMove -= this.Viewer_MouseMove;
+                    viewer.MouseUp -= this.Viewer_MouseUp;
+                }
                 this.OnVisibilityChanged -= DentalNote_OnVisibilityChanged;
                 this.OnOpacityChanged -= DentalNote_OnOpacityChanged;
                 this.OnAddObjectToViewer -= this.DentalMarkupObject_OnAddObjectToViewer;
@@ -851,11 +857,11 @@ namespace EvreNor
             {
                 // Moving the note sphere keeps the arrow start and replaces its end; moving the
                 // text sphere does the reverse.
-                this.UpdateSpheresAndArrow(this._arrow.Start, updatedObject.Location);
+                this.UpdateSpheresAndArrow(this.InvertArrowDirection ? this._arrow.End : this._arrow.Start, updatedObject.Location);
             }
             else
             {
-                this.UpdateSpheresAndArrow(updatedObject.Location, this._arrow.End);
+                this.UpdateSpheresAndArrow(updatedObject.Location, this.InvertArrowDirection ? this._arrow.Start : this._arrow.End);
             }
 
         }
@@ -875,8 +881,8 @@ namespace EvreNor
                     // The arrow gets its new ends before the sphere setters run. If moving a
                     // sphere re-enters through its location-changed handler, that handler then
                     // reads the final arrow ends.
-                    this._arrow.Start = newStart;
-                    this._arrow.End = newEnd;
+                    this._arrow.Start = this.InvertArrowDirection ? newEnd : newStart;
+                    this._arrow.End = this.InvertArrowDirection ? newStart : newEnd;
                 }
                 this.TextSpherePosition = newStart;
                 this.NoteSpherePosition = newEnd;
