@@ -81,10 +81,14 @@ namespace EvreNor
                         else if (dicomScan.Jaw.ImplantPlanningData.ProsthesisDICOMInfoForMovingJaw != null &&
                                  dicomScan.Equals(dicomScan.Jaw.ImplantPlanningData.ProsthesisDICOMInfoForMovingJaw.DicomScan))
                         {
-                            // The moving-jaw prosthesis gets the same descriptor key as an
-                            // upper-jaw static prosthesis.
-                            DatasetDescriptor = ConfigBase.Translation[
-                                "OverviewDetectedButAcceptedDICOMDataIssues.DicomDatasetDescriptor.Prosthesis.UpperJaw"];
+                            // The moving-jaw prosthesis is labelled with the jaw opposite to
+                            // the one selected for planning.
+                            DatasetDescriptor = (dicomScan.Jaw.ImplantPlanningData.SelectedJawForPlanning ==
+                                                 JawType.Upper)
+                                ? ConfigBase.Translation[
+                                    "OverviewDetectedButAcceptedDICOMDataIssues.DicomDatasetDescriptor.Prosthesis.LowerJaw"]
+                                : ConfigBase.Translation[
+                                    "OverviewDetectedButAcceptedDICOMDataIssues.DicomDatasetDescriptor.Prosthesis.UpperJaw"];
                         }
                     }
                 }
@@ -220,8 +224,7 @@ namespace EvreNor
 
         [XmlIgnore]
         public string UnexpectedModalityDetails => ConfigBase.Translation.StringFormat(
-            ConfigBase.Translation[
-                "OverviewDetectedButAcceptedDICOMDataIssues.IssueType.UnexpectedModality.Details"], Modality);
+            "OverviewDetectedButAcceptedDICOMDataIssues.IssueType.UnexpectedModality.Details", Modality);
 
         #region Unknown error
 
