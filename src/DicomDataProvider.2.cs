@@ -520,7 +520,7 @@ namespace EvreNor
                 LoadedPartSplineCurve.AddControlPoint(LoadedPartPoints[i] + bBox.Center, Vec3.AxisZ);
             }
 
-            NerveObject = new ImplantPlanningNerveObject(Scene, LoadedPartSplineCurve, ToothPartType.MandibularNerveLeft, true);
+            NerveObject = new ImplantPlanningNerveObject(Scene, LoadedPartSplineCurve, ToothPartType, true);
             // The radius is half the stored diameter. For example, a diameter of 2.0 gives a tube
             // radius of 1.0.
             NerveObject.Radius = _nerveDiameter * 0.5;
