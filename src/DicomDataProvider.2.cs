@@ -649,6 +649,7 @@ namespace EvreNor
 
         public delegate void ReferenceChangedEventHandler(object sender, DensityReferenceChangedEventArgs args);
 
+        [field: NonSerialized]
         public event OpacityInfluencingDicomVisualizationParametersChangedEventHandler
             OpacityInfluencingDicomVisualizationParametersChanged;
         public void LaunchOpacityInfluencingDicomVisualizationParametersChangedEvent(VoxelationObject.VisualizationMode currentVisualizationMode)

@@ -257,6 +257,7 @@ namespace EvreNor
 
         private VoxelationObject.VisualizationMode _currentViewMode;
 
+        [field: NonSerialized]
         public event OpacityInfluencingDicomVisualizationParametersChangedEventHandler
         OpacityInfluencingDicomVisualizationParametersChanged;
 
