@@ -121,9 +121,9 @@ namespace EvreNor
                 // to the lower jaw. This can be done by check if all meshes in the moving jaw are IsLower.
                 if (doCome && DicomScan.Jaw.ImplantPlanningData.IsDualJawPlanning)
                 {
-                    // In dual jaw planning the result is true only if at least one extracted
-                    // prosthesis mesh is not marked as lower. A null IsLower counts as not lower.
-                    doCome = !DicomScan.Jaw.AllPartsOfType(ToothPartType.DualScanExtractedProsthesisMesh).All(tp => tp.IsLower.GetValueOrDefault());
+                    // In dual jaw planning the result is true only if all extracted
+                    // prosthesis meshes are marked as lower. A null IsLower counts as not lower.
+                    doCome = DicomScan.Jaw.AllPartsOfType(ToothPartType.DualScanExtractedProsthesisMesh).All(tp => tp.IsLower.GetValueOrDefault());
                 }
 
                 return doCome;
