@@ -235,7 +235,7 @@ namespace EvreNor
 				if (jaw != null)
 					jaw.RaiseOnDicomDataChanged();
 			}
-			catch (Exoception e)
+			catch (Exception e)
 			{
 				// Failures are reported through the same event with the exception instead of
 				// faulting the task.
