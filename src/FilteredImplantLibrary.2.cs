@@ -42,8 +42,11 @@ namespace EvreNor
         {
           for (int lvl = 0; lvl < NumberOfLevels; lvl++)
           {
-            // The null-forgiving operator assumes the matched implant has a value at every level.
-            SetSelectedValueInternal(DisplayInformationOfLevel(implant, lvl)!.Value, lvl);
+            // Stops at the first level where the matched implant has no value.
+            var info = DisplayInformationOfLevel(implant, lvl);
+            if (info == null)
+              break;
+            SetSelectedValueInternal(info.Value, lvl);
           }
 
           // Notifications follow the internal set so that listeners see all levels already
