@@ -205,7 +205,7 @@ namespace EvreNor
                 }
             }
             var axes = GetZoomToObjectStandardDirections(sdCase);
-            OBox3 b = GetBoundingBoxO_XY(axes[0], axes[1]);
+            OBox3 b = GetBoundingBoxO_XY(axes[2], axes[0]);
 
             ViewDefinition viewer = Viewer.ViewDefinitionCreateForCustomViewAxes(axes[0], axes[1], axes[2], b.Center);
 

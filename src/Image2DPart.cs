@@ -394,7 +394,7 @@ namespace EvreNor
 				}
 			}
 			Vec3[] imageAxes = GetZoomToObjectStandardDirections(sdCase);
-			OBox3 obb = GetBoundingBoxO_XY(imageAxes[0], imageAxes[1]);
+			OBox3 obb = GetBoundingBoxO_XY(imageAxes[2], imageAxes[0]);
 
 			ViewDefinition vd = Viewer.ViewDefinitionCreateForCustomViewAxes(imageAxes[0], imageAxes[1], imageAxes[2], obb.Center);
 			// The box axis is doubled as a half extent. An axis length of 15 gives a view width of
