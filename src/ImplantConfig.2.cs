@@ -416,9 +416,10 @@ namespace EvreNor
             if (doNotLoadMeshJustCheckSignaturesAndUnimplementedProperties==true)
                 return default;
 
+            ToothPart tooth = null;
             try
             {
-                if(TryAddToothPartToScene(v,t,fn,out var tooth) == false)
+                if(TryAddToothPartToScene(v,t,fn,out tooth) == false)
                 {
                     return null;
                 }
@@ -428,6 +429,7 @@ namespace EvreNor
                 if (tooth.TriangleCount == 0)
                 {
                     tooth.Dispose();
+                    tooth = null;
                     throw new Exception("Invalid Implant Mesh (no triangles)");
                 }
 
@@ -552,6 +554,7 @@ namespace EvreNor
             {
                 // Every load error is reported to the user and turns into a null result. Errors
                 // thrown before the try block are not caught here.
+                tooth?.Dispose();
                 UIMessagingService.ShowMessageBox($"LoadImplantPart failed for type: {t} file: {fn} err: {e}");
             }
             return null;
@@ -2979,9 +2982,9 @@ namespace EvreNor
                             // The copy's setter clears its warnings, so the reloaded config is
                             // asked again.
                             newConfigWithSelectTransfered.SelectedLibraryEntry = newConfig;
-                            newConfigWithSelectTransfered.SelectedType = newConfig.Childs.Where((ile) => ile.Keyword == SelectedType.Keyword).FirstOrDefault() as ImplantTypeConfig;
+                            newConfigWithSelectTransfered.SelectedType = newConfig.Childs.Where((ile) => SelectedType != null && ile.Keyword == SelectedType.Keyword).FirstOrDefault() as ImplantTypeConfig;
                             if (newConfigWithSelectTransfered.SelectedType != null)
-                                newConfigWithSelectTransfered.SelectedSubtype = newConfigWithSelectTransfered.SelectedType.Childs.Where((ile) => ile.Keyword == SelectedSubtype.Keyword).FirstOrDefault() as ImplantSubtypeConfig;
+                                newConfigWithSelectTransfered.SelectedSubtype = newConfigWithSelectTransfered.SelectedType.Childs.Where((ile) => SelectedSubtype != null && ile.Keyword == SelectedSubtype.Keyword).FirstOrDefault() as ImplantSubtypeConfig;
                             else
                                 newConfigWithSelectTransfered.SelectedSubtype = null;
                             throw new FileUtils.CacheInvalidException(newConfigWithSelectTransfered);

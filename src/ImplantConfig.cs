@@ -398,9 +398,9 @@ namespace EvreNor
                         iLibC.SelectedLibraryEntry = freshConfigEntry;
                         // Type and subtype are matched by keyword in the reloaded entry. When no
                         // type matches, the subtype is left null.
-                        iLibC.SelectedType = freshConfigEntry.Childs.Where(ile => ile.Keyword == SelectedType.Keyword).FirstOrDefault() as ImplantTypeConfig;
+                        iLibC.SelectedType = freshConfigEntry.Childs.Where(ile => SelectedType != null && ile.Keyword == SelectedType.Keyword).FirstOrDefault() as ImplantTypeConfig;
                         if (iLibC.SelectedType != null)
-                            iLibC.SelectedSubtype = iLibC.SelectedType.Childs.Where(ile => ile.Keyword == SelectedSubtype.Keyword).FirstOrDefault() as ImplantSubtypeConfig;
+                            iLibC.SelectedSubtype = iLibC.SelectedType.Childs.Where(ile => SelectedSubtype != null && ile.Keyword == SelectedSubtype.Keyword).FirstOrDefault() as ImplantSubtypeConfig;
                         else
                             iLibC.SelectedSubtype = null;
 
@@ -630,10 +630,11 @@ namespace EvreNor
             
             // From here on, failures are shown in a message box and end in a null return. Callers
             // never see them as exceptions.
+            ToothPart implant = null;
             try
             {                
 
-                if (!TryAddToothPartToScene(v, t, filename, out ToothPart implant))
+                if (!TryAddToothPartToScene(v, t, filename, out implant))
                     return null;
                   
                 // An empty mesh is disposed before the throw, because the catch below only reports
@@ -641,6 +642,7 @@ namespace EvreNor
                 if (implant.TriangleCount == 0)
                 {
                     implant.Dispose();
+                    implant = null;
                     throw new Exception("Invalid Implant Mesh (no triangles)");
                 }
 
@@ -766,6 +768,7 @@ namespace EvreNor
             }
             catch (Exception ex)
             {                
+                implant?.Dispose();
                 UIMessagingService.ShowMessageBox($"LoadImplantPart failed for type: {t} file: {filename} err: {ex}");
             }
             return null;
