@@ -266,7 +266,7 @@ namespace EvreNor
 
                             if (!string.IsNullOrWhiteSpace(scenLibRequirementsAttribute.ImplantDataAnalysisCheckMethod))
                             {
-                                var checkMethod = _reflectionCache.GetMethod(typeof(ImplantDataQualityAnalysis), scenLibRequirementsAttribute.ImplantDataAnalysisCheckMethod, BindingFlags.Public | BindingFlags.Instance);
+                                var checkMethod = _reflectionCache.GetMethod(typeof(ImplantDataQualityAnalysis), scenLibRequirementsAttribute.ImplantDataAnalysisCheckMethod, BindingFlags.Public | BindingFlags.Static);
                                 // If the named method is not found, no check runs and nothing is
                                 // reported.
                                 if (checkMethod != null)
@@ -330,7 +330,7 @@ namespace EvreNor
                                 //for files that are supposed to be .stl files check if the file is really an .stl file
                                 if (!string.IsNullOrWhiteSpace(fileRequirementsAttribute.ImplantDataAnalysisCheckMethod))
                                 {
-                                    var checkMethod = _reflectionCache.GetMethod(typeof(ImplantDataQualityAnalysis), fileRequirementsAttribute.ImplantDataAnalysisCheckMethod, BindingFlags.Public | BindingFlags.Instance);
+                                    var checkMethod = _reflectionCache.GetMethod(typeof(ImplantDataQualityAnalysis), fileRequirementsAttribute.ImplantDataAnalysisCheckMethod, BindingFlags.Public | BindingFlags.Static);
                                     if (checkMethod != null)
                                     {
                                         // Argument layout is realFilename, validatable, then the
