@@ -122,7 +122,11 @@ namespace EvreNor
                 string[] foldersOfInterest = System.IO.Directory.GetDirectories(path);
                 foreach (string folder in foldersOfInterest)
                 {
-                    await System.Threading.Tasks.Task.Run(() => LoadFromFile(System.IO.Path.Combine(folder, @"config.xml")));
+                    var loader = new ImplantLibraryGenericWrapper(false);
+                    await System.Threading.Tasks.Task.Run(() => loader.LoadFromFile(System.IO.Path.Combine(folder, @"config.xml")));
+                    _Entries.AddRange(loader.Entries);
+                    if (loader.LastLoaded != null)
+                        LastLoaded = loader.LastLoaded;
                     RaisePropertyChanged(nameof(Entries));
                 }
             }
