@@ -92,7 +92,7 @@ namespace EvreNor
         public Matrix4 GetTransformationFrom(ImplantLibraryReferenceCoordinateSystem fromThisReferenceCoordinateSystem)
         {
             var transformationFromThere = Matrix4.TransformationFromCoordinateSystem(Vec3.Zero, fromThisReferenceCoordinateSystem.AxisImplantOrientation, fromThisReferenceCoordinateSystem.AxisOcclusal, fromThisReferenceCoordinateSystem.ReferencePoint);
-            var transformationFromHere = Matrix4.TransformationFromCoordinateSystem(Vec3.Zero, AxisImplantOrientation, AxisOcclusal, ReferencePoint);
+            var transformationFromHere = Matrix4.TransformationToCoordinateSystem(Vec3.Zero, AxisImplantOrientation, AxisOcclusal, ReferencePoint);
             // The product order is the reverse of GetTransformationTo, so the two are not
             // interchangeable.
             return transformationFromThere * transformationFromHere;
