@@ -127,11 +127,11 @@ namespace EvreNor.ImplantPlanning {
 
         /// <summary>
         /// Color.Empty means no reference colour; this getter does not null-check
-        /// ImplantConfigSetup or AnchorPinSet.
+        /// AnchorPinSet.
         /// </summary>
         public Color ManufacturerColor {
             get {
-                if (ArtificialTooth == null) {
+                if (ArtificialTooth == null || ArtificialTooth.ImplantConfigSetup == null) {
                     return Color.Empty;
                 }
                 var config = ArtificialTooth.ImplantConfigSetup.AnchorPinSet.ImplantConfig as ImplantConfig;
