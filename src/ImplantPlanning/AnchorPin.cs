@@ -100,6 +100,10 @@ public class AnchorPin : ImplantPlanningToothPart
                 }
             }
 
+            // With no jaw or no pins in it, no other pin holds a number, so #1 is given without storing it.
+            if (_PinIndex == null)
+                return "#1";
+
             // A value set without '#' gets one on read, e.g. "4" is returned as "#4".
             if (!_PinIndex!.Contains("#"))
                 _PinIndex = "#" + _PinIndex;
@@ -170,7 +174,7 @@ public class AnchorPin : ImplantPlanningToothPart
 
             // The colour comes from the anchor pin set's config, not FixationConfig. Color.Empty
             // means no colour is chosen.
-            ImplantConfig? config = ArtificialTooth.ImplantConfigSetup.AnchorPinSet.ImplantConfig;
+            ImplantConfig? config = ArtificialTooth.ImplantConfigSetup?.AnchorPinSet.ImplantConfig;
             if (config != null && config.SelectedReferenceColor != System.Drawing.Color.Empty)
                 return config.SelectedReferenceColor;
 
