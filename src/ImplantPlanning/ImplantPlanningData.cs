@@ -318,7 +318,7 @@ namespace EvreNor.ImplantPlanning
         /// </summary>
         public List<IPropertyRule> IndividualImplantPlanningToothPartRules
         {
-            get { return _individualImplantPlanningToothPartRules; }
+            get { return _individualImplantPlanningToothPartRules ?? (_individualImplantPlanningToothPartRules = new List<IPropertyRule>()); }
             set
             {
                 if (value == null)

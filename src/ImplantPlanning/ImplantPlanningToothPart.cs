@@ -24,8 +24,8 @@ namespace EvreNor.ImplantPlanning
     private DicomScan _currentScan;
 
     /// <summary>
-    /// Not serialized, so after deserialization this field is null until the setter assigns a new
-    /// list.
+    /// Not serialized, so after deserialization this field is null until the getter or the setter
+    /// assigns a new list.
     /// </summary>
     [NonSerialized]
     private List<IPropertyRule> _individualImplantPlanningToothPartRules = new List<IPropertyRule>();
@@ -78,7 +78,7 @@ namespace EvreNor.ImplantPlanning
     {
       get
       {
-        return _individualImplantPlanningToothPartRules;
+        return _individualImplantPlanningToothPartRules ?? (_individualImplantPlanningToothPartRules = new List<IPropertyRule>());
       }
       set
       {
