@@ -681,9 +681,9 @@ namespace EvreNor.ImplantPlanning
     {
       get
       {
-        // Locking on a null list throws before the null check in the return line is reached; the
+        // A null list is recreated by the private accessor before it is locked; the
         // returned list is a snapshot copy, so callers cannot change the internal list.
-        lock (_attachedObjects)
+        lock (AttachedObjectsPrivate)
         {
           return _attachedObjects == null ? new List<ViewerObject>() : new List<ViewerObject>(_attachedObjects);
         }
