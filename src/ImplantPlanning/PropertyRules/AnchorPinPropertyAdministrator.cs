@@ -76,6 +76,11 @@ namespace EvreNor.ImplantPlanning.PropertyRules
                 Debugger.Break();
             }
 
+            if (implant == null)
+            {
+                return;
+            }
+
             Color manufacturerColor = implant.ManufacturerColor;
             // An empty manufacturer colour falls back to the shiny default from the render effect.
             Color shiny = manufacturerColor.IsEmpty ? _shinyMaterialDefaultColor : manufacturerColor;

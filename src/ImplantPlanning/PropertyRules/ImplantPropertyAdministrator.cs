@@ -66,12 +66,17 @@ namespace EvreNor.ImplantPlanning.PropertyRules
         /// <param name="administrationItem">The implant, which color has to be checked</param>
         public override void ApplyRules(ImplantPlanningToothPart administrationItem)
         {
-            // A part that is not a PlanningImplant ends up null here and fails on the next access
-            // to ManufacturerColor; with a debugger attached it breaks first.
+            // A part that is not a PlanningImplant ends up null here and is left unchanged; with a
+            // debugger attached it breaks first.
             var implant = administrationItem as PlanningImplant;
             if (implant == null && System.Diagnostics.Debugger.IsAttached)
             {
                 System.Diagnostics.Debugger.Break();
+            }
+
+            if (implant == null)
+            {
+                return;
             }
             var defaultprio = EvreNor.ImplantPlanning.ImplantPlanningConstants.Priorities.Default;
 
