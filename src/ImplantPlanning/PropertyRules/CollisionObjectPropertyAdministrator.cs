@@ -44,9 +44,9 @@ namespace EvreNor.ImplantPlanning.PropertyRules
 
         public override void ApplyRules(ImplantPlanningToothPart administrationItem)
         {
-            // The Default rule can never exceed this starting Default priority. Under a debugger,
-            // an applicable Default rule throws the equal-priority exception.
-            Tuple<Color, ImplantPlanningConstants.Priorities> colorToSet = new Tuple<Color, ImplantPlanningConstants.Priorities>(administrationItem.ColorAmbient, ImplantPlanningConstants.Priorities.Default);
+            // No colour is chosen until the first applicable rule supplies one; without any,
+            // the ambient colour is used.
+            Tuple<Color, ImplantPlanningConstants.Priorities> colorToSet = null;
 
             var potentialRules = GetRulesToApply(administrationItem);
 
@@ -55,7 +55,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
                 if (item.IsApplicable(administrationItem))
                 {
                     // Strictly greater, so among equal priorities the first one applied is kept.
-                    if (item.GetColor().Item2 > colorToSet.Item2)
+                    if (colorToSet == null || item.GetColor().Item2 > colorToSet.Item2)
                     {
                         colorToSet = item.GetColor();
                     }
@@ -69,7 +69,7 @@ namespace EvreNor.ImplantPlanning.PropertyRules
                 }
             }
 
-            administrationItem.diffuseColor = colorToSet.Item1;
+            administrationItem.diffuseColor = colorToSet != null ? colorToSet.Item1 : administrationItem.ColorAmbient;
         }
     }
 }
