@@ -44,19 +44,20 @@ namespace EvreNor.ImplantPlanning.PropertyRules
 
         public override void ApplyRules(ImplantPlanningToothPart administrationItem)
         {
-            // The starting priority is Default, so the two side rules, which also have Default
-            // priority, can never replace the ambient colour and, with a debugger attached, raise
-            // the equal-priority exception. Only a colliding nerve changes colour here.
+            // The ambient colour is kept until an applicable rule replaces it; among applicable
+            // rules the one with the highest priority wins.
             var toApplyBecauseOfRules = new Tuple<Color, ImplantPlanningConstants.Priorities>(administrationItem.ColorAmbient, ImplantPlanningConstants.Priorities.Default);
+            bool ruleApplied = false;
             foreach (IPropertyRule rule in GetRulesToApply(administrationItem))
             {
                 //Only apply rule, if it applies, of course
                 if (rule.IsApplicable(administrationItem))
                 {
-                    if (rule.GetColor().Item2 > toApplyBecauseOfRules.Item2)
+                    if (!ruleApplied || rule.GetColor().Item2 > toApplyBecauseOfRules.Item2)
                     {
                         //Only apply new rule, if it has a higher priority then the one already applied.
                         toApplyBecauseOfRules = rule.GetColor();
+                        ruleApplied = true;
                     }
                     else if (rule.GetColor().Item2 == toApplyBecauseOfRules.Item2 && System.Diagnostics.Debugger.IsAttached)
                     {

@@ -27,27 +27,27 @@ namespace EvreNor.ImplantPlanning.PropertyRules
         private SafetyDistanceObjectPropertyAdministrator()
             : base()
         {
-            // The default rule has Default priority, the same as the starting value in ApplyRules,
-            // so it can never win and raises the equal-priority exception when a debugger is
-            // attached. In effect only the collision rule changes the colour.
+            // The default rule has Default priority, so the collision rule (High) beats it.
             this._defaultRules.Add(new SafetyDistanceObjectDefaultRule());
             this._defaultRules.Add(new CollisionColoringRule());
         }
 
         public override void ApplyRules(ImplantPlanningToothPart administrationItem)
         {
-            // The part's ambient colour is kept unless a rule with a priority above Default
-            // applies.
+            // The ambient colour is kept until an applicable rule replaces it; among applicable
+            // rules the one with the highest priority wins.
             var toApplyBecauseOfRules = new Tuple<System.Drawing.Color, ImplantPlanningConstants.Priorities>(administrationItem.ColorAmbient, ImplantPlanningConstants.Priorities.Default);
+            bool ruleApplied = false;
             foreach (IPropertyRule rule in GetRulesToApply(administrationItem))
             {
                 //Only apply rule, if it applies, of course
                 if (rule.IsApplicable(administrationItem))
                 {
-                    if (rule.GetColor().Item2 > toApplyBecauseOfRules.Item2)
+                    if (!ruleApplied || rule.GetColor().Item2 > toApplyBecauseOfRules.Item2)
                     {
                         //Only apply new rule, if it has a higher priority then the one already applied.
                         toApplyBecauseOfRules = rule.GetColor();
+                        ruleApplied = true;
                     }
                     else if (rule.GetColor().Item2 == toApplyBecauseOfRules.Item2 && System.Diagnostics.Debugger.IsAttached)
                     {
