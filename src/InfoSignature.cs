@@ -138,9 +138,13 @@ namespace EvreNor
 
         public void Sign()
         {
-            // Stores the result even when signing fails, which writes null into the signature
-            // field.
-            Signature = CreateSignature();
+            // Stores the result only when signing succeeds, so an existing signature is kept
+            // when signing fails.
+            var signature = CreateSignature();
+            if (signature != null)
+            {
+                Signature = signature;
+            }
         }
 
         protected bool EvaluateMemberInclusion(MemberInfo member, IncludeInSignatureAttribute attribute, IImplantLibraryEntry entry, bool includeMembersOfOlderSignatures = true, bool ignoreMembersWhichShouldBeIgnoredByRequiredInfoSignature = false)
