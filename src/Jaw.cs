@@ -870,7 +870,7 @@ namespace EvreNor
                 if (Config.ApplicationSettings.SmileDesignOnlyModePossibleByConstructionParam)
                     _SmileDesignOnlyModeRequested = EvreNor.SmileDesign.Utility.CalculateSmileDesignOnlyModeRequestedFromTeethConstructionParams(this);
 
-                return false;
+                return _SmileDesignOnlyModeRequested ?? false;
             }
             set { _SmileDesignOnlyModeRequested = value; }
         }
