@@ -163,9 +163,10 @@ namespace EvreNor.LibraryServices
 
                 foreach (ProtocolStep step in stepsWithOrder_i)
                 {
-                    // A step with no identifiers adds null to FoundKits, which then counts as a
-                    // distinct kit.
-                    issues.FoundKits.Add(FindKitKeyword(step));
+                    // A step with no identifiers adds no kit.
+                    string? kitKeyword = FindKitKeyword(step);
+                    if (kitKeyword != null)
+                        issues.FoundKits.Add(kitKeyword);
                     CheckForMisplacedTools(ref issues, maxPlace, i, step);
                     CheckForMissingToolsFromLibraryFolderAndNumberOfUsedTools(ref issues, step);
                 }

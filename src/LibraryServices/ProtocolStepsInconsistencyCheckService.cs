@@ -183,9 +183,10 @@ namespace EvreNor.LibraryServices
                     // The assumption is made that one step is present in a place
                     foreach (var step in stepsInPlace) 
                     {
-                        // A step without any identifier adds null, and the set counts that as one
-                        // more kit.
-                        issues.FoundKits.Add(FindKitKeyword(step));
+                        // A step without any identifier adds no kit.
+                        string kitKeyword = FindKitKeyword(step);
+                        if (kitKeyword != null)
+                            issues.FoundKits.Add(kitKeyword);
                         CheckForMisplacedTools(ref issues, maxPlace, i, step);
                         CheckForMissingToolsFromLibraryFolderAndNumberOfUsedTools(ref issues, step);
                     }
