@@ -134,7 +134,7 @@ namespace EvreNor.LibraryServices {
 
       var abutmentSupporWithScrewChannel = GenerateToothPartBasedOnClosedSupport(generationSourceToothPart, closedSupport => {
         // We need to APPLY the inverted transformation on the direction which is generated from the user in the visualization
-        var screwChannelDirectionInLibraryCoordinates = appliedTransformation.Inverse().MultDirMatrix(screwChannelDirectionInLocalCoordinates);
+        var screwChannelDirectionInLibraryCoordinates = appliedTransformation.Inverse().MultDirMatrix(screwChannelDirectionInLocalCoordinates).GetNormalized();
 
         var screwChannelCenter = ComputeScrewChannelCenterInLibraryCoordinates(data, screwChannelDirectionInLibraryCoordinates);
         screwChannelCenter = appliedTransformation * screwChannelCenter;

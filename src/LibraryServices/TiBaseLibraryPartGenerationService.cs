@@ -167,7 +167,7 @@ namespace EvreNor.LibraryServices
             {
                 // computation should be done in library coordinates
                 Vec3  screwChannelCenterInLocalCoordinates = ComputeScrewChannelCenterInLibraryCoordinates(data, 
-                                                                                                           appliedTransformation.Inverse().MultDirMatrix(screwChannelDirectionInLocalCoordinates));
+                                                                                                           appliedTransformation.Inverse().MultDirMatrix(screwChannelDirectionInLocalCoordinates).GetNormalized());
                 // computed screw channel is transformed to local coordinates
                 screwChannelCenterInLocalCoordinates = appliedTransformation * screwChannelCenterInLocalCoordinates;
                 // The radius is half the diameter. For example, a diameter of 2.5 gives 1.25f. The
