@@ -29,7 +29,9 @@ namespace EvreNor.LibraryServices {
 
 
     protected override OpResult LoadToToothAndReturnOpResult(Tooth tooth, Scene scene) {
-      _planningImplant = new PlanningImplant(_implantFromOriginalTooth, scene);
+      _planningImplant = _implantFromOriginalTooth == null
+        ? null
+        : new PlanningImplant(_implantFromOriginalTooth, scene);
       // When both the planning implant and the library entry are null the error has an empty
       // message and loading reports success with nothing added.
       var operationResult = PlanningImplantNullXORLibraryEntryNull();
