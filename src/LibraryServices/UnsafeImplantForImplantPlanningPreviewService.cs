@@ -31,8 +31,8 @@ namespace EvreNor.LibraryServices
 
         protected override OpResult LoadToToothAndReturnOpResult(Tooth tooth, Scene scene)
         {
-            _planningImplant = new PlanningImplant(_implantFromOriginalTooth, scene);
-            _planningImplant.ApplyTransformationToMeshAndToothPartAxes();
+            _planningImplant = _implantFromOriginalTooth == null ? null : new PlanningImplant(_implantFromOriginalTooth, scene);
+            _planningImplant?.ApplyTransformationToMeshAndToothPartAxes();
             // Both null gives an error with an empty message, which is mapped to success because
             // there is nothing to preview. Exactly one null is returned as an error.
             OpResult opResult = PlanningImplantNullXORLibraryEntryNull();
