@@ -44,7 +44,7 @@ namespace EvreNor
       // negated, and the up axis is derived from them.
       Vec3 viewDir = part.IsLower.GetValueOrDefault(false) ? -axisUp : axisUp;
       Vec3 newAxisRight = part.IsLower.GetValueOrDefault(false) ? -axisRight : axisRight;
-      Vec3 newAxisUp = (-axisUp).Cross(newAxisRight);
+      Vec3 newAxisUp = (-viewDir).Cross(newAxisRight);
       scene.SetViewAxes(newAxisRight, newAxisUp, viewDir);
       ZoomToObjects(scene, new List<ToothPart>() { part });
       // Forces an immediate redraw instead of waiting for the next regular one.
