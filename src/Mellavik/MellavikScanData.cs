@@ -57,15 +57,15 @@ public class MellavikScanData
             // "tooth~1" matches "tooth~10"; the ".json" ending match below narrows it down.
             if (raw.Any(t => t.Id.Contains(name)))
             {
-                var setup_json = raw.FirstOrDefault(s => s.Id.EndsWith(name + ".json"));
+                var setup_json = raw.FirstOrDefault(s => s.Id.EndsWith(name + ".json") && !s.Id.EndsWith("line_around_tooth.json"));
                 var stl_shape_supportingBin = raw
-                    .Where(t => t.Id.Contains(name))
+                    .Where(t => t.Id.Contains(name) && (i > 1 || !t.Id.Contains("tooth~")))
                     .FirstOrDefault(s => s.Id.EndsWith("shape.ply") && !s.Id.Contains("qedge")); //Hint: This is in fact for gingiva support and not relevant
                 var json_lineAroundTooth = raw
-                    .Where(t => t.Id.Contains(name))
+                    .Where(t => t.Id.Contains(name) && (i > 1 || !t.Id.Contains("tooth~")))
                     .FirstOrDefault(s => s.Id.EndsWith("line_around_tooth.json"));
                 var stl_shape_designer = raw
-                    .Where(t => t.Id.Contains(name))
+                    .Where(t => t.Id.Contains(name) && (i > 1 || !t.Id.Contains("tooth~")))
                     .FirstOrDefault(s => s.Id.EndsWith("shape.ply") && s.Id.Contains("qedge"));
 
                 // A tooth without its setup JSON is skipped, even when it has meshes.
