@@ -44,18 +44,18 @@ public class MellavikScene
             // Name matching is by substring, so "tooth~1" also matches "tooth~1x" entries.
             if (raw.Any(t => t.Id.Contains(name)))
             {
-                var setup_json = raw.FirstOrDefault(s => s.Id.EndsWith(name + ".json"));
+                var setup_json = raw.FirstOrDefault(s => s.Id.EndsWith(name + ".json") && !s.Id.EndsWith("line_around_tooth.json"));
 
                 var stl_shape_supportingBin = raw
-                    .Where(t => t.Id.Contains(name))
+                    .Where(t => t.Id.Contains(name) && (i > 1 || !t.Id.Contains("tooth~")))
                     .FirstOrDefault(s => s.Id.EndsWith("shape.ply") && !s.Id.Contains("qedge")); //Hint: This is in fact for gingiva support and not relevant
 
                 var json_lineAroundTooth = raw
-                    .Where(t => t.Id.Contains(name))
+                    .Where(t => t.Id.Contains(name) && (i > 1 || !t.Id.Contains("tooth~")))
                     .FirstOrDefault(s => s.Id.EndsWith("line_around_tooth.json"));
 
                 var stl_shape_designer = raw
-                    .Where(t => t.Id.Contains(name))
+                    .Where(t => t.Id.Contains(name) && (i > 1 || !t.Id.Contains("tooth~")))
                     .FirstOrDefault(s => s.Id.EndsWith("shape.ply") && s.Id.Contains("qedge"));
 
                 // Teeth without a setup JSON are left out entirely.
