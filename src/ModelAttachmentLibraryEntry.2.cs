@@ -359,6 +359,20 @@ namespace EvreNor
 
 				return Matrix4.Translation(dir);
 			}
+
+			public override List<string> GetDependencies()
+			{
+				var list = base.GetDependencies();
+				if (Ref != null)
+				{
+					list.Add(Ref);
+				}
+				if (DirRef != null)
+				{
+					list.Add(DirRef);
+				}
+				return list;
+			}
 		}
 
         [Serializable]

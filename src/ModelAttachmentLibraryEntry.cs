@@ -563,6 +563,20 @@ namespace EvreNor
                 }
                 return Matrix4.Translation(dir);
             }
+
+            public override List<string> GetDependencies()
+            {
+                List<string> list = base.GetDependencies();
+                if (Ref != null)
+                {
+                    list.Add(Ref);
+                }
+                if (DirRef != null)
+                {
+                    list.Add(DirRef);
+                }
+                return list;
+            }
         }
 
         [System.Serializable()]
