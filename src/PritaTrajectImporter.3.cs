@@ -309,10 +309,10 @@ namespace EvreNor
                 if (overviewScan != null)
                 {
                     fixedParts.Add(overviewScan);
-                    // The mustBeLower argument is i==0, the opposite of the overview scan's half.
+                    // The mustBeLower argument is i==1, the same half as the overview scan.
                     // The IsUpper comparison below skips a candidate only when both sides have a
                     // known jaw side that differs.
-                    foreach (var scanIn in jawToAddTo.AllPartsOfType(new ToothPartTypeCollection(ToothPartType.UnsegmentedJaw, ToothPartType.UnsegmentedTooth), mustBeLower: i==0))
+                    foreach (var scanIn in jawToAddTo.AllPartsOfType(new ToothPartTypeCollection(ToothPartType.UnsegmentedJaw, ToothPartType.UnsegmentedTooth), mustBeLower: i==1))
                     {
                         if (scanIn != overviewScan)
                         {
@@ -515,11 +515,11 @@ namespace EvreNor
                     {
                         var markFloatingBased2 = removePartsFromFloatingInsteadOfFixed.Value;
 
-                        // True marks vertices in the fixed objects close to the floating ones, and
+                        // True marks vertices in the floating objects close to the fixed ones, and
                         // false does the reverse. The cut distance comes from the application
                         // settings.
-                        var stayParts = markFloatingBased2 ? floatingObjects : fixedObjects;
-                        var removeParts = markFloatingBased2 ? fixedObjects : floatingObjects;
+                        var stayParts = markFloatingBased2 ? fixedObjects : floatingObjects;
+                        var removeParts = markFloatingBased2 ? floatingObjects : fixedObjects;
 
                         // remove parts already from surface for whose we did registration (and were only using as prep scan for marking)
                         // only do this for the preparation scan registration which issues a true or false.

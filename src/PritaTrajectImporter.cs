@@ -1376,7 +1376,7 @@ public class PritaTrajectImporter
                     var floatingPartList = new List<ToothPart>();
                     floatingPartList.Add(floatingPart);
                     bool? removePartsFromFloatingParts = null;
-                    // With the cut setting on, vertices of the floating part near the fixed part
+                    // With the cut setting on, vertices of the fixed part near the floating part
                     // are marked after registration. Otherwise nothing is cut.
                     if (Config.ApplicationSettings.PerformPreparationScanRegistrationCut)
                         removePartsFromFloatingParts = false;
@@ -1401,8 +1401,8 @@ public class PritaTrajectImporter
 
     /// <summary>
     /// Registers all floatingParts onto fixedParts[0] only and bakes the result into their meshes.
-    /// removePartsFromFloatingInsteadOfFixed: null cuts nothing, false marks floating vertices near
-    /// the fixed part, true marks fixed vertices near the floating parts. Errors are logged, not
+    /// removePartsFromFloatingInsteadOfFixed: null cuts nothing, false marks fixed vertices near
+    /// the floating parts, true marks floating vertices near the fixed part. Errors are logged, not
     /// thrown, and visibility is always restored.
     /// </summary>
     static void PostRegistration(List<ToothPart> fixedParts, List<ToothPart> floatingParts, bool? removePartsFromFloatingInsteadOfFixed)
@@ -1496,8 +1496,8 @@ public class PritaTrajectImporter
                 DentalConfig.VisualTreeConfigurator.DoWPFRedrawEvents();
                 if (removePartsFromFloatingInsteadOfFixed != null)
                 {
-                    var floatingList = ((bool)removePartsFromFloatingInsteadOfFixed) ? fixedParts2 : floatingParts2;
-                    var fixedList = ((bool)removePartsFromFloatingInsteadOfFixed) ? floatingParts2 : fixedParts2;
+                    var floatingList = ((bool)removePartsFromFloatingInsteadOfFixed) ? floatingParts2 : fixedParts2;
+                    var fixedList = ((bool)removePartsFromFloatingInsteadOfFixed) ? fixedParts2 : floatingParts2;
                     ErrorReporting.AddSessionEvent("PostRegistration(" + floatingParts.Count.ToString() + " parts against " + fixedPart.ToString() + "->RemoveNearVertices)");
                     if (Registration3D.MarkNearVertices(floatingList, fixedList, Config.ApplicationSettings.PerformPreparationScanRegistrationCutDistance) > 0)
                         SolverenAppInfo.StatisticsLogUsage("ImportJaw.PostRegistration.RemovedOverlaps");
