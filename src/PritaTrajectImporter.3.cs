@@ -227,7 +227,10 @@ namespace EvreNor
                                         // Teeth that carry reconstructions are skipped as
                                         // carriers.
                                         if ((neighboringTooth != null) && ReconstructionTypeCollection.TeethWithReconstructions.Contains(neighboringTooth.ReconstructionType))
+                                        {
+                                            neighboringTooth = null;
                                             continue;
+                                        }
                                     }
 
                                     // A missing tooth is kept only as a fallback and the search

@@ -1203,7 +1203,10 @@ public class PritaTrajectImporter
                                         jawToAddTo.AddTooth(addToInsteadTooth);
                                     }
                                     else if ((addToInsteadTooth != null) && ReconstructionTypeCollection.TeethWithReconstructions.Contains(addToInsteadTooth.ReconstructionType))
-                                            continue;
+                                    {
+                                        addToInsteadTooth = null;
+                                        continue;
+                                    }
                                     // Missing teeth are only remembered, as a fallback for a pass
                                     // that finds no other candidate.
                                     if (addToInsteadTooth.ReconstructionType == ReconstructionType.MissingTooth)
