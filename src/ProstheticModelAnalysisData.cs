@@ -2068,10 +2068,14 @@ namespace EvreNor
             // Assignments
             if (isUpper)
             {
+                if (AlveolarRidgeLineUpper != null && AlveolarRidgeLineUpper != spline)
+                    AlveolarRidgeLineUpper.Dispose();
                 AlveolarRidgeLineUpper = spline;
             }
             else
             {
+                if (AlveolarRidgeLineLower != null && AlveolarRidgeLineLower != spline)
+                    AlveolarRidgeLineLower.Dispose();
                 AlveolarRidgeLineLower = spline;
             }
         }
