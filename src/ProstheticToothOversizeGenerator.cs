@@ -398,7 +398,7 @@ namespace EvreNor
 							// The surface is built with the offset scaled by the safety factor,
 							// but simplification tolerance uses the unscaled offset. Example:
 							// offset 0.2 and factor 1.5 give a build offset of 0.3.
-							var offset = calculationOffset * baseOversizeOffsetSafetyFactor;
+							var offset = calculationOffset * (baseOversizeOffsetSafetyFactor > 0 ? baseOversizeOffsetSafetyFactor : 1);
 							var fading = baseOversizeFading;
 
 							var oversizes = (List<ViewerObject>)null;
