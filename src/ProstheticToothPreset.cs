@@ -1373,10 +1373,10 @@ namespace EvreNor
             get
             {
                 var loc = GetToothPositionUsingToothSet(26); 
-                var upper = BowDistanceToLabialLimit(loc, false);
+                var upper = BowDistanceToLabialLimit(loc, true);
                 
                 var loc2 = GetToothPositionUsingToothSet(16); 
-                var upper2 = BowDistanceToLabialLimit(loc2, false);
+                var upper2 = BowDistanceToLabialLimit(loc2, true);
 
                 if (!double.IsNaN(upper) && !double.IsNaN(upper2))
                 {
@@ -1395,10 +1395,10 @@ namespace EvreNor
             get
             {
                 var loc = GetToothPositionUsingToothSet(36); 
-                var lower = BowDistanceToLabialLimit(loc, true);
+                var lower = BowDistanceToLabialLimit(loc, false);
                 
                 var loc2 = GetToothPositionUsingToothSet(46); 
-                var lower2 = BowDistanceToLabialLimit(loc2, true);
+                var lower2 = BowDistanceToLabialLimit(loc2, false);
                 
                 if (!double.IsNaN(lower) && !double.IsNaN(lower2))
                 {
@@ -2905,12 +2905,13 @@ namespace EvreNor
             lock (_AllPresets)
             {
                 bool updateCache = false;
-                var newCachedLibDirToDirectoryInfo = new DirectoryInfo(!string.IsNullOrEmpty(overwriteLibDir) ? overwriteLibDir : LibraryFullDirectoryName);
+                var libDirToUse = !string.IsNullOrEmpty(overwriteLibDir) ? overwriteLibDir : LibraryFullDirectoryName;
+                var newCachedLibDirToDirectoryInfo = libDirToUse != null ? new DirectoryInfo(libDirToUse) : null;
                 var newCachedLibUserDirToDirectoryInfo = new DirectoryInfo(!string.IsNullOrEmpty(overwriteLibDirUserDir) ? overwriteLibDirUserDir : LibraryUserFullDirectoryName);
 
                 // The user folder comes first, both here and when loading, so a user preset wins
                 // over a library preset with the same identifier.
-                foreach (var dirInfo in new List<DirectoryInfo> {newCachedLibUserDirToDirectoryInfo, newCachedLibDirToDirectoryInfo})
+                foreach (var dirInfo in new List<DirectoryInfo> {newCachedLibUserDirToDirectoryInfo, newCachedLibDirToDirectoryInfo}.Where(d => d != null))
                 {
                     var newDir = dirInfo.FullName.TrimEnd('\\');
                     bool isLibDir = dirInfo == newCachedLibDirToDirectoryInfo;
@@ -2943,7 +2944,7 @@ namespace EvreNor
                     
                     foreach (var dirInfo in directoriesToLoad)
                     {
-                        if (!dirInfo.Exists)
+                        if (dirInfo == null || !dirInfo.Exists)
                         {
                             continue;
                         }
@@ -2996,6 +2997,10 @@ namespace EvreNor
                                 _CachedLibaryUserDir = dirInfo.FullName.TrimEnd('\\');
                                 _CachedLibaryUserDirTimeStamp = dirInfo.LastWriteTimeUtc;
                             }
+                        }
+                        catch (UserBreakException)
+                        {
+                            throw;
                         }
                         catch (Exception ex)
                         {
