@@ -943,6 +943,10 @@ namespace EvreNor
 						// cached.
 						_CachedLibaryDir = newCachedLibaryDir;
 					}
+					catch (UserBreakException)
+					{
+						throw;
+					}
 					catch (Exception exp)
 					{
 						if (Config.ApplicationSettings.UnitTestMode || Config.ApplicationSettings.LibraryTesterMode)
