@@ -153,7 +153,7 @@ namespace EvreNor
                 {
                     contourAtOutside = true;
                 } 
-                else if(Config.ApplicationSettings.OrthoMode || (jaw?.Teeth.Any(t => t != null && t[ToothPartType.OrthoSegmentedTooth] != null || t[ToothPartType.OrthoPlannedTooth] != null) ?? false))
+                else if(Config.ApplicationSettings.OrthoMode || (jaw?.Teeth.Any(t => t != null && (t[ToothPartType.OrthoSegmentedTooth] != null || t[ToothPartType.OrthoPlannedTooth] != null)) ?? false))
                 {
                     contourAtOutside = true;
                 }
