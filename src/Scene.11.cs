@@ -263,11 +263,11 @@ namespace EvreNor
                     if (!scene.IsForegroundWindowAndWillReceiveMouseEventsDirectly)
                     {
                         // The low word of wParam holds the MK_* key and button flags, and the high
-                        // word holds the signed wheel delta. Dividing by 65536 moves the high word
-                        // down. For example, wParam 0x00780000 gives flags 0 and delta 120, one
-                        // notch away from the user.
+                        // word holds the signed wheel delta. Shifting right by 16 moves the high
+                        // word down. For example, wParam 0x00780000 gives flags 0 and delta 120,
+                        // one notch away from the user.
                         uint uwParam = (uint)(wParam.ToInt64() & 0xFFFF);
-                        short wheelDelta = (short)((wParam.ToInt64() / 65536L) & 0xFFFF);
+                        short wheelDelta = (short)((wParam.ToInt64() >> 16) & 0xFFFF);
                         // lParam holds screen coordinates, not client coordinates. Casting each
                         // 16-bit half to short keeps negative positions intact on monitors left of
                         // or above the primary one, so 0xFFF6 reads as -10.

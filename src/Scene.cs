@@ -310,7 +310,7 @@ namespace EvreNor
                     // 0x00780001 gives flags 0x0001 (Left) and delta 0x0078 = 120. The casts to
                     // short turn halves above 0x7FFF into negative values.
                     uint wParamUInt32 = (uint)(wParam.ToInt64() & 0xffff);
-                    short wParamInt16 = (short)((wParam.ToInt64() / 0x10000) & 0xffff);
+                    short wParamInt16 = (short)((wParam.ToInt64() >> 16) & 0xffff);
                     short lParamInt16 = (short)((lParam.ToInt64()) & 0xffff);
                     short lParamInt16_b = (short)((lParam.ToInt64() / 0x10000) & 0xffff);
 
