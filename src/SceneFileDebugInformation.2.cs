@@ -162,8 +162,8 @@ namespace EvreNor
 
                 _Filename = filename;
                 _FileContent = null;
-                // FileDate stays MinValue, as nothing in this constructor reads the filesystem
-                // time.
+                // FileDate stays MinValue unless the file exists and its modification time can be
+                // read.
                 _FileDate = DateTime.MinValue;
                 _TimeOfLoadingFile = DateTime.Now;
                 _IsTextFile = isTextFile;
@@ -175,6 +175,7 @@ namespace EvreNor
                 {
                     try
                     {
+                        _FileDate = File.GetLastWriteTime(filename);
                         // FileShare.ReadWrite lets the file be read while another process has it
                         // open for writing.
                         using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))

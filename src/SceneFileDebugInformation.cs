@@ -79,6 +79,7 @@ namespace EvreNor
                 {
                     try
                     {
+                        _FileDate = File.GetLastWriteTime(filename);
                         // FileShare.ReadWrite lets the read succeed while another process still
                         // has the file open for writing.
                         using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
