@@ -338,7 +338,7 @@ namespace EvreNor
       {
         if (!String.IsNullOrEmpty(FullFileName))
         {
-          return Part.FileName;
+          return FullFileName;
         }
         else
         {
