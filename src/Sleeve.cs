@@ -1029,7 +1029,7 @@ namespace EvreNor
                     return _possiblePositions;
                 }
                 var compatibleImplant = GetCompatibleImplant(kitKeyword, implantConfig);
-                if (compatibleImplant == null)
+                if (compatibleImplant == null || compatibleImplant.PositionProperties == null)
                     return new List<PositionProperty>();
                 // Sorted on a copy, so the library entry keeps its own order.
                 var positions = compatibleImplant.PositionProperties.ToList();

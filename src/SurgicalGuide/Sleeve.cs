@@ -1288,7 +1288,7 @@ namespace EvreNor.SurgicalGuide
                 return this._possiblePositions;
             }
             CompatibleImplant ci = this.GetCompatibleImplant(kitKeyword, implantConfig);
-            if (ci == null)
+            if (ci == null || ci.PositionProperties == null)
             {
                 return new List<PositionProperty>();
             }
