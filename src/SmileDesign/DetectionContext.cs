@@ -77,6 +77,7 @@ namespace EvreNor.SmileDesign {
 			// The background alignment reads both FaceImages, so it must finish before either
 			// image is disposed.
 			WaitForAlignmentMatrixTask();
+			WaitForWarmUpTasks();
 
 			_alignmentMatrix = null;
 
