@@ -387,6 +387,9 @@ namespace EvreNor.SmileDesign.Helpers
             // dispose our ViewerObjects
             _line.Dispose();
             _slider.Dispose();
+            _flipperArrow.Dispose();
+            _flipperBefore.Dispose();
+            _flipperAfter.Dispose();
 
             _leftText.Visible = false;
             _rightText.Visible = false;
