@@ -462,6 +462,10 @@ namespace EvreNor.SmileDesign.Helpers
 
             _line.Dispose();
             _slider.Dispose();
+            _flipperArrow.Dispose();
+            _flipperBefore.Dispose();
+            _flipperAfter.Dispose();
+            _aiRealisticImageMarker.Dispose();
 
             _leftText.Visible = false;
             _rightText.Visible = false;
