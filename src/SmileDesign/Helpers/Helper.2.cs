@@ -427,7 +427,7 @@ namespace EvreNor.SmileDesign.Helpers
             Vec3 translation = relativeMovement * _center - _center;
             _planes.ForEach(plane => plane.SetOrigin(_center));
             Center = _center + translation;
-            Translate(_center + translation);
+            Translate(_center);
         }
 
         public virtual void RotationMoved(Matrix4 relativeMovement)
@@ -496,7 +496,7 @@ namespace EvreNor.SmileDesign.Helpers
             // its rest distance gives 2.
             if ((marker != _rotationControl) || (!_rotationControlRotationOnly))
             {
-                SetScale(scale / (_rotationControlDirection.Length - Math.Abs(rotationControlDifference)));
+                SetScale(scale / (rotationControlDirection.Length - Math.Abs(rotationControlDifference)));
                 SetScale(nScale);
                 Scale(nScale);
             }
