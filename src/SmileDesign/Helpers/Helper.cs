@@ -368,7 +368,7 @@ return Matrix4.Rotation(_viewOrientation.Inverse().GetRow3(2), ang);
             // length; the second SetScale call is the per-axis overload.
             if (!((marker == _rotationControl) && _rotationControlRotationOnly))
             {
-                SetScale(distance / (_rotationControlDirection.Length - Math.Abs(controlDiff)));
+                SetScale(distance / (controlLoc.Length - Math.Abs(controlDiff)));
                 SetScale(scale);
                 Scale(scale);
             }
