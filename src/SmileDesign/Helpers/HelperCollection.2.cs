@@ -204,6 +204,14 @@ namespace EvreNor.SmileDesign.Helpers
                 }
             });
             _scene.RemoveObject(helper, true);
+            if (helper == _lipCurve)
+            {
+                _lipCurve = null;
+            }
+            if (helper == _lipCurveFaceScan)
+            {
+                _lipCurveFaceScan = null;
+            }
         }
 
         public void Clear()

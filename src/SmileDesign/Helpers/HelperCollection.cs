@@ -10,7 +10,8 @@ namespace EvreNor.SmileDesign.Helpers;
 
 /// <summary>
 /// Keeps the smile-design helpers attached to the jaw's teeth and the scene. The two lip curves are
-/// held apart from the helper list, so enumeration, Remove and Clear never touch them.
+/// held apart from the helper list, so enumeration and Clear never touch them; Remove also empties
+/// the matching lip-curve field when given one of them.
 /// </summary>
 public class HelperCollection : IEnumerable<Helper>
 {
@@ -241,6 +242,14 @@ public class HelperCollection : IEnumerable<Helper>
             }
         });
         _scene.RemoveObject(helper);
+        if (helper == _lipCurve)
+        {
+            _lipCurve = null;
+        }
+        if (helper == _lipCurveFaceScan)
+        {
+            _lipCurveFaceScan = null;
+        }
     }
 
     public void Clear()
