@@ -163,9 +163,9 @@ namespace EvreNor.SmileDesign.Helpers
                 return;
             }
             _height = _rotationControl2Direction.y - rotationOffset;
-            // Uses the first handle's direction length, not the second's, so the overall scale is
-            // relative to the width handle.
-            SetScale(length2 / (_rotationControlDirection.Length - Math.Abs(rotationOffset)));
+            // Uses the second handle's direction length, so the overall scale is relative to the
+            // height handle.
+            SetScale(length2 / (_rotationControl2Direction.Length - Math.Abs(rotationOffset)));
             SetScale(usedScaleVector);
             Scale(usedScaleVector);
 

@@ -226,7 +226,7 @@ public class HelperCurve : HelperSpline
         // The control at y = height − 3 gives back the height: −8 yields −5.
         this._height = _rotationControl2Direction.y - difference;
 
-        SetScale(length / (_rotationControlDirection.Length - Math.Abs(difference)));
+        SetScale(length / (_rotationControl2Direction.Length - Math.Abs(difference)));
         SetScale(scaleWidth);
         Scale(scaleWidth);
 
