@@ -346,7 +346,7 @@ namespace EvreNor.SmileDesign.Helpers
             // vertex.
             if (!_vertexPreviewClosed && 0 < pointCount)
             {
-                _spline.SetControlPoint(pointCount - 1, pt);
+                _spline.SetControlPoint(_spline.ControlPointCount - 1, pt);
             }
         }
 
