@@ -131,9 +131,8 @@ namespace EvreNor.SmileDesign.Helpers
         {
             base.Initialize();
 
-            // The segment length is the line width (3), centered on the origin; LineLength is not
-            // used here.
-            _line = AddLine(new Vec3(0, LineWidth * 0.5, 0), new Vec3(0, -LineWidth * 0.5, 0));
+            // The segment length is LineLength, centered on the origin.
+            _line = AddLine(new Vec3(0, LineLength * 0.5, 0), new Vec3(0, -LineLength * 0.5, 0));
 
             _markers.Add(_centerMarker = new SphereMarker(Scene, Location, (System.Drawing.Color)Color, CenterMoved));
             _markers.Add(_rotationMarker = new SphereMarker(Scene, Location, (System.Drawing.Color)Color, RotationMoved));
@@ -156,7 +155,7 @@ namespace EvreNor.SmileDesign.Helpers
             if (_markers.Count > 1)
             {
                 _markers[0].Location = Location;
-                _markers[0].Location = Location + new Vec3(0, _rotationControlDistance, 0);
+                _markers[1].Location = Location + new Vec3(0, _rotationControlDistance, 0);
             }
         }
 
