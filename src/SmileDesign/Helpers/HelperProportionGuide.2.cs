@@ -67,10 +67,13 @@ namespace EvreNor.SmileDesign.Helpers
         public void SetProportionGuide(ProportionGuide proportionGuide)
         {
             _proportionGuide = proportionGuide;
-            // Old planes are disposed but stay in the list, so new planes are appended after them.
+            // Old planes are disposed and removed from the list, so new planes start at index zero.
             if (_planes != null)
+            {
                 foreach (var item in _planes)
                     item.Dispose();
+                _planes.Clear();
+            }
             if (_proportionGuide == null)
                 return;
             if (_proportionGuide.Lines != null)
