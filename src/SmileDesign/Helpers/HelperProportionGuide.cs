@@ -74,6 +74,7 @@ namespace EvreNor.SmileDesign.Helpers
                 {
                     plane.Dispose();
                 }
+                _planes.Clear();
             }
             if (_proportionGuide == null)
                 return;
