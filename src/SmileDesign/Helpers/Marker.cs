@@ -239,7 +239,7 @@ namespace EvreNor.SmileDesign.Helpers
 
             // Leaving while the left button is still held keeps the drag alive, so a drag that
             // outruns the cursor continues.
-            if ((argsMayBeNull.Button & System.Windows.Forms.MouseButtons.Left) == 0)
+            if (argsMayBeNull != null && (argsMayBeNull.Button & System.Windows.Forms.MouseButtons.Left) == 0)
             {
                 _movementActive = false;
             }
@@ -370,7 +370,8 @@ namespace EvreNor.SmileDesign.Helpers
 
             if (_markerObject == vobj)
             {
-                _markerMoved(this, relativeMatrix);
+                if (_markerMoved != null)
+                    _markerMoved(this, relativeMatrix);
                 // Runs after the callback so a derived class can reapply its own transformation,
                 // such as screen-size scaling, over the moved matrix.
                 Update();
