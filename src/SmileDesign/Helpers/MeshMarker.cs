@@ -67,6 +67,13 @@ namespace EvreNor.SmileDesign.Helpers
             {
                 _viewer.OnViewerDrawingScreenMatrixChanged -= new OnViewerDrawingScreenMatrixChangedEvent(OnViewChanged);
                 _viewer.SizeChanged -= new EventHandler(OnViewerSizeChanged);
+                if (_markerObject2 != null)
+                {
+                    _markerObject2.OnMouseEnterObject -= new OnMouseEnterObjectEvent(MouseEnter);
+                    _markerObject2.OnMouseLeaveObject -= new OnMouseLeaveObjectEvent(MouseLeave);
+                    _markerObject2.Dispose();
+                    _markerObject2 = null;
+                }
             }
 
             _disposed = true;
