@@ -112,6 +112,13 @@ namespace EvreNor.SmileDesign.Helpers
                 {
                     _viewer.OnViewerDrawingViewChanged -= OnViewChanged;
                     _viewer.SizeChanged -= OnViewerSizeChanged;
+                    if (_markerObject2 != null)
+                    {
+                        _markerObject2.OnMouseEnterObject -= new OnMouseEnterObjectEvent(MouseEnter);
+                        _markerObject2.OnMouseLeaveObject -= new OnMouseLeaveObjectEvent(MouseLeave);
+                        _markerObject2.Dispose();
+                        _markerObject2 = null;
+                    }
                 }
             }
             _disposed = true;
