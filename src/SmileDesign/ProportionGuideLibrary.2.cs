@@ -65,12 +65,14 @@ namespace EvreNor.SmileDesign
             namespaces.Add(string.Empty, string.Empty);
 
             XmlSerializer serializer = new XmlSerializer(typeof(ProportionGuideLibrary));
+            // Library first loads the file if nothing has been loaded yet, before the writer opens it.
+            ProportionGuideLibrary library = Library;
             using (XmlTextWriter writer = new XmlTextWriter(path, Encoding.UTF8))
             {
                 writer.Formatting = Formatting.Indented;
                 writer.IndentChar = '\t';
                 writer.Indentation = 1;
-                serializer.Serialize(writer, Library, namespaces);
+                serializer.Serialize(writer, library, namespaces);
             }
         }
         #endregion

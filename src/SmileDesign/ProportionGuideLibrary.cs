@@ -52,14 +52,16 @@ namespace EvreNor.SmileDesign
             ns.Add(string.Empty, string.Empty);
 
             XmlSerializer serializer = new XmlSerializer(typeof(ProportionGuideLibrary));
+            // Library first loads the file if nothing has been loaded yet, before the writer opens it.
+            ProportionGuideLibrary library = Library;
             using (var writer = new System.Xml.XmlTextWriter(filePath, Encoding.UTF8))
             {
                 writer.Formatting = System.Xml.Formatting.Indented;
                 writer.IndentChar = '\t';
                 writer.Indentation = 1;
 
-                // Serializes Library, which first loads the file if nothing has been loaded yet.
-                serializer.Serialize(writer, Library, ns);
+                // Serializes the library obtained above.
+                serializer.Serialize(writer, library, ns);
             }
         }
 
