@@ -158,7 +158,7 @@ namespace EvreNor.SmileDesign
 			{
 				// Targets are applied in list order, so a later target overrides earlier ones on
 				// shared parts; the meta interpreter runs last.
-				foreach (Target target in Targets)
+				foreach (Target target in Targets ?? new List<Target>())
 				{
 					target.commit(scene, jaw);
 				}
