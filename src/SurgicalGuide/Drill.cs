@@ -569,10 +569,9 @@ namespace EvreNor.SurgicalGuide
 		{
 			get
 			{
-				// Callers must check TagsSpecified first, as Split runs on Tags directly. Entries
-				// are not trimmed: "a:1, a:2" gives "a:1" and " a:2", and repeated tag names are
-				// kept.
-				var s = Tags.Split(',');
+				// Empty when Tags is not set. Entries are not trimmed: "a:1, a:2" gives "a:1" and
+				// " a:2", and repeated tag names are kept.
+				var s = Tags?.Split(',') ?? Enumerable.Empty<string>();
 				return s;
 			}
 		}

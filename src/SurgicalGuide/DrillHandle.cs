@@ -648,7 +648,7 @@ namespace EvreNor.SurgicalGuide
         /// <summary>
         /// The split does not trim, so "a, b" yields "a" and " b".
         /// </summary>
-        [XmlIgnore] public IEnumerable<string> TagList => _tags.Split(',');
+        [XmlIgnore] public IEnumerable<string> TagList => _tags?.Split(',') ?? Enumerable.Empty<string>();
 
         [XmlIgnore] private string _Supplier;
 

@@ -356,12 +356,12 @@ namespace EvreNor.SurgicalGuide {
         }
 
         /// <summary>
-        /// Tags must be set. Entries are neither trimmed nor dropped when empty, so "a,,b" gives
-        /// three items.
+        /// Empty when Tags is not set. Entries are neither trimmed nor dropped when empty, so
+        /// "a,,b" gives three items.
         /// </summary>
         [XmlIgnore]
         public IEnumerable<string> TagList {
-            get { return Tags.Split(',', StringSplitOptions.None); }
+            get { return Tags?.Split(',', StringSplitOptions.None) ?? Enumerable.Empty<string>(); }
         }
 
         [XmlIgnore]

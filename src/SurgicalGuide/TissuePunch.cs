@@ -144,10 +144,10 @@ public partial class TissuePunch : LibraryDataForDentalScene<TissuePunch>, IClon
     [XmlIgnore] public bool TagsSpecified => Given(Tags);
 
     /// <summary>
-    /// Tags must be set; items are neither trimmed nor dropped when empty.
+    /// Empty when Tags is not set; items are neither trimmed nor dropped when empty.
     /// </summary>
     [XmlIgnore]
-    public IEnumerable<string> TagList => Tags.Split(',', StringSplitOptions.None);
+    public IEnumerable<string> TagList => Tags?.Split(',', StringSplitOptions.None) ?? Enumerable.Empty<string>();
 
     [OnlyDefineInLevel(new int[] { 0 })]
     [IncludeInGenericSignature(4u, ConditionFlags.All, default(EvaluationMode))]
