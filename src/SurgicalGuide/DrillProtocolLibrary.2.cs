@@ -162,6 +162,8 @@ namespace EvreNor.SurgicalGuide
 					foreach (var dir in cache.Directories)
 					{
 						var configFile = dir.Files.FirstOrDefault(f => f.Name.ToLowerInvariant() == "config.xml");
+						if (configFile == null)
+							continue;
 						string FullName = configFile.FullName;
 
 						if (CheckLibraryType(FullName, configFile.FileContent))
@@ -387,6 +389,8 @@ namespace EvreNor.SurgicalGuide
 						foreach (var dir in cache.Directories)
 						{
 							var configFile = dir.Files.FirstOrDefault(f => f.Name.ToLowerInvariant() == "config.xml");
+							if (configFile == null)
+								continue;
 							string FullName = configFile.FullName;
 							if (CheckLibraryType(FullName, configFile.FileContent))
 							{
