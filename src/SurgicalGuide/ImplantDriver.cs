@@ -599,7 +599,7 @@ namespace EvreNor.SurgicalGuide {
         /// Only the implant driver part gets a placeholder. Any other part type yields null.
         /// </summary>
         public override ViewerObject CreateDummyObject(Viewer viewer, ToothPartType tpt) {
-            if (tpt != ToothPartType.SurgicalImplantDriver) {
+            if (tpt != ToothPartType.SurgicalImplantDriver || !AllowDummyCreation(viewer)) {
                 return null;
             }
             return MeshFactoryDotNet.CreateCylinder(viewer, Vec3.AxisZ * -5d, Vec3.AxisZ, 1f, 1f, 30, 5, 1, default(FeatureLabel), default(FeatureLabel), default(FeatureLabel));
