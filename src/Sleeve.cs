@@ -540,10 +540,10 @@ namespace EvreNor
             [IncludeInGenericSignature(6)] public string Tags { get { return _tags; } set { _tags = value; RaisePropertyChanged("Tags"); } }
 
             /// <summary>
-            /// Tags must be set. Items are not trimmed, so "a, b" yields "a" and " b".
+            /// Empty when Tags is not set. Items are not trimmed, so "a, b" yields "a" and " b".
             /// </summary>
             [XmlIgnore]
-            public IEnumerable<string> TagList => Tags.Split(',');
+            public IEnumerable<string> TagList => Tags?.Split(',') ?? Enumerable.Empty<string>();
 
             [XmlIgnore]
             private ObservableCollection<SleeveWindow> _sleeveWindows = new ObservableCollection<SleeveWindow>();

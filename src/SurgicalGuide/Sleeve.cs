@@ -732,7 +732,7 @@ namespace EvreNor.SurgicalGuide
             }
         }
         [XmlIgnore]
-        public IEnumerable<string> TagList => this.Tags.Split(',');
+        public IEnumerable<string> TagList => this.Tags?.Split(',') ?? Enumerable.Empty<string>();
 
         /// <summary>
         /// The sleeve reference point lies on the occlusal axis at the reference height offset.
