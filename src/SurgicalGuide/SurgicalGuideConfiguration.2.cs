@@ -156,7 +156,7 @@ namespace EvreNor.SurgicalGuide
                         return null;
                     }
                     else if (SurgicalKitData.HasHandles && Sleeve?.SleevePosition != null &&
-                        Sleeve.SleevePosition.DrillLengthKeywordSpecified)
+                        Sleeve.SleevePosition.DrillHandleKeyword != null)
                     {
                         return SurgicalKitData.GetCompatibleHandle(Sleeve);
                     }

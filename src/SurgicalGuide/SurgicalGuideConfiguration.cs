@@ -107,7 +107,7 @@ namespace EvreNor.SurgicalGuide
 				if (_loadedDrillHandle != null && SurgicalKitData != null && Sleeve?.SleevePosition != null && Sleeve.SleevePosition.DrillHandleKeyword == _loadedDrillHandle.DrillHandleKeyword)
 					return _loadedDrillHandle;
 
-				return SurgicalKitData?.HasHandles == true && Sleeve?.SleevePosition?.DrillLengthKeywordSpecified == true ? SurgicalKitData.GetCompatibleHandle(Sleeve) : null;
+				return SurgicalKitData?.HasHandles == true && Sleeve?.SleevePosition?.DrillHandleKeyword != null ? SurgicalKitData.GetCompatibleHandle(Sleeve) : null;
 			}
 			set => _loadedDrillHandle = value;
 		}
