@@ -115,6 +115,7 @@ public class RxFormDataModel
                 Lab = new Lab(RxForm.BelriRexRx.Lab),
                 Patient = new Patient(RxForm.BelriRexRx.Patient),
                 Jaw = new RxJaw(RxForm.BelriRexRx.Jaw),
+                AdditionalData = new Dictionary<string, object>(RxForm.BelriRexRx.AdditionalData),
             },
         };
     }
