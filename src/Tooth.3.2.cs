@@ -380,9 +380,9 @@ namespace EvreNor
 				Vec3 axis = AxisOcclusalForSegmentationFromScanDataOnly_OnlyThisTooth;
 				if(!axis.isNaN_Or_Infinity && !axis.isZeroVector)
 					return axis;
-				// Walks the other teeth of the same jaw only when IsUpper is known. Jaw is not
-				// null-checked here.
-				if(IsUpper.HasValue)
+				// Walks the other teeth of the same jaw only when IsUpper is known and a jaw is
+				// assigned.
+				if(IsUpper.HasValue && Jaw != null)
 				{
 					foreach(Tooth other in Jaw.TeethOfSameJaw(this))
 					{
