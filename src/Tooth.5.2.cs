@@ -50,11 +50,11 @@ namespace EvreNor
 		public ObjectPartInfo findNearestPoint(Vec3 locationGlobal, double maxDistance)
         {
 			List<ToothPart> items=Parts;
-			if(items == null)
+			if(items == null || items.Count == 0)
 				return null;
 			ToothPart tpHighest = PartOfHighestLevel;
-			// With no highest-level part the first part is used. An empty, non-null part list
-			// throws here.
+			// With no highest-level part the first part is used. An empty part list has already
+			// returned null above.
 			if (tpHighest == null)
 				tpHighest = items[0];
 			return tpHighest.findNearestPoint(locationGlobal,maxDistance);
@@ -489,9 +489,9 @@ namespace EvreNor
             if (t2 == null)
                 return true;
 
-            // && binds more tightly than ||, so a match with DistalNeighbor returns true whatever
-            // allowIgnoreMissingTeeth is.
-            if (allowIgnoreMissingTeeth && t2 == MesialNeighbor || t2 == DistalNeighbor)
+            // Neighbours across missing teeth, on either side, count only when
+            // allowIgnoreMissingTeeth is set.
+            if (allowIgnoreMissingTeeth && (t2 == MesialNeighbor || t2 == DistalNeighbor))
                 return true;
 
             return GetNextInMesialDir(new ReconstructionTypeCollection()) == t2 || GetNextInDistalDir(new ReconstructionTypeCollection()) == t2;
@@ -536,6 +536,7 @@ namespace EvreNor
             {
                 return
                     ConnectToMesialNeighbor &&
+                    MesialNeighbor != null &&
                     ReconstructionTypeCollection.TeethWithReconstructions.Contains(MesialNeighbor.ReconstructionType);
             }
         }

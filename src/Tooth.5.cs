@@ -902,7 +902,7 @@ namespace EvreNor
             {
                 // Because of the && short-circuit, MesialNeighbor is only read when the connect
                 // flag is set.
-                return ConnectToMesialNeighbor && ReconstructionTypeCollection.TeethWithReconstructions.Contains(this.MesialNeighbor.ReconstructionType);
+                return ConnectToMesialNeighbor && this.MesialNeighbor != null && ReconstructionTypeCollection.TeethWithReconstructions.Contains(this.MesialNeighbor.ReconstructionType);
             }
         }
 
