@@ -637,7 +637,7 @@ namespace EvreNor
             if (Q == 1 || Q == 4)
                 return true;
 
-            return null;
+            return false;
         }
 
         #endregion
