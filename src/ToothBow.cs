@@ -503,6 +503,8 @@ namespace EvreNor
                 throw new FileNotFoundException("DefaultToothLibrary application settings points to invalid tooth library : " + estimationToothLibXmlPath);
             }
             var estimationLibrary = ToothBow.LoadFromFile(estimationToothLibXmlPath);
+            if (estimationLibrary == null)
+                return null; // library could not be loaded, already reported by LoadFromFile
             // This is the same list object as estimationLibrary.ModelTeeth. The projection and
             // every Transform below therefore move these entries, and the result is read from
             // here.

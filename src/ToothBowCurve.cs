@@ -100,8 +100,10 @@ namespace EvreNor
 			{
 				throw new FileNotFoundException("DefaultToothLibrary application settings points to invalid tooth library : " + referenceToothLibraryPath);
 			}
-			// LoadFromFile returns null on failure, which would throw on the next line.
+			// LoadFromFile returns null on failure, which it has already reported.
 			var toothBow = ToothBow.LoadFromFile(referenceToothLibraryPath);
+			if (toothBow == null)
+				return null;
 			// if this fails something is wrong with the metadata
 			var modelTeeth = toothBow.ModelTeeth;
 
