@@ -215,11 +215,10 @@ namespace EvreNor
                                         // to the caller.
                                         if (tp2 != this)
                                         {
-                                            // Skips a source whose own reference is already
-                                            // collected or whose target is already in the result,
-                                            // so shared or circular merge chains are not walked
-                                            // twice.
-                                            if (!ret.Any(q => q.Value == wref || q.Value.Target == tp2))
+                                            // Skips a source whose target is already in the
+                                            // result, so shared or circular merge chains are not
+                                            // walked twice.
+                                            if (!ret.Any(q => q.Value.Target == tp2))
                                             {
                                                 var tps = tp2.MergedPartSourceToothPartsGetByType(tpt, recursively);
                                                 if (tps != null)
@@ -409,7 +408,8 @@ namespace EvreNor
             if (string.IsNullOrEmpty(s1))
             {
                 if (string.IsNullOrEmpty(s2)) return;
-                s1 = s2;
+                this.SetMeshData_String("CryptoMetaDataOnLoad", s2);
+                return;
             }
             else
             {

@@ -286,7 +286,7 @@ namespace EvreNor
                                         // descends into every live source, not only those whose
                                         // key matched the filter.
                                         if (tp2 != this)
-                                            if (!retvals.Any(q => q.Value == wref || q.Value.Target == tp2))
+                                            if (!retvals.Any(q => q.Value.Target == tp2))
                                             {
                                                 var tpresu = tp2.MergedPartSourceToothPartsGetByType(tpt, recursively);
                                                 if(tpresu != null)
