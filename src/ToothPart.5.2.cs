@@ -806,7 +806,7 @@ namespace EvreNor
                     Dispatcher dis;
                     // Without an owning tooth the dispatcher of the current worker thread is used;
                     // Dispatcher.FromThread returns null when that thread has no dispatcher, in
-                    // which case BeginInvoke below throws.
+                    // which case the event is raised directly on the current thread.
                     if (Tooth == null)
                     {
                         dis = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
@@ -814,6 +814,11 @@ namespace EvreNor
                     else
                     {
                         dis = this.Tooth.Dispatcher;
+                    }
+                    if (dis == null)
+                    {
+                        OnToothPartMeshModified?.Invoke(this, args);
+                        return;
                     }
                     // The counter coalesces bursts of modifications from worker threads: only the
                     // first call queues a dispatcher callback, later calls while it is pending are

@@ -988,8 +988,9 @@ namespace EvreNor
         /// <summary>
         /// Off the UI thread, calls are coalesced: only the first call queues a dispatcher
         /// callback, and later calls are dropped until that callback runs. Subscribers then get the
-        /// args of the first call only. On the UI thread, every call raises the event at once.
-        /// After a hard shutdown has started, nothing is raised.
+        /// args of the first call only. On the UI thread, and on a worker thread that has no
+        /// dispatcher, every call raises the event at once. After a hard shutdown has started,
+        /// nothing is raised.
         /// </summary>
         public void RaiseOnToothPartMeshModified(OnToothPartChangedEventArgs args)
         {
@@ -1011,6 +1012,13 @@ namespace EvreNor
                     else
                     {
                         tooth_dispatcher = Tooth.Dispatcher;
+                    }
+
+                    // A worker thread without a dispatcher raises the event directly.
+                    if (tooth_dispatcher == null)
+                    {
+                        OnToothPartMeshModified(this, args);
+                        return;
                     }
 
                     // The counter is 0 when no callback is queued. It is set to 1 when one is
