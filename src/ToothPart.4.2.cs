@@ -287,8 +287,8 @@ namespace EvreNor
 
                         // This path is reached only when either reduction was requested. If only
                         // the denture switch was set and no denture branch applied, the nullable
-                        // setting is read here.
-                        double triRedParamNotNull = triRedParam.Value;
+                        // setting is read here, and null gives no reduction.
+                        double triRedParamNotNull = triRedParam ?? 0;
                         if (triRedParamNotNull > 0)
                         {
                             Trace.WriteLine("SaveToFileForProductionMeshReduction_TrisA:" + savePart.TriangleCount.ToString());
@@ -587,7 +587,7 @@ namespace EvreNor
                     }
                     else if (!ToothPartTypeCollection.OverPressed.Contains(savePart.PartType))
                     {
-                        teeth = this.Teeth.Where(t2 => t2[ToothPartType.AbutmentSupport] != null && t[ToothPartType.CrownBottom] == null && this.Tooth.ImplantTypeHasAbutment == false).ToList();
+                        teeth = this.Teeth.Where(t2 => t2[ToothPartType.AbutmentSupport] != null && t2[ToothPartType.CrownBottom] == null && t2.ImplantTypeHasAbutment == false).ToList();
                         if (teeth.Count > 0 && this.Teeth.Count == 1)
                         {
                             saveFirstAbutment = true;
@@ -971,8 +971,8 @@ namespace EvreNor
                                                             pscaled2.PartType = ToothPartType.SavedAdditionalEnlargedPart;
                                                             foreach (var t2 in ts)
                                                             {
-                                                                t.RemovePartByType(ToothPartType.SavedAdditionalEnlargedPart);
-                                                                t.AddPart(pscaled2);
+                                                                t2.RemovePartByType(ToothPartType.SavedAdditionalEnlargedPart);
+                                                                t2.AddPart(pscaled2);
 
                                                             }
                                                             pscaled2.IsAddedToViewer = true;

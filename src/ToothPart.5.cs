@@ -258,7 +258,7 @@ namespace EvreNor
                         {
                             t1.SetFeatureLabels(FeatureLabel.ADJUSTED_WARNING_SURFACE, FeatureLabel.NONE, FeatureLabel.NONE, FeatureLabel.PT_PRIMARY_TOP, SurfaceType.NONE, SurfaceType.PT_PRIMARY_TOP_REFINE_INTAGLIO);
                         }
-                        double val = reductionFactor.Value;
+                        double val = reductionFactor ?? 0;
                         // A zero or negative factor leaves the mesh unreduced, but the relabelled
                         // copy is still the one exported.
                         if (val > 0)
@@ -537,7 +537,7 @@ namespace EvreNor
                     }
                     else if (!(ToothPartTypeCollection.OverPressed.Contains(t1.PartType)))
                     {
-                        teethWithAbutments = this.Teeth.Where(t2 => t2[ToothPartType.AbutmentSupport] != null && t[ToothPartType.CrownBottom] == null && !this.Tooth.ImplantTypeHasAbutment).ToList();
+                        teethWithAbutments = this.Teeth.Where(t2 => t2[ToothPartType.AbutmentSupport] != null && t2[ToothPartType.CrownBottom] == null && !t2.ImplantTypeHasAbutment).ToList();
                         // The closed-abutment and plane-cut files are written only for
                         // single-tooth parts. Multi-tooth parts with abutment support still get
                         // the screw-channel file.
@@ -829,7 +829,7 @@ namespace EvreNor
                         {
                             foreach (var tx in teethEP)
                             {
-                                t.RemovePartByType(ToothPartType.SavedAdditionalEnlargedPart);
+                                tx.RemovePartByType(ToothPartType.SavedAdditionalEnlargedPart);
                             }
                         }
                         try                        
@@ -927,8 +927,8 @@ namespace EvreNor
                                                         addtionalToothPart.PartType =ToothPartType.SavedAdditionalEnlargedPart;
                                                         foreach (var tk in teethEP)
                                                         {
-                                                            t.RemovePartByType(ToothPartType.SavedAdditionalEnlargedPart);
-                                                            t.AddPart(addtionalToothPart);
+                                                            tk.RemovePartByType(ToothPartType.SavedAdditionalEnlargedPart);
+                                                            tk.AddPart(addtionalToothPart);
                                                         }
                                                         addtionalToothPart.IsAddedToViewer = true;
                                                         addtionalToothPart.Visible = true;
