@@ -510,8 +510,8 @@ namespace EvreNor
         }
 
         /// <summary>
-        /// Same plane test with the buccal axis. Tooth must be set, and points on the plane count
-        /// as buccal.
+        /// Same plane test with the buccal axis, the part's own axis when it has no tooth. Points
+        /// on the plane count as buccal.
         /// </summary>
         public ToothDir IsBuccalOrLingual(Vec3 queryPoint, bool queryPointIsInLocalCoordinateSystem)
         {
@@ -520,7 +520,7 @@ namespace EvreNor
             if (queryPointIsInLocalCoordinateSystem == true)
                 queryPoint = FromLocalCoordinateSystem(queryPoint);
 
-            CPlane cpBuccal = new CPlane(Tooth.AxisBuccal, this.GetCenter());
+            CPlane cpBuccal = new CPlane(Tooth != null ? Tooth.AxisBuccal : AxisBuccal, this.GetCenter());
             if (cpBuccal.GetDistance(queryPoint) >= 0)
                 return ToothDir.Buccal;
 

@@ -761,7 +761,7 @@ namespace EvreNor
             if (queryPointIsInLocalCoordinateSystem)
                 queryPoint = FromLocalCoordinateSystem(queryPoint);
 
-            var plane = new CPlane(Tooth.AxisBuccal, GetCenter());
+            var plane = new CPlane(Tooth != null ? Tooth.AxisBuccal : AxisBuccal, GetCenter());
 
             if (plane.GetDistance(queryPoint) >= 0.0)
                 return ToothDir.Buccal;
