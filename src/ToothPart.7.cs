@@ -60,9 +60,9 @@ namespace EvreNor
         }
         public Vec3 GetAxisOcclusalOfTeeth(bool alwaysIgnoreTheAxisOfThisPartAndLookAtTeethFirst)
         {
-            // Delegation happens only when this part's reference object has a ToothPart reference
-            // of its own; the answer then comes entirely from that second part.
-            if (SharedPropertyReferenceObject?.SharedPropertyReferenceObject is ToothPart tp)
+            // Delegation happens when this part's reference object is a ToothPart; the answer
+            // then comes entirely from that referenced part.
+            if (SharedPropertyReferenceObject is ToothPart tp)
             {
                 return tp.GetAxisOcclusalOfTeeth(alwaysIgnoreTheAxisOfThisPartAndLookAtTeethFirst);
             }
