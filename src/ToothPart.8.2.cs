@@ -119,16 +119,16 @@ namespace EvreNor
                     switch (selected)
                     {
                         case "SaveModelFileByUserInBaseCoordinateSystem":
-                             return base.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.RelativeToBase));
+                             return rt = base.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.RelativeToBase));
                         case "SaveModelFileByUserMatrixTypeInOriginalScanData":
-                             return base.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.RelatveToOriginalScans));
+                             return rt = base.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.RelatveToOriginalScans));
                         case "SaveModelFileByUserMatrixTypeDefault":
                              // This choice goes through this.SaveToFile, which removes the jaw
                              // movement. The choice below with the same matrix calls
                              // base.SaveToFile, which keeps the jaw movement.
-                             return this.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.InSceneCoordinates));
+                             return rt = this.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.InSceneCoordinates));
                         case "SaveModelFileByUserMatrixTypeDefaultWithJawMovement":
-                             return base.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.InSceneCoordinates));
+                             return rt = base.SaveToFile(fmt, fileName, ModelBuilderEvreNorHelper.CalculateMatrixToProductionCoordinateSystem(this, ModelBuilderEvreNorHelper.ToProductionCoordinateSystemType.InSceneCoordinates));
                     }
                 }
 
@@ -390,8 +390,8 @@ namespace EvreNor
             {
                 if (CurrentJawTransformation.isNaN_Or_Infinity == false)
                 {
-                    // Moves the mesh into world space, applies the inverse of the jaw movement,
-                    // then moves it back to local space. The net effect is to undo the jaw
+                    // Moves the mesh from world into local space, applies the inverse of the jaw
+                    // movement, then moves it back to world space. The net effect is to undo the jaw
                     // movement in the part's own frame. It is applied before the caller's matrix.
                     popped = this.MatrixFromWorld * CurrentJawTransformation.Inverse() * this.MatrixToWorld;
                 }
