@@ -475,7 +475,8 @@ namespace EvreNor
             {
                 if (string.IsNullOrEmpty(meta2))
                     return;
-                meta1 = meta2;
+                this.SetMeshData_String("CryptoMetaDataOnLoad", meta2);
+                return;
             }
             else
             {
