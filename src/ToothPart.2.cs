@@ -78,7 +78,7 @@ namespace EvreNor
               // Mismatching world matrices are reported, and the difference between the two
               // placements is folded into the base's result.
               ErrorReporting.HandleException(new Exception("CalculateMatrixToProductionCoordinateSystem AdaptedProstheticBase vs. ProstheticMonoblock mismatch"));
-              return mat * partWithAdaptedBase.MatrixFromWorld * this.MatrixToWorld;
+              return this.MatrixFromWorld * partWithAdaptedBase.MatrixToWorld * mat;
             }
           }
         }

@@ -106,9 +106,9 @@ namespace EvreNor
                             DentalConfig.ErrorReporting.HandleException(new Exception(
                                 "CalculateMatrixToProductionCoordinateSystem AdaptedProstheticBase vs. ProstheticMonoblock mismatch"), false);
                             // If the monoblock and base have different world poses, the part is
-                            // first mapped into the base's frame: from this world to the base
-                            // local, then through the base matrix.
-                            return m * tp.MatrixFromWorld * this.MatrixToWorld;
+                            // first moved onto the base's pose: from world into this local, then
+                            // by the base's world matrix, then through the base matrix.
+                            return this.MatrixFromWorld * tp.MatrixToWorld * m;
                         }
                     }
                 }
