@@ -695,7 +695,7 @@ namespace EvreNor
         {
             bridges = new List<ToothList>(startWithTheseTeeth.Count);
             List<ToothList> allBridges = FindBridges(startWithTheseTeeth, onlyConnectedBridges);
-            if (allBridges.Count == startWithTheseTeeth.Count)
+            if (allBridges.Count == startWithTheseTeeth.Count && allBridges.All(b => b.Count == 1))
             {
                 unconnectedTeeth = startWithTheseTeeth;
                 return;
@@ -1149,12 +1149,12 @@ namespace EvreNor
                     Tooth next = teeth[i];
 
                     // Adding 1 to the extended number crosses the midline correctly: 11 is 108,
-                    // and 109 gives 21. Past the last molar, 116 plus 1 gives 0 and the loop
-                    // stops.
+                    // and 109 gives 21. Past the last molar, 116 plus 1 gives 0 and the tooth
+                    // is skipped.
                     int nextToothNr = ToothSorter.TOOTH_NUMBER_FROM_EXTENDED(TOOTH_NUMBER_TO_EXTENDED(next.ToothNumber) + 1);
                     if (!VALID_TOOTH_NUMBER(nextToothNr))
                     {
-                        break;
+                        continue;
                     }
 
                     Tooth nt = (createIfNotInJaw) ? next.Jaw.GetOrCreateByNumber(nextToothNr) : next.Jaw[nextToothNr];
