@@ -470,20 +470,24 @@ namespace EvreNor
                         this.RemovePartByType(ToothPartType.Marker_AxisImplantReferencePoint);
                         ImplantConfig config = this.ImplantConfigSetup != null && partSupport.PartType == ToothPartType.ImplantForImplantPlanning ? this.ImplantConfigSetup.GetConfig(ToothPartType.ImplantForImplantPlanning) : this.ImplantConfig;
 
-                        Matrix4 matrixOnFileLoad = partSupport.GetMeshData_Matrix4("ImplantMatrixOnFileLoad") ?? Matrix4.Zero;
-                        Vec3 referencePointView = matrixOnFileLoad* partSupport.MatrixToWorld * config.SelectedReferencePoint;
+                        Matrix4? matrixOnFileLoadStored = partSupport.GetMeshData_Matrix4("ImplantMatrixOnFileLoad");
+                        if (config != null && matrixOnFileLoadStored.HasValue)
+                        {
+                            Matrix4 matrixOnFileLoad = matrixOnFileLoadStored.Value;
+                            Vec3 referencePointView = matrixOnFileLoad* partSupport.MatrixToWorld * config.SelectedReferencePoint;
 
-                        // 2.0 / 10.0 gives a radius of 0.2.
-                        SphereObject markerObject = new SphereObject(partSupport.Scene, referencePointView, 2.0 / 10.0, false);
-                        markerObject.RadiusRelativeToViewMaximum = 1.0;
-                        ToothPart markerPart = new ToothPart(ToothPartType.Marker_AxisImplantReferencePoint, partSupport.Scene);
-                        markerPart.SetObject3D(markerObject);
-                        markerPart.SerializationDisabled = true;
-                        markerPart.IsAddedToViewer = true;
-                        markerPart.SetColorAndOpacityByType();
-                        markerPart.Visible = true;
-                        AddPart(markerPart);
-                        markerObject.Dispose();
+                            // 2.0 / 10.0 gives a radius of 0.2.
+                            SphereObject markerObject = new SphereObject(partSupport.Scene, referencePointView, 2.0 / 10.0, false);
+                            markerObject.RadiusRelativeToViewMaximum = 1.0;
+                            ToothPart markerPart = new ToothPart(ToothPartType.Marker_AxisImplantReferencePoint, partSupport.Scene);
+                            markerPart.SetObject3D(markerObject);
+                            markerPart.SerializationDisabled = true;
+                            markerPart.IsAddedToViewer = true;
+                            markerPart.SetColorAndOpacityByType();
+                            markerPart.Visible = true;
+                            AddPart(markerPart);
+                            markerObject.Dispose();
+                        }
                     }
                 }
                 else
@@ -556,7 +560,7 @@ namespace EvreNor
 
                     if (partImplantForSetup != null)
                     {
-                        this.ImplantConfig.CalculateReferencePointForImplant(partImplantForSetup);
+                        this.ImplantConfig?.CalculateReferencePointForImplant(partImplantForSetup);
                         // The same steps run for the stock abutment and for the abutment
                         // interface; the three marker types are chosen to match the part.
                         foreach (ToothPartType ptypePart in new ToothPartTypeCollection(ToothPartType.StockAbutment, ToothPartType.AbutmentInterface))
