@@ -397,12 +397,12 @@ namespace EvreNor
                         {
                             HelperType = h.GetType().Name,
                             Center = sceneToJawMatrix * h.Center,
-                            Orientation = sceneToJawMatrix * h.Orientation,
+                            Orientation = h.Orientation,
                             OrientationLocked = h.OrientationLocked,
-                            RotationControl2Direction = sceneToJawMatrix * h.RotationControl2Direction,
-                            RotationControlDirection = sceneToJawMatrix * h.RotationControlDirection,
+                            RotationControl2Direction = sceneToJawMatrix.MultDirMatrix(h.RotationControl2Direction),
+                            RotationControlDirection = sceneToJawMatrix.MultDirMatrix(h.RotationControlDirection),
                             Scale = h.GetScale(),
-                            ViewOrientation = sceneToJawMatrix * h.GetViewOrientation(),
+                            ViewOrientation = sceneToJawMatrix.Inverse().GetRotationMatrix3() * h.GetViewOrientation(),
                             RotationControl = h.RotationControl,
                         };
                         if (h is HelperLipCurve)
@@ -484,6 +484,7 @@ namespace EvreNor
                             if (fd.ShowDialog())
                             {
                                 newProjectFileName = fd.FileName;
+                                targetDir = Path.GetDirectoryName(newProjectFileName);
 
                                 //given a file called "selection.treatmentImages" for example, we need to save the imageFile with a same name on the same dir, but adding "-selection" to the name to give unique name per bitmap file.
 
@@ -545,8 +546,9 @@ namespace EvreNor
                 }
                 catch (Exception ex)
                 {
-                    // Errors here are reported, and the method still ends by returning true.
+                    // Errors here are reported, and the method returns false.
                     ErrorReporting.HandleException(ex);
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -557,6 +559,7 @@ namespace EvreNor
                         pair.Value.Dispose();
                 }
                 ErrorReporting.HandleException(ex);
+                return false;
             }
             finally
             {
@@ -587,7 +590,7 @@ namespace EvreNor
                 image.ImagePixelsX = bitmap.Width;
                 image.ImagePixelsY = bitmap.Height;
             }
-            else if (IsImageContentDifferent(image, scene))
+            else if (IsImageContentDifferent(new ProjectFileXML.Image { Filename = filenameFull, imageHash = image.imageHash }, scene))
             {
                 var buttons = new List<MultiMessageBoxItemData>
                             {

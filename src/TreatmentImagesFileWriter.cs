@@ -159,8 +159,7 @@ namespace EvreNor
 
         /// <summary>
         /// Returns false for an empty list, a failed photo write or a cancelled dialog. Exceptions
-        /// are passed to ErrorReporting.HandleException and not rethrown, after which the final
-        /// return true is reached.
+        /// are passed to ErrorReporting.HandleException and not rethrown, and false is returned.
         /// </summary>
         public static bool ExportTreatmentImages(Jaw jaw, List<Image2DPart> images, List<ToothPart> helpers, Scene scene, string newProjectFileName, bool forceOverwrite = false)
         {
@@ -698,6 +697,7 @@ namespace EvreNor
                 {
                     // Write and serialisation errors are reported, not rethrown.
                     ErrorReporting.HandleException(excFileSave);
+                    return false;
                 }
             }
             catch (Exception exc)
@@ -709,6 +709,7 @@ namespace EvreNor
                 }
                 
                 ErrorReporting.HandleException(exc);
+                return false;
             }
             finally
             {
