@@ -97,7 +97,7 @@ namespace EvreNor
                 return Filename;
             // The prefix test ignores case, so "C:\Case\Img\a.jpg" with directory "c:\case" gives
             // "Img\a.jpg" once the leading separator is trimmed.
-            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.ToLowerInvariant()))
+            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.TrimEnd('/', '\\').ToLowerInvariant() + "\\"))
                 return Filename.Substring(treatmentImageDirectory.Length).TrimStart(new char[] { '/', '\\' });
 
             Filename = Path.GetFullPath(Filename);
@@ -456,8 +456,7 @@ namespace EvreNor
 
                         var result = MultiMessageBox.Show(String.Format(ConfigBase.Translation["OverwriteTreatmentImagesFile.Header"], Path.GetFileName(newProjectFileName)), ConfigBase.Translation["OverwriteTreatmentImages.Description"], null, buttons);
 
-                        // Any result other than 0, 1 or 2 skips saving the images but still writes
-                        // the XML.
+                        // A closed dialog or any other result counts as cancel.
                         if (result == 0)//overwrite
                         {
                             //we don't have to keep the same filenames for the exported files, because they will be overwritten
@@ -515,7 +514,7 @@ namespace EvreNor
                                 return false;
                             }
                         }
-                        else if (result == 2)//cancel
+                        else//cancel, or dialog closed without a choice
                         {
                             return false;
                         }

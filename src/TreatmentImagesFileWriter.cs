@@ -126,7 +126,7 @@ namespace EvreNor
             
             // The prefix test is textual and case-insensitive. For example, directory "C:\Case"
             // and "C:\Case\img\a.jpg" give "img\a.jpg".
-            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.ToLowerInvariant()))
+            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.TrimEnd('/', '\\').ToLowerInvariant() + "\\"))
             {
                 // Remove the treatment image directory from the filename
                 return Filename.Substring(treatmentImageDirectory.Length).TrimStart('/', '\\');
@@ -627,6 +627,7 @@ namespace EvreNor
                             if (sfd.ShowDialog())
                             {
                                 newProjectFileName = sfd.FileName;
+                                newTreatmentImageDirectory = Path.GetDirectoryName(newProjectFileName);
                                 string basename = Path.GetFileNameWithoutExtension(newProjectFileName);
                                 foreach (ProjectFileXML.Image image in tm.Images)
                                 {
@@ -659,7 +660,7 @@ namespace EvreNor
                             }
                             else return false;
                         }
-                        else if (result == 2) // Cancel
+                        else // Cancel, or dialog closed without a choice
                         {
                             return false;
                         }
@@ -784,7 +785,7 @@ namespace EvreNor
             {
                 // An existing file with the same content is kept silently, and ImagePixelsX/Y stay
                 // unset for it.
-                if (IsImageContentDifferent(image, scene))
+                if (IsImageContentDifferent(new ProjectFileXML.Image() { Filename = imageFilename, imageHash = image.imageHash }, scene))
                 {
                     // Content changed but we do not overwrite it... Ask user...!
 
