@@ -203,6 +203,30 @@ public class FileFormatTests : IDisposable
     }
 
     [Fact]
+    public void BarProfileKeepsAllLockBitsAndFieldsThroughExportAndCopy()
+    {
+        var profile = new BarProfile("Locked") { CustomizationDisabledFlags = 15, MinWidthBelowFixedPart = 1.5, ProfileType = BarProfileType.Retention };
+
+        Assert.Equal(15, Deserialize<BarProfileSerializationStringHolder>(profile.ExportToString()).Profile.CustomizationDisabledFlags);
+        var copy = new BarProfile(profile);
+        Assert.Equal((1.5, BarProfileType.Retention), (copy.MinWidthBelowFixedPart, copy.ProfileType));
+    }
+
+    [Fact]
+    public void AbutmentDesignCloneDoesNotShareParameters()
+    {
+        var design = new AbutmentDesign("Clone") { Parameters = { new AbutmentDesign.AbutmentDesignParameter("Height", true, 2) } };
+        design.ToothTypes.Add(new AbutmentDesign.ToothTypeEntry { Parameters = { new AbutmentDesign.AbutmentDesignParameter("ShoulderHeightOffset", true, 1) } });
+
+        var clone = (AbutmentDesign)design.Clone();
+        clone.SetParameterValue("Height", 5);
+        clone.ToothTypes[0].Parameters[0].Value = 3;
+
+        Assert.Equal((2.0, 5.0), (design.GetParameterValue("Height"), clone.GetParameterValue("Height")));
+        Assert.Equal(1.0, design.ToothTypes[0].Parameters[0].Value);
+    }
+
+    [Fact]
     public void ImplantPlanningNamesSortInNaturalOrder()
     {
         var names = new List<string> { "file10", "a7", "file2", "File1", "a07", "", null };
