@@ -262,6 +262,17 @@ public sealed class GeometryTests : IDisposable
     }
 
     [Fact]
+    public void ArticulatorCopyKeepsDisabledMovements()
+    {
+        var settings = LoadArticulator();
+        settings.UseProtrusion = settings.UseRetrusion = settings.UseLaterotrusionLeft = settings.UseLaterotrusionRight = false;
+
+        var copy = new ArticulatorSettings(settings);
+
+        Assert.Equal((false, false, false, false), (copy.UseProtrusion, copy.UseRetrusion, copy.UseLaterotrusionLeft, copy.UseLaterotrusionRight));
+    }
+
+    [Fact]
     public void SmileDesignExportIsSplitIntoJawsAndTeeth()
     {
         var zipFile = Path.Combine(_dir, "case." + MellavikReader.FILE_ENDING);
