@@ -225,6 +225,22 @@ public class LibraryTests
     }
 
     [Fact]
+    public void ImplantIdOfAnEntryWithoutTypesSelectsItsLibrary()
+    {
+        var library = new ImplantLibraryGenericWrapper(false);
+        var entry = Entry(ImplantLibraryType.Implant, "NoTypes");
+        entry.ImplantID = "IMP-NT";
+        library.AddEntries(new[] { entry });
+        var filtered = new FilteredImplantLibrary(library);
+
+        filtered.SetSelectionFromImplantID("IMP-NT");
+
+        Assert.Equal("NoTypes", filtered.SelectedLibrary?.Keyword);
+        Assert.Null(filtered.SelectedType);
+        Assert.Same(entry, filtered.SelectedObject.SelectedLibraryEntry);
+    }
+
+    [Fact]
     public void RegulatoryMarketsFollowLibraryTypeAndClearance()
     {
         var service = Services().GetRequiredService<ILibraryRegulatoryRequirementService>();
