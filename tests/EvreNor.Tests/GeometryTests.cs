@@ -312,4 +312,19 @@ public sealed class GeometryTests : IDisposable
 
         Assert.Null(new MellavikReader().LoadScene(Path.Combine(_dir, "missing." + MellavikReader.FILE_ENDING)));
     }
+
+    [Fact]
+    public void ImplantReferenceFrameChangeFromMapsTheOtherFrameOntoThisOne()
+    {
+        var here = new ImplantLibraryReferenceCoordinateSystem(Vec3.AxisZ, Vec3.AxisX, new Vec3(1, 2, 3));
+        var there = new ImplantLibraryReferenceCoordinateSystem(Vec3.AxisY, Vec3.AxisZ, new Vec3(-4, 0, 5));
+
+        // Equal frames give identity.
+        Near(new Vec3(7, -1, 2), here.GetTransformationFrom(here).Mult(new Vec3(7, -1, 2)));
+        // The other frame's point and axes land on this frame's.
+        var m = here.GetTransformationFrom(there);
+        Near(here.ReferencePoint, m.Mult(there.ReferencePoint));
+        Near(here.AxisOcclusal, m.MultDirMatrix(there.AxisOcclusal));
+        Near(here.AxisImplantOrientation, m.MultDirMatrix(there.AxisImplantOrientation));
+    }
 }
