@@ -327,4 +327,34 @@ public sealed class GeometryTests : IDisposable
         Near(here.AxisOcclusal, m.MultDirMatrix(there.AxisOcclusal));
         Near(here.AxisImplantOrientation, m.MultDirMatrix(there.AxisImplantOrientation));
     }
+
+    [Fact]
+    public void FirstToothOfASmileDesignExportTakesOnlyItsOwnEntries()
+    {
+        MellavikRawData Raw(string id, string text) => new MellavikRawData { Id = id, Data = new MemoryStream(Encoding.UTF8.GetBytes(text)) };
+        string Text(MemoryStream data) => Encoding.UTF8.GetString(data.ToArray());
+        // The second tooth's entries come first: each of them holds the first tooth's plain name,
+        // and its line around the tooth also ends in "tooth.json".
+        var raw = new List<MellavikRawData>
+        {
+            Raw("upper/tooth~2/line_around_tooth.json", "{\"labial\":{\"points\":[]}}"),
+            Raw("upper/tooth~2/tooth~2.json", "{\"uniqueId\":15}"),
+            Raw("upper/tooth~2/shape.ply", "shape 15"),
+            Raw("upper/tooth~2/qedge/shape.ply", "designer 15"),
+            Raw("upper/tooth/tooth.json", "{\"uniqueId\":16}"),
+            Raw("upper/tooth/shape.ply", "shape 16"),
+            Raw("upper/tooth/qedge/shape.ply", "designer 16"),
+        };
+        var scene = new MellavikScene();
+        scene.UpperJaw.AddRange(raw);
+
+        foreach (var jaw in new[] { new MellavikReader().SortMellavikData(raw).GetUpperJaw(), scene.GetUpperJaw() })
+        {
+            Assert.Equal(new[] { 16, 15 }, jaw.Teeth.Select(t => t.ToothNumber));
+            Assert.Equal("shape 16", Text(jaw.Teeth[0].Shape));
+            Assert.Equal("designer 16", Text(jaw.Teeth[0].DesignerShape));
+            Assert.Null(jaw.Teeth[0].LineAroundTooth);
+            Assert.NotNull(jaw.Teeth[1].LineAroundTooth);
+        }
+    }
 }
