@@ -61,6 +61,26 @@ public class JobGapTests
     }
 
     [Fact]
+    public void SmileDesignOnlyModeRequestedByTheTeethHoldsFromTheFirstRead()
+    {
+        var settings = Config.ApplicationSettings;
+        var (onlyMode, possibleByParam) = (settings.SmileDesignOnlyMode, settings.SmileDesignOnlyModePossibleByConstructionParam);
+        settings.SmileDesignOnlyMode = false;
+        settings.SmileDesignOnlyModePossibleByConstructionParam = true;
+        try
+        {
+            var jaw = new Jaw(null);
+            jaw.GetOrCreateByNumber(11).ReconstructionType = ReconstructionType.SmilePlanningTooth;
+            Assert.True(jaw.SmileDesignOnlyModeRequested);
+            Assert.True(jaw.SmileDesignOnlyModeRequested);
+        }
+        finally
+        {
+            (settings.SmileDesignOnlyMode, settings.SmileDesignOnlyModePossibleByConstructionParam) = (onlyMode, possibleByParam);
+        }
+    }
+
+    [Fact]
     public void UploadRequestOfAProjectCarriesItsCollectedFiles()
     {
         var settings = Config.ApplicationSettings;
