@@ -55,4 +55,18 @@ public class SceneFileTests
         Assert.Equal(jaw.JawSceneHistoryTokens.Count + 1, loaded.JawSceneHistoryTokens.Count);
         Assert.Equal("P-11", loaded.PatientIdDto.OriginalPatientId);
     }
+
+    [Fact]
+    public void DebugInformationOfASceneFileKeepsTheModificationTimeOfALoadedFile()
+    {
+        var file = Path.Combine(StartTests.TempDir(), "settings.xml");
+        File.WriteAllText(file, "<settings/>");
+        var written = new DateTime(2020, 5, 6, 7, 8, 9);
+        File.SetLastWriteTime(file, written);
+        var info = new SceneFileDebugInformation();
+
+        info.AddTextFile(file);
+
+        Assert.Equal(written, Assert.Single(info.LoadedFiles).FileDate);
+    }
 }
