@@ -42,6 +42,15 @@ public sealed class MeshPartTests : IDisposable
     }
 
     [Fact]
+    public void AWrappedMeshThatIsNoToothPartShowsItsFileAsToolTip()
+    {
+        using var viewer = new Viewer();
+        var mesh = Triangle(viewer);
+
+        Assert.Equal(Path.Combine(_dir, "t.stl"), new SelectableViewerObject(mesh).DisplayToolTip);
+    }
+
+    [Fact]
     public void ADemoBuildWritesNoPart()
     {
         using var viewer = new Viewer();
