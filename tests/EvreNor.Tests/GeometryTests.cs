@@ -102,6 +102,26 @@ public sealed class GeometryTests : IDisposable
     }
 
     [Fact]
+    public void BridgesReachingPastTheStartTeethAndGapsInTheLowerArchAreFound()
+    {
+        var jaw = new Jaw(null);
+        var t11 = jaw.GetOrCreateByNumber(11, ReconstructionType.AnatomicCrown);
+        var t12 = jaw.GetOrCreateByNumber(12, ReconstructionType.AnatomicCrown);
+        var t14 = jaw.GetOrCreateByNumber(14, ReconstructionType.AnatomicCrown);
+        t12.ConnectToMesialNeighbor = true;
+
+        // 11 is joined to 12, which is not a start tooth; 14 stands alone.
+        ToothSorter.FindBridges(new List<Tooth> { t11, t14 }, false, false, out var bridges, out var unconnected);
+        Assert.Equal(new[] { 12, 11 }, Assert.Single(bridges).Select(t => t.ToothNumber));
+        Assert.Equal(new[] { 14 }, unconnected.Select(t => t.ToothNumber));
+
+        // The last tooth of the upper arch has no follower; the lower teeth after it still get theirs.
+        var teeth = new List<Tooth> { jaw.GetOrCreateByNumber(28), jaw.GetOrCreateByNumber(38), jaw.GetOrCreateByNumber(36) };
+        ToothSorter.FillInTeethInBetween(ref teeth, true);
+        Assert.Equal(new[] { 28, 38, 36, 37 }, teeth.Select(t => t.ToothNumber));
+    }
+
+    [Fact]
     public void MesialOrDistalIsReadAgainstTheNasalAxis()
     {
         var occlusal = Vec3.AxisZ;
