@@ -51,6 +51,30 @@ public sealed class MeshPartTests : IDisposable
     }
 
     [Fact]
+    public void AMonoblockPlacedApartFromItsBaseIsExportedLikeTheBase()
+    {
+        var file = Path.Combine(_dir, "t.stl");
+        File.WriteAllText(file, "solid t\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 1 0 0\nvertex 0 1 0\nendloop\nendfacet\nendsolid t\n");
+        var tooth = new Jaw(null).GetOrCreateByNumber(36);
+        var prostheticBase = new ToothPart(ToothPartType.AdaptedProstheticBase, (Scene)null, file);
+        var monoblock = new ToothPart(ToothPartType.ProstheticMonoblock, (Scene)null, file);
+        tooth.AddPart(prostheticBase);
+        tooth.AddPart(monoblock);
+        prostheticBase.MatrixToWorld = Matrix4.Rotation(Vec3.AxisZ, Math.PI / 2) * Matrix4.Translation(new Vec3(2, 0, 1));
+        monoblock.MatrixToWorld = Matrix4.Translation(new Vec3(5, 0, 0));
+
+        var baseToProduction = prostheticBase.CalculateMatrixToProductionCoordinateSystem(out _);
+        var monoblockToProduction = monoblock.CalculateMatrixToProductionCoordinateSystem(out _);
+
+        // The same mesh vertex ends in the same production place, whichever of the two parts it is exported from.
+        for (int i = 0; i < 3; i++)
+        {
+            var local = monoblock.GetVertexAt(i).Position;
+            Near(baseToProduction * (prostheticBase.MatrixToWorld * local), monoblockToProduction * (monoblock.MatrixToWorld * local));
+        }
+    }
+
+    [Fact]
     public void ADemoBuildWritesNoPart()
     {
         using var viewer = new Viewer();
