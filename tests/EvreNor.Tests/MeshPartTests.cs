@@ -75,6 +75,18 @@ public sealed class MeshPartTests : IDisposable
     }
 
     [Fact]
+    public void LoadMetadataOfAnAddedPartIsTakenOnceByAPartWithout()
+    {
+        var part = new ToothPart(ToothPartType.UnsegmentedJaw, (Scene)null);
+        var added = new ToothPart(ToothPartType.UnsegmentedJaw, (Scene)null);
+        added.SetMeshData_String("CryptoMetaDataOnLoad", "scan");
+
+        part.ScanPluginsAddMetaDataOnLoad(added);
+
+        Assert.Equal("scan", part.GetMeshData_String("CryptoMetaDataOnLoad"));
+    }
+
+    [Fact]
     public void ADemoBuildWritesNoPart()
     {
         using var viewer = new Viewer();
