@@ -240,6 +240,21 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void RxFormCopyKeepsTheTopLevelAdditionalDataThroughAnOverwrite()
+    {
+        var model = new RxFormDataModel();
+        model.RxForm.BelriRexRx.AdditionalData["Custom"] = "x";
+
+        var edited = model.DeepCopy();
+        Assert.Equal("x", edited.BelriRexRx.AdditionalData["Custom"]);
+        edited.BelriRexRx.AdditionalData["Added"] = "y";
+        Assert.False(model.RxForm.BelriRexRx.AdditionalData.ContainsKey("Added"));
+
+        model.OverwriteFormByValueCompletely(edited);
+        Assert.Equal(new[] { "Added", "Custom" }, model.RxForm.BelriRexRx.AdditionalData.Keys.OrderBy(k => k));
+    }
+
+    [Fact]
     public void RandomPatientIdsCarryPrefixAndTagAndKeepTheFirstIdAsOriginal()
     {
         var prefix = _settings.SyriBexPatientIdForSyriBexBackendPrefix;
