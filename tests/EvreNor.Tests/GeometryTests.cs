@@ -84,6 +84,18 @@ public sealed class GeometryTests : IDisposable
     }
 
     [Fact]
+    public void AConnectionTowardsAnEmptyMesialSlotLinksNoReconstruction()
+    {
+        var jaw = new Jaw(null);
+        var tooth = jaw.GetOrCreateByNumber(12);
+        tooth.ConnectToMesialNeighbor = true;
+
+        Assert.Null(tooth.MesialNeighbor);
+        Assert.False(tooth.ConnectToMesialNeighborWhichIsReconstruction);
+        Assert.False(tooth.ConnectToNeighborWhichIsReconstruction);
+    }
+
+    [Fact]
     public void MolarsBeforeIncisalsKeepsOrMixesTheJaws()
     {
         List<Tooth> Teeth() => new[] { 11, 31, 18, 21, 48 }.Select(n => new Tooth(n)).ToList();
