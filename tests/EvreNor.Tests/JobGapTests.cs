@@ -55,6 +55,23 @@ public class JobGapTests
     }
 
     [Fact]
+    public void RecursiveSourceSearchFindsMatchesBelowAMatchingSource()
+    {
+        var merged = new ToothPart(ToothPartType.AnatomicCrown, (Scene)null);
+        var source = new ToothPart(ToothPartType.PrimaryTelescope, (Scene)null);
+        var between = new ToothPart(ToothPartType.AnatomicCrown, (Scene)null);
+        var nested = new ToothPart(ToothPartType.PrimaryTelescope, (Scene)null);
+        between.MergedPartSourceToothPartAdd(nested);
+        source.MergedPartSourceToothPartAdd(between);
+        merged.MergedPartSourceToothPartAdd(source);
+
+        var found = merged.MergedPartSourceToothPartsGetByType(ToothPartType.PrimaryTelescope, true).Select(kv => kv.Value.Target).ToList();
+        Assert.Equal(2, found.Count);
+        Assert.Contains(source, found);
+        Assert.Contains(nested, found);
+    }
+
+    [Fact]
     public void NewJawRecordsNoModernUiWithoutWpf()
     {
         Assert.False(new Jaw(null).JawSceneHistoryTokenNewest.IsModernUI);
