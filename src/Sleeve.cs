@@ -540,10 +540,10 @@ namespace EvreNor
             [IncludeInGenericSignature(6)] public string Tags { get { return _tags; } set { _tags = value; RaisePropertyChanged("Tags"); } }
 
             /// <summary>
-            /// Tags must be set. Items are not trimmed, so "a, b" yields "a" and " b".
+            /// Empty when Tags is not set. Items are not trimmed, so "a, b" yields "a" and " b".
             /// </summary>
             [XmlIgnore]
-            public IEnumerable<string> TagList => Tags.Split(',');
+            public IEnumerable<string> TagList => Tags?.Split(',') ?? Enumerable.Empty<string>();
 
             [XmlIgnore]
             private ObservableCollection<SleeveWindow> _sleeveWindows = new ObservableCollection<SleeveWindow>();
@@ -1029,7 +1029,7 @@ namespace EvreNor
                     return _possiblePositions;
                 }
                 var compatibleImplant = GetCompatibleImplant(kitKeyword, implantConfig);
-                if (compatibleImplant == null)
+                if (compatibleImplant == null || compatibleImplant.PositionProperties == null)
                     return new List<PositionProperty>();
                 // Sorted on a copy, so the library entry keeps its own order.
                 var positions = compatibleImplant.PositionProperties.ToList();

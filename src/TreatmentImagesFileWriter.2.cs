@@ -97,7 +97,7 @@ namespace EvreNor
                 return Filename;
             // The prefix test ignores case, so "C:\Case\Img\a.jpg" with directory "c:\case" gives
             // "Img\a.jpg" once the leading separator is trimmed.
-            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.ToLowerInvariant()))
+            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.TrimEnd('/', '\\').ToLowerInvariant() + "\\"))
                 return Filename.Substring(treatmentImageDirectory.Length).TrimStart(new char[] { '/', '\\' });
 
             Filename = Path.GetFullPath(Filename);
@@ -397,12 +397,12 @@ namespace EvreNor
                         {
                             HelperType = h.GetType().Name,
                             Center = sceneToJawMatrix * h.Center,
-                            Orientation = sceneToJawMatrix * h.Orientation,
+                            Orientation = h.Orientation,
                             OrientationLocked = h.OrientationLocked,
-                            RotationControl2Direction = sceneToJawMatrix * h.RotationControl2Direction,
-                            RotationControlDirection = sceneToJawMatrix * h.RotationControlDirection,
+                            RotationControl2Direction = sceneToJawMatrix.MultDirMatrix(h.RotationControl2Direction),
+                            RotationControlDirection = sceneToJawMatrix.MultDirMatrix(h.RotationControlDirection),
                             Scale = h.GetScale(),
-                            ViewOrientation = sceneToJawMatrix * h.GetViewOrientation(),
+                            ViewOrientation = sceneToJawMatrix.Inverse().GetRotationMatrix3() * h.GetViewOrientation(),
                             RotationControl = h.RotationControl,
                         };
                         if (h is HelperLipCurve)
@@ -456,8 +456,7 @@ namespace EvreNor
 
                         var result = MultiMessageBox.Show(String.Format(ConfigBase.Translation["OverwriteTreatmentImagesFile.Header"], Path.GetFileName(newProjectFileName)), ConfigBase.Translation["OverwriteTreatmentImages.Description"], null, buttons);
 
-                        // Any result other than 0, 1 or 2 skips saving the images but still writes
-                        // the XML.
+                        // A closed dialog or any other result counts as cancel.
                         if (result == 0)//overwrite
                         {
                             //we don't have to keep the same filenames for the exported files, because they will be overwritten
@@ -484,6 +483,7 @@ namespace EvreNor
                             if (fd.ShowDialog())
                             {
                                 newProjectFileName = fd.FileName;
+                                targetDir = Path.GetDirectoryName(newProjectFileName);
 
                                 //given a file called "selection.treatmentImages" for example, we need to save the imageFile with a same name on the same dir, but adding "-selection" to the name to give unique name per bitmap file.
 
@@ -514,7 +514,7 @@ namespace EvreNor
                                 return false;
                             }
                         }
-                        else if (result == 2)//cancel
+                        else//cancel, or dialog closed without a choice
                         {
                             return false;
                         }
@@ -545,8 +545,9 @@ namespace EvreNor
                 }
                 catch (Exception ex)
                 {
-                    // Errors here are reported, and the method still ends by returning true.
+                    // Errors here are reported, and the method returns false.
                     ErrorReporting.HandleException(ex);
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -557,6 +558,7 @@ namespace EvreNor
                         pair.Value.Dispose();
                 }
                 ErrorReporting.HandleException(ex);
+                return false;
             }
             finally
             {
@@ -587,7 +589,7 @@ namespace EvreNor
                 image.ImagePixelsX = bitmap.Width;
                 image.ImagePixelsY = bitmap.Height;
             }
-            else if (IsImageContentDifferent(image, scene))
+            else if (IsImageContentDifferent(new ProjectFileXML.Image { Filename = filenameFull, imageHash = image.imageHash }, scene))
             {
                 var buttons = new List<MultiMessageBoxItemData>
                             {

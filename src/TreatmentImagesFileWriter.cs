@@ -126,7 +126,7 @@ namespace EvreNor
             
             // The prefix test is textual and case-insensitive. For example, directory "C:\Case"
             // and "C:\Case\img\a.jpg" give "img\a.jpg".
-            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.ToLowerInvariant()))
+            if (Filename.ToLowerInvariant().StartsWith(treatmentImageDirectory.TrimEnd('/', '\\').ToLowerInvariant() + "\\"))
             {
                 // Remove the treatment image directory from the filename
                 return Filename.Substring(treatmentImageDirectory.Length).TrimStart('/', '\\');
@@ -159,8 +159,7 @@ namespace EvreNor
 
         /// <summary>
         /// Returns false for an empty list, a failed photo write or a cancelled dialog. Exceptions
-        /// are passed to ErrorReporting.HandleException and not rethrown, after which the final
-        /// return true is reached.
+        /// are passed to ErrorReporting.HandleException and not rethrown, and false is returned.
         /// </summary>
         public static bool ExportTreatmentImages(Jaw jaw, List<Image2DPart> images, List<ToothPart> helpers, Scene scene, string newProjectFileName, bool forceOverwrite = false)
         {
@@ -628,6 +627,7 @@ namespace EvreNor
                             if (sfd.ShowDialog())
                             {
                                 newProjectFileName = sfd.FileName;
+                                newTreatmentImageDirectory = Path.GetDirectoryName(newProjectFileName);
                                 string basename = Path.GetFileNameWithoutExtension(newProjectFileName);
                                 foreach (ProjectFileXML.Image image in tm.Images)
                                 {
@@ -660,7 +660,7 @@ namespace EvreNor
                             }
                             else return false;
                         }
-                        else if (result == 2) // Cancel
+                        else // Cancel, or dialog closed without a choice
                         {
                             return false;
                         }
@@ -698,6 +698,7 @@ namespace EvreNor
                 {
                     // Write and serialisation errors are reported, not rethrown.
                     ErrorReporting.HandleException(excFileSave);
+                    return false;
                 }
             }
             catch (Exception exc)
@@ -709,6 +710,7 @@ namespace EvreNor
                 }
                 
                 ErrorReporting.HandleException(exc);
+                return false;
             }
             finally
             {
@@ -783,7 +785,7 @@ namespace EvreNor
             {
                 // An existing file with the same content is kept silently, and ImagePixelsX/Y stay
                 // unset for it.
-                if (IsImageContentDifferent(image, scene))
+                if (IsImageContentDifferent(new ProjectFileXML.Image() { Filename = imageFilename, imageHash = image.imageHash }, scene))
                 {
                     // Content changed but we do not overwrite it... Ask user...!
 

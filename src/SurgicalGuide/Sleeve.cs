@@ -732,7 +732,7 @@ namespace EvreNor.SurgicalGuide
             }
         }
         [XmlIgnore]
-        public IEnumerable<string> TagList => this.Tags.Split(',');
+        public IEnumerable<string> TagList => this.Tags?.Split(',') ?? Enumerable.Empty<string>();
 
         /// <summary>
         /// The sleeve reference point lies on the occlusal axis at the reference height offset.
@@ -1288,7 +1288,7 @@ namespace EvreNor.SurgicalGuide
                 return this._possiblePositions;
             }
             CompatibleImplant ci = this.GetCompatibleImplant(kitKeyword, implantConfig);
-            if (ci == null)
+            if (ci == null || ci.PositionProperties == null)
             {
                 return new List<PositionProperty>();
             }

@@ -84,6 +84,18 @@ public sealed class GeometryTests : IDisposable
     }
 
     [Fact]
+    public void AConnectionTowardsAnEmptyMesialSlotLinksNoReconstruction()
+    {
+        var jaw = new Jaw(null);
+        var tooth = jaw.GetOrCreateByNumber(12);
+        tooth.ConnectToMesialNeighbor = true;
+
+        Assert.Null(tooth.MesialNeighbor);
+        Assert.False(tooth.ConnectToMesialNeighborWhichIsReconstruction);
+        Assert.False(tooth.ConnectToNeighborWhichIsReconstruction);
+    }
+
+    [Fact]
     public void MolarsBeforeIncisalsKeepsOrMixesTheJaws()
     {
         List<Tooth> Teeth() => new[] { 11, 31, 18, 21, 48 }.Select(n => new Tooth(n)).ToList();
@@ -99,6 +111,26 @@ public sealed class GeometryTests : IDisposable
         var incisalsFirst = Teeth();
         ToothSorter.SortTeethIncisialsBeforeMolars(incisalsFirst, true);
         Assert.Equal(new[] { 11, 21, 31, 18, 48 }, incisalsFirst.Select(t => t.ToothNumber));
+    }
+
+    [Fact]
+    public void BridgesReachingPastTheStartTeethAndGapsInTheLowerArchAreFound()
+    {
+        var jaw = new Jaw(null);
+        var t11 = jaw.GetOrCreateByNumber(11, ReconstructionType.AnatomicCrown);
+        var t12 = jaw.GetOrCreateByNumber(12, ReconstructionType.AnatomicCrown);
+        var t14 = jaw.GetOrCreateByNumber(14, ReconstructionType.AnatomicCrown);
+        t12.ConnectToMesialNeighbor = true;
+
+        // 11 is joined to 12, which is not a start tooth; 14 stands alone.
+        ToothSorter.FindBridges(new List<Tooth> { t11, t14 }, false, false, out var bridges, out var unconnected);
+        Assert.Equal(new[] { 12, 11 }, Assert.Single(bridges).Select(t => t.ToothNumber));
+        Assert.Equal(new[] { 14 }, unconnected.Select(t => t.ToothNumber));
+
+        // The last tooth of the upper arch has no follower; the lower teeth after it still get theirs.
+        var teeth = new List<Tooth> { jaw.GetOrCreateByNumber(28), jaw.GetOrCreateByNumber(38), jaw.GetOrCreateByNumber(36) };
+        ToothSorter.FillInTeethInBetween(ref teeth, true);
+        Assert.Equal(new[] { 28, 38, 36, 37 }, teeth.Select(t => t.ToothNumber));
     }
 
     [Fact]
@@ -262,6 +294,17 @@ public sealed class GeometryTests : IDisposable
     }
 
     [Fact]
+    public void ArticulatorCopyKeepsDisabledMovements()
+    {
+        var settings = LoadArticulator();
+        settings.UseProtrusion = settings.UseRetrusion = settings.UseLaterotrusionLeft = settings.UseLaterotrusionRight = false;
+
+        var copy = new ArticulatorSettings(settings);
+
+        Assert.Equal((false, false, false, false), (copy.UseProtrusion, copy.UseRetrusion, copy.UseLaterotrusionLeft, copy.UseLaterotrusionRight));
+    }
+
+    [Fact]
     public void SmileDesignExportIsSplitIntoJawsAndTeeth()
     {
         var zipFile = Path.Combine(_dir, "case." + MellavikReader.FILE_ENDING);
@@ -300,5 +343,50 @@ public sealed class GeometryTests : IDisposable
         Assert.Equal(scan, lower.JawScan.ToArray());
 
         Assert.Null(new MellavikReader().LoadScene(Path.Combine(_dir, "missing." + MellavikReader.FILE_ENDING)));
+    }
+
+    [Fact]
+    public void ImplantReferenceFrameChangeFromMapsTheOtherFrameOntoThisOne()
+    {
+        var here = new ImplantLibraryReferenceCoordinateSystem(Vec3.AxisZ, Vec3.AxisX, new Vec3(1, 2, 3));
+        var there = new ImplantLibraryReferenceCoordinateSystem(Vec3.AxisY, Vec3.AxisZ, new Vec3(-4, 0, 5));
+
+        // Equal frames give identity.
+        Near(new Vec3(7, -1, 2), here.GetTransformationFrom(here).Mult(new Vec3(7, -1, 2)));
+        // The other frame's point and axes land on this frame's.
+        var m = here.GetTransformationFrom(there);
+        Near(here.ReferencePoint, m.Mult(there.ReferencePoint));
+        Near(here.AxisOcclusal, m.MultDirMatrix(there.AxisOcclusal));
+        Near(here.AxisImplantOrientation, m.MultDirMatrix(there.AxisImplantOrientation));
+    }
+
+    [Fact]
+    public void FirstToothOfASmileDesignExportTakesOnlyItsOwnEntries()
+    {
+        MellavikRawData Raw(string id, string text) => new MellavikRawData { Id = id, Data = new MemoryStream(Encoding.UTF8.GetBytes(text)) };
+        string Text(MemoryStream data) => Encoding.UTF8.GetString(data.ToArray());
+        // The second tooth's entries come first: each of them holds the first tooth's plain name,
+        // and its line around the tooth also ends in "tooth.json".
+        var raw = new List<MellavikRawData>
+        {
+            Raw("upper/tooth~2/line_around_tooth.json", "{\"labial\":{\"points\":[]}}"),
+            Raw("upper/tooth~2/tooth~2.json", "{\"uniqueId\":15}"),
+            Raw("upper/tooth~2/shape.ply", "shape 15"),
+            Raw("upper/tooth~2/qedge/shape.ply", "designer 15"),
+            Raw("upper/tooth/tooth.json", "{\"uniqueId\":16}"),
+            Raw("upper/tooth/shape.ply", "shape 16"),
+            Raw("upper/tooth/qedge/shape.ply", "designer 16"),
+        };
+        var scene = new MellavikScene();
+        scene.UpperJaw.AddRange(raw);
+
+        foreach (var jaw in new[] { new MellavikReader().SortMellavikData(raw).GetUpperJaw(), scene.GetUpperJaw() })
+        {
+            Assert.Equal(new[] { 16, 15 }, jaw.Teeth.Select(t => t.ToothNumber));
+            Assert.Equal("shape 16", Text(jaw.Teeth[0].Shape));
+            Assert.Equal("designer 16", Text(jaw.Teeth[0].DesignerShape));
+            Assert.Null(jaw.Teeth[0].LineAroundTooth);
+            Assert.NotNull(jaw.Teeth[1].LineAroundTooth);
+        }
     }
 }

@@ -55,9 +55,46 @@ public class JobGapTests
     }
 
     [Fact]
+    public void RecursiveSourceSearchFindsMatchesBelowAMatchingSource()
+    {
+        var merged = new ToothPart(ToothPartType.AnatomicCrown, (Scene)null);
+        var source = new ToothPart(ToothPartType.PrimaryTelescope, (Scene)null);
+        var between = new ToothPart(ToothPartType.AnatomicCrown, (Scene)null);
+        var nested = new ToothPart(ToothPartType.PrimaryTelescope, (Scene)null);
+        between.MergedPartSourceToothPartAdd(nested);
+        source.MergedPartSourceToothPartAdd(between);
+        merged.MergedPartSourceToothPartAdd(source);
+
+        var found = merged.MergedPartSourceToothPartsGetByType(ToothPartType.PrimaryTelescope, true).Select(kv => kv.Value.Target).ToList();
+        Assert.Equal(2, found.Count);
+        Assert.Contains(source, found);
+        Assert.Contains(nested, found);
+    }
+
+    [Fact]
     public void NewJawRecordsNoModernUiWithoutWpf()
     {
         Assert.False(new Jaw(null).JawSceneHistoryTokenNewest.IsModernUI);
+    }
+
+    [Fact]
+    public void SmileDesignOnlyModeRequestedByTheTeethHoldsFromTheFirstRead()
+    {
+        var settings = Config.ApplicationSettings;
+        var (onlyMode, possibleByParam) = (settings.SmileDesignOnlyMode, settings.SmileDesignOnlyModePossibleByConstructionParam);
+        settings.SmileDesignOnlyMode = false;
+        settings.SmileDesignOnlyModePossibleByConstructionParam = true;
+        try
+        {
+            var jaw = new Jaw(null);
+            jaw.GetOrCreateByNumber(11).ReconstructionType = ReconstructionType.SmilePlanningTooth;
+            Assert.True(jaw.SmileDesignOnlyModeRequested);
+            Assert.True(jaw.SmileDesignOnlyModeRequested);
+        }
+        finally
+        {
+            (settings.SmileDesignOnlyMode, settings.SmileDesignOnlyModePossibleByConstructionParam) = (onlyMode, possibleByParam);
+        }
     }
 
     [Fact]
