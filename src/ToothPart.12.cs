@@ -1,7 +1,0 @@
-using DentalBaseDotNet;
-
-namespace EvreNor;
-
-public partial class ToothPart : ViewerObject
-{
-}
