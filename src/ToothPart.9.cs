@@ -635,7 +635,7 @@ namespace EvreNor
                             return true;//closed model for fotones....yes crypto is still allowed...
                         }
                     }
-                    else if( (bool)disableSpecificMergeOutput == (bool)true)
+                    else if( (bool)disableSpecificMergeOutput == true)
                     {
                         return true;
                     }
