@@ -40,10 +40,10 @@ namespace EvreNor {
 
             // The previous axis only steers the result when it is non-zero, finite and not almost
             // parallel to the occlusal axis. The dot product uses the vectors as passed, so the
-            // 0.999 limit means about 2.6 degrees only when both are unit length.
+            // AxisParallelLimit (0.999) means about 2.6 degrees only when both are unit length.
             if (previousAxisAsymmetric != null &&
                 !previousAxisAsymmetric.Value.isZeroVector && !previousAxisAsymmetric.Value.isNaN_Or_Infinity &&
-                Math.Abs(axisOcclusal.Dot(previousAxisAsymmetric.Value)) <= 0.999) {
+                Math.Abs(axisOcclusal.Dot(previousAxisAsymmetric.Value)) <= AxisParallelLimit) {
                 // the new directions should not "flip back" when rotating occlusal axis
 
                 var newPos = detectionResult.LocationGlobal;
