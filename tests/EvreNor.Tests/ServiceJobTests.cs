@@ -11,7 +11,7 @@ using Xunit;
 
 namespace EvreNor.Tests;
 
-public class JobGapTests
+public class ServiceJobTests
 {
     [Fact]
     public void PartInfoOfALibraryIsCheckedAgainstTheShippedRecallList()
@@ -50,8 +50,8 @@ public class JobGapTests
     public void ProcessorUseIsCountedAndQueuesTheSelfCheck()
     {
         var part = new ToothPart(ToothPartType.UnsegmentedJaw, (Scene)null);
-        part.SetProcessorsUsed(typeof(JobGapTests));
-        Assert.Equal(1, part.GetProcessorsUsedCount(typeof(JobGapTests)));
+        part.SetProcessorsUsed(typeof(ServiceJobTests));
+        Assert.Equal(1, part.GetProcessorsUsedCount(typeof(ServiceJobTests)));
     }
 
     [Fact]
