@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EvreNor.Tests;
 
-public class RestoredCallsTests
+public class CustomerBuildTests
 {
     [Fact]
     public void ProgramStartsAsTheCustomerBuildTheViewerReports()
