@@ -595,7 +595,7 @@ namespace EvreNor
                             forWriting: true, // for saving we must use the extended mapping rule
                             isKnownExtension: out isKnownExtension);
 
-                    // fix for issue #6: FilterIndex 2 = Polygon Format (ascii) file and not Protected Geom3 format
+                    // FilterIndex 2 = Polygon Format (ascii) file and not Protected Geom3 format
                     if (DentalBaseDotNet.Viewer.CustomerID == 0 && format == MeshFileFormat.PROTECTED_GEOM3 &&
                         fileOpenDialog.FilterIndex > 1)
                     {
