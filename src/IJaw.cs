@@ -168,7 +168,6 @@ namespace EvreNor
         bool AutoArticulatorRerunRequired { get; set; }
 
         bool ArticulatorUseModelPartsAsScanData { get; set; }
-        // JIRA: WELNODOR-1518
         bool ArticulatorUseOrthoPlannedToothAsScanData { get; set; }
         bool ArticulatorHelperPlanesCheckboxChecked { get; set; }
         bool ArticulatorIgnoreSituScans { get; set; }
@@ -203,7 +202,7 @@ namespace EvreNor
         int IsArticulatorActive { get; set; }
 
         bool HasArticulatorDataAlignmentAssumed { get; }               // To have a single aligned jaw is in the past. We work with union meshes (upper+lower jaw)...
-        bool HasArticulatorDataAlignmentAssumedIgnoringAntagonistType { get; } // We allow this override for JIRA: XXX-40576
+        bool HasArticulatorDataAlignmentAssumedIgnoringAntagonistType { get; } // We allow this override
         /// <summary>
         /// Nullable, unlike the two flags above. Callers must handle an unknown orientation.
         /// </summary>
@@ -328,7 +327,7 @@ namespace EvreNor
         /// </summary>
         ToothPart BeforeProjectLoadDicomSurface { set; } // e.g. important module open w.r.t. IsModuleOpen(ApplicableProcessors.ProcessorVisibleAppModuleIdentifier.ImplantPlanning)
 
-        // regulatory market compliance because ... "dental project regulatory market required ex-... .dpr is designed for" (JIRA WELNODOR-10394)
+        // regulatory market compliance because ... "dental project regulatory market required ex-... .dpr is designed for"
         void PritaTrajectRegulatoryMarketComplianceRequiredForAbutmentCADAdd(string rm);
 
 
@@ -391,12 +390,12 @@ namespace EvreNor
         /// Used to decide what jaw the input moves are applied to: A) upper onto lower B)lower onto upper
         /// <para>
         /// In some cases a Constructor() + LoadImportedArticulator_4dx_JawsCast() sequence is executed within a single step.
-        /// Hence <paramref name="ignoreExistingAutoArticulatorResults"/> was added. See JIRA:XXX-52015 for details.
+        /// Hence <paramref name="ignoreExistingAutoArticulatorResults"/> was added.
         /// </para>
         bool IsArticulatorDataAlignmentAssumed(
-            ModelBuilderSettings modelBuilderSettings, // see JIRA: XXX-50575
+            ModelBuilderSettings modelBuilderSettings,
             bool ignoreExistingAutoArticulatorResults = false,
-            bool ignoreAntagonistType = false); // We allow this override for JIRA: XXX-40576 // see // ArticulatorAutoRunUtils.IsAutomaticallyRunnableNowInDentalApp()
+            bool ignoreAntagonistType = false); // We allow this override // see // ArticulatorAutoRunUtils.IsAutomaticallyRunnableNowInDentalApp()
 
         void SmileVideoGeneratedVideoDataAdded();
 
