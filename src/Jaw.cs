@@ -781,14 +781,8 @@ namespace EvreNor
 
             public System.Nullable<bool> UseRenderEffectGingivaBackwardsCompatibleColors = false;
 
-            /// <summary>
-            /// DENTALDEV-6261
-            /// </summary>
             public List<KeyValuePair<ToothPart, MeshGeometryHashWithMatrix>> SyriBexLastBackendUploadHash { get; set; }
 
-            /// <summary>
-            /// DENTALDEV-6261
-            /// </summary>
             public bool ForceSubmitObjectsToCloudBackend { get; set; }
 
             #region FOV
@@ -1552,7 +1546,7 @@ namespace EvreNor
         #region Articulator Settings Fields
 
         /// <summary>
-        /// Important: If multimovement articulator settings are not empty!!! (issues like DENTALDEV-805)
+        /// Important: If multimovement articulator settings are not empty!!!
         /// Other than that: The articulator was used - either auto or manual, independent of error status / hasResult!
         /// </summary>
         public bool? AutoArticulatorWasUsed
@@ -1807,7 +1801,6 @@ namespace EvreNor
         /// <summary>
         /// Cleans up results generated accidentally due to reopening a project in a wrong orientation.
         /// Cause of this behaviour is the capability to reopen the project even within the wizard step articulator.
-        /// Also See #DENTALDEV-4708
         /// </summary>
         public void ClearArticulatorResultsWithUnappliedTiltProjectMatrices()
         {
@@ -2411,7 +2404,7 @@ namespace EvreNor
             List<ToothPart> ret = new List<ToothPart>();
             if (type == null || type.Count == 0)
             {
-                return ret; // not searching for no type... DENTALDEV-1758
+                return ret; // not searching for no type...
             }
             foreach (Tooth tooth in this.Teeth)
             {
@@ -2430,7 +2423,7 @@ namespace EvreNor
             List<ToothPart> ret = new List<ToothPart>();
             if (types == null || types.Count == 0)
             {
-                return ret; // not searching for no type... DENTALDEV-1758
+                return ret; // not searching for no type...
             }
             foreach (Tooth tooth in this.Teeth)
             {
@@ -2456,7 +2449,7 @@ namespace EvreNor
             List<ToothPart> ret = new List<ToothPart>();
             if (types == null || types.Count == 0)
             {
-                return ret; // not searching for no type... DENTALDEV-1758
+                return ret; // not searching for no type...
             }
             foreach (Tooth tooth in this.Teeth)
             {
@@ -4293,7 +4286,7 @@ namespace EvreNor
             {
                 var x = DentalConfig.ConfigBase.GetXmlSerializer(typeof(Matrix4));
                 // FileMode.Create overwrites an existing matrix file.
-                var wStream = Alphaleonis.Win32.Filesystem.File.Open(this.DicomRegistrationMatrixFileNameUNC(SeriesUID), System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);//DENTALDEV-8326
+                var wStream = Alphaleonis.Win32.Filesystem.File.Open(this.DicomRegistrationMatrixFileNameUNC(SeriesUID), System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
                 x.Serialize(wStream, mat);
                 wStream.Close();
                 ret = true;
