@@ -303,7 +303,7 @@ namespace EvreNor
                             return true; //Bar substructures always need to get cut by "SolidProcessor.RemoveScrewHoleMetaDataFromMergedBars" for example -> else prosthesis sections will have barrel with a hole (partial frames)
                         }
 
-                        allowCut = false; //disallow waxup to be cut, but see the Parts-Which-Are-Involed-With-Bar-Reconstruction: They still need the bar hole cutting  DENTALBASE-8223 --> bar substructure
+                        allowCut = false; //disallow waxup to be cut, but see the Parts-Which-Are-Involed-With-Bar-Reconstruction: They still need the bar hole cutting --> bar substructure
                     }
                 }
 
@@ -701,7 +701,7 @@ namespace EvreNor
                 {
                     if (this.HasVertexColoringLike2DTexture || this.Show2DTexturing != null)
                     {
-                        //PM13-1198 - only save colored model if the respective property is set
+                        //only save colored model if the respective property is set
                         if (!string.IsNullOrWhiteSpace(Config.ApplicationSettings.DefaultSaveExtensionForColoredProductionData))
                             return true;
                     }

@@ -457,7 +457,7 @@ namespace EvreNor
                             if (isImplantWithManualScrewChannel && this.Tooth[ToothPartType.AbutmentScrewChannelManualBottom] != null)
                             {
                                 // ImplantWithManualScrewChannel: The rotation to the last canal is applied using this tooth parts
-                                // Because of #12408 the function GetManualScrewChannelSegmentationPositionFromItsBottom now
+                                // The function GetManualScrewChannelSegmentationPositionFromItsBottom now
                                 // provides the same OccAxis for all sides of the central channel.
                                 Vec3 OccAxisCentral = this.Tooth[ToothPartType.AbutmentScrewChannelManualBottom].AxisOcclusal;
                                 if (!OccAxisCentral.isNaN_Or_Infinity)
