@@ -233,7 +233,7 @@ namespace EvreNor
                 }
             }
 
-            /* DENTALPLANAPP-1260 
+            /*
              * this call may return false if the part was assigned to another tooth in a main thread queue item that was worked on
              * before tooth access for removal can be queued.
              */

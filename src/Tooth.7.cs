@@ -200,7 +200,7 @@ namespace EvreNor
             // CAD selection or the stored map.
             bool missingMonoblockColor = partType == ToothPartType.ProstheticMonoblock
                 && (
-                !ToothColorsByKeywordsSelection.TryGetValue(KeywordProstheticMonoblock, out Color) || string.IsNullOrWhiteSpace(Color))  // Another trick for RAD-1169.
+                !ToothColorsByKeywordsSelection.TryGetValue(KeywordProstheticMonoblock, out Color) || string.IsNullOrWhiteSpace(Color))  // Another trick.
                 && (!ToothColorsByKeywords.TryGetValue(KeywordProstheticMonoblock, out Color) || string.IsNullOrWhiteSpace(Color));
 
             // && binds tighter than ||. A monoblock enters only when its colour is missing, or
@@ -620,7 +620,7 @@ namespace EvreNor
         /// <summary>
         /// Null for invalid numbers. True for quadrants 2 and 3, false for 1 and 4.
         /// </summary>
-        public static bool? TOOTH_NUMBER_IS_LEFT_FROM_PATIENT_VIEW(int TN) // Added for RAD-1185.
+        public static bool? TOOTH_NUMBER_IS_LEFT_FROM_PATIENT_VIEW(int TN)
         {
             if (Tooth.INVALID_TOOTH_NUMBER(TN))
                 return null;
@@ -628,7 +628,7 @@ namespace EvreNor
             return Q == 2 || Q == 3;
         }
 
-        public static bool? TOOTH_NUMBER_IS_RIGHT_FROM_PATIENT_VIEW(int TN) // Added for RAD-1185.
+        public static bool? TOOTH_NUMBER_IS_RIGHT_FROM_PATIENT_VIEW(int TN)
         {
             if (Tooth.INVALID_TOOTH_NUMBER(TN))
                 return null;
@@ -879,7 +879,7 @@ namespace EvreNor
         Vec3 m_AxisAbutmentTop = Vec3.NaN;
 
         /// <summary>
-        /// _debug_constructionParamsInAnyBackupCount may hold the count of _This_ constructionparam in any backup state. This is meant for RAD-160 debugging!
+        /// _debug_constructionParamsInAnyBackupCount may hold the count of _This_ constructionparam in any backup state. This is meant for debugging!
         /// </summary>
         [NonSerialized]
         IDictionary<ConstructionParam, int> _debug_constructionParamsInAnyBackupCount = new Dictionary<ConstructionParam, int>();
