@@ -1,6 +1,5 @@
 namespace EvreNor
 {
-    // welnodor SIT: welnodor_13621
     public enum CopyInWizardMode
     {
         /// <summary>

@@ -1,6 +1,5 @@
 namespace EvreNor
 {
-    // welnodor SIT: welnodor_13665
     public enum CopyInWizardModeInMultiToothSegmentation
     {
         /// <summary>

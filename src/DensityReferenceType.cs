@@ -10,6 +10,6 @@ namespace EvreNor
         Bone,
         Tooth,
         Threshold,
-        IsoSurfaceThresholdValue, // see JIRA: XXX-36674 (2023-05-31)
+        IsoSurfaceThresholdValue,
     }
 }

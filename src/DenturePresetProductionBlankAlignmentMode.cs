@@ -1,13 +1,12 @@
 namespace EvreNor
 {
-    // welnodor SIT: welnodor_13616
     public enum DenturePresetProductionBlankAlignmentMode
     {
         /// <summary>
         /// Values run from -2 to 2 around Default = 0, which default(T) yields. Forbidden is the
         /// only value below DisabledByDefault.
         /// </summary>
-        Forbidden = -2, // XXX-48000
+        Forbidden = -2,
         DisabledByDefault = -1,
         Default = 0,
         Prefer = 1,

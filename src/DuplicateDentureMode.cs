@@ -1,6 +1,5 @@
 namespace EvreNor
 {
-    // welnodor SIT: welnodor_13604
     public enum DuplicateDentureMode
     {
         /// <summary>

@@ -1,6 +1,5 @@
 namespace EvreNor
 {
-    // welnodor SIT: welnodor_11340
     public enum EmergenceProfileMinThicknessMode
     {
         /// used by ArticulatorToothAdditionalData.HasDefaultValueForEmergenceProfileMinThicknessMode()
@@ -11,7 +10,6 @@ namespace EvreNor
         /// </summary>
         Normal = 1,
         /// strong is set into the template tooth in-crown-gen.
-        /// JIRA WELNODOR-3639
         Strong = 2, 
     }
 }

@@ -1,6 +1,5 @@
 namespace EvreNor
 {
-    // welnodor SIT: welnodor_13623
     public enum GothicArchTracerMode
     {
         /// <summary>
