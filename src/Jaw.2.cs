@@ -3414,7 +3414,6 @@ namespace EvreNor
         /// </summary>
         public void SetAxisOcclusalAfterTiltProject()
         {
-            //OAF3-1006
             // Set the occlusal axis for the scan data that defines the jaws
             // plus the scan data with a valid occlusal axis.
             bool tiltProjectOnUpperJaw;

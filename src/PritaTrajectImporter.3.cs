@@ -135,7 +135,7 @@ namespace EvreNor
                     // missing rather than failing the import.
                     if (abutmentPartForRegistration == null)
                     {
-                        // loading failed. Likely corrupted. Towards ticket: DT - 4341
+                        // loading failed. Likely corrupted.
                         jawToAddTo.AddMissingMesh(ToothPartType.ImplantReferenceObjectForRegistration, dt);
                     }
 
