@@ -51,14 +51,14 @@ public class BriviNorFileOpenDialogImageMatcherFactory : IImageMatcherFactory
 	public IImageMatcherModule CreateModule(IJaw jaw, Matrix4 additionalMeshTransform)
 	{
 		(Func<string, Stream>, JObject) tuple = ScanDataLoader.ReadDataArchive(_archivePath);
-		Func<string, Stream> item = tuple.Item1;
-		JObject item2 = tuple.Item2;
+		Func<string, Stream> fileLoader = tuple.Item1;
+		JObject metadata = tuple.Item2;
 		Matrix4 matrix = LoadActualUsedTransform();
 		// The additional mesh transform is applied to the loaded transform before inverting, so
 		// the loader gets the inverse of the combined matrix.
 		matrix *= additionalMeshTransform;
 		// Order ids are looked up in the folder that contains the archive.
-		return new BriviNorImageMatcherModule(jaw, this, new ScanDataLoader(item2, matrix.Inverse(), item, new AnonymizedCaseInfoJsonOrderIdSource(Directory.GetParent(_archivePath))));
+		return new BriviNorImageMatcherModule(jaw, this, new ScanDataLoader(metadata, matrix.Inverse(), fileLoader, new AnonymizedCaseInfoJsonOrderIdSource(Directory.GetParent(_archivePath))));
 	}
 
 	public bool IsDataAvailable(IJaw jaw, ImageMatcherAvailabilityCheckDepth depth)
@@ -109,11 +109,11 @@ public class BriviNorFileOpenDialogImageMatcherFactory : IImageMatcherFactory
 		try
 		{
 			(Func<string, Stream>, JObject) tuple = ScanDataLoader.ReadDataArchive(_archivePath);
-			Func<string, Stream> item = tuple.Item1;
-			JObject item2 = tuple.Item2;
+			Func<string, Stream> fileLoader = tuple.Item1;
+			JObject metadata = tuple.Item2;
 			// The matrix is discarded; loading it only checks that the transform file can be read.
 			LoadActualUsedTransform();
-			return item != null && item2 != null;
+			return fileLoader != null && metadata != null;
 		}
 		catch (InvalidFileException)
 		{
