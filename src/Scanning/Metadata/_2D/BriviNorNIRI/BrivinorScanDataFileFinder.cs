@@ -19,8 +19,8 @@ public class BrivinorScanDataFileFinder
 		{
 			return null;
 		}
-		string text = jaw.ProjectDir;
-		if (text.IsNullOrEmpty())
+		string projectDir = jaw.ProjectDir;
+		if (projectDir.IsNullOrEmpty())
 		{
 			return null;
 		}
@@ -28,7 +28,7 @@ public class BrivinorScanDataFileFinder
 		{
 			return null;
 		}
-		if (Path.GetDirectoryName(Path.GetFullPath(text)).IsNullOrEmpty())
+		if (Path.GetDirectoryName(Path.GetFullPath(projectDir)).IsNullOrEmpty())
 		{
 			return null;
 		}
@@ -67,17 +67,17 @@ public class BrivinorScanDataFileFinder
 		{
 			throw new ArgumentException("projectName must not be an absolute path: " + projectName);
 		}
-		string text = Path.Combine(directory, projectName + ".niri");
-		if (!File.Exists(text))
+		string niriFilePath = Path.Combine(directory, projectName + ".niri");
+		if (!File.Exists(niriFilePath))
 		{
 			return null;
 		}
-		string text2 = FindBriviNorExportPathInDirectory(directory, projectName);
-		if (text2.IsNullOrEmpty())
+		string briviNorExportPath = FindBriviNorExportPathInDirectory(directory, projectName);
+		if (briviNorExportPath.IsNullOrEmpty())
 		{
 			return null;
 		}
-		return (niriFilePath: text, briviNorExportPath: text2);
+		return (niriFilePath, briviNorExportPath);
 	}
 
 	private static string FindBriviNorExportPathInDirectory(string directory, string projectName)
@@ -87,15 +87,15 @@ public class BrivinorScanDataFileFinder
 			throw new ArgumentException("projectName must not be an absolute path: " + projectName);
 		}
 		// A .zip export is preferred over a folder with the same name.
-		string text = Path.Combine(directory, projectName + ".zip");
-		if (File.Exists(text))
+		string zipPath = Path.Combine(directory, projectName + ".zip");
+		if (File.Exists(zipPath))
 		{
-			return text;
+			return zipPath;
 		}
-		string text2 = Path.Combine(directory, projectName);
-		if (Directory.Exists(text2))
+		string folderPath = Path.Combine(directory, projectName);
+		if (Directory.Exists(folderPath))
 		{
-			return text2;
+			return folderPath;
 		}
 		return string.Empty;
 	}
