@@ -136,19 +136,19 @@ namespace EvreNor
       if (Config.ApplicationSettings.RecalledLibrarySignatureManagerLogOutput || Config.ApplicationSettings.RecalledLibrarySignatureManagerLogToErrorReporting)
       {
         string key = "RecalledLibrarySignatures";
-        string str1 = ErrorReporting.GetMetaData(key) ?? "";
+        string previousLog = ErrorReporting.GetMetaData(key) ?? "";
         StringBuilder stringBuilder = new StringBuilder();
-        stringBuilder.Append(str1);
+        stringBuilder.Append(previousLog);
         // The log lists every entry passed in, including skipped ones, and is appended to any
         // earlier metadata value.
         foreach (RecalledLibrarySignature entry in entries)
           stringBuilder.AppendLine(entry.SignatureType.ToString() + "(" + entry.Signature + ");");
         // Line breaks become "|" so the whole list stays on one metadata line.
-        string str2 = stringBuilder.ToString().Replace(Environment.NewLine, "|");
+        string log = stringBuilder.ToString().Replace(Environment.NewLine, "|");
         if (Config.ApplicationSettings.RecalledLibrarySignatureManagerLogToErrorReporting)
-          ErrorReporting.AddMetaData(key, str2, !Config.ApplicationSettings.RecalledLibrarySignatureManagerLogOutput);
+          ErrorReporting.AddMetaData(key, log, !Config.ApplicationSettings.RecalledLibrarySignatureManagerLogOutput);
         else if (Config.ApplicationSettings.RecalledLibrarySignatureManagerLogOutput)
-          Trace.WriteLine("AddedRecalledLibrarySignatures(" + (object) addedEntries.Count + "/" + (object) recalledLibrarySignatureCount + ") : " + str2);
+          Trace.WriteLine("AddedRecalledLibrarySignatures(" + (object) addedEntries.Count + "/" + (object) recalledLibrarySignatureCount + ") : " + log);
       }
       EventHandler signaturesChanged = RecalledLibrarySignatureManager.RecalledLibrarySignaturesChanged;
       if (signaturesChanged == null)
@@ -355,9 +355,9 @@ namespace EvreNor
           ErrorReporting.AddMetaData("RecalledLibrarySignaturesCount", recalledLibrarySignatureCount.ToString(), false);
           foreach (LibrarySignatureType key2 in dictionary.Keys)
           {
-            string str1 = "RecalledLibrarySignaturesCountOfType_" + key2.ToString();
-            string str2 = dictionary[key2].ToString();
-            ErrorReporting.AddMetaData(str1, str2, false);
+            string metaDataKey = "RecalledLibrarySignaturesCountOfType_" + key2.ToString();
+            string count = dictionary[key2].ToString();
+            ErrorReporting.AddMetaData(metaDataKey, count, false);
           }
         }
         else
