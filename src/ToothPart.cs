@@ -139,11 +139,11 @@ namespace EvreNor
                 ToothPartTypeCollection slmMerged = new ToothPartTypeCollection(new ToothPartType[] { ToothPartType.MergedWaxupSLM, ToothPartType.MergedBarSLM, ToothPartType.MergedBridgeSLM });
                 if (slmMerged.Contains(tpt)) return true;
 
-                int? mptslm = GetMeshData_Int("MergePartsSLMOptimized");
-                if (!mptslm.HasValue) return null;
+                int? mergedPartIsSlmOptimized = GetMeshData_Int("MergePartsSLMOptimized");
+                if (!mergedPartIsSlmOptimized.HasValue) return null;
                 // A stored 1 or higher gives true, 0 or a negative value gives false, and a
                 // missing value gives null.
-                return mptslm.Value >= 1;
+                return mergedPartIsSlmOptimized.Value >= 1;
             }
         }
         /// <summary>
