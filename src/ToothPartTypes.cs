@@ -984,9 +984,9 @@ namespace EvreNor
             }
 
             Matrix4 mcs = Matrix4.Zero;
-            bool issdcs = false;
+            bool jawScanDataOrientationMatrixIsTiltProjectMatrix = false;
 
-            mcs = CalculateMatrixFromScanDataToScene(out issdcs);
+            mcs = CalculateMatrixFromScanDataToScene(out jawScanDataOrientationMatrixIsTiltProjectMatrix);
 
             // An empty descriptor here means no rotation or move step was recorded.
             if (export_descriptor == "" || export_descriptor == null)
@@ -1053,7 +1053,7 @@ namespace EvreNor
                         export_descriptor = export_descriptor + ",";
                     }
 
-                    if (issdcs == false) {
+                    if (jawScanDataOrientationMatrixIsTiltProjectMatrix == false) {
                         export_descriptor = export_descriptor + "UsingScanMatrix,";
                     }
                     else
