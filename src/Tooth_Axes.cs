@@ -161,19 +161,19 @@ namespace EvreNor
                     showAxisInsertionAsFullArch = false;
                     foreach(ToothPart tp in Parts)
                     {
-                        ToothPartType tptptp = tp.PartType;
-                        if (ToothPartTypeCollection.ImportedMarginsOfAllTypes.Contains(tptptp))
+                        ToothPartType partType = tp.PartType;
+                        if (ToothPartTypeCollection.ImportedMarginsOfAllTypes.Contains(partType))
                         {
                             if (tp.Visible)
                                 getInsertionDirectionIncludeFullArch = showAxisInsertionAsFullArch = true;
                         }
-                        else if (ToothPartTypeCollection.ConstructedPartsOrPartsThatAreLoadedFromImplantOrAttachedToImplants.Contains(tptptp))
+                        else if (ToothPartTypeCollection.ConstructedPartsOrPartsThatAreLoadedFromImplantOrAttachedToImplants.Contains(partType))
                         {
                             if (!getInsertionDirectionIncludeFullArch && tp.OpacitySignedWithVisibility > 0)
                                 getInsertionDirectionIncludeFullArch = true;
                         }
-                        else if (ToothPartTypeCollection.ScanDataOfJaw.Contains(tptptp)
-                            || ToothPartTypeCollection.SegmentedToothPartTypesIncludingOrthoPlannedTooth.Contains(tptptp))
+                        else if (ToothPartTypeCollection.ScanDataOfJaw.Contains(partType)
+                            || ToothPartTypeCollection.SegmentedToothPartTypesIncludingOrthoPlannedTooth.Contains(partType))
                         {
                             if (!showAxisInsertionAsFullArch && tp.OpacitySignedWithVisibility > 0)
                                 showAxisInsertionAsFullArch = true;
