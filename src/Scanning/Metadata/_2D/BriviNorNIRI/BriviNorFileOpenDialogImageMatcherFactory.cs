@@ -30,22 +30,22 @@ public class BriviNorFileOpenDialogImageMatcherFactory : IImageMatcherFactory
 	/// </summary>
 	public static BriviNorFileOpenDialogImageMatcherFactory? DisplayDialog()
 	{
-		Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
-		openFileDialog.Title = ConfigBase.Translation["ImageMatcherHelper.OpenFileDialogTitle.IOScannerArchive"];
-		openFileDialog.Filter = "All Supported|*.zip;*.niri|Archive (*.zip)|*.zip|NIRI archive (*.niri)|*.niri";
+		Microsoft.Win32.OpenFileDialog archiveDialog = new Microsoft.Win32.OpenFileDialog();
+		archiveDialog.Title = ConfigBase.Translation["ImageMatcherHelper.OpenFileDialogTitle.IOScannerArchive"];
+		archiveDialog.Filter = "All Supported|*.zip;*.niri|Archive (*.zip)|*.zip|NIRI archive (*.niri)|*.niri";
 		System.Windows.Window? mainWindow = System.Windows.Application.Current?.MainWindow;
-		if (openFileDialog.ShowDialog(mainWindow) != true)
+		if (archiveDialog.ShowDialog(mainWindow) != true)
 		{
 			return null;
 		}
-		Microsoft.Win32.OpenFileDialog openFileDialog2 = new Microsoft.Win32.OpenFileDialog();
-		openFileDialog2.Title = ConfigBase.Translation["ImageMatcherHelper.OpenFileDialogTitle.ActualUsedTransform"];
-		openFileDialog2.Filter = "All Supported|*.matrix4;*.xml;*.zip|Matrix (*.matrix4)|*.matrix4|briviNor Export (*.xml)|*.xml|briviNor Export (*.zip)|*.zip";
-		if (openFileDialog2.ShowDialog(mainWindow) != true)
+		Microsoft.Win32.OpenFileDialog transformDialog = new Microsoft.Win32.OpenFileDialog();
+		transformDialog.Title = ConfigBase.Translation["ImageMatcherHelper.OpenFileDialogTitle.ActualUsedTransform"];
+		transformDialog.Filter = "All Supported|*.matrix4;*.xml;*.zip|Matrix (*.matrix4)|*.matrix4|briviNor Export (*.xml)|*.xml|briviNor Export (*.zip)|*.zip";
+		if (transformDialog.ShowDialog(mainWindow) != true)
 		{
 			return null;
 		}
-		return new BriviNorFileOpenDialogImageMatcherFactory(openFileDialog.FileName, openFileDialog2.FileName);
+		return new BriviNorFileOpenDialogImageMatcherFactory(archiveDialog.FileName, transformDialog.FileName);
 	}
 
 	public IImageMatcherModule CreateModule(IJaw jaw, Matrix4 additionalMeshTransform)
