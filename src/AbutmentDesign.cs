@@ -100,16 +100,16 @@ namespace EvreNor
         /// </summary>
         public int GetNumberOfInitialCPs(int toothType)
         {
-            int num = 0;
+            int initialProfilePointCount = 0;
             foreach (ToothTypeEntry tte in ToothTypes)
             {
                 if (tte.FindInParameters(toothType))
                 {
-                    num = tte.InitialProfilePoints.Count;
+                    initialProfilePointCount = tte.InitialProfilePoints.Count;
                     break;
                 }
             }
-            return num;
+            return initialProfilePointCount;
         }
 
         [Serializable]
