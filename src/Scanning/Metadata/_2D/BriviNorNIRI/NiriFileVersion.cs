@@ -28,10 +28,10 @@ public record struct NiriFileVersion(int Major, int Minor) : IComparable<NiriFil
 	/// </summary>
 	public int CompareTo(NiriFileVersion other)
 	{
-		int num = Major.CompareTo(other.Major);
-		if (num != 0)
+		int majorComparison = Major.CompareTo(other.Major);
+		if (majorComparison != 0)
 		{
-			return num;
+			return majorComparison;
 		}
 		return Minor.CompareTo(other.Minor);
 	}
