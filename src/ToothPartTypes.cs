@@ -360,11 +360,11 @@ namespace EvreNor
                     {
                         // placement relative to the scan data of the jaw
                         Matrix4 m0a = Matrix4.Identity;
-                        var s2 = this.Tooth.GetPartByType(ToothPartTypeCollection.ScanDataOfJaw);
-                        if (s2 != null)
+                        var scanDataPart = this.Tooth.GetPartByType(ToothPartTypeCollection.ScanDataOfJaw);
+                        if (scanDataPart != null)
                         {
-                            m0a = s2.GetMeshData_Matrix4("LoadToothPartMatrix").GetValueOrDefault(Matrix4.Identity) *
-                                s2.MatrixToWorld;
+                            m0a = scanDataPart.GetMeshData_Matrix4("LoadToothPartMatrix").GetValueOrDefault(Matrix4.Identity) *
+                                scanDataPart.MatrixToWorld;
                         }
 
                         // Without scan data of the jaw, the identity matrix is used, which gives
