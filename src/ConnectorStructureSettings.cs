@@ -59,7 +59,7 @@ namespace EvreNor
         /// </summary>
         public override StructureSettings Clone()
         {
-            var array = new ConnectorStructureSettings
+            var clone = new ConnectorStructureSettings
             {
                 StructureObjectType = StructureObjectType,
                 StructureCompoundType = StructureCompoundType,
@@ -75,7 +75,7 @@ namespace EvreNor
                 ConnectorThicknessAndContactSizeMax = ConnectorThicknessAndContactSizeMax
             };
 
-            return array;
+            return clone;
         }
 
         // Deselect the sleeve mounts.
