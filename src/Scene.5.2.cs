@@ -245,10 +245,10 @@ namespace EvreNor
                 // Mesh accelerators are set up before the intersection test, so the first ray test
                 // on an object may take longer.
                 viewerObject.InitMeshAcceleratorsIfNotPerformanceCritical(true, false);
-                ObjectPartInfo item = viewerObject.findRayIntersection(ray);
-                if (item != null)
+                ObjectPartInfo hit = viewerObject.findRayIntersection(ray);
+                if (hit != null)
                 {
-                    list.Add(item);
+                    list.Add(hit);
                 }
             }
 
