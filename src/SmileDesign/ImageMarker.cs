@@ -52,9 +52,9 @@ namespace EvreNor.SmileDesign
         protected void InitMarkerObject(Viewer viewer, Vec3 location)
         {
             // The file path is relative to the library directory.
-            System.Drawing.Bitmap bitMap1 = new(Config.ApplicationSettings.LibDir + _imageFile, false);
-            ITexture tx1 = ITexture.CreateFromBitmap(viewer, bitMap1, true, false);
-            _markerObject = new ViewerObject(viewer, tx1, _imageFile);
+            System.Drawing.Bitmap bitmap = new(Config.ApplicationSettings.LibDir + _imageFile, false);
+            ITexture texture = ITexture.CreateFromBitmap(viewer, bitmap, true, false);
+            _markerObject = new ViewerObject(viewer, texture, _imageFile);
             _markerObject.Opacity = 0.8;
             _markerObject.MatrixToWorld = _meshTransformation;
             _markerObject.ApplyTransformationToMesh();
