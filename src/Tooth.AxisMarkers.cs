@@ -1,5 +1,5 @@
 // Axis visualization helpers of Tooth that src calls and no piece of the class holds: the deferred re-run of
-// UpdateAxisVisualization (Tooth_Axes.cs), arrow marker parts with optional 3D legend, the insertion directions they show,
+// UpdateAxisVisualization (Tooth.AxisVisualization.cs), arrow marker parts with optional 3D legend, the insertion directions they show,
 // and re-running the visualization when a part's visibility changes.
 using System.Windows.Threading;
 using DentalBaseDotNet;
