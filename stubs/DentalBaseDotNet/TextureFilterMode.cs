@@ -1,4 +1,4 @@
-// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.TextureFilterMode: texture sampling filter (not in the generated type list; ToothPart.6.cs uses it).
+// Stand-in for the maker's DentalBaseDotNet assembly, type DentalBaseDotNet.TextureFilterMode: texture sampling filter (not in the generated type list; ToothPart.ConstructorsAndColors.cs uses it).
 namespace DentalBaseDotNet;
 
 public enum TextureFilterMode
