@@ -158,6 +158,7 @@ namespace EvreNor.SurgicalGuide
 					HashSet<string> camDescriptorsForDuplicateCheck = new HashSet<string>();
 					HashSet<string> keywordsForDuplicateCheck = new HashSet<string>();
 					List<DrillProtocol> newDpList = new List<DrillProtocol>();
+					LibraryDataForDentalScene<DrillProtocol>.ClearPartInfoCache();
 
 					foreach (var dir in cache.Directories)
 					{
@@ -173,7 +174,6 @@ namespace EvreNor.SurgicalGuide
 								throw new Exception("Failed to load " + FullName);
 							newDpList.AddRange(dps);
 
-							LibraryDataForDentalScene<DrillProtocol>.ClearPartInfoCache();
 							foreach (var f in dir.Files.Where(f => f.Name.ToLowerInvariant().EndsWith(LibraryPartInfo.FileExtension)))
 								LibraryDataForDentalScene<DrillProtocol>.LoadPartInfoFromFilename(f.FullName.Substring(0, f.FullName.Length - LibraryPartInfo.FileExtension.Length), config: null, forceRefresh: false, overrideFileContent: f.FileContent);
 							foreach (var f in dir.Files)

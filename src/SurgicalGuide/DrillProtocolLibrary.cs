@@ -175,6 +175,7 @@ namespace EvreNor.SurgicalGuide
             HashSet<string> camDescriptorsForDuplicateCheck = new HashSet<string>();
             HashSet<string> keywordsForDuplicateCheck = new HashSet<string>();
             List<DrillProtocol> refreshedEntries = new List<DrillProtocol>();
+            LibraryDataForDentalScene<DrillProtocol>.ClearPartInfoCache();
             foreach (var dir in cacheFile.Directories)
             {
               // Config files are matched case-insensitively, and the first match wins.
@@ -190,7 +191,6 @@ namespace EvreNor.SurgicalGuide
                     throw new Exception("Failed to load " + fullName);
                   }
                   refreshedEntries.AddRange(loaded);
-                  LibraryDataForDentalScene<DrillProtocol>.ClearPartInfoCache();
                   foreach (var partInfoFile in dir.Files.Where(f => f.Name.ToLowerInvariant().EndsWith(LibraryPartInfo.FileExtension)))
                   {
                     // The extension is stripped to get the part name. For example,
