@@ -248,6 +248,10 @@ namespace EvreNor
 
             }
             al.Sort(AbutmentDesign.CompareAbutmentDesignsForDisplay);
+            foreach (AbutmentDesign a in al)
+            {
+                l.Add(new TextBlock { Text = a.DisplayName, ToolTip = a.DisplayName, Tag = a.Name });
+            }
 
             return l;
         }
