@@ -34,7 +34,7 @@ namespace PritaTracessorControls.PrinterPresets
         }
 
         public bool IsConvertible => true;
-        public XmlConvertibleWriteType WriteType => XmlConvertibleWriteType.InNode;
+        public XmlConvertibleWriteType WriteType => XmlConvertibleWriteType.Node;
 
         /// <summary>
         /// Entries that are null or have a null printer or material preset name are left out; empty
