@@ -86,8 +86,7 @@ namespace EvreNor
       {
         throw new ArgumentException("arguments invalid");
       }
-      // The right axis here is always global X, and the view direction is up × X.
-      axisRight = Vec3.AxisX;
+      // The back view keeps the right axis as given, with the view direction as up × right.
       Vec3 viewDir = axisUp.Cross(axisRight);
       scene.SetViewAxes(axisRight, axisUp, viewDir);
       ZoomToObjects(scene, new List<ToothPart>() { upperJaw, lowerJaw });
