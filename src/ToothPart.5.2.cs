@@ -804,12 +804,13 @@ namespace EvreNor
                 if (Scene.InvokeRequired)
                 {//InvokeRequired = We are in a different thread
                     Dispatcher dis;
-                    // Without an owning tooth the dispatcher of the current worker thread is used;
-                    // Dispatcher.FromThread returns null when that thread has no dispatcher, in
-                    // which case the event is raised directly on the current thread.
+                    // Without an owning tooth the application's dispatcher is used, else that of
+                    // the current worker thread; Dispatcher.FromThread returns null when that
+                    // thread has no dispatcher, in which case the event is raised directly on the
+                    // current thread.
                     if (Tooth == null)
                     {
-                        dis = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+                        dis = System.Windows.Application.Current?.Dispatcher ?? Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
                     }
                     else
                     {

@@ -988,9 +988,9 @@ namespace EvreNor
         /// <summary>
         /// Off the UI thread, calls are coalesced: only the first call queues a dispatcher
         /// callback, and later calls are dropped until that callback runs. Subscribers then get the
-        /// args of the first call only. On the UI thread, and on a worker thread that has no
-        /// dispatcher, every call raises the event at once. After a hard shutdown has started,
-        /// nothing is raised.
+        /// args of the first call only. A part without teeth posts to the application's dispatcher.
+        /// On the UI thread, and where no dispatcher is found to post to, every call raises the
+        /// event at once. After a hard shutdown has started, nothing is raised.
         /// </summary>
         public void RaiseOnToothPartMeshModified(OnToothPartChangedEventArgs args)
         {
@@ -1007,14 +1007,14 @@ namespace EvreNor
 
                     if (Tooth == null)
                     {
-                        tooth_dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
+                        tooth_dispatcher = System.Windows.Application.Current?.Dispatcher ?? Dispatcher.FromThread(Thread.CurrentThread);
                     }
                     else
                     {
                         tooth_dispatcher = Tooth.Dispatcher;
                     }
 
-                    // A worker thread without a dispatcher raises the event directly.
+                    // Without a dispatcher to post to, the event is raised directly.
                     if (tooth_dispatcher == null)
                     {
                         OnToothPartMeshModified(this, args);
