@@ -145,6 +145,7 @@ namespace EvreNor.SmileDesign.Helpers
             var line = new PolyLine(_scene, (System.Drawing.Color)Color, LineWidth);
             line.AddPoint(p0);
             line.AddPoint(p1);
+            _objs.AddRange(line.AllMyHelperViewerObjects);
             return line;
         }
 
@@ -168,8 +169,7 @@ namespace EvreNor.SmileDesign.Helpers
             // Transformations that are invalid, zero or identity are ignored, so the line never
             // collapses or moves for no reason.
             if (mat.isNaN_Or_Infinity || mat.isZero || mat.isIdentity) return;
-            if (_line != null)
-                _line.TransformWithWorld(mat);
+            // The line is one of _objs, so the base moves it with the markers.
             base.ApplyTransformationToToothPartAxes(mat);
         }
     }
