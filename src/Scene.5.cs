@@ -284,18 +284,24 @@ namespace EvreNor
             }
 
             // For example an 800 x 600 view with three steps is rendered at 2400 x 1800 pixels.
-            var image = DrawToImage(Width * nResolutionSteps, Height * nResolutionSteps, false);
-
-            this.ScaleSettings = scaleSettingsOriginal;
-
-            if (nResolutionSteps > 1 && backupLineThicknesses != null)
+            System.Drawing.Image image;
+            try
             {
-                foreach (var backup in backupLineThicknesses)
-                {
-                    backup.Key.LineThickness = backup.Value;
-                }
+                image = DrawToImage(Width * nResolutionSteps, Height * nResolutionSteps, false);
             }
-            this.TouchScreenButtonVisibilityByDefault = touchScreenButtonVisibilityByDefault_save;
+            finally
+            {
+                this.ScaleSettings = scaleSettingsOriginal;
+
+                if (nResolutionSteps > 1 && backupLineThicknesses != null)
+                {
+                    foreach (var backup in backupLineThicknesses)
+                    {
+                        backup.Key.LineThickness = backup.Value;
+                    }
+                }
+                this.TouchScreenButtonVisibilityByDefault = touchScreenButtonVisibilityByDefault_save;
+            }
 
             var result = new ScreenshotItemInformation(image);
             if (addScreenshotInScreenshotsData && result.IsValid)

@@ -764,8 +764,8 @@ namespace EvreNor
 
         /// <summary>
         /// Renders the current view at Width times ResolutionSteps, so scale sizes and object line
-        /// thickness are multiplied for the capture and restored afterwards. There is no
-        /// try/finally, so an exception in between leaves the changed settings in place.
+        /// thickness are multiplied for the capture and restored afterwards, also when the render
+        /// throws.
         /// </summary>
         public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings = null, bool addScreenshotInScreenshotsData = true) {
             // A null settings argument falls back to the jaw's own screenshot settings, so jaw
@@ -839,31 +839,37 @@ namespace EvreNor
                 }
             }
 
-            var viewUp = ViewAxisUp * ViewHeight;
-            var viewRight = ViewAxisRight * ViewWidth;
-            var viewOrigin = ViewCenter - (viewRight * 0.5 + viewUp * 0.5);
-            // The view is built from ViewCenter, ViewAxisUp and ViewAxisRight, so the capture
-            // shows the same area as the screen, just with more pixels.
-            Drawing.Image image = DrawToImage(viewOrigin, viewRight, viewUp, Width * screenshotResolutionSteps);
-            if (image == null)
+            Drawing.Image image;
+            try
             {
-                if (Debugger.IsAttached)
-                    Debugger.Break();
-                // A failed render becomes a 10x10 blank bitmap, so callers always get an image and
-                // never null.
-                image = new Drawing.Bitmap(10, 10);
-            }
-
-            ScaleSettings = previousScaleSettings;
-            if (settings.ResolutionSteps > 1)
-            {
-                foreach (KeyValuePair<ViewerObject, double> item in objectsWithTemporarilyUpdatedItems)
+                var viewUp = ViewAxisUp * ViewHeight;
+                var viewRight = ViewAxisRight * ViewWidth;
+                var viewOrigin = ViewCenter - (viewRight * 0.5 + viewUp * 0.5);
+                // The view is built from ViewCenter, ViewAxisUp and ViewAxisRight, so the capture
+                // shows the same area as the screen, just with more pixels.
+                image = DrawToImage(viewOrigin, viewRight, viewUp, Width * screenshotResolutionSteps);
+                if (image == null)
                 {
-                    item.Key.LineThickness = item.Value;
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
+                    // A failed render becomes a 10x10 blank bitmap, so callers always get an image and
+                    // never null.
+                    image = new Drawing.Bitmap(10, 10);
                 }
             }
+            finally
+            {
+                ScaleSettings = previousScaleSettings;
+                if (settings.ResolutionSteps > 1)
+                {
+                    foreach (KeyValuePair<ViewerObject, double> item in objectsWithTemporarilyUpdatedItems)
+                    {
+                        item.Key.LineThickness = item.Value;
+                    }
+                }
 
-            this.TouchScreenButtonVisibilityByDefault = touchscreenbutton;
+                this.TouchScreenButtonVisibilityByDefault = touchscreenbutton;
+            }
 
             var result = new ScreenshotItemInformation(image);
             if (addScreenshotInScreenshotsData)
