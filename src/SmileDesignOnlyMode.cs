@@ -9,6 +9,6 @@ namespace EvreNor
         Default = 0,
         Enabled = 1,
         Inform = 2,
-        DisableMethod = 3,
+        DisableMethod = -2,
     }
 }

@@ -90,6 +90,12 @@ public class ServiceJobTests
             jaw.GetOrCreateByNumber(11).ReconstructionType = ReconstructionType.SmilePlanningTooth;
             Assert.True(jaw.SmileDesignOnlyModeRequested);
             Assert.True(jaw.SmileDesignOnlyModeRequested);
+
+            var crowned = new Jaw(null);
+            crowned.GetOrCreateByNumber(21).ReconstructionType = ReconstructionType.AnatomicCrown;
+            crowned.GetOrCreateByNumber(11).ReconstructionType = ReconstructionType.MissingTooth;
+            crowned.GetOrCreateByNumber(11).SetConstructionParamAsInteger(ConstructionParam.SmileDesignOnlyMode, (int)SmileDesignOnlyMode.Inform);
+            Assert.True(crowned.SmileDesignOnlyModeRequested);
         }
         finally
         {
