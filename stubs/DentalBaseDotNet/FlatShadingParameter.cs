@@ -3,5 +3,5 @@ namespace DentalBaseDotNet;
 
 public enum FlatShadingParameter
 {
-    Flat = 0, Smooth = 1,
+    Smooth = 0, Flat = 1,
 }

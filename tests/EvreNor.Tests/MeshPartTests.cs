@@ -87,6 +87,21 @@ public sealed class MeshPartTests : IDisposable
     }
 
     [Fact]
+    public void AModelBuilderPartSetToFlatShadingIsDrawnFlat()
+    {
+        var settings = Config.ApplicationSettings;
+        var saved = settings.FlatShadingOnlyParameterForModelBuilderParts;
+        settings.FlatShadingOnlyParameterForModelBuilderParts = FlatShadingParameter.Flat;
+        try
+        {
+            var part = new ToothPart(ToothPartType.ModelBasePlate, (Scene)null);
+            Assert.True(part.FlatShadingOnly);
+            Assert.Equal(FlatShadingParameter.Flat, part.FlatShadingOnlyParameter);
+        }
+        finally { settings.FlatShadingOnlyParameterForModelBuilderParts = saved; }
+    }
+
+    [Fact]
     public void ADemoBuildWritesNoPart()
     {
         using var viewer = new Viewer();
